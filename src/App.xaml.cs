@@ -16,7 +16,7 @@ using Gem2Go.views;
 
 namespace Gem2Go
 {
-    public class App : Application
+    public partial class App : Application
     {
         public enum AppPermission
         {

@@ -314,7 +314,7 @@ namespace Gem2Go.views
 
 			this.menuGroupsView = new StackLayout();
 
-			ScrollView sv = new ScrollView
+			Xamarin.Forms.ScrollView sv = new Xamarin.Forms.ScrollView
 			{
 				Content = this.menuGroupsView,
 				IsClippedToBounds = false,

@@ -129,8 +129,9 @@ namespace ZenteRo.views
                                     // handler reads its own item from e.Parameter instead of the
                                     // loop variable.
                                     tgr.CommandParameter = item2;
-                                    tgr.Tapped += (sender, e) =>
+                                    tgr.Tapped += (sender, args) =>
                                     {
+                                        TappedEventArgs e = (TappedEventArgs)args;
                                         if (e.Parameter is formularItem)
                                         {
                                             // Formular ist eine URL -> öffnen in WebView oder Document-View

@@ -153,7 +153,7 @@ namespace ZenteRo.views
                                         this.lblDescription.IsVisible = false;
                                         lblDescriptionMore.IsVisible = false;
                                         wvr.IsVisible = true;
-                                        wvr.HtmlBodyContent = (string)e.Parameter;
+                                        wvr.HtmlBodyContent = (string)((TappedEventArgs)e).Parameter;
                                         return;
                                     };
                                     this.lblDescription.GestureRecognizers.Add(tgr_more);
