@@ -1,0 +1,92 @@
+// Stand-in for the phone starting the app (the Android activity / iOS app delegate, which can't run here):
+// sets up the platform and the content server, then starts App as a platform does and reads the screen's
+// commands from standard input.
+// dotnet run --project stubs/host -- [--server URL] [--runas NAME] [--independent-gnr N] [--gps LAT,LNG]
+//     [--data DIR] [start-url]
+using System;
+using System.Globalization;
+using System.IO;
+using gem2go.data;
+using Xamarin.Forms;
+
+namespace Gem2Go.Host
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            string server = null;
+            string data = null;
+            string url = null;
+            for (int i = 0; i < args.Length; i++)
+            {
+                string value = i + 1 < args.Length ? args[i + 1] : null;
+                switch (args[i])
+                {
+                    case "--server":
+                        server = value;
+                        i++;
+                        break;
+                    case "--runas":
+                        App.ApplicationRunAs = Enum.Parse<App.AppRunAs>(value, true);
+                        i++;
+                        break;
+                    case "--independent-gnr":
+                        App.IndependentGnr = int.Parse(value);
+                        i++;
+                        break;
+                    case "--gps":
+                        string[] latLng = value.Split(',');
+                        Screen.Gps = (double.Parse(latLng[0], CultureInfo.InvariantCulture), double.Parse(latLng[1], CultureInfo.InvariantCulture));
+                        i++;
+                        break;
+                    case "--data":
+                        data = value;
+                        i++;
+                        break;
+                    default:
+                        if (args[i].StartsWith("--") || url != null)
+                        {
+                            Console.Error.WriteLine("usage: [--server URL] [--runas NAME] [--independent-gnr N] [--gps LAT,LNG] [--data DIR] [start-url]");
+                            return 2;
+                        }
+                        url = args[i];
+                        break;
+                }
+            }
+
+            Platform.Init();
+            Gem2GoHttpConnection.ServerUrl = server ?? Gem2Go.Server.ContentServer.Start();
+            data = data ?? Path.Combine(Path.GetTempPath(), "gem2go-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            gem2go.data.FileInfo.BaseFolder = data;
+            SqlDatabase.DatabasePath = Path.Combine(data, "gem2go.db3");
+            // A phone's screen in dp, which the layout sizes are taken from.
+            LayoutSettings.appContainerWidth = 360;
+            LayoutSettings.appContainerHeight = 640;
+            Console.WriteLine("server " + Gem2GoHttpConnection.ServerUrl + ", data " + data);
+
+            try
+            {
+                Platform.Run(() => Start(url));
+            }
+            catch (Exception e)
+            {
+                Platform.Report(e);
+            }
+            Screen.Run(Console.In);
+            return 0;
+        }
+
+        // As a platform starts the app: delegates, App, the link it was started with, the start event.
+        static void Start(string url)
+        {
+            AppDelegates.Set();
+            var app = new App();
+            Application.Current = app;
+            Screen.OpenUrl = app.loadContentFromUrl;
+            app.loadContentFromUrl(url);
+            app.SendStart();
+        }
+    }
+}
