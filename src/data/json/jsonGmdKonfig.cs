@@ -1,5 +1,3 @@
-using System;
-
 namespace gem2go.data.json
 {
     /// <summary>
@@ -9,23 +7,36 @@ namespace gem2go.data.json
     public class jsonGmdKonfig : jsonDataItem
     {
         /// <summary>
-        /// A group of tiles by its function type id; the id is the number of the tile's
-        /// Gem2GoFunktion.
+        /// The content type of a kiosk timeline entry: funktiontypid is the server's function
+        /// type id of the object the entry shows, getFunktion the read that lists that object's
+        /// pictures (asked with isslideshow, detailonr, onrgnr).
         /// </summary>
         public class KachelGruppeItem
         {
             public int funktiontypid { get; set; }
 
             /// <summary>
-            /// The function of funktiontypid, None for an unknown id.
+            /// The read for funktiontypid; None for a type the kiosk cannot show. The pictures a
+            /// kiosk shows (kioskItem: picture, alternative text, file) are those of notice boards
+            /// (the board the kiosk opens, AmtsTafelView, read as a slideshow) and of photo
+            /// galleries (FotogalerieView, a gallery's photos by its number). Gem2GoFunktion is no
+            /// numbering of type ids, and the app names no type id of these two contents (the ids
+            /// it names, 7106, 7165 and 7167, are push reminder types), so the ids 1 and 2 are
+            /// this project's protocol: the content server's kiosk timelines use them.
             /// </summary>
             public Gem2GoHttpConnection.Gem2GoFunktion getFunktion
             {
                 get
                 {
-                    return Enum.IsDefined(typeof(Gem2GoHttpConnection.Gem2GoFunktion), funktiontypid)
-                        ? (Gem2GoHttpConnection.Gem2GoFunktion)funktiontypid
-                        : Gem2GoHttpConnection.Gem2GoFunktion.None;
+                    switch (funktiontypid)
+                    {
+                        case 1:
+                            return Gem2GoHttpConnection.Gem2GoFunktion.AmtsTafelView;
+                        case 2:
+                            return Gem2GoHttpConnection.Gem2GoFunktion.FotogalerieView;
+                        default:
+                            return Gem2GoHttpConnection.Gem2GoFunktion.None;
+                    }
                 }
             }
         }

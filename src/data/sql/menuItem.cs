@@ -13,6 +13,12 @@ namespace gem2go.data.sql
     /// </summary>
     public class menuItem : itemBase
     {
+        /// <summary>
+        /// The stored row; the message centre's notices of a tile's new content name it.
+        /// </summary>
+        [PrimaryKey, AutoIncrement]
+        public int DataRecordId { get; set; }
+
         public int KachelId { get; set; }
         public Guid KachelGid { get; set; }
 
@@ -36,6 +42,25 @@ namespace gem2go.data.sql
 
         public string Text { get; set; }
         public string IconImage { get; set; }
+
+        /// <summary>
+        /// The tile's short text, the title of its list: its Text.
+        /// </summary>
+        public string KachelKurztext
+        {
+            get { return Text; }
+        }
+
+        /// <summary>
+        /// The category the tile's list shows (its title, in place of KachelKurztext); empty for
+        /// none.
+        /// </summary>
+        public string KategorieTitel { get; set; }
+
+        /// <summary>
+        /// A further value the tile's list is read with; empty for none.
+        /// </summary>
+        public string additionalValue { get; set; }
 
         /// <summary>
         /// The place of the tile in the menu (SaveSqliteOrder numbers the tiles in their order).

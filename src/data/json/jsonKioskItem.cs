@@ -1,0 +1,15 @@
+namespace gem2go.data.json
+{
+    /// <summary>
+    /// One picture a kiosk timeline entry shows (the slideshow form of a notice or a gallery
+    /// photo): the picture, its alternative text, its name and the file (a PDF opens on a tap).
+    /// </summary>
+    public class jsonKioskItem : jsonDataItem
+    {
+        public string bez { get; set; }
+        public string foto { get; set; }
+        public string altbez { get; set; }
+        public string datei { get; set; }
+        public string dateiextension { get; set; }
+    }
+}
