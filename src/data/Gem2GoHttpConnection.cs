@@ -163,7 +163,7 @@ namespace gem2go.data
         /// The record at url (absolute, or relative to ServerUrl): a JSON object, or the first of
         /// an array; null when there is none or the request fails.
         /// </summary>
-        public async Task<jsonDataItem> getData(string url)
+        public async Task<jsonTextListItem> getData(string url)
         {
             if (string.IsNullOrEmpty(url))
                 return null;
@@ -176,7 +176,7 @@ namespace gem2go.data
             {
                 JToken json = JToken.Parse(text);
                 JObject record = (json is JArray ? json.First : json) as JObject;
-                return record?.ToObject<jsonDataItem>();
+                return record?.ToObject<jsonTextListItem>();
             }
             catch (JsonException)
             {

@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+using gem2go.data.sql;
+
+namespace gem2go.data.json
+{
+    /// <summary>
+    /// Server record of a funding programme: title, text, picture, file, the persons in charge
+    /// and the form groups (each a formularItem whose formulare are the forms).
+    /// </summary>
+    public class jsonFoerderungListItem : jsonDataItem
+    {
+        public string bez { get; set; }
+        public string text { get; set; }
+        public string foto { get; set; }
+        public List<jsonPersonListItem> personen { get; set; }
+        public List<formularItem> formulare { get; set; }
+
+        public string datei { get; set; }
+        public string dateibez { get; set; }
+        public string dateisize { get; set; }
+        public string dateiextension { get; set; }
+    }
+}

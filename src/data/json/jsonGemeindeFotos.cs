@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+namespace gem2go.data.json
+{
+    /// <summary>
+    /// Server record of the photos one municipality (onrgnr) uses, for the photo credits.
+    /// </summary>
+    public class jsonGemeindeFotos : jsonDataItem
+    {
+        public string bez { get; set; }
+        public List<jsonFotoInfo> fotos { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace gem2go.data.json
+{
+    /// <summary>
+    /// Server record of an extra page: title, text (HTML) and picture.
+    /// </summary>
+    public class jsonZusatzseiteListItem : jsonDataItem
+    {
+        public string bez { get; set; }
+        public string text { get; set; }
+        public string foto { get; set; }
+    }
+}
