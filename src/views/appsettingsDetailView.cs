@@ -181,8 +181,8 @@ namespace Gem2Go.views
                 // defaulting to on, and the handler writes the new state back under that key and
                 // into HttpRequest.EnableCaching.
                 swCache.IsSwitchOn = SqlDatabase.getSetting<Boolean>(0, SettingType.appCacheDisabled, true)
-                                        ? itemBase.SwitchStatus.swOn
-                                        : itemBase.SwitchStatus.swOff;
+                                        ? itemBase.SwitchStatus.On
+                                        : itemBase.SwitchStatus.Off;
                 swCache.OnSwitchStatusChanged += (s, e) =>
                 {
                     SqlDatabase.setSetting<Boolean>(0, SettingType.appCacheDisabled, e.NewState);

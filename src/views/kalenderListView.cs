@@ -118,8 +118,8 @@ namespace Gem2Go.views
                                     // both onr and OnrGnr and has no action date, which is
                                     // DateTime.MinValue.
                                     kal.PushSwitchStatus = pushTagsCurrent.Where(x => x.Onr == kal.onrAsInt && x.OnrGnr == kal.onrGnrAsInt && x.ObjektAktionsDatum == DateTime.MinValue).Any() 
-                                        ? kalenderItem.SwitchStatus.switchon
-                                        : kalenderItem.SwitchStatus.switchoff;
+                                        ? kalenderItem.SwitchStatus.On
+                                        : kalenderItem.SwitchStatus.Off;
                                     sg.Add(kal);
                                 }
                                 this.GroupItems.Add(sg);
@@ -133,8 +133,8 @@ namespace Gem2Go.views
                                 kalenderItem newKalItem = new kalenderItem();
                                 newKalItem.loadFromJson(connection.Gnr, true, kalItem);
                                 newKalItem.PushSwitchStatus = pushTagsCurrent.Where(x => x.Onr == newKalItem.onrAsInt && x.OnrGnr == newKalItem.onrGnrAsInt && x.ObjektAktionsDatum == DateTime.MinValue).Any()
-                                        ? kalenderItem.SwitchStatus.switchon
-                                        : kalenderItem.SwitchStatus.switchoff;
+                                        ? kalenderItem.SwitchStatus.On
+                                        : kalenderItem.SwitchStatus.Off;
                                 this.Items.Add(newKalItem);
                             }
                         }
@@ -468,8 +468,8 @@ namespace Gem2Go.views
                                                     foreach (kalenderItem kal in kalenderGroup.kalenderitems)
                                                     {
                                                         kal.PushSwitchStatus = pushTagsCurrent.Where(x => x.Onr == kal.onrAsInt && x.OnrGnr == kal.onrGnrAsInt && x.ObjektAktionsDatum == DateTime.MinValue).Any()
-                                                        ? kalenderItem.SwitchStatus.switchon
-                                                        : kalenderItem.SwitchStatus.switchoff;
+                                                        ? kalenderItem.SwitchStatus.On
+                                                        : kalenderItem.SwitchStatus.Off;
                                                         // Only the first item that has a provider logo is
                                                         // kept. It is used for the provider image below.
                                                         if (umweltprofisItem == null && !String.IsNullOrEmpty(kal.umweltprofislogo))
@@ -489,8 +489,8 @@ namespace Gem2Go.views
                                                     kalenderItem newKalItem = new kalenderItem();
                                                     newKalItem.loadFromJson(connection.Gnr, true, kalItem);
                                                     newKalItem.PushSwitchStatus = pushTagsCurrent.Where(x => x.Onr == newKalItem.onrAsInt && x.OnrGnr == newKalItem.onrGnrAsInt && x.ObjektAktionsDatum == DateTime.MinValue).Any()
-                                                        ? kalenderItem.SwitchStatus.switchon
-                                                        : kalenderItem.SwitchStatus.switchoff;
+                                                        ? kalenderItem.SwitchStatus.On
+                                                        : kalenderItem.SwitchStatus.Off;
                                                     if (umweltprofisItem == null && !String.IsNullOrEmpty(newKalItem.umweltprofislogo))
                                                     {
                                                         umweltprofisItem = newKalItem;

@@ -111,7 +111,7 @@ namespace Gem2Go.views
             sw.Tag = pushTag;
             // A tag counts as subscribed only when it already has a stored record (DataRecordId >
             // 0). Tags built fresh on this page start as off.
-            sw.IsSwitchOn = pushTag.DataRecordId > 0 ? itemBase.SwitchStatus.on : itemBase.SwitchStatus.off;
+            sw.IsSwitchOn = pushTag.DataRecordId > 0 ? itemBase.SwitchStatus.On : itemBase.SwitchStatus.Off;
             sw.OnSwitchStatusChanged += (s, e) =>
             {
                 // The switch carries its own tag, so toggling adds or deletes exactly that tag.

@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+
+namespace gem2go.data.json
+{
+    /// <summary>
+    /// Server record of a notice-board category from the SOLNOREN document system, with the
+    /// documents posted in it.
+    /// </summary>
+    public class jsonAmtstafelSolnorenListItem : jsonDataItem
+    {
+        public string bez { get; set; }
+        public string typid { get; set; }
+        public List<jsonAmtstafelSolnorenItem> amtstafeln { get; set; }
+    }
+}

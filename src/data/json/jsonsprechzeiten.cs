@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+using gem2go.data.sql;
+
+namespace gem2go.data.json
+{
+    /// <summary>
+    /// Server record of office hours: the place, its hours with their heading, and the
+    /// consultation days of the persons listed under sprechtageheader.
+    /// </summary>
+    public class jsonsprechzeiten : jsonDataItem
+    {
+        public string bez { get; set; }
+        public string foto { get; set; }
+        public string headerzeiten { get; set; }
+        public string zeiten { get; set; }
+        public string sprechtageheader { get; set; }
+        public List<Personal> personen { get; set; }
+    }
+}
