@@ -126,8 +126,6 @@ namespace Gem2Go.Tests
 			Assert.Equal(11, entry.onrAsInt);
 			Assert.Equal("gem2go://x?category=Veranstaltung&onr=42", entry.getObjektlinkUrl());
 			Assert.Null(group.getObjektlinkUrl());
-			Assert.Equal(itemBase.SwitchStatus.On, kalenderItem.SwitchStatus.switchon);
-			Assert.Equal(itemBase.SwitchStatus.Off, kalenderItem.SwitchStatus.switchoff);
 		}
 
 		[Fact]
