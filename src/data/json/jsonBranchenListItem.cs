@@ -1,0 +1,11 @@
+namespace gem2go.data.json
+{
+    /// <summary>
+    /// Server-side business sector (Branche) record.
+    /// </summary>
+    public class jsonBranchenListItem : jsonDataItem
+    {
+        public string bez { get; set; }
+        public string foto { get; set; }
+    }
+}
