@@ -1,0 +1,11 @@
+namespace gem2go.data.json
+{
+    /// <summary>
+    /// A route the awards can be filtered by (routesonr 0: all routes).
+    /// </summary>
+    public class jsonAwardFilter : jsonDataItem
+    {
+        public int routesonr { get; set; }
+        public string bez { get; set; }
+    }
+}
