@@ -16,7 +16,6 @@ namespace Gem2Go.Tests
         // The fields of a getGmdKonfig record this test reads.
         public class gmdKonfig : jsonDataItem
         {
-            public int gnr { get; set; }
             public string mobilename { get; set; }
         }
 

@@ -6,17 +6,6 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonAbteilungListItem : jsonDataItem
     {
-        public string bez { get; set; }
-        public string text { get; set; }
-        public string vorhtml { get; set; }
-        public string foto { get; set; }
-
-        public string tel { get; set; }
-        public string email { get; set; }
-        public string strasse { get; set; }
-        public string hnr { get; set; }
-        public string plz { get; set; }
-        public string ort { get; set; }
 
         public string amtsgebaeude { get; set; }
 

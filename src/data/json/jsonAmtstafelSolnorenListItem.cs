@@ -8,7 +8,6 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonAmtstafelSolnorenListItem : jsonDataItem
     {
-        public string bez { get; set; }
         public string typid { get; set; }
         public List<jsonAmtstafelSolnorenItem> amtstafeln { get; set; }
     }

@@ -6,11 +6,8 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonAmtswegeListItem : jsonDataItem
     {
-        public string bez { get; set; }
-        public string foto { get; set; }
         public int typoonr { get; set; }
         public string typobez { get; set; }
-        public string externallink { get; set; }
         public string providerlogo { get; set; }
         public string providerurl { get; set; }
     }

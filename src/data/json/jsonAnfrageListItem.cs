@@ -16,14 +16,10 @@ namespace gem2go.data.json
         public class jsonAnfrageAntwort : jsonDataItem
         {
             public DateTime? datum { get; set; }
-            public string text { get; set; }
         }
 
         public string betreff { get; set; }
         public string anfrage { get; set; }
-        public string name { get; set; }
-        public string email { get; set; }
-        public string tel { get; set; }
         public DateTime? datum { get; set; }
         public double? latitude { get; set; }
         public double? longitude { get; set; }
@@ -34,8 +30,6 @@ namespace gem2go.data.json
         public int typoonr { get; set; }
         public string typobez { get; set; }
 
-        public string datei { get; set; }
-        public string dateiextension { get; set; }
         public List<jsonDateiListItem> dateien { get; set; }
         public List<jsonAnfrageAntwort> antworten { get; set; }
     }

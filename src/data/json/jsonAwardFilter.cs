@@ -6,6 +6,5 @@ namespace gem2go.data.json
     public class jsonAwardFilter : jsonDataItem
     {
         public int routesonr { get; set; }
-        public string bez { get; set; }
     }
 }

@@ -7,10 +7,6 @@ namespace gem2go.data.json
     public class jsonAwardItem : jsonDataItem
     {
         public int routesonr { get; set; }
-        public int punkte { get; set; }
-        public string bez { get; set; }
-        public string foto { get; set; }
-        public string text { get; set; }
         public string info { get; set; }
     }
 }

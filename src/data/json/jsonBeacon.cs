@@ -7,12 +7,8 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonBeacon : jsonDataItem
     {
-        public string bez { get; set; }
-        public string foto { get; set; }
-        public string farbe { get; set; }
         public string instanceid { get; set; }
         public double distance { get; set; }
-        public string externallink { get; set; }
 
         /// <summary>
         /// "detailview?category=Funktion&amp;onr=N…" of the object a found beacon opens.

@@ -16,7 +16,6 @@ namespace gem2go.data.json
         public string datumvon { get; set; }
         public string datumbis { get; set; }
         public string abteilung { get; set; }
-        public string datei { get; set; }
         public string dateityp { get; set; }
         public List<SolnorenAnhaenge> anhaenge { get; set; }
     }

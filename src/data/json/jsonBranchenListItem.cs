@@ -5,7 +5,5 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonBranchenListItem : jsonDataItem
     {
-        public string bez { get; set; }
-        public string foto { get; set; }
     }
 }

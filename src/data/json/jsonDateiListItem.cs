@@ -6,9 +6,5 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonDateiListItem : jsonDataItem
     {
-        public string datei { get; set; }
-        public string dateibez { get; set; }
-        public string dateisize { get; set; }
-        public string dateiextension { get; set; }
     }
 }

@@ -7,6 +7,5 @@ namespace gem2go.data.json
     public class jsonFilter : jsonDataItem
     {
         public string value { get; set; }
-        public string bez { get; set; }
     }
 }

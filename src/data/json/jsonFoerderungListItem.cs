@@ -9,15 +9,7 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonFoerderungListItem : jsonDataItem
     {
-        public string bez { get; set; }
-        public string text { get; set; }
-        public string foto { get; set; }
         public List<jsonPersonListItem> personen { get; set; }
         public List<formularItem> formulare { get; set; }
-
-        public string datei { get; set; }
-        public string dateibez { get; set; }
-        public string dateisize { get; set; }
-        public string dateiextension { get; set; }
     }
 }

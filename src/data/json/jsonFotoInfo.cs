@@ -6,9 +6,6 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonFotoInfo : jsonDataItem
     {
-        public string foto { get; set; }
-        public string bez { get; set; }
-        public string altbez { get; set; }
         public string copyright { get; set; }
     }
 }

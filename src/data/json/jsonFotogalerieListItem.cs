@@ -8,13 +8,9 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonFotogalerieListItem : jsonDataItem
     {
-        public string bez { get; set; }
-        public string text { get; set; }
         public DateTime? datum { get; set; }
 
-        public string foto { get; set; }
         public string thumbnail { get; set; }
-        public string altbez { get; set; }
 
         public string galeriebez { get; set; }
         public string galerietext { get; set; }

@@ -5,20 +5,13 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonFundamtListItem : jsonDataItem
     {
-        public string bez { get; set; }
-
         /// <summary>
         /// The object's (sub)category, a typid of jsonFundamt.filter; null when it has none.
         /// </summary>
         public int? typid { get; set; }
 
         public string fundbuero { get; set; }
-        public string strasse { get; set; }
-        public string ort { get; set; }
-        public string tel { get; set; }
         public string fax { get; set; }
-        public string email { get; set; }
-        public string oeffnungszeiten { get; set; }
         public string providerlogourl { get; set; }
     }
 }

@@ -7,7 +7,6 @@ namespace gem2go.data.json
     public class jsonFundamtTyp : jsonDataItem
     {
         public int typid { get; set; }
-        public string bez { get; set; }
         public int vorgaengertypid { get; set; } = int.MinValue;
     }
 }

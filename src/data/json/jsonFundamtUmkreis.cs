@@ -6,6 +6,5 @@ namespace gem2go.data.json
     public class jsonFundamtUmkreis : jsonDataItem
     {
         public int typid { get; set; }
-        public string bez { get; set; }
     }
 }

@@ -9,10 +9,6 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonGebuehrListItem : jsonDataItem
     {
-        public string bez { get; set; }
-        public string text { get; set; }
-        public string foto { get; set; }
-
         public string euroexclusive { get; set; }
         public string euroexclusivetext { get; set; }
         public string zusatzeuroexcl { get; set; }
@@ -24,10 +20,5 @@ namespace gem2go.data.json
         public bool? nurzustaendigkeit { get; set; }
         public int? zustaendigkeitonr { get; set; }
         public List<jsonPersonListItem> personen { get; set; }
-
-        public string datei { get; set; }
-        public string dateibez { get; set; }
-        public string dateisize { get; set; }
-        public string dateiextension { get; set; }
     }
 }

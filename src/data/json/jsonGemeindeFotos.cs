@@ -7,7 +7,6 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonGemeindeFotos : jsonDataItem
     {
-        public string bez { get; set; }
         public List<jsonFotoInfo> fotos { get; set; }
     }
 }

@@ -8,9 +8,6 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonGemeindeListItem : jsonDataItem
     {
-        public int gnr { get; set; }
-        public string name { get; set; }
-        public string plz { get; set; }
         public int blnr { get; set; }
         public double latitude { get; set; }
         public double longitude { get; set; }

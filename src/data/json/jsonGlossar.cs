@@ -5,9 +5,6 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonGlossar : jsonDataItem
     {
-        public string bez { get; set; }
-        public string text { get; set; }
-        public string foto { get; set; }
         public string link { get; set; }
     }
 }

@@ -41,7 +41,6 @@ namespace gem2go.data.json
             }
         }
 
-        public int gnr { get; set; }
         public string mobilename { get; set; }
         public int mobilepiwikid { get; set; }
         public string domain { get; set; }

@@ -9,10 +9,6 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonGremiumItem : jsonDataItem
     {
-        public string bez { get; set; }
-        public string text { get; set; }
-        public string foto { get; set; }
-
         public List<jsonPersonListItem> obmann { get; set; }
         public List<jsonPersonListItem> obmannstv { get; set; }
         public List<jsonPersonListItem> schriftfuehrer { get; set; }

@@ -5,6 +5,5 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonHtmlLink : jsonDataItem
     {
-        public string url { get; set; }
     }
 }

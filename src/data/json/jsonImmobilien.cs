@@ -13,7 +13,6 @@ namespace gem2go.data.json
         /// </summary>
         public class immobilie : jsonDataItem
         {
-            public string bez { get; set; }
             public string beschreibung { get; set; }
             public string bildurl { get; set; }
             public string detailurl { get; set; }
@@ -25,12 +24,6 @@ namespace gem2go.data.json
             public string kaufpreis_qm { get; set; }
             public string mietpreis { get; set; }
             public string objektart { get; set; }
-            public string strasse { get; set; }
-            public string hnr { get; set; }
-            public string plz { get; set; }
-            public string ort { get; set; }
-            public double lat { get; set; } = double.NaN;
-            public double lng { get; set; } = double.NaN;
             public string providername { get; set; }
             public string providerurl { get; set; }
             public string providerlogourl { get; set; }

@@ -7,7 +7,6 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonInteressenItem : jsonDataItem
     {
-        public string bez { get; set; }
         public bool isstandard { get; set; }
     }
 }

@@ -14,9 +14,7 @@ namespace gem2go.data.json
         /// </summary>
         public class job : jsonDataItem
         {
-            public string bez { get; set; }
             public DateTime? datum { get; set; }
-            public string ortname { get; set; }
             public string detailurl { get; set; }
             public string providerlogourl { get; set; }
 

@@ -9,10 +9,7 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonKalenderListItem : jsonDataItem
     {
-        public string bez { get; set; }
-        public string text { get; set; }
         public string interneinfo { get; set; }
-        public string foto { get; set; }
         public List<VeranstaltungDatum> dates { get; set; }
         public bool? showtime { get; set; }
         public int typid { get; set; }
@@ -28,11 +25,6 @@ namespace gem2go.data.json
         /// App link ("…category=Funktion&amp;onr=N…") of the object the entry stands for.
         /// </summary>
         public string objektlinkurl { get; set; }
-
-        public string datei { get; set; }
-        public string dateibez { get; set; }
-        public string dateisize { get; set; }
-        public string dateiextension { get; set; }
 
         public string umweltprofislogo { get; set; }
         public string bavlogo { get; set; }

@@ -6,10 +6,5 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonKioskItem : jsonDataItem
     {
-        public string bez { get; set; }
-        public string foto { get; set; }
-        public string altbez { get; set; }
-        public string datei { get; set; }
-        public string dateiextension { get; set; }
     }
 }

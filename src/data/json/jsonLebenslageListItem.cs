@@ -6,7 +6,5 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonLebenslageListItem : jsonDataItem
     {
-        public string bez { get; set; }
-        public string text { get; set; }
     }
 }

@@ -5,8 +5,5 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonLinkListItem : jsonDataItem
     {
-        public string bez { get; set; }
-        public string url { get; set; }
-        public string foto { get; set; }
     }
 }

@@ -9,7 +9,6 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonMuellkalenderStrassen : jsonDataItem
     {
-        public string bez { get; set; }
         public string fraktion { get; set; }
         public List<jsonMuellkalenderStrassenHnr> hnrs { get; set; }
 

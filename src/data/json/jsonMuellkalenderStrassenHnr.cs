@@ -8,7 +8,6 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonMuellkalenderStrassenHnr : jsonDataItem
     {
-        public string bez { get; set; }
         public List<int> muellkalendertypoonrs { get; set; }
     }
 }

@@ -8,22 +8,13 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonNewsListItem : jsonDataItem
     {
-        public string bez { get; set; }
         public string vorschautext { get; set; }
-        public string text { get; set; }
-        public string foto { get; set; }
         public DateTime? datum { get; set; }
-        public string externallink { get; set; }
         public string rsslink { get; set; }
 
         /// <summary>
         /// 1 when the news comes from an RSS feed, so the detail is read with GetNewsDetail_RSS.
         /// </summary>
         public int? isrss { get; set; }
-
-        public string datei { get; set; }
-        public string dateibez { get; set; }
-        public string dateisize { get; set; }
-        public string dateiextension { get; set; }
     }
 }

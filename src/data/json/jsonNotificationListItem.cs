@@ -10,11 +10,7 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonNotificationListItem : jsonDataItem
     {
-        public string bez { get; set; }
         public DateTime? datum { get; set; }
-        public string text { get; set; }
-        public string foto { get; set; }
-        public string externallink { get; set; }
         public Guid? msgid { get; set; }
         public Guid? kachelgid { get; set; }
 

@@ -5,9 +5,6 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonNotrufListItem : jsonDataItem
     {
-        public string bez { get; set; }
-        public string tel { get; set; }
         public string web { get; set; }
-        public string text { get; set; }
     }
 }

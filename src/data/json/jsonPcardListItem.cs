@@ -15,7 +15,6 @@ namespace gem2go.data.json
         /// </summary>
         public class jsonPraemie : jsonDataItem
         {
-            public string bez { get; set; }
             public double betrag { get; set; }
         }
 
@@ -36,9 +35,6 @@ namespace gem2go.data.json
         /// </summary>
         public int usertyp { get; set; }
 
-        public string text { get; set; }
-        public string foto { get; set; }
-        public string vorname { get; set; }
         public string nachname { get; set; }
 
         /// <summary>

@@ -6,22 +6,14 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonPersonListItem : jsonDataItem
     {
-        public string titel { get; set; }
-        public string vorname { get; set; }
         public string nachname { get; set; }
         public string htitel { get; set; }
         public string funktion { get; set; }
         public string parteibez { get; set; }
-        public string foto { get; set; }
 
-        public string tel { get; set; }
         public string mobil { get; set; }
         public string telprivat { get; set; }
-        public string email { get; set; }
         public string emailprivat { get; set; }
-        public string strasse { get; set; }
-        public string plz { get; set; }
-        public string ort { get; set; }
 
         public string amtsgebaeude { get; set; }
 
@@ -31,7 +23,5 @@ namespace gem2go.data.json
         public string amtsgebaeudeue { get; set; }
 
         public string raum { get; set; }
-        public string zeiten { get; set; }
-        public string text { get; set; }
     }
 }

@@ -8,10 +8,6 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonPoiKatListItem : jsonDataItem
     {
-        public string katid { get; set; }
-        public string bez { get; set; }
-        public string foto { get; set; }
-        public string farbe { get; set; }
         public List<jsonPoiListItem> pois { get; set; }
     }
 }

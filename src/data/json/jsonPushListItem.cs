@@ -10,7 +10,6 @@ namespace gem2go.data.json
     public class jsonPushListItem : jsonDataItem
     {
         public Guid kachelgid { get; set; }
-        public string bez { get; set; }
         public int funktiontypid { get; set; }
     }
 }

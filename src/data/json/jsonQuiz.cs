@@ -13,8 +13,6 @@ namespace gem2go.data.json
         /// </summary>
         public class jsonQuizFrage : jsonDataItem
         {
-            public string bez { get; set; }
-            public string text { get; set; }
             public int typid { get; set; }
             public List<jsonQuizAntwort> antworten { get; set; }
         }
@@ -29,9 +27,6 @@ namespace gem2go.data.json
             public bool correct { get; set; }
         }
 
-        public string bez { get; set; }
-        public string text { get; set; }
-        public string foto { get; set; }
         public List<jsonQuizFrage> fragen { get; set; }
     }
 }

@@ -23,20 +23,8 @@ namespace gem2go.data.json
             public string Title { get; set; }
         }
 
-        public string bez { get; set; }
-        public string text { get; set; }
-        public string foto { get; set; }
-        public string mapicon { get; set; }
-        public string mapicondesc { get; set; }
-        public double lat { get; set; } = double.NaN;
-        public double lng { get; set; } = double.NaN;
-
         public string startort { get; set; }
         public string destination { get; set; }
-        public string strasse { get; set; }
-        public string hnr { get; set; }
-        public string plz { get; set; }
-        public string ort { get; set; }
 
         /// <summary>
         /// Length in km, duration in h, highest and lowest point in m, as the server writes them.
@@ -75,11 +63,6 @@ namespace gem2go.data.json
         /// Reviews; null when the route can't be reviewed.
         /// </summary>
         public List<jsonRating> ratings { get; set; }
-
-        /// <summary>
-        /// Points a scavenger hunt route is worth.
-        /// </summary>
-        public int punkte { get; set; }
 
         /// <summary>
         /// The type of a scavenger hunt route (6991 to 6993 are scavenger hunts) and

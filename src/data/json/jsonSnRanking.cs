@@ -8,7 +8,5 @@ namespace gem2go.data.json
     {
         public int rang { get; set; }
         public string nickname { get; set; }
-        public string email { get; set; }
-        public int punkte { get; set; }
     }
 }

@@ -15,14 +15,9 @@ namespace gem2go.data.json
         /// </summary>
         public class jsonTelevotingWert : jsonDataItem
         {
-            public string text { get; set; }
             public int anzahl { get; set; }
-            public string farbe { get; set; }
         }
 
-        public string titel { get; set; }
-        public string text { get; set; }
-        public string foto { get; set; }
         public DateTime? datum { get; set; }
 
         /// <summary>

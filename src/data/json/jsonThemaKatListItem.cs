@@ -8,9 +8,6 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonThemaKatListItem : jsonDataItem
     {
-        public string katid { get; set; }
-        public string bez { get; set; }
-        public string foto { get; set; }
         public List<jsonThemaKatListItem> items { get; set; }
         public List<jsonPoiListItem> pois { get; set; }
         public List<jsonRoutesListListItem> routes { get; set; }

@@ -6,6 +6,5 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonTypoListItem : jsonDataItem
     {
-        public string bez { get; set; }
     }
 }

@@ -10,11 +10,7 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonVeranstaltungListItem : jsonDataItem
     {
-        public string bez { get; set; }
-        public string text { get; set; }
-        public string foto { get; set; }
         public string logo { get; set; }
-        public string vorhtml { get; set; }
         public List<VeranstaltungDatum> dates { get; set; }
         public bool? showtime { get; set; }
 
@@ -26,41 +22,19 @@ namespace gem2go.data.json
 
         public string venue { get; set; }
         public string venuelink { get; set; }
-        public string adrstrasse { get; set; }
-        public string adrhnr { get; set; }
-        public string adrplz { get; set; }
-        public string adrort { get; set; }
-        public string adrtel1 { get; set; }
-        public string adrtel2 { get; set; }
-        public string adremail { get; set; }
-        public string adrlink { get; set; }
-        public string adrlinkbez { get; set; }
 
         public string konveranstalter { get; set; }
         public string konanrede { get; set; }
-        public string kontitel { get; set; }
-        public string konvorname { get; set; }
-        public string konnachname { get; set; }
-        public string konhtitel { get; set; }
         public string konstrasse { get; set; }
         public string konhnr { get; set; }
         public string konplz { get; set; }
         public string konort { get; set; }
-        public string kontel1 { get; set; }
         public string kontel2 { get; set; }
-        public string konemail { get; set; }
         public string konlink { get; set; }
         public string konlinkbez { get; set; }
 
-        public string datei { get; set; }
-        public string dateibez { get; set; }
-        public string dateisize { get; set; }
-        public string dateiextension { get; set; }
-
         public double? latitude { get; set; }
         public double? longitude { get; set; }
-        public string mapicon { get; set; }
-        public string mapicondesc { get; set; }
 
         /// <summary>
         /// Start of the event's next date: the first date (by start) that ends today or later,

@@ -8,9 +8,6 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonVideoItem : jsonDataItem
     {
-        public string bez { get; set; }
-        public string text { get; set; }
-        public string foto { get; set; }
         public DateTime? datum { get; set; }
         public string videourl { get; set; }
     }

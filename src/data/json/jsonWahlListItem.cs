@@ -15,7 +15,6 @@ namespace gem2go.data.json
         /// </summary>
         public class jsonErgebnis : jsonDataItem
         {
-            public string bez { get; set; }
             public int? stimmen { get; set; }
             public int? mandate { get; set; }
         }
@@ -25,11 +24,8 @@ namespace gem2go.data.json
         /// </summary>
         public class jsonSprengel : jsonDataItem
         {
-            public string bez { get; set; }
         }
 
-        public string bez { get; set; }
-        public string text { get; set; }
         public DateTime? datum { get; set; }
         public int? berechtigt { get; set; }
         public int? abgegeben { get; set; }

@@ -8,9 +8,6 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonZeitungListItem : jsonDataItem
     {
-        public string bez { get; set; }
-        public string foto { get; set; }
         public DateTime? datum { get; set; }
-        public string datei { get; set; }
     }
 }

@@ -5,8 +5,5 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonZusatzseiteListItem : jsonDataItem
     {
-        public string bez { get; set; }
-        public string text { get; set; }
-        public string foto { get; set; }
     }
 }

@@ -11,15 +11,7 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonZustaendigkeitListItem : jsonDataItem
     {
-        public string bez { get; set; }
-        public string text { get; set; }
-        public string foto { get; set; }
         public string objekttyp { get; set; }
-
-        public string datei { get; set; }
-        public string dateibez { get; set; }
-        public string dateisize { get; set; }
-        public string dateiextension { get; set; }
 
         public List<jsonPersonListItem> personen { get; set; }
         public List<jsonZustaendigkeitListItem> foerderungen { get; set; }

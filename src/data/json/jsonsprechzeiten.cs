@@ -9,10 +9,7 @@ namespace gem2go.data.json
     /// </summary>
     public class jsonsprechzeiten : jsonDataItem
     {
-        public string bez { get; set; }
-        public string foto { get; set; }
         public string headerzeiten { get; set; }
-        public string zeiten { get; set; }
         public string sprechtageheader { get; set; }
         public List<Personal> personen { get; set; }
     }
