@@ -1,4 +1,3 @@
-using Gem2Go.Audio;
 using gem2go.data;
 using gem2go.data.json;
 using Xamarin.Forms;

@@ -30,7 +30,7 @@ namespace Gem2Go
 
         public enum AppRunAs
         {
-            Gem2Go, TalroNo, Gem2GoSOLNOREN, Gem2GoSOLNORENShell, Shell, KioskMode, CompanyGreen, Company, IxraLio
+            Gem2Go, TalroNo, Gem2GoSOLNOREN, Gem2GoSOLNORENShell, Shell, KioskMode, CompanyGreen, Company, IxraLio, WellatroLand, FullScreen
         }
         public static App.AppRunAs ApplicationRunAs { get; set; }
 
@@ -200,7 +200,7 @@ namespace Gem2Go
         public static int KioskGnr = 0;
         public static int ScannerGnr = 0;
         public static int SchnitzeljagdOnr = 0;
-        public delegate void MessageBoxDialog(string Title, string Text, MessageBoxButtons buttons, MessageBoxButtonCallback callback);
+        public delegate void MessageBoxDialog(string Title, string Text, MessageBoxButtons buttons, MessageBoxButtonCallback callback = null);
         public static MessageBoxDialog GetMessageBoxDialog;
 
         public delegate void MessageBoxButtonCallback(object sender, MessageBoxResult e);

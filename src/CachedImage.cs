@@ -69,13 +69,13 @@ namespace Gem2Go
         }
 
         public static readonly BindableProperty CacheUrlSource =
-          BindableProperty.Create<CachedImage, string>(
-            w => w.UrlSource,
+          BindableProperty.Create(
+            nameof(UrlSource), typeof(string), typeof(CachedImage),
             default(string));
 
         public static readonly BindableProperty AltTextProperty =
-            BindableProperty.Create<TaggedImage, string>(
-            w => w.AltText,
+            BindableProperty.Create(
+            nameof(AltText), typeof(string), typeof(TaggedImage),
             default(string));
 
         public event AfterLoadingEvent AfterLoading;
@@ -315,7 +315,7 @@ namespace Gem2Go
                                 {   // neuste Position der MapView soll ein schnelles neuladen der Kacheln bewirken
                                     // When the container is parked, this image is not chosen, so
                                     // loading falls back to queue order.
-                                    if (((MainPageViewContainer)e).ParkPosition != MainPageViewContainer.ParkModes.KeinPark)
+                                    if (((MainPageViewContainer)e).ParkPosition != MainPageViewContainer.ViewParking.Visible)
                                         break; // alle Kacheln laden
                                     indexCurrentPage = i;
                                     break;

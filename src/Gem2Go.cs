@@ -26,7 +26,7 @@ namespace Gem2Go
 
     public class PdfWebViewRender : WebView
     {
-        public static readonly BindableProperty UriProperty = BindableProperty.Create<PdfWebViewRender, string>(p => p.Uri, default(string));
+        public static readonly BindableProperty UriProperty = BindableProperty.Create(nameof(Uri), typeof(string), typeof(PdfWebViewRender), default(string));
         public string Uri
         {
             get { return (string)GetValue(UriProperty); }
@@ -45,7 +45,7 @@ namespace Gem2Go
 
     public class ColorProgressBar : ProgressBar
     {
-        public static BindableProperty BarColorProperty = BindableProperty.Create<ColorProgressBar, Color>(p => p.BarColor, default(Color));
+        public static BindableProperty BarColorProperty = BindableProperty.Create(nameof(BarColor), typeof(Color), typeof(ColorProgressBar), default(Color));
         public Color BarColor
         {
             get { return (Color)GetValue(BarColorProperty); }
@@ -97,7 +97,7 @@ namespace Gem2Go
         }
 
 
-        public readonly BindableProperty LinesProperty = BindableProperty.Create<TextLabel, int>(w => w.Lines, 1);
+        public readonly BindableProperty LinesProperty = BindableProperty.Create(nameof(Lines), typeof(int), typeof(TextLabel), 1);
         public int Lines
         {
             get { return (int)GetValue(LinesProperty); }
@@ -127,7 +127,7 @@ namespace Gem2Go
             get { return _newValue; }
         }
 
-        public static readonly BindableProperty CustomFontProperty = BindableProperty.Create<FontAwesomeIconTextLabel, FontStyle>(w => w.CustomFont, FontStyle.Default);
+        public static readonly BindableProperty CustomFontProperty = BindableProperty.Create(nameof(CustomFont), typeof(FontStyle), typeof(FontAwesomeIconTextLabel), FontStyle.Default);
         public FontStyle CustomFont
         {
             get { return (FontStyle)GetValue(CustomFontProperty); }
@@ -136,7 +136,7 @@ namespace Gem2Go
         public Double CustomFontSize { get; set; }
         public Boolean AutoSizeLengthDependent { get; set; }
 
-        public static readonly BindableProperty AltTextProperty = BindableProperty.Create<TaggedImage, string>(w => w.AltText, null);
+        public static readonly BindableProperty AltTextProperty = BindableProperty.Create(nameof(AltText), typeof(string), typeof(TaggedImage), null);
 
         public string AltText
         {
@@ -227,7 +227,7 @@ namespace Gem2Go
 
     public class TaggedImage : Image
     {
-        public static readonly BindableProperty AltTextProperty = BindableProperty.Create<TaggedImage, string>(w => w.AltText, null);
+        public static readonly BindableProperty AltTextProperty = BindableProperty.Create(nameof(AltText), typeof(string), typeof(TaggedImage), null);
 
         public object Tag { get; set; }
         public string AltText

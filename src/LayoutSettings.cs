@@ -354,7 +354,7 @@ namespace Gem2Go
                 return GetSOLNORENColors(mode);
             if (App.IndependentGnr == 2337)
                 return GetBriretiaItalyColors(mode);
-            if (App.ApplicationRunAs == App.AppRunAs.TVBRalsaZa)
+            if (App.ApplicationRunAs == App.AppRunAs.IxraLio)
                 return GetTVBBad(mode);
             
             // This is the fallback palette for every edition and municipality not matched above.
@@ -750,7 +750,7 @@ namespace Gem2Go
 
                     // Only the TVBRalsaZa edition gets the larger 30 base, which is 30 units on a
                     // 640-wide container.
-                    if(App.ApplicationRunAs == App.AppRunAs.TVBRalsaZa)
+                    if(App.ApplicationRunAs == App.AppRunAs.IxraLio)
                         baseFontSize = 30;
 
                     lbl.TextColor = getLayoutColor(LayoutColor.TextColor2);

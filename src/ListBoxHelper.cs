@@ -13,6 +13,16 @@ namespace Gem2Go
     /// </summary>
     public class ListBoxHelper
     {
+        /// <summary>
+        /// Filter values that stand for no single entry: Undefined (never chosen) and AllActive
+        /// (the "Alle" entry).
+        /// </summary>
+        public enum ListBoxSpecialEntrys
+        {
+            Undefined = -1,
+            AllActive = 0
+        }
+
         public class ListBoxEntry
         {
             /// <summary>
@@ -235,7 +245,7 @@ namespace Gem2Go
 
         public class ViewCellListItem : ViewCell
         {
-            public static readonly BindableProperty TagProperty = BindableProperty.Create<ViewCellListItem, object>(w => w.Tag, null);
+            public static readonly BindableProperty TagProperty = BindableProperty.Create(nameof(Tag), typeof(object), typeof(ViewCellListItem), null);
            
             public object Tag
             {
@@ -246,7 +256,7 @@ namespace Gem2Go
 
         public class ViewCellHeaderItem : ViewCell
         {
-            public static readonly BindableProperty TagProperty = BindableProperty.Create<ViewCellListItem, object>(w => w.Tag, null);
+            public static readonly BindableProperty TagProperty = BindableProperty.Create(nameof(Tag), typeof(object), typeof(ViewCellListItem), null);
 
             public object Tag
             {

@@ -57,7 +57,7 @@ namespace Gem2Go
 		/// <summary>
 		/// Defaults to an empty string, not null.
 		/// </summary>
-		public static readonly BindableProperty FileSourceProperty = BindableProperty.Create<VideoViewRender, string>(prop => prop.FileSource, string.Empty);
+		public static readonly BindableProperty FileSourceProperty = BindableProperty.Create(nameof(FileSource), typeof(string), typeof(VideoViewRender), string.Empty);
 
 		public string FileSource
 		{

@@ -33,7 +33,7 @@ namespace Gem2Go
 		}
 
 		public static readonly BindableProperty HtmlBodyContentProperty =
-			BindableProperty.Create<WebViewRender, string>(w => w.HtmlBodyContent, null, BindingMode.OneWay);
+			BindableProperty.Create(nameof(HtmlBodyContent), typeof(string), typeof(WebViewRender), null, BindingMode.OneWay);
 
 		public string HtmlBodyContent
 		{
@@ -47,7 +47,7 @@ namespace Gem2Go
 		}
 
 		public static readonly BindableProperty HtmlForegroundColorProperty =
-			BindableProperty.Create<WebViewRender, string>(w => w.HtmlForegroundColor, null, BindingMode.OneWay);
+			BindableProperty.Create(nameof(HtmlForegroundColor), typeof(string), typeof(WebViewRender), null, BindingMode.OneWay);
 
 		public string HtmlForegroundColor
 		{
@@ -56,7 +56,7 @@ namespace Gem2Go
 		}
 
 		public static readonly BindableProperty HtmlBackgroundColorProperty =
-			BindableProperty.Create<WebViewRender, string>(w => w.HtmlBackgroundColor, null, BindingMode.OneWay);
+			BindableProperty.Create(nameof(HtmlBackgroundColor), typeof(string), typeof(WebViewRender), null, BindingMode.OneWay);
 
 		public string HtmlBackgroundColor
 		{
@@ -65,7 +65,7 @@ namespace Gem2Go
 		}
 
 		public static readonly BindableProperty CanGoForwardProperty =
-			 BindableProperty.Create<WebViewRender, bool>(p => p.CanGoForward, false, BindingMode.OneWayToSource);
+			 BindableProperty.Create(nameof(CanGoForward), typeof(bool), typeof(WebViewRender), false, BindingMode.OneWayToSource);
 		public bool CanGoForward
 		{
 			get { return (bool)GetValue(CanGoForwardProperty); }

@@ -117,7 +117,7 @@ namespace Gem2Go
             activityIndicator.IsRunning = true;
             // The white background is used only when running as the Gem2Go platform. Every other
             // platform gets black.
-            BackgroundColor = (App.ApplicationRunAs != App.Platform.Gem2Go ? Color.Black : Color.White);
+            BackgroundColor = (App.ApplicationRunAs != App.AppRunAs.Gem2Go ? Color.Black : Color.White);
             if (!App.IsAnimationEnabled())
                 Opacity = 1.0;
             else

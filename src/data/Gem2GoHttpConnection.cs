@@ -123,6 +123,23 @@ namespace gem2go.data
             get { return 314; }
         }
 
+        /// <summary>
+        /// The code the app's requests identify themselves with: the interface version.
+        /// </summary>
+        public static string IfCode
+        {
+            get { return IfVersion; }
+        }
+
+        /// <summary>
+        /// Until when the server's access token holds; the protocol (DESIGN.md) has no token, so
+        /// it never runs out.
+        /// </summary>
+        public static DateTime TokenValidUntil
+        {
+            get { return DateTime.MaxValue; }
+        }
+
         public static string IfVersion
         {
             get { return IfVersionId.ToString(); }

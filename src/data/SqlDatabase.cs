@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Threading.Tasks;
+using gem2go.data.json;
 using gem2go.data.sql;
+using Gem2Go.views;
 using SQLite;
 
 namespace gem2go.data
@@ -429,6 +432,37 @@ namespace gem2go.data
         public static void userLoginDel(int gnr)
         {
             run(db => db.Table<userLoging>().Delete(l => l.Gnr == gnr));
+        }
+
+        #endregion
+
+        #region preloaded content
+
+        /// <summary>
+        /// Reads the whole list of the tile's function (p.GenericListViewItemFunctions) for the
+        /// municipality and keeps it in the local database as TItem rows, in place of the ones kept
+        /// before; what was kept stays when the server can't be read.
+        /// </summary>
+        public static async Task loadAllContentItems<TJson, TItem>(gemeindeKonfig instanceConfig, GenericListView.GenericListViewParameter p)
+            where TJson : jsonDataItem
+            where TItem : itemBase, new()
+        {
+            int gnr = instanceConfig.Gnr;
+            List<TJson> records = await new Gem2GoHttpConnection(gnr).getDataList<TJson>(p.GenericListViewItemFunctions.ToString()).ConfigureAwait(false);
+            if (records == null)
+                return;
+            List<TItem> items = records.Select(r =>
+            {
+                var item = new TItem();
+                item.loadFromJson(gnr, true, r);
+                return item;
+            }).ToList();
+            run(db => db.RunInTransaction(() =>
+            {
+                db.CreateTable<TItem>();
+                db.Table<TItem>().Delete(i => i.Gnr == gnr);
+                db.InsertAll(items, false);
+            }));
         }
 
         #endregion

@@ -86,6 +86,51 @@ namespace Gem2Go.views
                 return Int32.MinValue;
         }
 
+        /// <summary>
+        /// The local part of a switch to municipality gnr (MainPage_OnGemeindeSwitch, on its worker
+        /// task): when no tiles of the municipality are stored, or a reload is asked for, its tile
+        /// menu is read from the server and stored, so that its menu and start page can be built
+        /// from the database. Returns the municipality to prepare: gnr, or 0 when it has no tiles
+        /// to show; -1 (nothing to prepare) and 0 (the list failed to load) come back as they are.
+        /// </summary>
+        public static Int32 HandleGemeindeSwitch(Int32 gnr, GemeindeSwitchMode mode)
+        {
+            if (gnr <= 0)
+                return gnr;
+
+            if (mode == GemeindeSwitchMode.ReloadGemeinde || SqlDatabase.gemeindeKachelGruppeGetList(gnr) == null)
+            {
+                Gem2GoHttpConnection connection = new Gem2GoHttpConnection(gnr, (int)App.CurrentLanguage, false);
+                connection.RequestAsync(delegate ()
+                {
+                    if (!connection.LastSuccessful || connection.Response == null)
+                    {
+                        return false;
+                    }
+
+                    bool refreshBilderNeeded = false;
+                    List<menuItem> items = gem2goListItemXmlParser.parseGemeindeDetailDocument(connection.Response, ref refreshBilderNeeded, "");
+                    List<menuItem> topItems = gem2goListItemXmlParser.parseGemeindeDetailTopDocument(connection.Response);
+
+                    // Stored as MainPage stores a menu it reads: quickscan tiles are left out.
+                    if (items != null)
+                    {
+                        items.Where(a => !a.KachelIsTop && !a.KachelIsQuickscan).SaveSqliteOrder(gnr);
+                    }
+                    if (topItems != null)
+                    {
+                        topItems.Where(a => a.KachelIsTop && !a.KachelIsQuickscan).SaveSqliteOrder(gnr, true);
+                    }
+                    return true;
+                }).Wait();
+
+                if (SqlDatabase.gemeindeKachelGruppeGetList(gnr) == null)
+                    return 0;
+            }
+
+            return gnr;
+        }
+
         #region public Propertys
         public enum GemeindeSwitchMode
         {
@@ -93,7 +138,8 @@ namespace Gem2Go.views
             LoadGemeindeWithoutWelcome,
             LoadGemeindeWithWelcome,
             LoadGemeindeNoForeground,
-            ReloadGemeinde
+            ReloadGemeinde,
+            LoadIntroOnly
         }
 
         #endregion
@@ -1424,7 +1470,7 @@ namespace Gem2Go.views
                     Device.BeginInvokeOnMainThread(() => { searchEntry.Focus(); });
                 }
 
-                OnBarButtons(MainPage.BarButtons.ButtonSearch | (slSearchView.IsVisible ? MainPage.BarButtons.ButtonSearch_Exit : MainPage.BarButtons.ButtonMap));
+                OnBarButtons(MainPage.BarButtons.ButtonSearch | (slSearchView.IsVisible ? MainPage.BarButtons.ButtonSearchActive : MainPage.BarButtons.ButtonMap));
 
                 return slSearchView.IsVisible;
             }

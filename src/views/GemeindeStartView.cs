@@ -1,5 +1,3 @@
-using Gem2Go.helper;
-using Gem2Go.model;
 using Xamarin.Forms;
 using System.Collections.Generic;
 using System.Linq;

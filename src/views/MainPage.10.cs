@@ -1,6 +1,5 @@
 using gem2go.data;
 using gem2go.data.json;
-using gem2go.data.push;
 using gem2go.data.sql;
 using Syncfusion.Licensing;
 using System;

@@ -1,19 +1,12 @@
 using System;
-using TerminFilter;
+using static Gem2Go.TerminFilter;
 using ZXing.Mobile;
 using Xamarin.Forms;
 using Gem2Go;
-using Gem2Go.Model.SQL;
 using System.Collections.Generic;
-using Gem2Go.ui;
 using gem2go.data;
 using gem2go.data.sql;
 using Gem2Go.views;
-using gem2go.data.model;
-using Gem2Go.core;
-using Gem2Go.controls;
-using Gem2Go.tools;
-using gem2go.data.helpers;
 using System.ComponentModel;
 
 namespace Gem2Go.views

@@ -10,7 +10,6 @@ using gem2go.data;
 using gem2go.data.sql;
 using Gem2GoHttpConnection = gem2go.data.Gem2GoHttpConnection;
 using CarouselView.FormsPlugin.Abstractions;
-using WmsApp;
 
 namespace Gem2Go.views
 {
@@ -453,7 +452,7 @@ namespace Gem2Go.views
         /// </summary>
         private List<menuItem> GetLastUsedItems()
         {
-            if (App.ApplicationRunAs == App.AppRunAs.TVBRalsaZa)
+            if (App.ApplicationRunAs == App.AppRunAs.IxraLio)
             {
                 if (instanceMenuItems == null) return new List<menuItem>();
                 // In this variant, ties on UsedCounter are broken by Position, then by

@@ -474,7 +474,9 @@ namespace Gem2Go.views
 
                     
 
-                    Device.BeginInvokeOnMainThread(delegate ()
+                    // The municipality's page is prepared; it ends with the start page
+                    // (ShowGemeindeStart), then the callback runs on the UI thread.
+                    prepareMainPageForGemeinde(Params, gnr, mode, delegate ()
                     {
                         if (afterPrepareOnUiThread != null)
                             afterPrepareOnUiThread();

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using Gem2Go.Helper;
 using gem2go.data;
 using gem2go.data.sql;
 using Xamarin.Forms;
@@ -93,7 +92,7 @@ namespace Gem2Go.views
                     // Quiz state survives only a switch into the quiz or to the main menu. Any
                     // other target ends an open quiz.
                     if (lcd.TargetFunktion != Gem2GoFunktion.QuizView
-                        && lcd.Target != LoadContentEventArgs.SwitchTarget.MainMenu
+                        && lcd.Target != LoadContentEventArgs.SwitchTarget.MenuView
                         )
                     {
                         App.solvingQuiz = false;
@@ -102,7 +101,7 @@ namespace Gem2Go.views
 
                 // The highlighted menu icon is shown only while the main menu is the target. Every
                 // other switch, including plain actions, shows the normal icon.
-                if (lcd != null && lcd.Target == LoadContentEventArgs.SwitchTarget.MainMenu)
+                if (lcd != null && lcd.Target == LoadContentEventArgs.SwitchTarget.MenuView)
                 {
                     imgMenu.IsVisible = false;
                     imgMenuActive.IsVisible = true;
@@ -200,14 +199,12 @@ namespace Gem2Go.views
                                 App.GetMessageBoxDialog(AppResourceTexts.dlgTitleNote, string.Format(AppResourceTexts.lblSaveKontakt, str_cName), DeviceExtensions.OnPlatform<App.MessageBoxButtons>(
                                         App.MessageBoxButtons.Yes | App.MessageBoxButtons.No,
                                         App.MessageBoxButtons.Yes | App.MessageBoxButtons.No,
-                                        App.MessageBoxButtons.Ok | App.MessageBoxButtons.Cancel), (result) =>
+                                        App.MessageBoxButtons.Ok | App.MessageBoxButtons.Cancel), (s, result) =>
                                     {
-                                        if (result == App.MessageBoxResult.Yes || result == App.MessageBoxResult.Ok)
+                                        if (result.ButtonClicked == App.MessageBoxButtons.Yes || result.ButtonClicked == App.MessageBoxButtons.Ok)
                                         {
                                             App.GetContactManager(ale.ActionValue as ContactData);
                                         }
-
-                                        return true;
                                     });
                             }
 					}
@@ -273,24 +270,22 @@ namespace Gem2Go.views
                                             App.MessageBoxButtons.Download | App.MessageBoxButtons.Open | App.MessageBoxButtons.CancelNo,
                                                 App.MessageBoxButtons.Download | App.MessageBoxButtons.Open |
                                                 App.MessageBoxButtons.Cancel),
-                                    (messageBoxResult) =>
+                                    (s, messageBoxResult) =>
                                     {
-                                        if (messageBoxResult == App.MessageBoxResult.Open)
+                                        if (messageBoxResult.ButtonClicked == App.MessageBoxButtons.Open)
                                         {
                                             // The file is opened on a worker task so that the
                                             // dialog callback returns at once.
                                             Task.Factory.StartNew(() =>
                                             {
-                                                openFile(ale);
+                                                OpenPDFViewer(ale);
                                             });
 
                                         }
-                                        else if (messageBoxResult == App.MessageBoxResult.Download)
+                                        else if (messageBoxResult.ButtonClicked == App.MessageBoxButtons.Download)
                                         	{
-                                        		Helper.Download.KickDownload((ale.ActionValue as MasterDetailView.FileData).FileUrl, (ale.ActionValue as MasterDetailView.FileData).FileName);
+                                        		App.GetUriLauncher((ale.ActionValue as MasterDetailView.FileData).FileUrl);
                                         	}
-
-                                        return true;
                                     });
                                 }
                                 else
@@ -298,15 +293,13 @@ namespace Gem2Go.views
                                     App.GetMessageBoxDialog(AppResourceTexts.dlgTitleDownload, string.Format(AppResourceTexts.dlgDownload, (ale.ActionValue as MasterDetailView.FileData).FileBez, (ale.ActionValue as MasterDetailView.FileData).FileSize), DeviceExtensions.OnPlatform<App.MessageBoxButtons>(
                                         App.MessageBoxButtons.Yes | App.MessageBoxButtons.No,
                                         App.MessageBoxButtons.Yes | App.MessageBoxButtons.No,
-                                            App.MessageBoxButtons.Ok | App.MessageBoxButtons.Cancel), (result) =>
+                                            App.MessageBoxButtons.Ok | App.MessageBoxButtons.Cancel), (s, result) =>
                                         {
-                                            if (result == App.MessageBoxResult.Yes ||
-                                            result == App.MessageBoxResult.Ok)
+                                            if (result.ButtonClicked == App.MessageBoxButtons.Yes ||
+                                            result.ButtonClicked == App.MessageBoxButtons.Ok)
 	                                        {
-	                                            	Helper.Download.KickDownload((ale.ActionValue as MasterDetailView.FileData).FileUrl, (ale.ActionValue as MasterDetailView.FileData).FileName);
+	                                            	App.GetUriLauncher((ale.ActionValue as MasterDetailView.FileData).FileUrl);
 	                                        }
-
-	                                        return true;
 	                                    });
                                 	}
                             }
@@ -492,7 +485,7 @@ namespace Gem2Go.views
 						rootGrid.Children.Add(v);
 						return;
 					}
-					if (lcd.Target == LoadContentEventArgs.SwitchTarget.MainMenu)
+					if (lcd.Target == LoadContentEventArgs.SwitchTarget.MenuView)
 					{
 						//Hauptmenü
 						piwikTracker.trackAction("v1?view=menu", "Menu", null);
@@ -608,7 +601,7 @@ namespace Gem2Go.views
 						v.ContentLoaded += v_ContentLoaded;
 						// The pins come from lcd.MapData, which the caller must set for this
 						// target. The completion callback is left empty.
-						v.LoadDetailData(instanceHttpConnection, lcd.MapData.Pins, (work) =>
+						v.LoadDetailData(instanceHttpConnection, lcd.MapData.Pins, (work, e) =>
 							{
 							});
 					}
@@ -680,9 +673,9 @@ namespace Gem2Go.views
 							// If the camera permission is missing, the request is shown and this
 							// switch ends. The callback repeats the same switch once the user
 							// grants the camera.
-							if (App.CheckPermission(new []{App.AppPermission.Camera}, true, (result, perm) =>
+							if (App.CheckPermission(new []{App.AppPermission.Camera}, true, (result) =>
 								{
-								    if (perm == App.AppPermission.Camera && result)
+								    if (result)
 								    {
 								        MainPage_SwitchContent(sender, lcd);
 								    }
@@ -941,6 +934,11 @@ namespace Gem2Go.views
 									masterListView = new zeitungListView();
 									break;
 
+								case Gem2GoFunktion.GetZeitungDetail:
+									// A newspaper of the list opens its file on a worker task; no container is added.
+									new Task(() => OpenZeitung(lcd)).Start();
+									return;
+
 								case Gem2GoFunktion.ZeitungArchiv:
 									// The newspaper archive is reopened through a URL switch on a
 									// worker task. The URL carries the item's onr and gnr as
@@ -1043,6 +1041,11 @@ namespace Gem2Go.views
 									masterListView = new dateiListView();
 									break;
 
+								case Gem2GoFunktion.DateiMenuFunktionen:
+									// A file of the file list opens on a worker task; no container is added.
+									new Task(() => OpenDatei(lcd)).Start();
+									return;
+
 								case Gem2GoFunktion.Datei_View:
 									// Files are opened on a worker task, and no container is
 									// added. A source that is not FileData makes this a no-op.
@@ -1075,18 +1078,16 @@ namespace Gem2Go.views
 													App.MessageBoxButtons.Download | App.MessageBoxButtons.Open | App.MessageBoxButtons.CancelNo,
 														App.MessageBoxButtons.Download | App.MessageBoxButtons.Open |
 														App.MessageBoxButtons.Cancel),
-												(messageBoxResult) =>
+												(s, messageBoxResult) =>
 												{
-													if (messageBoxResult == App.MessageBoxResult.Open)
+													if (messageBoxResult.ButtonClicked == App.MessageBoxButtons.Open)
 														{
-															openFile(new MasterDetailView.ActionLoadEventArgs
+															OpenPDFViewer(new MasterDetailView.ActionLoadEventArgs
 															{
 																TypeOfAction = MasterDetailView.ActionType.Web,
 																ActionValue = lcd.SourceItemData as MasterDetailView.FileData
 															});
 														}
-
-													return true;
 												});
 											}
 										}
@@ -1384,7 +1385,7 @@ namespace Gem2Go.views
                                 case Gem2GoFunktion.ACO_AMTSWEGE_DETAIL:
                                     // Amtswege details load on a worker task, and no container is
                                     // added here.
-                                    new Task(loadAmtswegeDetail).Start();
+                                    new Task(() => loadAmtswegeDetail(lcd)).Start();
                                     return;
 
 								case Gem2GoFunktion.termineVorschlagList:
@@ -1852,7 +1853,7 @@ namespace Gem2Go.views
 						else
 						{
 							_userTapped = true;
-							nextViewContainer.viewMove(MainPageViewContainer.ViewParking.Visible, true, true).ContinueWith<bool>(nextViewContainer_MoveFinished);
+							nextViewContainer.viewMove(MainPageViewContainer.ViewParking.Visible, true, true).ContinueWith<bool>(t => nextViewContainer_MoveFinished(t, currentViewContainer));
 						}
 					}
 					else
@@ -1874,7 +1875,7 @@ namespace Gem2Go.views
 						// When a move animation is running, the finish handler takes over the
 						// follow-up work and the stack dump below is skipped. Only moves that
 						// started no animation log their state straight away.
-						moveTask.ContinueWith(currentViewContainer_MoveFinished);
+						moveTask.ContinueWith(t => currentViewContainer_MoveFinished(t, nextViewContainer, clearStack, keepMenuOnStack));
 						return;
 					}
 

@@ -1,7 +1,6 @@
 using gem2go.data;
 using gem2go.data.json;
 using gem2go.data.sql;
-using Gem2Go.views.search;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -266,7 +265,7 @@ namespace Gem2Go.views
 
 			if (content.ContentType == MainPageViewContainer.ViewContentType.Menu)
 			{
-				if (App.ApplicationRunAs != App.AppRunAs.KioskMode && App.ApplicationRunAs != App.AppRunAs.TalroNo && App.ApplicationRunAs != App.AppRunAs.TVBRalsaZa)
+				if (App.ApplicationRunAs != App.AppRunAs.KioskMode && App.ApplicationRunAs != App.AppRunAs.TalroNo && App.ApplicationRunAs != App.AppRunAs.IxraLio)
 				{
 					SetBarButtons(null, new ViewContainer.BarButtonEventArgs { addButton = false, barButtons = BarButtons.ButtonHome | BarButtons.ButtonNotification });
 				}

@@ -1,10 +1,6 @@
 using System;
 using Xamarin.Forms;
 using System.ComponentModel;
-using Gem2Go.utilities;
-using Gem2Go.controller;
-using gem2go.data.elements;
-using gem2go.rest;
 using gem2go.data.sql;
 
 namespace Gem2Go.views
@@ -13,7 +9,7 @@ namespace Gem2Go.views
 	{
 		/// <summary>
 		/// Builds the top bar: back button at the left, title centred, and a settings button at the
-		/// right only for RightImageButton. Assigns HeaderTitle or imgSetting and imgSettingActive
+		/// right only for MenuBar. Assigns HeaderTitle or imgSetting and imgSettingActive
 		/// as a side effect, depending on barType.
 		/// </summary>
 		View getTopBar (TopBarType barType, string headerText = null)
@@ -44,11 +40,11 @@ namespace Gem2Go.views
 				Orientation = StackOrientation.Horizontal
 			};
 
-			if (barType == TopBarType.RightImageButton || barType == TopBarType.IndivBar) {
+			if (barType == TopBarType.MenuBar || barType == TopBarType.IndivBar) {
 				var label = LayoutSettings.getLayoutLabel (LayoutSettings.LabelLayout.LabelInstanceHeader);
 				label.VerticalOptions = LayoutOptions.Center;
 				// A custom header text is used only for IndivBar and only when it is non-empty;
-				// otherwise, and always for RightImageButton, the menu text is shown.
+				// otherwise, and always for MenuBar, the menu text is shown.
 				label.Text = barType == TopBarType.IndivBar && !String.IsNullOrEmpty(headerText) ? headerText : AppResourceTexts.lblMenu;
 				label.AltText = label.Text;
 				
@@ -77,7 +73,7 @@ namespace Gem2Go.views
 			container.Children.Add (containerBackButton);
 			container.Children.Add (labelLayouType);
 
-			if (barType == TopBarType.RightImageButton) {
+			if (barType == TopBarType.MenuBar) {
 				var containerSettingsButton = new AbsoluteLayout () {
 					Padding = new Thickness (0, 0, LayoutSettings.getLayoutWidth (LayoutSettings.LayoutWidth.ContentSpacingRight), 0)
 				};

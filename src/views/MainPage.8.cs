@@ -51,7 +51,7 @@ namespace Gem2Go.views
 			};
 
 			foreach (TextLabel.FontStyle fs in Enum.GetValues(typeof(TextLabel.FontStyle))) {
-				if (fs != TextLabel.FontStyle.OpenSans) {
+				if (fs != TextLabel.FontStyle.OpenSansRegular) {
 					slytest.Children.Add (new TextLabel(){CustomFont = fs, Text = "dummy"});
 				}
 			}
@@ -178,7 +178,7 @@ namespace Gem2Go.views
 
 			// TalroNo, TVBRalsaZa and KioskMode builds get no reminder button; its slot then holds
 			// only the two search images.
-			if (App.ApplicationRunAs != App.AppRunAs.TalroNo && App.ApplicationRunAs != App.AppRunAs.TVBRalsaZa && App.ApplicationRunAs != App.AppRunAs.KioskMode) 
+			if (App.ApplicationRunAs != App.AppRunAs.TalroNo && App.ApplicationRunAs != App.AppRunAs.IxraLio && App.ApplicationRunAs != App.AppRunAs.KioskMode) 
 			{
 				imgBotBarNotification = new IconImage (DeviceExtensions.OnPlatform ("tbiReminder.png", "tbiReminder.png", "Assets/tbiReminder.png"), FontAwesome.FABell, LayoutSettings.IconTextLabelLayout.IconTextLabelFontAwesomeRegularBottomBar, TapImageType.NotificationButton);
 				imgBotBarNotification.AltText = AppResourceTexts.sprshowerinnerung;

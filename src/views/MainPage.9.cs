@@ -1,748 +1,820 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Gem2Go.controls;
-using Gem2Go.controls.Cell;
 using gem2go.data;
 using gem2go.data.json;
 using gem2go.data.sql;
 using Xamarin.Forms;
 using System.Linq;
-using Gem2Go.PlatformImplementation;
-using Gem2Go.views.AuthContentView;
-using Gem2Go.XamControls;
-using ZXing.Net.Mobile.Forms;
-using Gem2Go.views.gem2goSGVK;
 
 namespace Gem2Go.views
 {
     public partial class MainPage : ContentPage
     {
-        private sealed partial class xm
+        /// <summary>
+        /// The last step of a municipality switch (prepareMainPageForGemeinde, on a timer after the
+        /// popping content): the municipality's start page, the menu, the help overlay and the push
+        /// question. Returns false, so the timer fires once.
+        /// </summary>
+        private bool ShowGemeindeStart(FavoritenView.GemeindeSwitchMode mode, bool isPrepared, bool setPushGelesen, Action buildMenu, Action afterPrepareOnUiThread)
         {
-            internal bool ShowGemeindeStart()
+            this.gsv = new GemeindeStartView();
+            this.gsv.OnMenuItemClicked += this.menuClicked;
+
+            var gsvc = new MainPageViewContainer
             {
-                this.dsk.drq.gsv = new GemeindeStartView();
-                this.dsk.drq.gsv.OnMenuItemClicked += this.dsk.drq.menuClicked;
+                Content = this.gsv,
+                ContentType = MainPageViewContainer.ViewContentType.GemeindeStart,
+                ParkPosition = MainPageViewContainer.ViewParking.Visible
+            };
+            this.addViewContainer(gsvc);
 
-                var gsvc = new MainPageViewContainer
+            // In LoadGemeindeNoForeground mode the new container stays parked and is not
+            // animated in. The busy indicator and help overlay are also skipped below.
+            if (mode != FavoritenView.GemeindeSwitchMode.LoadGemeindeNoForeground)
+            {
+                gsvc.viewMove(MainPageViewContainer.ViewParking.Visible, true, true);
+            }
+
+            var items = this.GetLastUsedItems();
+            // The last argument is true for the SOLNOREN variants or when the start page has
+            // never been recorded for this municipality.
+            this.gsv.loadData(
+                MainPage.instanceConfig,
+                this.instanceTopItems,
+                items,
+                App.ApplicationRunAs == App.AppRunAs.Gem2GoSOLNOREN || App.ApplicationRunAs == App.AppRunAs.Gem2GoSOLNORENShell ||
+                SqlDatabase.getSetting(MainPage.instanceConfig.Gnr, userSetting.SettingType.Startseite_abgerufen, DateTime.MinValue) == DateTime.MinValue);
+
+            this.imgMenuActive.IsVisible = false;
+            this.imgMenu.IsVisible = true;
+
+            // The menu is built only once per preparation.
+            if (!isPrepared)
+            {
+                buildMenu();
+            }
+
+            if (mode != FavoritenView.GemeindeSwitchMode.LoadGemeindeNoForeground)
+            {
+                this.busyIndicator.setLoading(false);
+
+                if (App.ApplicationRunAs == App.AppRunAs.Gem2Go || App.ApplicationRunAs == App.AppRunAs.Shell || App.ApplicationRunAs == App.AppRunAs.Gem2GoSOLNOREN ||
+                    App.ApplicationRunAs == App.AppRunAs.Gem2GoSOLNORENShell)
                 {
-                    Content = this.dsk.drq.gsv,
-                    ContentType = MainPageViewContainer.ViewContentType.GemeindeStart,
-                    ParkPosition = MainPageViewContainer.ViewParking.Visible
-                };
-                this.dsk.drq.addViewContainer(gsvc);
-
-                // In LoadGemeindeNoForeground mode the new container stays parked and is not
-                // animated in. The busy indicator and help overlay are also skipped below.
-                if (this.dsk.mode != FavoritenView.GemeindeSwitchMode.LoadGemeindeNoForeground)
-                {
-                    gsvc.viewMove(MainPageViewContainer.ViewParking.Visible, true, true);
-                }
-
-                var items = this.dsk.drq.GetLastUsedItems();
-                // The last argument is true for the SOLNOREN variants or when the start page has
-                // never been recorded for this municipality.
-                this.dsk.drq.gsv.loadData(
-                    MainPage.instanceConfig,
-                    this.dsk.drq.instanceTopItems,
-                    items,
-                    App.ApplicationRunAs == App.AppRunAs.Gem2GoSOLNOREN || App.ApplicationRunAs == App.AppRunAs.Gem2GoSOLNORENShell ||
-                    SqlDatabase.getSetting(MainPage.instanceConfig.Gnr, userSetting.SettingType.Startseite_abgerufen, DateTime.MinValue) == DateTime.MinValue);
-
-                this.dsk.drq.imgMenuActive.IsVisible = false;
-                this.dsk.drq.imgMenu.IsVisible = true;
-
-                // The menu is built only once per preparation.
-                if (!this.isPrepared)
-                {
-                    this.buildMenu();
-                }
-
-                if (this.dsk.mode != FavoritenView.GemeindeSwitchMode.LoadGemeindeNoForeground)
-                {
-                    this.dsk.drq.busyIndicator.setLoading(false);
-
-                    if (App.ApplicationRunAs == App.AppRunAs.Gem2Go || App.ApplicationRunAs == App.AppRunAs.Shell || App.ApplicationRunAs == App.AppRunAs.Gem2GoSOLNOREN ||
-                        App.ApplicationRunAs == App.AppRunAs.Gem2GoSOLNORENShell)
+                    // Settings stored under number 0 apply to all municipalities, not to one.
+                    var helpOverlayShown = SqlDatabase.getSetting(0, userSetting.SettingType.HilfeOverlayAngezeigt, false);
+                    if (!helpOverlayShown)
                     {
-                        // Settings stored under number 0 apply to all municipalities, not to one.
-                        var helpOverlayShown = SqlDatabase.getSetting(0, userSetting.SettingType.HilfeOverlayAngezeigt, false);
-                        if (!helpOverlayShown)
-                        {
-                            this.dsk.drq.showHelpOverlay(false);
-                        }
+                        this.showHelpOverlay(false);
                     }
                 }
+            }
 
-                this.dsk.drq.updateSettingsPage(App.KioskGnr > 0);
+            this.updateSettingsPage(App.KioskGnr > 0);
 
-                if ((MainPage.instanceConfig.HasApp && App.KioskGnr == 0) || (App.ApplicationRunAs == App.AppRunAs.Gem2GoSOLNOREN || App.ApplicationRunAs == App.AppRunAs.Gem2GoSOLNORENShell))
+            if ((MainPage.instanceConfig.HasApp && App.KioskGnr == 0) || (App.ApplicationRunAs == App.AppRunAs.Gem2GoSOLNOREN || App.ApplicationRunAs == App.AppRunAs.Gem2GoSOLNORENShell))
+            {
+                // Skips the question if the municipality already has its default tag, which is
+                // the one with Onr 0 and an empty KachelGid, and also when loading without
+                // foreground.
+                if (mode != FavoritenView.GemeindeSwitchMode.LoadGemeindeNoForeground &&
+                    !SqlDatabase.gemeindePushList(MainPage.instanceConfig.Gnr).Any(x => x.Onr == 0 && x.KachelGid == Guid.Empty))
                 {
-                    // Skips the question if the municipality already has its default tag, which is
-                    // the one with Onr 0 and an empty KachelGid, and also when loading without
-                    // foreground.
-                    if (this.dsk.mode != FavoritenView.GemeindeSwitchMode.LoadGemeindeNoForeground &&
-                        !SqlDatabase.gemeindePushList(MainPage.instanceConfig.Gnr).Any(x => x.Onr == 0 && x.KachelGid == Guid.Empty))
+                    var pushtagLastRequest = SqlDatabase.getSetting(MainPage.instanceConfig.Gnr, userSetting.SettingType.Startseite_abgerufen, DateTime.MinValue);
+                    // An unset setting comes back as DateTime.MinValue, and one month after
+                    // that is long past, so the first start always asks. Example: last
+                    // answered on 15 March, so it asks again after 15 April (UTC).
+                    if (pushtagLastRequest.AddMonths(1) < DateTime.UtcNow && !setPushGelesen)
                     {
-                        var pushtagLastRequest = SqlDatabase.getSetting(MainPage.instanceConfig.Gnr, userSetting.SettingType.Startseite_abgerufen, DateTime.MinValue);
-                        // An unset setting comes back as DateTime.MinValue, and one month after
-                        // that is long past, so the first start always asks. Example: last
-                        // answered on 15 March, so it asks again after 15 April (UTC).
-                        if (pushtagLastRequest.AddMonths(1) < DateTime.UtcNow && !this.setPushGelesen)
+                        if (App.ApplicationRunAs != App.AppRunAs.Gem2GoSOLNOREN && App.ApplicationRunAs != App.AppRunAs.Gem2GoSOLNORENShell)
                         {
-                            if (App.ApplicationRunAs != App.AppRunAs.Gem2GoSOLNOREN && App.ApplicationRunAs != App.AppRunAs.Gem2GoSOLNORENShell)
-                            {
-                                App.GetMessageBoxDialog(
-                                    AppResourceTexts.pushMsgBoxTitle,
-                                    string.Format(AppResourceTexts.pushSvcGemeinde, MainPage.instanceConfig.HeaderTitle),
-                                    DeviceExtensions.OnPlatform(App.MessageBoxButtons.Yes | App.MessageBoxButtons.No, App.MessageBoxButtons.Yes | App.MessageBoxButtons.No, App.MessageBoxButtons.Cancel | App.MessageBoxButtons.Ok),
-                                    (sender, e) =>
+                            App.GetMessageBoxDialog(
+                                AppResourceTexts.pushMsgBoxTitle,
+                                string.Format(AppResourceTexts.pushSvcGemeinde, MainPage.instanceConfig.HeaderTitle),
+                                DeviceExtensions.OnPlatform(App.MessageBoxButtons.Yes | App.MessageBoxButtons.No, App.MessageBoxButtons.Yes | App.MessageBoxButtons.No, App.MessageBoxButtons.Cancel | App.MessageBoxButtons.Ok),
+                                (sender, e) =>
+                                {
+                                    if (e.ButtonClicked == DeviceExtensions.OnPlatform(App.MessageBoxButtons.Yes, App.MessageBoxButtons.Yes, App.MessageBoxButtons.Ok))
                                     {
-                                        if (e.ButtonClicked == DeviceExtensions.OnPlatform(App.MessageBoxButtons.Yes, App.MessageBoxButtons.Yes, App.MessageBoxButtons.Ok))
+                                        // Saying yes to push also marks the help overlay as
+                                        // shown, so it does not appear again.
+                                        SqlDatabase.setSetting(0, userSetting.SettingType.HilfeOverlayAngezeigt, true);
+                                        if (App.ApplicationRunAs != App.AppRunAs.Shell)
                                         {
-                                            // Saying yes to push also marks the help overlay as
-                                            // shown, so it does not appear again.
-                                            SqlDatabase.setSetting(0, userSetting.SettingType.HilfeOverlayAngezeigt, true);
-                                            if (App.ApplicationRunAs != App.AppRunAs.Shell)
-                                            {
-                                                this.dsk.drq.busyIndicator.setLoading(true);
-                                            }
-                                            // Started on a separate task so the dialog callback
-                                            // returns without waiting for it.
-                                            new TaskFactory().StartNew(this.dsk.drz);
+                                            this.busyIndicator.setLoading(true);
                                         }
-
-                                        // The timestamp is written whatever button was pressed, so
-                                        // "No" also silences the question for a month.
-                                        SqlDatabase.setSetting(MainPage.instanceConfig.Gnr, userSetting.SettingType.Startseite_abgerufen, DateTime.UtcNow);
-                                    });
-                            }
-                            else
-                            {
-                                // The SOLNOREN variants do not ask. They register the
-                                // municipality's default tag directly and stamp the date the same
-                                // way.
-                                this.dsk.drq.pushTagAdd(new pushTags
-                                {
-                                    Gnr = MainPage.instanceConfig.Gnr
-                                });
-                                if (App.ApplicationRunAs == App.AppRunAs.Gem2GoSOLNOREN)
-                                {
-                                    // Only this municipality gets an additional tag with a fixed
-                                    // TypoOnr.
-                                    if (MainPage.instanceConfig.Gnr == 2411)
-                                    {
-                                        this.dsk.drq.pushTagAdd(new pushTags
-                                        {
-                                            Gnr = MainPage.instanceConfig.Gnr,
-                                            TypoOnr = "225096915"
-                                        });
+                                        // Started on a separate task so the dialog callback
+                                        // returns without waiting for it.
+                                        new TaskFactory().StartNew(this.SubscribeGemeindePush);
                                     }
-                                }
-                                SqlDatabase.setSetting(MainPage.instanceConfig.Gnr, userSetting.SettingType.Startseite_abgerufen,
-                                    DateTime.UtcNow);
-                            }
+
+                                    // The timestamp is written whatever button was pressed, so
+                                    // "No" also silences the question for a month.
+                                    SqlDatabase.setSetting(MainPage.instanceConfig.Gnr, userSetting.SettingType.Startseite_abgerufen, DateTime.UtcNow);
+                                });
                         }
-                    }
-                    else
-                    {
-                        // Runs when no question is asked: either the default tag exists or the
-                        // mode has no foreground. It flags a resync unless the push list was
-                        // already marked read, and it releases anyone waiting on arePushTagSync.
-                        this.dsk.drq.pushNeedResync = !this.setPushGelesen;
-                        if (MainPage.arePushTagSync != null)
-                        {
-                            MainPage.arePushTagSync.Set();
-                        }
-                    }
-                }
-
-                // Runs after the start view, menu and push handling are set up.
-                this.dsk.drq.ResumeTasks();
-                this.dsk.drq.StartKioskGuard();
-
-                if (this.dsk.afterPrepareOnUiThread != null)
-                {
-                    // Optional callback from the caller, invoked last.
-                    this.dsk.afterPrepareOnUiThread();
-                }
-
-                return false;
-            }
-        }
-
-        private sealed class GemeindeListScope
-        {
-            public GemeindeData gmdData;
-            public xm prepareScope;
-            public GemeindeListScope()
-            {
-
-            }
-
-            internal async Task UpdateGemeindeListAsync()
-            {
-                // The list is downloaded again only when the server reports a change.
-                if (await this.gmdData.IsGemeindeListModified())
-                {
-                    FavoritenView.gemeinden = await this.gmdData.UpdateGemeindeList();
-                }
-            }
-        }
-
-        private sealed class MenuGroupScope
-        {
-            public gem2go.data.sql.menuGroup mg;
-            public MenuGroupScope()
-            {
-            }
-            internal bool IsInGroup(gem2go.data.sql.menuItem w)
-            {
-                // An item belongs to a group when its group order equals the group's order value.
-                return w.GruppeReihung == mg.Reihung;
-            }
-        }
-
-        private sealed class BeaconPromptScope
-        {
-            public gem2go.data.sql.menuItem mi;
-            public GemeindeListScope listScope;
-            public BeaconPromptScope()
-            {
-            }
-
-            internal void ShowBeaconPrompt()
-            {
-                // Marks that a popup is open until the dialog closes. It is cleared whatever
-                // button is pressed.
-                App.PopUpVisible = true;
-                App.GetMessageBoxDialog(
-                    AppResourceTexts.dlgTitleNote,
-                    AppResourceTexts.lblBeaconscanneraktiviert,
-                    DeviceExtensions.OnPlatform(App.MessageBoxButtons.Yes | App.MessageBoxButtons.No, App.MessageBoxButtons.Yes | App.MessageBoxButtons.No, App.MessageBoxButtons.Cancel | App.MessageBoxButtons.Ok),
-                    this.OnBeaconPromptClosed);
-            }
-
-            internal void OnBeaconPromptClosed(object sender, App.MessageBoxResult e)
-            {
-                if (e.ButtonClicked == DeviceExtensions.OnPlatform(App.MessageBoxButtons.Yes, App.MessageBoxButtons.Yes, App.MessageBoxButtons.Ok))
-                {
-                    // On confirmation, the beacon tile opens as a generic view with its own
-                    // function.
-                    var page = this.listScope.prepareScope.dsk.drq;
-                    page.MainPage_SwitchContent(
-                        page,
-                        new LoadContentEventArgs
-                        {
-                            Target = LoadContentEventArgs.SwitchTarget.GenericView,
-                            TargetFunktion = this.mi.KachelFunktion,
-                            SourceItemData = this.mi
-                        });
-                }
-
-                App.PopUpVisible = false;
-            }
-        }
-
-        private sealed class PushTagScope
-        {
-            public jsonPushListItem jpi;
-            public PushTagScope()
-            {
-
-            }
-            internal bool MatchesDefaultTag(gem2go.data.sql.pushTags x)
-            {
-                // The default tag of a tile is the one with Onr 0 and this tile's GID.
-                return x.KachelGid == jpi.kachelgid && x.Onr == 0;
-            }
-        }
-
-        private sealed class PreloadScope<T> where T : jsonDataItem
-        {
-            public gem2go.data.sql.menuItem menuItem;
-            public MainPage page;
-            public PreloadScope()
-            {
-
-            }
-            internal async Task PreloadAsync()
-            {
-                // A zero delay returns a task that is already complete, so this await does not
-                // yield.
-                await Task.Delay(TimeSpan.FromSeconds(0));
-                try
-                {
-                    if (this.menuItem.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.Muellkalender)
-                    {
-                        var result = new Gem2GoHttpConnection(this.page.instanceHttpConnection.Gnr, this.page.instanceHttpConnection.SprachId, false)
-                            .getDataList<jsonMuellkalenderStrassen>(this.menuItem.KachelFunktion.ToString(), null).Result;
-
-                        // An empty street list or house-number list throws here. The exception is
-                        // swallowed by the catch below, so nothing is preloaded.
-                        var typoIdsContained = result.FirstOrDefault().hnrs.FirstOrDefault().muellkalendertypoonrs;
-
-                        // The result is discarded; only the request is wanted. An empty string is
-                        // sent as typeids when there are no type ids.
-                        _ = new Gem2GoHttpConnection(this.page.instanceHttpConnection.Gnr, this.page.instanceHttpConnection.SprachId, false).getDataList<T>(
-                            Gem2GoHttpConnection.Gem2GoFunktion.Veranstaltung.ToString(),
-                            new KeyValuePair<string, string>("kachelgid", this.menuItem.KachelGid.ToString()),
-                            new KeyValuePair<string, string>("typeids", typoIdsContained != null ? string.Join(",", typoIdsContained) : ""),
-                            new KeyValuePair<string, string>("position", this.menuItem.Position.ToString())).Result;
-                    }
-                    else
-                    {
-                        var reqList = new List<KeyValuePair<string, string>>();
-                        reqList.Add(new KeyValuePair<string, string>("kachelgid", this.menuItem.KachelGid.ToString()));
-
-                        // Only events and yellow pages send the tile id in addition to the GID.
-                        if (this.menuItem.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.Veranstaltung || this.menuItem.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.GelbeSeiten)
-                            reqList.Add(new KeyValuePair<string, string>("kachelid", this.menuItem.KachelId.ToString()));
-
-                        reqList.Add(new KeyValuePair<string, string>("position", this.menuItem.Position.ToString()));
-                        // The first non-zero value wins: TypoOnr, then TypId, then
-                        // GelbeseiteTypId. The final else belongs to the outer if, so every other
-                        // function sends TypoOnr, even when it is 0.
-                        if (this.menuItem.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.GelbeSeiten)
-                            if (this.menuItem.TypoOnr > 0)
-                                reqList.Add(new KeyValuePair<string, string>("typ", this.menuItem.TypoOnr.ToString()));
-                            else if (this.menuItem.TypId > 0)
-                                reqList.Add(new KeyValuePair<string, string>("typ", this.menuItem.TypId.ToString()));
-                            else
-                                reqList.Add(new KeyValuePair<string, string>("typ", this.menuItem.GelbeseiteTypId.ToString()));
                         else
-                            reqList.Add(new KeyValuePair<string, string>("typ", this.menuItem.TypoOnr.ToString()));
-
-                        _ = new Gem2GoHttpConnection(this.page.instanceHttpConnection.Gnr, this.page.instanceHttpConnection.SprachId, false)
-                            .getDataList<T>(this.menuItem.KachelFunktion.ToString(), reqList.ToArray()).Result;
+                        {
+                            // The SOLNOREN variants do not ask. They register the
+                            // municipality's default tag directly and stamp the date the same
+                            // way.
+                            this.pushTagAdd(new pushTags
+                            {
+                                Gnr = MainPage.instanceConfig.Gnr
+                            });
+                            if (App.ApplicationRunAs == App.AppRunAs.Gem2GoSOLNOREN)
+                            {
+                                // Only this municipality gets an additional tag with a fixed
+                                // TypoOnr.
+                                if (MainPage.instanceConfig.Gnr == 2411)
+                                {
+                                    this.pushTagAdd(new pushTags
+                                    {
+                                        Gnr = MainPage.instanceConfig.Gnr,
+                                        TypoOnr = "225096915"
+                                    });
+                                }
+                            }
+                            SqlDatabase.setSetting(MainPage.instanceConfig.Gnr, userSetting.SettingType.Startseite_abgerufen,
+                                DateTime.UtcNow);
+                        }
                     }
                 }
-                catch (Exception)
+                else
                 {
+                    // Runs when no question is asked: either the default tag exists or the
+                    // mode has no foreground. It flags a resync unless the push list was
+                    // already marked read, and it releases anyone waiting on arePushTagSync.
+                    this.pushNeedResync = !setPushGelesen;
+                    if (MainPage.arePushTagSync != null)
+                    {
+                        MainPage.arePushTagSync.Set();
+                    }
+                }
+            }
+
+            // Runs after the start view, menu and push handling are set up.
+            this.ResumeTasks();
+            this.StartKioskGuard();
+
+            if (afterPrepareOnUiThread != null)
+            {
+                // Optional callback from the caller, invoked last.
+                afterPrepareOnUiThread();
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// The yes to the push question of the start page: subscribes the municipality's general
+        /// messages (its default tag: no object, no tile) and clears the busy indicator shown for it.
+        /// </summary>
+        private void SubscribeGemeindePush()
+        {
+            this.pushTagAdd(new pushTags
+            {
+                Gnr = MainPage.instanceConfig.Gnr
+            });
+            Device.BeginInvokeOnMainThread(() => this.busyIndicator.setLoading(false));
+        }
+
+        /// <summary>
+        /// Takes the municipality list from the server when it changed there.
+        /// </summary>
+        private async Task UpdateGemeindeListAsync(GemeindeData gmdData)
+        {
+            // The list is downloaded again only when the server reports a change.
+            if (await gmdData.IsGemeindeListModified())
+            {
+                FavoritenView.gemeinden = await gmdData.UpdateGemeindeList();
+            }
+        }
+
+        /// <summary>
+        /// Asks, when the beacon scanner has started for the municipality, whether to open the
+        /// beacon tile mi.
+        /// </summary>
+        private void ShowBeaconPrompt(menuItem mi)
+        {
+            // Marks that a popup is open until the dialog closes. It is cleared whatever
+            // button is pressed.
+            App.PopUpVisible = true;
+            App.GetMessageBoxDialog(
+                AppResourceTexts.dlgTitleNote,
+                AppResourceTexts.lblBeaconscanneraktiviert,
+                DeviceExtensions.OnPlatform(App.MessageBoxButtons.Yes | App.MessageBoxButtons.No, App.MessageBoxButtons.Yes | App.MessageBoxButtons.No, App.MessageBoxButtons.Cancel | App.MessageBoxButtons.Ok),
+                (sender, e) => this.OnBeaconPromptClosed(mi, e));
+        }
+
+        private void OnBeaconPromptClosed(menuItem mi, App.MessageBoxResult e)
+        {
+            if (e.ButtonClicked == DeviceExtensions.OnPlatform(App.MessageBoxButtons.Yes, App.MessageBoxButtons.Yes, App.MessageBoxButtons.Ok))
+            {
+                // On confirmation, the beacon tile opens as a generic view with its own
+                // function.
+                this.MainPage_SwitchContent(
+                    this,
+                    new LoadContentEventArgs
+                    {
+                        Target = LoadContentEventArgs.SwitchTarget.GenericView,
+                        TargetFunktion = mi.KachelFunktion,
+                        SourceItemData = mi
+                    });
+            }
+
+            App.PopUpVisible = false;
+        }
+
+        /// <summary>
+        /// Asks the server for the list of tile menuItem once, without the cache, so that it is
+        /// at hand when the tile is opened (PreloadList).
+        /// </summary>
+        private async Task PreloadAsync<T>(menuItem menuItem) where T : jsonDataItem
+        {
+            // A zero delay returns a task that is already complete, so this await does not
+            // yield.
+            await Task.Delay(TimeSpan.FromSeconds(0));
+            try
+            {
+                if (menuItem.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.Muellkalender)
+                {
+                    var result = new Gem2GoHttpConnection(this.instanceHttpConnection.Gnr, this.instanceHttpConnection.SprachId, false)
+                        .getDataList<jsonMuellkalenderStrassen>(menuItem.KachelFunktion.ToString(), null).Result;
+
+                    // An empty street list or house-number list throws here. The exception is
+                    // swallowed by the catch below, so nothing is preloaded.
+                    var typoIdsContained = result.FirstOrDefault().hnrs.FirstOrDefault().muellkalendertypoonrs;
+
+                    // The result is discarded; only the request is wanted. An empty string is
+                    // sent as typeids when there are no type ids.
+                    _ = new Gem2GoHttpConnection(this.instanceHttpConnection.Gnr, this.instanceHttpConnection.SprachId, false).getDataList<T>(
+                        Gem2GoHttpConnection.Gem2GoFunktion.Veranstaltung.ToString(),
+                        new KeyValuePair<string, string>("kachelgid", menuItem.KachelGid.ToString()),
+                        new KeyValuePair<string, string>("typeids", typoIdsContained != null ? string.Join(",", typoIdsContained) : ""),
+                        new KeyValuePair<string, string>("position", menuItem.Position.ToString())).Result;
+                }
+                else
+                {
+                    var reqList = new List<KeyValuePair<string, string>>();
+                    reqList.Add(new KeyValuePair<string, string>("kachelgid", menuItem.KachelGid.ToString()));
+
+                    // Only events and yellow pages send the tile id in addition to the GID.
+                    if (menuItem.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.Veranstaltung || menuItem.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.GelbeSeiten)
+                        reqList.Add(new KeyValuePair<string, string>("kachelid", menuItem.KachelId.ToString()));
+
+                    reqList.Add(new KeyValuePair<string, string>("position", menuItem.Position.ToString()));
+                    // The first non-zero value wins: TypoOnr, then TypId, then
+                    // GelbeseiteTypId. The final else belongs to the outer if, so every other
+                    // function sends TypoOnr, even when it is 0.
+                    if (menuItem.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.GelbeSeiten)
+                        if (menuItem.TypoOnr > 0)
+                            reqList.Add(new KeyValuePair<string, string>("typ", menuItem.TypoOnr.ToString()));
+                        else if (menuItem.TypId > 0)
+                            reqList.Add(new KeyValuePair<string, string>("typ", menuItem.TypId.ToString()));
+                        else
+                            reqList.Add(new KeyValuePair<string, string>("typ", menuItem.GelbeseiteTypId.ToString()));
+                    else
+                        reqList.Add(new KeyValuePair<string, string>("typ", menuItem.TypoOnr.ToString()));
+
+                    _ = new Gem2GoHttpConnection(this.instanceHttpConnection.Gnr, this.instanceHttpConnection.SprachId, false)
+                        .getDataList<T>(menuItem.KachelFunktion.ToString(), reqList.ToArray()).Result;
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        #region handlers of the views MainPage_SwitchContent creates
+
+        /// <summary>
+        /// A view has loaded its content: the busy indicator that the switch left on is cleared.
+        /// </summary>
+        private void v_ContentLoaded(object s, EventArgs em)
+        {
+            this.busyIndicator.setLoading(false);
+        }
+
+        private void v_ContentLoadedKiosk(object s, EventArgs ef)
+        {
+            this.busyIndicator.setLoading(false);
+        }
+
+        /// <summary>
+        /// A tap on the full-screen photo closes it.
+        /// </summary>
+        private void v_OnFotoClicked(object s, EventArgs ef)
+        {
+            this.SendBackButton();
+            // In kiosk mode any navigation counts as activity.
+            if (App.KioskGnr > 0)
+                this.ResetIdleTimeout();
+        }
+
+        /// <summary>
+        /// A tap in the kiosk view closes it; a tap on a document of the playlist opens it.
+        /// </summary>
+        private void v_OnKioskClicked(object s, EventArgs ef)
+        {
+            bool isKioskLoad = false;
+            // Only kiosk load arguments carry a document to open after going back.
+            if (ef != null && ef is kioskView.KioskLoadEventArgs)
+            {
+                isKioskLoad = true;
+            }
+            this.SendBackButton();
+            if (isKioskLoad)
+                this.OpenPDFViewer((kioskView.KioskLoadEventArgs)ef); this.ResetIdleTimeout();
+        }
+
+        /// <summary>
+        /// While the photo is zoomed, the page's swipe gestures are off.
+        /// </summary>
+        private void v_OnFotoZoomed(object se, bool zoomedIn)
+        {
+            this.RemovePanGestureRecognizer = zoomedIn;
+        }
+
+        private void masterListView_GoBack(object s, EventArgs ef)
+        {
+            this.SendBackButton();
+        }
+
+        private void masterDetailView_GoBack(object s, EventArgs ef)
+        {
+            this.SendBackButton();
+        }
+
+        /// <summary>
+        /// The tile a list belongs to (its default image): by tile id, else by function.
+        /// </summary>
+        private menuItem masterListView_OnRequestCurrentMenuItem(object s, MasterListView.DefaultImageRequestEventArgs er)
+        {
+            // ?? binds tighter than ?:, so a null menu list gives null. Otherwise the tile id
+            // is tried first and the function is used as the fallback.
+            var item = this.instanceMenuItems == null ? null : this.instanceMenuItems.FirstOrDefault(x => x.KachelId == er.KachelId) ?? this.instanceMenuItems.FirstOrDefault(x => x.KachelFunktion == er.KachelFunktion);
+            return item ?? null;
+        }
+
+        /// <summary>
+        /// A search hit opens its app link (LoadContentByUrlEventArgs in MainPage_SwitchContent).
+        /// </summary>
+        private void vc_LoadContentByUrl(string url)
+        {
+            this.MainPage_SwitchContent(this, new LoadContentByUrlEventArgs { Url = url });
+        }
+
+        /// <summary>
+        /// A push channel was switched: every open message centre updates its badges.
+        /// </summary>
+        private void pushListView_PushesChanged(Gem2GoHttpConnection.Gem2GoFunktion funktion, bool add, int totalCount)
+        {
+            var l = this.viewContainers.Where(f => f.Content is nachrichtencenterView);
+            // Every open message center gets the badge update, not only the visible one.
+            if (l != null && l.Any())
+            {
+                foreach (var nv in l)
+                {
+                    ((nachrichtencenterView)nv.Content).SetNavigationBadgeLabel(funktion, add, totalCount);
                 }
             }
         }
 
-        private sealed class SwitchContentScope
+        /// <summary>
+        /// The text size changed: the start page is built again.
+        /// </summary>
+        private void mySettingsView_Refresh(object s, EventArgs eF)
         {
-            public MasterDetailView.ActionLoadEventArgs ale;
-            public MainPage page;
-            public object sender;
-            public LoadContentEventArgs lcd;
-            public MainPageViewContainer currentViewContainer;
-            public bool keepMenuOnStack;
-            public MainPageViewContainer nextViewContainer;
-            public SwitchContentScope()
-            {
+            this.cleanViewContainer(false);
+            this.reloadGmdConfig(App.KioskGnr > 0 ? FavoritenView.GemeindeSwitchMode.LoadGemeindeWithoutWelcome : FavoritenView.GemeindeSwitchMode.ReloadGemeinde);
+            if (this.favoritenLayout != null)
+                this.favoritenLayout.UpdateSearchView(false);
+        }
 
-            }
+        /// <summary>
+        /// The language changed: the settings list in the new language.
+        /// </summary>
+        private void sprachenView_UpdateFavs(object s, EventArgs eS)
+        {
+            this.updateSettingsPage(App.KioskGnr > 0);
+        }
 
-            public void OnContactPromptClosed(object sb, App.MessageBoxResult eb)
+        /// <summary>
+        /// The language changed: the municipality and the municipality list are read again in the
+        /// new language (reloadGmdConfig clears the busy indicator the language list left on).
+        /// </summary>
+        private void sprachenView_LanguageChanged(object s, EventArgs eF)
+        {
+            this.cleanViewContainer(false);
+            // In kiosk mode returning home reloads the municipality data. Otherwise it only
+            // reloads the configuration.
+            this.reloadGmdConfig(App.KioskGnr > 0 ? FavoritenView.GemeindeSwitchMode.LoadGemeindeWithoutWelcome : FavoritenView.GemeindeSwitchMode.ReloadGemeinde);
+            if (this.favoritenLayout != null)
+                this.favoritenLayout.UpdateSearchView(true);
+        }
+
+        /// <summary>
+        /// A newspaper (GetZeitungDetail) with exactly one file opens that file.
+        /// </summary>
+        private void OpenZeitung(LoadContentEventArgs lcd)
+        {
+            try
             {
-                // The Yes button is Ok on the third platform, which has no Yes/No buttons.
-                if (eb.ButtonClicked == DeviceExtensions.OnPlatform(App.MessageBoxButtons.Yes, App.MessageBoxButtons.Yes, App.MessageBoxButtons.Ok))
+                // Blocks on .Result, so this must not run on the UI thread. The launch itself
+                // is dispatched to the main thread.
+                var zeitunglist = this.instanceHttpConnection.getDataList<jsonZeitungListItem>(
+                    lcd.TargetFunktion.ToString(),
+                    new KeyValuePair<string, string>("detailonr", lcd.SourceItemData.onrAsInt.ToString()), new KeyValuePair<string, string>("onrgnr", lcd.SourceItemData.onrGnrAsInt.ToString())).Result;
+                // A file is launched only if exactly one entry with a non-empty file comes
+                // back. Otherwise nothing happens and no message is shown.
+                if (zeitunglist != null && zeitunglist.Count == 1 && string.IsNullOrEmpty(zeitunglist[0].datei) == false)
                 {
-                    App.GetContactManager((ContactData)this.ale.ActionValue);
-                }
-            }
-
-            public void OnFilePromptClosed(object sb, App.MessageBoxResult eb)
-            {
-                // Download hands the URL to the system, while Open shows it in the built-in PDF
-                // viewer. Any other button does nothing.
-                if (eb.ButtonClicked == DeviceExtensions.OnPlatform(App.MessageBoxButtons.Download, App.MessageBoxButtons.Download, App.MessageBoxButtons.Download))
-                {
-                    App.GetUriLauncher(
-                            ((MasterDetailView.FileData)this.ale.ActionValue).FileUrl);
-                }
-                else if (eb.ButtonClicked
-                         == DeviceExtensions.OnPlatform(App.MessageBoxButtons.Open, App.MessageBoxButtons.Open, App.MessageBoxButtons.Open))
-                {
-                    this.page.OpenPDFViewer(this.ale);
-                }
-
-            }
-
-            public void OnFileLinkPromptClosed(object sb, App.MessageBoxResult eb)
-            {
-                if (eb.ButtonClicked == DeviceExtensions.OnPlatform(App.MessageBoxButtons.Yes, App.MessageBoxButtons.Yes, App.MessageBoxButtons.Ok))
-                {
-                    App.GetUriLauncher(((MasterDetailView.FileData)this.ale.ActionValue).FileUrl);
-                }
-            }
-
-            public void OnZoomChanged(object se, bool zoomedIn)
-            {
-                this.page.RemovePanGestureRecognizer = zoomedIn;
-            }
-
-            public void OnLoadFinished(object s, EventArgs ef)
-            {
-                this.page.busyIndicator.setLoading(false);
-            }
-
-            public void OnBackRequested(object s, EventArgs ef)
-            {
-                this.page.SendBackButton();
-                // In kiosk mode any navigation counts as activity.
-                if (App.KioskGnr > 0)
-                    this.page.ResetIdleTimeout();
-            }
-
-            public void OnViewLoaded(object s, EventArgs ef)
-            {
-                this.page.busyIndicator.setLoading(false);
-            }
-
-            public void OnKioskBackRequested(object s, EventArgs ef)
-            {
-                bool isKioskLoad = false;
-                // Only kiosk load arguments carry a document to open after going back.
-                if (ef != null && ef is kioskView.KioskLoadEventArgs)
-                {
-                    isKioskLoad = true;
-                }
-                this.page.SendBackButton();
-                if (isKioskLoad)
-                    this.page.OpenPDFViewer((kioskView.KioskLoadEventArgs)ef); this.page.ResetIdleTimeout();
-            }
-
-            public void OnMapLoaded(object s, EventArgs em)
-            {
-                this.page.busyIndicator.setLoading(false);
-            }
-
-            public void HideBusyIndicator()
-            {
-                this.page.busyIndicator.setLoading(false);
-            }
-
-            public void OnListLoaded(object s, EventArgs em)
-            {
-                this.page.busyIndicator.setLoading(false);
-            }
-
-            public void OnMenuItemClicked(object pcSender, EventArgs clickActionData)
-            {
-                var clickScope = new yh { dvz = this, clickActionData = clickActionData };
-                Xamarin.Forms.Device.BeginInvokeOnMainThread(clickScope.dwa);
-            }
-
-            public void HideLoading()
-            {
-                this.page.busyIndicator.setLoading(false);
-            }
-
-            public void OnDetailLoaded(object s, EventArgs em)
-            {
-                this.page.busyIndicator.setLoading(false);
-            }
-
-            public void OnContentLoaded(object s, EventArgs em)
-            {
-                this.page.busyIndicator.setLoading(false);
-            }
-
-            public void OnHomeRequestedWithSearchReset(object s, EventArgs eF)
-            {
-                this.page.cleanViewContainer(false);
-                // In kiosk mode returning home reloads the municipality data. Otherwise it only
-                // reloads the configuration.
-                this.page.reloadGmdConfig(App.KioskGnr > 0 ? FavoritenView.GemeindeSwitchMode.LoadGemeindeData : FavoritenView.GemeindeSwitchMode.None);
-                if (this.page.favoritenLayout != null)
-                    this.page.favoritenLayout.UpdateSearchView(true);
-            }
-            public void OnSettingsChanged(object s, EventArgs eS)
-            {
-                this.page.updateSettingsPage(App.KioskGnr > 0);
-            }
-            public void OnSearchLoaded(object s, EventArgs em)
-            {
-                this.page.busyIndicator.setLoading(false);
-            }
-            public void OnCameraPermission(bool allowed)
-            {
-                // Without camera permission the scanner is not opened and no message is shown.
-                if (allowed == true)
-                {
-                    // An empty menuItem is passed because the scanner is not tied to a tile.
-                    this.page.MainPage_SwitchContent(
-                            null,
-                            new LoadContentEventArgs()
-                            {
-                                Target =
-                                    LoadContentEventArgs.SwitchTarget.QrScanner,
-                                SourceItemData = new menuItem()
-                            });
-                }
-            }
-            public void OnBadgeChanged(Gem2GoHttpConnection.Gem2GoFunktion funktion, bool add, int totalCount)
-            {
-                var l = this.page.viewContainers.Where(f => f.Content is nachrichtencenterView);
-                // Every open message center gets the badge update, not only the visible one.
-                if (l != null && l.Any())
-                {
-                    foreach (var nv in l)
-                    {
-                        ((nachrichtencenterView)nv.Content).SetNavigationBadgeLabel(funktion, add, totalCount);
-                    }
-                }
-            }
-            public void OnHomeRequested(object s, EventArgs eF)
-            {
-                this.page.cleanViewContainer(false);
-                this.page.reloadGmdConfig(App.KioskGnr > 0 ? FavoritenView.GemeindeSwitchMode.LoadGemeindeData : FavoritenView.GemeindeSwitchMode.None);
-                if (this.page.favoritenLayout != null)
-                    this.page.favoritenLayout.UpdateSearchView(false);
-            }
-
-            public void OpenZeitung()
-            {
-                try
-                {
-                    // Blocks on .Result, so this must not run on the UI thread. The launch itself
-                    // is dispatched to the main thread.
-                    var zeitunglist = this.page.instanceHttpConnection.getDataList<jsonZeitungListItem>(
-                        this.lcd.TargetFunktion.ToString(),
-                        new KeyValuePair<string, string>("detailonr", this.lcd.SourceItemData.onrAsInt.ToString()), new KeyValuePair<string, string>("onrgnr", this.lcd.SourceItemData.onrGnrAsInt.ToString())).Result;
-                    // A file is launched only if exactly one entry with a non-empty file comes
-                    // back. Otherwise nothing happens and no message is shown.
-                    if (zeitunglist != null && zeitunglist.Count == 1 && string.IsNullOrEmpty(zeitunglist[0].datei) == false)
-                    {
-                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
-                        {
-                            App.GetUriLauncher(zeitunglist[0].datei);
-                        });
-                    }
-                }
-                catch (Exception)
-                {
-                    // Any failure, including a network error wrapped by .Result, ends in a generic
-                    // "could not load" message.
                     Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                     {
-                        App.GetMessageBoxDialog(AppResourceTexts.dlgTitleError, AppResourceTexts.dlgErrCouldNotLoadData, App.MessageBoxButtons.Ok, null);
+                        App.GetUriLauncher(zeitunglist[0].datei);
                     });
                 }
             }
-            public void OpenDatei()
+            catch (Exception)
             {
-                try
+                // Any failure, including a network error wrapped by .Result, ends in a generic
+                // "could not load" message.
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
-                    var dateilist = this.page.instanceHttpConnection.getDataList<jsonDateiListItem>(
-                        this.lcd.TargetFunktion.ToString(),
-                        new KeyValuePair<string, string>("detailonr", this.lcd.SourceItemData.onrAsInt.ToString()), new KeyValuePair<string, string>("onrgnr", this.lcd.SourceItemData.onrGnrAsInt.ToString())).Result;
-                    // Same rule as for newspapers: exactly one entry with a file name.
-                    if (dateilist != null && dateilist.Count == 1 && string.IsNullOrEmpty(dateilist[0].datei) == false)
+                    App.GetMessageBoxDialog(AppResourceTexts.dlgTitleError, AppResourceTexts.dlgErrCouldNotLoadData, App.MessageBoxButtons.Ok, null);
+                });
+            }
+        }
+
+        /// <summary>
+        /// A file of the file list (DateiMenuFunktionen) opens when exactly one file stands for it.
+        /// </summary>
+        private void OpenDatei(LoadContentEventArgs lcd)
+        {
+            try
+            {
+                var dateilist = this.instanceHttpConnection.getDataList<jsonDateiListItem>(
+                    lcd.TargetFunktion.ToString(),
+                    new KeyValuePair<string, string>("detailonr", lcd.SourceItemData.onrAsInt.ToString()), new KeyValuePair<string, string>("onrgnr", lcd.SourceItemData.onrGnrAsInt.ToString())).Result;
+                // Same rule as for newspapers: exactly one entry with a file name.
+                if (dateilist != null && dateilist.Count == 1 && string.IsNullOrEmpty(dateilist[0].datei) == false)
+                {
+                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                    {
+                        if (App.GetUriLauncher != null)
+                        {
+                            App.GetUriLauncher(dateilist[0].datei);
+                        }
+                    });
+                }
+            }
+            catch (Exception)
+            {
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                {
+                    App.GetMessageBoxDialog(AppResourceTexts.dlgTitleError, AppResourceTexts.dlgErrCouldNotLoadData, App.MessageBoxButtons.Ok, null);
+                });
+            }
+        }
+
+        /// <summary>
+        /// An Amtsweg (ACO_AMTSWEGE_DETAIL) opens its form link.
+        /// </summary>
+        private void loadAmtswegeDetail(LoadContentEventArgs lcd)
+        {
+            try
+            {
+                // Only amtswegeItem sources carry a form link. Other sources, or an empty
+                // link, do nothing.
+                if (lcd != null && lcd.SourceItemData != null &&
+                    lcd.SourceItemData is amtswegeItem)
+                {
+                    var amtswegeFormularLink = ((amtswegeItem)lcd.SourceItemData).Externallink;
+                    if (!string.IsNullOrEmpty(amtswegeFormularLink))
                     {
                         Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                         {
                             if (App.GetUriLauncher != null)
                             {
-                                App.GetUriLauncher(dateilist[0].datei);
+                                App.GetUriLauncher(amtswegeFormularLink); 
                             }
                         });
                     }
                 }
-                catch (Exception)
+            }
+            catch (Exception)
+            {
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
-                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
-                    {
-                        App.GetMessageBoxDialog(AppResourceTexts.dlgTitleError, AppResourceTexts.dlgErrCouldNotLoadData, App.MessageBoxButtons.Ok, null);
-                    });
-                }
-            }
-            public void OnGemeindeSwitch(int gnr, FavoritenView.GemeindeSwitchMode switchMode, Action afterPrepare, App.AppStartParameter Params)
-            {
-                // After the switch, the most-used row is rebuilt only if a start view exists.
-                this.page.MainPage_OnGemeindeSwitch(gnr, switchMode, () =>
-                {
-                    var items = this.page.GetLastUsedItems();
-                    if (this.page.gsv != null)
-                    {
-                        this.page.gsv.BuildMostUsed(items);
-                    }
-                }, Params);
-            }
-            public void OpenAmtswegeFormular()
-            {
-                try
-                {
-                    // Only amtswegeItem sources carry a form link. Other sources, or an empty
-                    // link, do nothing.
-                    if (this.lcd != null && this.lcd.SourceItemData != null &&
-                        this.lcd.SourceItemData is amtswegeItem)
-                    {
-                        var amtswegeFormularLink = ((amtswegeItem)this.lcd.SourceItemData).Externallink;
-                        if (!string.IsNullOrEmpty(amtswegeFormularLink))
-                        {
-                            Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
-                            {
-                                if (App.GetUriLauncher != null)
-                                {
-                                    App.GetUriLauncher(amtswegeFormularLink); 
-                                }
-                            });
-                        }
-                    }
-                }
-                catch (Exception)
-                {
-                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
-                    {
-                        App.GetMessageBoxDialog(AppResourceTexts.dlgTitleError, AppResourceTexts.dlgErrCouldNotLoadData, App.MessageBoxButtons.Ok, null);
-                    });
-                }
-            }
-            public void OnCloseRequested(object s, EventArgs ef)
-            {
-                this.page.SendBackButton();
-            }
-            public menuItem OnDefaultImageRequest(object s, MasterListView.DefaultImageRequestEventArgs er)
-            {
-                // ?? binds tighter than ?:, so a null menu list gives null. Otherwise the tile id
-                // is tried first and the function is used as the fallback.
-                var item = this.page.instanceMenuItems == null ? null : this.page.instanceMenuItems.FirstOrDefault(x => x.KachelId == er.KachelId) ?? this.page.instanceMenuItems.FirstOrDefault(x => x.KachelFunktion == er.KachelFunktion);
-                return item ?? null;
-            }
-            public void OnBackButton(object s, EventArgs ef)
-            {
-                this.page.SendBackButton();
-            }
-            public bool OnTransitionDone(Task<bool> t)
-            {
-                // Hiding the outgoing container must happen on the main thread. The tap flag is
-                // reset right away.
-                Device.BeginInvokeOnMainThread(() =>
-                {
-                    this.currentViewContainer.IsVisible = false;
-                });
-                this.page._userTapped = false;
-                // This is a continuation, so t has completed and Result does not block.
-                return t.Result;
-            }
-            public void ShowLoading()
-            {
-                this.page.busyIndicator.setLoading(true);
-            }
-
-            public void HideLoadingIndicator()
-            {
-                this.page.busyIndicator.setLoading(false);
-            }
-        }
-
-        private sealed class StackCleanupScope
-        {
-            public gem2go.data.sql.menuItem miTapped;
-            public Boolean clearStack;
-            public SwitchContentScope switchScope;
-            public StackCleanupScope()
-            {
-            }
-
-            public void OnTransitionDone(Task<bool> t)
-            {
-                Device.BeginInvokeOnMainThread(() =>
-                {
-                    int i = 0;
-                    // Stops before the last container, so the view that was just added is never
-                    // removed. When an entry is removed the list shifts down, so i only moves on
-                    // for entries that are kept.
-                    while (i < this.switchScope.page.viewContainers.Count - 1)
-                    {
-                        // Favorites and the municipal start page are always kept. The menu is kept
-                        // only when keepMenuOnStack is set. Without clearStack, an entry is also
-                        // kept unless both it and the next container are InnerLayout views of the
-                        // same content type and the next one is not a Grid with a faqDetailView as
-                        // its second child.
-                        if (this.switchScope.page.viewContainers[i].ContentType ==
-                            MainPageViewContainer.ViewContentType.FavoritenLayout ||
-                            this.switchScope.page.viewContainers[i].ContentType ==
-                            MainPageViewContainer.ViewContentType.GemeindeStart
-                            || (this.switchScope.page.viewContainers[i].ContentType ==
-                                MainPageViewContainer.ViewContentType.Menu &&
-                                this.switchScope.keepMenuOnStack)
-                            || (!clearStack && (
-                                (this.switchScope.nextViewContainer.ContentType !=
-                                 MainPageViewContainer.ViewContentType.InnerLayout
-                                 || this.switchScope.page.viewContainers[i].ContentType !=
-                                 MainPageViewContainer.ViewContentType.InnerLayout || (this.switchScope.nextViewContainer.Content is Grid &&
-                                ((Grid)this.switchScope.nextViewContainer.Content).Children[1] is faqDetailView) ||
-                                 this.switchScope.page.viewContainers[i].Content.GetType() !=
-                                 this.switchScope.nextViewContainer.Content.GetType()))))
-                        {
-                            i++;
-                            continue;
-                        }
-
-                        this.switchScope.page.removeViewContainer(this.switchScope.page.viewContainers[i]);
-                    }
-
-
-                    // Forces a collection right after the removed containers are dropped from the
-                    // stack.
-                    GC.Collect();
-                    this.switchScope.page.printViewContainerInfo("add/clean");
-                    // Allows taps again once the stack has been cleaned up.
-                    this.switchScope.page._userTapped = false;
+                    App.GetMessageBoxDialog(AppResourceTexts.dlgTitleError, AppResourceTexts.dlgErrCouldNotLoadData, App.MessageBoxButtons.Ok, null);
                 });
             }
         }
 
-        private sealed class MenuClickScope
+        /// <summary>
+        /// The next container has moved in: the one it covers is hidden.
+        /// </summary>
+        private bool nextViewContainer_MoveFinished(Task<bool> t, MainPageViewContainer currentViewContainer)
         {
-            public mapView mv;
-            public StackCleanupScope cleanupScope;
-            public MenuClickScope()
+            // Hiding the outgoing container must happen on the main thread. The tap flag is
+            // reset right away.
+            Device.BeginInvokeOnMainThread(() =>
             {
-            }
-
-            internal bool OnMenuClicked(object pcSender, EventArgs clickActionData)
-            {
-                var page = this.cleanupScope.switchScope.page;
-                // The type of the event arguments decides the action. Unknown types fall through
-                // and return false.
-                if (clickActionData is FavoritenView.FavoriteViewContentLoadedEventArgs)
-                {
-                    page.busyIndicator.setLoading(true);
-                    // Switching municipality from favorites shows the busy indicator until
-                    // preparation has finished.
-                    page.MainPage_OnGemeindeSwitch(((FavoritenView.FavoriteViewContentLoadedEventArgs)clickActionData).GnrToPrepare, FavoritenView.GemeindeSwitchMode.LoadGemeindeData, () => { page.busyIndicator.setLoading(false); }, null);
-                    return true;
-                }
-
-                if (clickActionData is LoadContentEventArgs)
-                {
-                    page.MainPage_SwitchContent(this.cleanupScope.switchScope.sender, clickActionData);
-                    return true;
-                }
-
-                if (clickActionData is LoadContentByUrlEventArgs)
-                {
-                    // The scheme is prefixed so that the bare URL can be parsed like an app link.
-                    var param = page.loadAppParamFromUrl("gem2go://" + ((LoadContentByUrlEventArgs)clickActionData).Url);
-                    // The numeric ids are copied into their string forms, which the target view
-                    // reads.
-                    param.onr = param.Onr.ToString();
-                    param.onrgnr = param.OnrGnr.ToString();
-
-                    page.MainPage_SwitchContent(
-                            this.mv,
-                            new LoadContentEventArgs { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = param.Funktion, SourceItemData = param, TypId = param.Typ, KachelGid = param.KachelGid, Schnitzeljagd = param.Schnitzeljagd, SenderOnr = param.SenderOnr, LebenslagePageContentId = param.ContentId, LebenslagePageLk = param.Lk, ProviderId = param.ProviderId });
-                }
-
-                return false;
-            }
+                currentViewContainer.IsVisible = false;
+            });
+            this._userTapped = false;
+            // This is a continuation, so t has completed and Result does not block.
+            return t.Result;
         }
 
-        private sealed partial class yh
+        /// <summary>
+        /// The current container has moved out: the stack below the new one is cleaned up.
+        /// </summary>
+        private void currentViewContainer_MoveFinished(Task<bool> t, MainPageViewContainer nextViewContainer, Boolean clearStack, bool keepMenuOnStack)
         {
-            public EventArgs clickActionData;
-            public SwitchContentScope dvz;
-            public yh()
+            Device.BeginInvokeOnMainThread(() =>
             {
+                int i = 0;
+                // Stops before the last container, so the view that was just added is never
+                // removed. When an entry is removed the list shifts down, so i only moves on
+                // for entries that are kept.
+                while (i < this.viewContainers.Count - 1)
+                {
+                    // Favorites and the municipal start page are always kept. The menu is kept
+                    // only when keepMenuOnStack is set. Without clearStack, an entry is also
+                    // kept unless both it and the next container are InnerLayout views of the
+                    // same content type and the next one is not a Grid with a faqDetailView as
+                    // its second child.
+                    if (this.viewContainers[i].ContentType ==
+                        MainPageViewContainer.ViewContentType.FavoritenLayout ||
+                        this.viewContainers[i].ContentType ==
+                        MainPageViewContainer.ViewContentType.GemeindeStart
+                        || (this.viewContainers[i].ContentType ==
+                            MainPageViewContainer.ViewContentType.Menu &&
+                            keepMenuOnStack)
+                        || (!clearStack && (
+                            (nextViewContainer.ContentType !=
+                             MainPageViewContainer.ViewContentType.InnerLayout
+                             || this.viewContainers[i].ContentType !=
+                             MainPageViewContainer.ViewContentType.InnerLayout || (nextViewContainer.Content is Grid &&
+                            ((Grid)nextViewContainer.Content).Children[1] is faqDetailView) ||
+                             this.viewContainers[i].Content.GetType() !=
+                             nextViewContainer.Content.GetType()))))
+                    {
+                        i++;
+                        continue;
+                    }
+
+                    this.removeViewContainer(this.viewContainers[i]);
+                }
+
+
+                // Forces a collection right after the removed containers are dropped from the
+                // stack.
+                GC.Collect();
+                this.printViewContainerInfo("add/clean");
+                // Allows taps again once the stack has been cleaned up.
+                this._userTapped = false;
+            });
+        }
+
+        /// <summary>
+        /// A tap on a map pin: a municipality (favourites map) is switched to, content and app
+        /// links are opened. Returns whether the tap was taken.
+        /// </summary>
+        private bool mv_OnPinClicked(object pcSender, EventArgs clickActionData)
+        {
+            // The type of the event arguments decides the action. Unknown types fall through
+            // and return false.
+            if (clickActionData is FavoritenView.FavoriteViewContentLoadedEventArgs)
+            {
+                this.busyIndicator.setLoading(true);
+                // Switching municipality from favorites shows the busy indicator until
+                // preparation has finished.
+                this.MainPage_OnGemeindeSwitch(((FavoritenView.FavoriteViewContentLoadedEventArgs)clickActionData).GnrToPrepare, FavoritenView.GemeindeSwitchMode.LoadGemeindeWithoutWelcome, () => { this.busyIndicator.setLoading(false); }, null);
+                return true;
+            }
+
+            if (clickActionData is LoadContentEventArgs)
+            {
+                this.MainPage_SwitchContent(pcSender, clickActionData);
+                return true;
+            }
+
+            if (clickActionData is LoadContentByUrlEventArgs)
+            {
+                // The scheme is prefixed so that the bare URL can be parsed like an app link.
+                var param = this.loadAppParamFromUrl("gem2go://" + ((LoadContentByUrlEventArgs)clickActionData).Url);
+                // The numeric ids are copied into their string forms, which the target view
+                // reads.
+                param.onr = param.Onr.ToString();
+                param.onrgnr = param.OnrGnr.ToString();
+
+                this.MainPage_SwitchContent(
+                        pcSender,
+                        new LoadContentEventArgs { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = param.Funktion, SourceItemData = param, TypId = param.Typ, KachelGid = param.KachelGid, Schnitzeljagd = param.Schnitzeljagd, SenderOnr = param.SenderOnr, LebenslagePageContentId = param.ContentId, LebenslagePageLk = param.Lk, ProviderId = param.ProviderId });
+            }
+
+            return false;
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Back: closes the full-screen photo or kiosk view, the intro, or the top container (a
+        /// view that handles back itself, e.g. by closing its search, keeps it); the container
+        /// below comes back into view. The first container (favourites or start page) stays.
+        /// </summary>
+        private void SendBackButton()
+        {
+            if (this.rootGrid.Children.Last() is fotoView || this.rootGrid.Children.Last() is kioskView)
+            {
+                this.rootGrid.Children.Remove(this.rootGrid.Children.Last());
+                App.SetScreenOrientation(false);
+                if (App.IsAnimationEnabled() == false)
+                {
+                    mainLayout.Opacity = 1;
+                }
+                else
+                {
+                    mainLayout.FadeTo(1, 250);
+                }
+                return;
+            }
+
+            if (this.introPage != null)
+            {
+                this.removeIntro();
+                return;
+            }
+
+            if (this.viewContainers.Count == 0)
+                return;
+
+            MainPageViewContainer currentViewContainer = this.viewContainers.Last();
+            ViewContainer vc = currentViewContainer.Content as ViewContainer;
+            if (vc == null && currentViewContainer.ContentType == MainPageViewContainer.ViewContentType.InnerLayout && currentViewContainer.Content is Grid)
+            {
+                vc = ((Grid)currentViewContainer.Content).Children[1] as ViewContainer;
+            }
+            if (vc != null && vc.OnBackButtonPressed())
+                return;
+
+            if (this.viewContainers.Count < 2)
+                return;
+
+            MainPageViewContainer previousViewContainer = this.viewContainers[this.viewContainers.Count - 2];
+
+            this._userTapped = true;
+            if (currentViewContainer.ContentType == MainPageViewContainer.ViewContentType.Menu)
+            {
+                this.imgMenuActive.IsVisible = false;
+                this.imgMenu.IsVisible = true;
+            }
+            if (previousViewContainer.ContentType == MainPageViewContainer.ViewContentType.Menu)
+            {
+                this.imgMenu.IsVisible = false;
+                this.imgMenuActive.IsVisible = true;
+            }
+
+            // Content views lie in the inner layout: it stays in view only when the container
+            // below is one of them.
+            if (previousViewContainer.ContentType == MainPageViewContainer.ViewContentType.Content)
+            {
+                this.innerLayout.viewMove(MainPageViewContainer.ViewParking.Visible, false, true);
+            }
+            else if (currentViewContainer.ContentType == MainPageViewContainer.ViewContentType.Content)
+            {
+                this.innerLayout.viewMove(MainPageViewContainer.ViewParking.Right, true, true);
+            }
+
+            previousViewContainer.viewMove(MainPageViewContainer.ViewParking.Visible, true, true);
+            if (previousViewContainer.ContentType == MainPageViewContainer.ViewContentType.InnerLayout && previousViewContainer.Content is Grid
+                && ((Grid)previousViewContainer.Content).Children[1] is ViewContainer)
+            {
+                ((ViewContainer)((Grid)previousViewContainer.Content).Children[1]).RestoreBarButtons();
+            }
+
+            currentViewContainer.viewMove(MainPageViewContainer.ViewParking.Right, true, true).ContinueWith((t) =>
+            {
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    this.removeViewContainer(currentViewContainer);
+                    this.printViewContainerInfo("back");
+                    this._userTapped = false;
+                });
+            });
+        }
+
+        /// <summary>
+        /// A page of its own for content: a top bar with back button and headerText over content,
+        /// put on the stack. trackingTitle, when given, is tracked as the page's view.
+        /// </summary>
+        private MainPageViewContainer getGenericInnerContentPage(string trackingTitle, string headerText, View content)
+        {
+            if (!string.IsNullOrEmpty(trackingTitle))
+            {
+                piwikTracker.trackAction(null, trackingTitle, null);
+            }
+
+            var grid = new Grid
+            {
+                BackgroundColor = Color.White,
+                RowDefinitions = {
+                    // HEADER ROW
+                    new RowDefinition
+                    {
+                        Height = new GridLength(LayoutSettings.getLayoutHeight(LayoutSettings.LayoutHeight.TopBottomBar))
+                    },
+                    // CONTENT ROW
+                    new RowDefinition
+                    {
+                    }
+                },
+                RowSpacing = 0,
+            };
+            // The view must be the grid's second child: addViewContainer and the bar buttons
+            // look for it there.
+            grid.Children.Add(getTopBar(TopBarType.IndivBar, headerText), 0, 0);
+            grid.Children.Add(content, 0, 1);
+
+            var innerContentPage = new MainPageViewContainer
+            {
+                Content = grid,
+                ContentType = MainPageViewContainer.ViewContentType.InnerLayout,
+                ParkPosition = MainPageViewContainer.ViewParking.Right
+            };
+            addViewContainer(innerContentPage);
+            return innerContentPage;
+        }
+
+        /// <summary>
+        /// The badge of the message centre button: the number of messages in notifications, hidden
+        /// at 0. raised: new messages came; a message centre on top then loads again.
+        /// </summary>
+        public static void SetBadge(bool raised)
+        {
+            // The bottom bar has no message centre button (kiosk, WPF, old interface).
+            if (lblBadge == null || alBadge == null)
+                return;
+
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                lblBadge.Value = notifications.Count;
+                lblBadge.Text = lblBadge.Value.ToString();
+                alBadge.IsVisible = lblBadge.Value > 0;
+                if (raised)
+                {
+                    lblBadge.RaiseValue();
+                }
+            });
+        }
+
+        /// <summary>
+        /// Reads the device's messages of the connection's municipality into notifications and
+        /// sets the badge. shown: the message centre is being opened to show them, so the badge
+        /// does not ask it to load again. force: reads even while another read is running.
+        /// </summary>
+        public static async Task GetNewNotifications(Gem2GoHttpConnection connection, bool shown, bool force)
+        {
+            if (connection == null || (nachrichtenDienstLoading && !force))
+                return;
+
+            nachrichtenDienstLoading = true;
+            try
+            {
+                List<jsonNotificationListItem> read = await connection.getDataList<jsonNotificationListItem>(
+                    Gem2GoHttpConnection.Gem2GoFunktion.GET_ALL_USERNOTIFICATION_MESSAGES_NOTIFICATION_CENTER.ToString(),
+                    new KeyValuePair<string, string>("deviceId", Uri.EscapeDataString(Gem2GoHttpConnection.AppUniqueDeviceId ?? Gem2GoHttpConnection.AppDeviceId ?? ""))).ConfigureAwait(false);
+                if (read == null)
+                    return;
+
+                List<notificationItem> items = new List<notificationItem>();
+                foreach (var json in read)
+                {
+                    var item = new notificationItem();
+                    item.loadFromJson(connection.Gnr, true, json);
+                    items.Add(item);
+                }
+
+                // The list is changed on the main thread, before the views that wait for this
+                // read show it.
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    bool newMessages = items.Any(n => !notifications.Any(o => o.MsgId == n.MsgId && o.onr == n.onr));
+                    notifications.Clear();
+                    foreach (var item in items)
+                    {
+                        notifications.Add(item);
+                    }
+                    SetBadge(newMessages && !shown);
+                });
+            }
+            finally
+            {
+                nachrichtenDienstLoading = false;
             }
         }
     }

@@ -25,12 +25,9 @@ namespace Gem2Go.views
 		{
 			get
 			{
-				// This requires instanceConfig to be set. While it is null, reading the domain
-				// throws.
 				return instanceConfig.Domain;
 			}
 		}
-		static public gemeindeKonfig instanceConfig = null;
 		private jsonKiosk kiosk;
 		private List<gem2go.data.sql.menuGroup> instanceMenuGroups;
 		private List<gem2go.data.sql.menuItem> instanceMenuItems;
@@ -150,8 +147,6 @@ namespace Gem2Go.views
 			InitRating();
 			// INIT MAIN CONTENT FLOW FOR CONTROLLED PAGE LOADING
 			this.isInitialContentLoading = true;
-			// instanceConfig is static and starts out null, so it must be assigned before this
-			// page is built. Both this line and the HeaderTitle default below dereference it.
 			BindingContext = instanceConfig;
 			BackgroundColor = Color.Black;
 
@@ -193,7 +188,7 @@ namespace Gem2Go.views
 				foreach (var font in Enum.GetValues(typeof(TextLabel.FontStyle)))
 				{
 
-					if (((TextLabel.FontStyle)font) != TextLabel.FontStyle.None)
+					if (((TextLabel.FontStyle)font) != TextLabel.FontStyle.Default)
 						preLoadFontsPanel.Children.Add(new TextLabel { CustomFont = (TextLabel.FontStyle)font, Text = "dummy" });
 				}
 				// The y value of -50 places the panel above the visible area. Inserting at index 0

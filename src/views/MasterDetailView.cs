@@ -137,6 +137,10 @@ namespace Gem2Go.views
 			IsClippedToBounds = true;
 		}
 
+		public MasterDetailView (busyIndicatorView biv) : this()
+		{
+		}
+
 		public virtual string getUrlParameter()
 		{
 			if (_loaderData == null)
@@ -500,7 +504,7 @@ namespace Gem2Go.views
 			FormInput
 		}
 
-		protected void addContainer(ContainerType type, Layout<View> container, bool useTopSpacing=true, bool useBotSpacing=false, string image=null, string altText=null)
+		protected internal void addContainer(ContainerType type, Layout<View> container, bool useTopSpacing=true, bool useBotSpacing=false, string image=null, string altText=null)
 		{
 			if (!string.IsNullOrEmpty(image))
 			{
@@ -626,7 +630,7 @@ namespace Gem2Go.views
 			public object ActionValue { get; set; }
 		}
 
-		public class FileData
+		public class FileData : itemBase
 		{
 			public string FileUrl { get; set; }
 
@@ -635,6 +639,26 @@ namespace Gem2Go.views
 			public string FileSize { get; set; }
 
 			public string FileExtension { get; set; }
+
+			protected override string getTitle()
+			{
+				return FileBez;
+			}
+
+			protected override string getSubTitle()
+			{
+				return FileSize;
+			}
+
+			protected override string getImage()
+			{
+				return null;
+			}
+
+			protected override bool loadJsonData(bool jsonIsList, jsonDataItem source)
+			{
+				return false;
+			}
 		}
 
 		public enum ActionType

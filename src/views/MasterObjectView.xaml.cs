@@ -81,7 +81,7 @@ namespace Gem2Go.views
 
                                 // The "all" button has value 0, which the filter predicates treat
                                 // as no theme restriction.
-                                filterButtonsThemaTyp.Add(new TerminFilter.FilterButton(gem2go.data.AppResourceTexts.lblAlle, 0));
+                                filterButtonsThemaTyp.Add(new TerminFilter.FilterButton(AppResourceTexts.lblAlle, 0));
 
                                 foreach (var item in alist)
                                     filterButtonsThemaTyp.Add(new TerminFilter.FilterButton(item.Key.bez, Convert.ToInt32(item.Key.katid)));
@@ -103,7 +103,7 @@ namespace Gem2Go.views
                             lastUsedGnr = gem2go.data.SqlDatabase.getSetting<int>(connection.Gnr, gem2go.data.sql.userSetting.SettingType.LastUsedPostitionGemeinde, -1);
                             gmdFilter = new List<ListBoxHelper.ListBoxEntry>();
 
-                            gmdFilter.Add(new ListBoxHelper.ListBoxEntry() { Value = 0, Text = gem2go.data.AppResourceTexts.lblAlle });
+                            gmdFilter.Add(new ListBoxHelper.ListBoxEntry() { Value = 0, Text = AppResourceTexts.lblAlle });
 
                             foreach (var item in group)
                                 gmdFilter.Add(new ListBoxHelper.ListBoxEntry() { Value = item.Key.gnr, Text = item.Key.ortname });
@@ -140,7 +140,7 @@ namespace Gem2Go.views
                         TextLabel lGmdFilter = LayoutSettings.getLayoutLabel(LayoutSettings.LabelLayout.LabelFilterActionLarger);
 
                         lGmdFilter.VerticalOptions = LayoutOptions.Center;
-                        lGmdFilter.Text = gem2go.data.AppResourceTexts.lblGemeinde;
+                        lGmdFilter.Text = AppResourceTexts.lblGemeinde;
 
                         //Label für Filter in Zelle schreiben
                         g.Children.Add(lGmdFilter, 0, 0);
@@ -385,7 +385,7 @@ namespace Gem2Go.views
                 lbl.PropertyChanged += (object sender, System.ComponentModel.PropertyChangedEventArgs ev) =>
                 {
                     if (ev.PropertyName == Label.TextProperty.PropertyName)
-                        img.AltText = gem2go.data.AppResourceTexts.sprbildfor + " " + lbl.Text;
+                        img.AltText = AppResourceTexts.sprbildfor + " " + lbl.Text;
                 };
                 lbl.VerticalOptions = LayoutOptions.CenterAndExpand;
 

@@ -4,8 +4,8 @@ namespace Gem2Go.views
 {
     public class MenuImage : AbsoluteLayout
     {
-        public static readonly BindableProperty BorderColorProperty = BindableProperty.Create<CircledImage, Color>(w => w.BorderColor, default(Xamarin.Forms.Color));
-        public static readonly BindableProperty FillColorProperty = BindableProperty.Create<CircledImage, Color>(w => w.FillColor, default(Xamarin.Forms.Color));
+        public static readonly BindableProperty BorderColorProperty = BindableProperty.Create(nameof(BorderColor), typeof(Color), typeof(CircledImage), default(Xamarin.Forms.Color));
+        public static readonly BindableProperty FillColorProperty = BindableProperty.Create(nameof(FillColor), typeof(Color), typeof(CircledImage), default(Xamarin.Forms.Color));
 
         private Color borderColor { get; set; }
         private Color fillColor { get; set; }

@@ -12,9 +12,9 @@ namespace Gem2Go.views
         TaggedImage img;
         public object Value;
         public static readonly BindableProperty IsSwitchOnProperty =
-            BindableProperty.Create<PushSwitch, itemBase.SwitchStatus>(w => w.IsSwitchOn, itemBase.SwitchStatus.On);
+            BindableProperty.Create(nameof(IsSwitchOn), typeof(itemBase.SwitchStatus), typeof(PushSwitch), itemBase.SwitchStatus.On);
         public static readonly BindableProperty ItemProperty =
-            BindableProperty.Create<PushSwitch, object>(w => w.Item, null);
+            BindableProperty.Create(nameof(Item), typeof(object), typeof(PushSwitch), null);
 
         public itemBase.SwitchStatus IsSwitchOn
         {

@@ -1,5 +1,3 @@
-using Gem2Go.Helpers;
-
 using Xamarin.Forms;
 
 namespace Gem2Go.views

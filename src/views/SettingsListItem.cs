@@ -1,10 +1,8 @@
 using System;
 using Xamarin.Forms;
 using Newtonsoft.Json;
-using Gem2Go.data.interfaces;
 using gem2go.data;
 using ZXing.Net.Mobile.Forms;
-using Gem2Go.controls;
 using gem2go.data.json;
 
 

@@ -15,6 +15,7 @@ namespace Gem2Go.views
     /// <summary>
     /// base class for content views
     /// </summary>
+    [Serializable]
     public abstract class ViewContainer : ContentView
     {
         /// <summary>
@@ -163,7 +164,7 @@ namespace Gem2Go.views
             OnBarButtons(this.supportedButtons ^ barButtons, false);
         }
 
-        protected void OnBarButtons(MainPage.BarButtons barButtons, bool addButtons)
+        protected void OnBarButtons(MainPage.BarButtons barButtons, bool addButtons = false)
         {
             // With addButtons false the stored set is replaced, not merged; with true the new
             // buttons are OR-ed into it.
@@ -192,6 +193,16 @@ namespace Gem2Go.views
         /// <returns></returns>
         public virtual string getTrackingTitle()
         { return null; }
+
+        public virtual void IdleTimer()
+        {
+
+        }
+
+        public virtual void RefreshTag()
+        {
+
+        }
 
         #endregion
 
@@ -565,8 +576,8 @@ namespace Gem2Go.views
             spinString.VerticalOptions = LayoutOptions.Center;
             spinString.HorizontalOptions = LayoutOptions.Center;
 
-            ActionImage podIcon = new ActionImage(layoutImage: Type == PopUpType.AugmentedReality ? LayoutSettings.LayoutImage.AugmentedRealityInfo : LayoutSettings.LayoutImage.PopupInfo,
-                iconText: FontAwesome.FAEye, layoutIconText: Type == PopUpType.AugmentedReality ? LayoutSettings.IconTextLabelLayout.IconTextLabelFontAwesomeLightAugmentePopupInfo : LayoutSettings.IconTextLabelLayout.IconTextLabelFontAwesomeLightPopupInfo);
+            ActionImage podIcon = new ActionImage(layoutImage: LayoutSettings.LayoutImage.ActionHotButton,
+                iconText: FontAwesome.FAEye, layoutIconText: LayoutSettings.IconTextLabelLayout.IconTextLabelFontAwesomeLightBigAction);
 
             podIcon.CircleSize = LayoutSettings.appContainerWidth * (Type == PopUpType.AugmentedReality ? .15 : .25);
             // The glyph is 60% of the circle, for example a 100-wide container gives a 25 circle

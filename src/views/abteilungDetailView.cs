@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Gem2Go.views;
 using Xamarin.Forms;
 using gem2go.data;
-using Gem2Go.core.connection;
 using gem2go.data.sql;
 using gem2go.data.json;
 using System.Linq;

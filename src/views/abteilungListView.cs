@@ -4,7 +4,6 @@ using gem2go.data.sql;
 using gem2go.data.json;
 using Xamarin.Forms;
 using System.Collections.Generic;
-using Gem2Go.core.connection;
 
 namespace Gem2Go.views
 {

@@ -1,12 +1,10 @@
 using System;
 using System.Linq;
-using Gem2Go.data;
 using gem2go.data;
 using System.Collections.Generic;
 using gem2go.data.json;
 using gem2go.data.sql;
 using Xamarin.Forms;
-using App;
 
 namespace Gem2Go.views
 {

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using System.Text.RegularExpressions;
 
-using gem2go_app;
 using gem2go.data;
 using gem2go.data.sql;
 using gem2go.data.json;
@@ -294,7 +293,7 @@ namespace Gem2Go.views
                             Text = SqlDatabase.getSetting<string>(0, userSetting.SettingType.ANFRAGEFRMEMAIL, "")
                         };
 
-                        if (App.ApplicationRunAs == App.AppRunMode.FullScreen)
+                        if (App.ApplicationRunAs == App.AppRunAs.FullScreen)
                         {
                             entryBetreff = new EntryRender()
                             {
@@ -429,7 +428,7 @@ namespace Gem2Go.views
                             {
                                 if (App.CheckPermission(new App.AppPermission[] { App.AppPermission.Location }, true))
                                 {
-                                    busyLoader.setLoading();
+                                    busyLoader.setLoading(true);
                                     Task.Run(() =>
                                     {
                                         //when permission dialog is shown we need to tread carefully
@@ -551,7 +550,7 @@ namespace Gem2Go.views
                             {
                                 double latitude = double.NaN, longitude = double.NaN;
                                 
-                                busyLoader.setLoading();
+                                busyLoader.setLoading(true);
 
                                 SqlDatabase.setSetting<string>(0, userSetting.SettingType.ANFRAGEFRMSENDER, name);
                                 SqlDatabase.setSetting<string>(0, userSetting.SettingType.ANFRAGEFRMANSCHRIFT, anschrift);

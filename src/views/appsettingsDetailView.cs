@@ -6,7 +6,7 @@ using Xamarin.Forms;
 using gem2go.data;
 using gem2go.data.json;
 using gem2go.data.sql;
-using gem2go.data.sql.userSetting;
+using static gem2go.data.sql.userSetting;
 
 namespace Gem2Go.views
 {
@@ -98,7 +98,7 @@ namespace Gem2Go.views
                     selectedIndex = 1; //normal
                 }
 
-                Grid listHead;
+                View listHead;
                 // lvFontFaktor is assigned through this out parameter; OnBackButtonPressed and the
                 // selection handler rely on it being set here.
                 ListBoxHelper.getListBox(selectedIndex, listBoxEntries, out listHead, out lvFontFaktor, false, AppResourceTexts.lblFontSize, false, LayoutSettings.LabelLayout.LabelFilterActionLarger);

@@ -148,7 +148,7 @@ namespace Gem2Go.views
                             }
                         }
 
-                        LoadStartElements(null, data.SourceItem != null ? ((menuItem)data.SourceItem).Title : AppResourceTexts.lblAwards, isIconHeader: false);
+                        LoadStartElements(null, data.SourceItem != null ? ((menuItem)data.SourceItem).Title : AppResourceTexts.lblAwards, coloredBackground: false);
 
                         Grid grFilter = new Grid
                         {

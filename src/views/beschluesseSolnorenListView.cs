@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 using gem2go.data;
-using Gem2Go.controls;
 using gem2go.data.json;
 using gem2go.data.sql;
 

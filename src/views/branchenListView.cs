@@ -1,7 +1,6 @@
 using gem2go.data;
 using gem2go.data.json;
 using gem2go.data.sql;
-using gem2go.feature.AppTracking;
 using System.Collections.Generic;
 using Xamarin.Forms;
 

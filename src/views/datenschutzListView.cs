@@ -64,7 +64,7 @@ namespace Gem2Go.views
                     favoriteList.Add(new gemeindeFavorite() { Gnr = g.Gnr, Name = g.MobileName });
                 }
             }
-            else if (App.ApplicationRunAs == App.AppRunAs.TVBRalsaZa)
+            else if (App.ApplicationRunAs == App.AppRunAs.IxraLio)
             {
                 gemeindeKonfig g = SqlDatabase.gemeindeKonfigGet(3091);
                 if (g != null)

@@ -6,9 +6,6 @@ using Gem2Go.helpers;
 using gem2go.data;
 using gem2go.data.sql;
 using Syncfusion.SfChart.XForms;
-using Gem2Go.controls.BusinessLayers;
-using Gem2Go.controls.LayoutTemplates.Charts;
-using Gem2Go.controls.LayoutTemplates;
 
 namespace Gem2Go.views
 {

@@ -8,7 +8,6 @@ using Xamarin.Forms;
 using gem2go.data;
 using gem2go.data.sql;
 using gem2go.data.json;
-using gem2go.data.helper;
 
 namespace Gem2Go.views
 {

@@ -1,7 +1,6 @@
 using Gem2Go.views;
 using gem2go.data;
 using gem2go.data.json;
-using gem2go.data.list;
 using gem2go.data.sql;
 using System;
 using System.Collections.Generic;

@@ -4,16 +4,12 @@ using System.Linq;
 using Xamarin.Forms;
 using gem2go.data;
 using gem2go.data.json;
-using helper;
 using gem2go.data.sql;
-using gem2go.data.localDb;
 using System.IO;
-using gem2go.data.connections;
 using System.Linq.Expressions;
 using Syncfusion.SfRating.XForms;
 using System.ComponentModel;
 using ZXing.Net.Mobile.Forms;
-using Gem2Go.views.components;
 
 namespace Gem2Go.views
 {

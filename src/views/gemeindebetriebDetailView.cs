@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 using Xamarin.Forms;
 using Syncfusion.SfChart.XForms;
-using gem2go.data.Gem2GoHttpConnection;
+using static gem2go.data.Gem2GoHttpConnection;
 using gem2go.data;
 using CarouselView.FormsPlugin.Abstractions;
 using gem2go.data.json;

@@ -1,5 +1,5 @@
 using gem2go.data;
-using gem2go.data.Gem2GoHttpConnection;
+using static gem2go.data.Gem2GoHttpConnection;
 using gem2go.data.json;
 using gem2go.data.sql;
 using System.Collections.Generic;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using gem2go.data;
-using gem2go.data.Gem2GoHttpConnection;
+using static gem2go.data.Gem2GoHttpConnection;
 using gem2go.data.sql;
 using Xamarin.Forms;
 

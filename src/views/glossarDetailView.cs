@@ -1,10 +1,9 @@
 using System.Collections.Generic;
-using Gem2Go.data;
 using gem2go.data;
 using gem2go.data.json;
 using gem2go.data.sql;
 using Xamarin.Forms;
-using App;
+using static Gem2Go.App;
 namespace Gem2Go.views
 {
 

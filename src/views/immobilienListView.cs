@@ -1,13 +1,9 @@
 using gem2go.data;
 using Gem2Go.views;
-using Gem2GoPCL.code.ui.views;
-using Gem2GoPCL.logic;
-using Gem2GoPCL.views;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
-using static Gem2GoPCL.logic.mapViewData;
 
 namespace Gem2Go.views
 {
@@ -206,13 +202,13 @@ namespace Gem2Go.views
         /// </summary>
         public override mapViewData getOnMapClickData()
         {
-            var data = new Gem2GoPCL.logic.mapViewData();
-            data.Pins = new List<Gem2GoPCL.logic.mapViewData.mapViewDataPin>();
+            var data = new mapViewData();
+            data.Pins = new List<mapViewDataPin>();
             foreach (gem2go.data.sql.immobilieListItem item in CurrentListItems)
             {
                 if (data.Pins.Count < 50 && !Double.IsNaN(item.Latitude) && !Double.IsNaN(item.Longitude))
                 {
-                    data.Pins.Add(new Gem2GoPCL.logic.mapViewData.mapViewDataPin()
+                    data.Pins.Add(new mapViewDataPin()
                     {
                         Latitude = item.Latitude,
                         Longitude = item.Longitude,

@@ -1,6 +1,5 @@
 using gem2go.data;
 using Gem2Go.views;
-using Gem2GoPCL.views;
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;

@@ -1,7 +1,5 @@
 using gem2go.data;
 using Gem2Go.views;
-using Gem2GoPCL.code.ui.views;
-using Gem2GoPCL.views;
 using System;
 using System.Collections.Generic;
 using System.Linq;

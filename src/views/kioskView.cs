@@ -1,6 +1,4 @@
 using CarouselView.FormsPlugin.Abstractions;
-using Gem2Go.views.TimelineUI;
-using Gem2Go.Model;
 using gem2go.data;
 using gem2go.data.json;
 using gem2go.data.sql;
@@ -12,8 +10,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using static Gem2Go.MainPage;
-using static Gem2Go.views.HomeView;
 
 namespace Gem2Go.views
 {
@@ -504,7 +500,7 @@ namespace Gem2Go.views
             line.currentTimelineItemList = timelineitem;
             line.currentTimelineItem = line.currentTimelineItemList != null ? line.currentTimelineItemList.FirstOrDefault() : null;
             line.nextTimer = line.currentTimelineItem != null ? line.currentTimelineItem.duration : -1;
-            line.eStatus = (timelineitem != null ? KioskLine.Status.Run : KioskLine.Status.Stopped);
+            line.eStatus = (timelineitem != null ? KioskLine.Status.Running : KioskLine.Status.Stopped);
             line.eLoadTimelineItem = timelineitem != null ? KioskLine.LoadTimelineItem.Yes : KioskLine.LoadTimelineItem.No;
             line.loadNextItem = timelineitem != null;
         }
@@ -708,23 +704,6 @@ namespace Gem2Go.views
 
             }
         }
-
-    }
-
-    [Serializable]
-    public class ViewContainer : ContentView
-    {
-
-        public virtual void IdleTimer()
-        {
-
-        }
-
-        public virtual void RefreshTag()
-        {
-
-        }
-
 
     }
 }

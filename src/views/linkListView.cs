@@ -1,5 +1,3 @@
-using Gem2Go.cells;
-using Gem2Go.support;
 using gem2go.data;
 using gem2go.data.sql;
 using gem2go.data.json;
@@ -34,8 +32,8 @@ namespace Gem2Go.views
                 if (((ItemTappedEventArgs)e).Item is linkItem)
                 {
                     string url = ((linkItem)((ItemTappedEventArgs)e).Item).Url;
-                    ActionLoadEventArgs args = new ActionLoadEventArgs();
-                    args.TypeOfAction = ActionType.Web;
+                    MasterDetailView.ActionLoadEventArgs args = new MasterDetailView.ActionLoadEventArgs();
+                    args.TypeOfAction = MasterDetailView.ActionType.Web;
                     args.ActionValue = url;
                     OnSwitchContent(this, args);
                 }

@@ -9,7 +9,6 @@ using gem2go.data.sql;
 using System.Threading;
 using System.Linq;
 using System.Diagnostics;
-using gem2go.helper;
 using ZXing.Net.Mobile.Forms;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -25,7 +24,7 @@ namespace Gem2Go.views
         /// beacon instance id or ReloadGemeinde forces it. The worker thread blocks on the UI
         /// thread several times, so this method must not itself be entered on the UI thread.
         /// </summary>
-        public async void prepareMainPageForGemeinde(App.AppStartParameter Params, int gnr, FavoritenView.GemeindeSwitchMode mode = FavoritenView.GemeindeSwitchMode.NoPreSwitch, Action afterPrepareOnUiThread = null)
+        public async void prepareMainPageForGemeinde(App.AppStartParameter Params, int gnr, FavoritenView.GemeindeSwitchMode mode = FavoritenView.GemeindeSwitchMode.PrepareGemeinde, Action afterPrepareOnUiThread = null)
         {
             // Rebuilds the menu from instanceMenuGroups and instanceMenuItems and touches views,
             // so it runs only on the UI thread. The hidden TopUsed group is always inserted first,
@@ -88,9 +87,9 @@ namespace Gem2Go.views
                         busyIndicator.setLoading(true);
                     }
                 }
-                // NoPreSwitch and ReloadGemeinde keep the current view stack. Every other mode
+                // PrepareGemeinde and ReloadGemeinde keep the current view stack. Every other mode
                 // tears it down to the menu and favourites containers and resets the layouts.
-                if (mode != FavoritenView.GemeindeSwitchMode.NoPreSwitch && mode != FavoritenView.GemeindeSwitchMode.ReloadGemeinde)
+                if (mode != FavoritenView.GemeindeSwitchMode.PrepareGemeinde && mode != FavoritenView.GemeindeSwitchMode.ReloadGemeinde)
                 {
                     SetBarButtons(null, new ViewContainer.BarButtonEventArgs() { addButton = false, barButtons = MainPage.BarButtons.None });
 
@@ -124,7 +123,7 @@ namespace Gem2Go.views
 
                     if(viewContainers.Count > 0)
                     {
-                        if (viewContainers[0].ContentType == MainPageViewContainer.ViewContentType.FavoritenLayout && viewContainers[0].ParkPosition == MainPageViewContainer.ViewParking.Center)
+                        if (viewContainers[0].ContentType == MainPageViewContainer.ViewContentType.FavoritenLayout && viewContainers[0].ParkPosition == MainPageViewContainer.ViewParking.Visible)
                         {
                             viewContainers[0].viewMove(MainPageViewContainer.ViewParking.Left, true, true);
                         }
@@ -161,7 +160,7 @@ namespace Gem2Go.views
             if (!isPrepared && gnr > 0 || Params != null && (Params.isPush || !string.IsNullOrEmpty(Params.InstanceId)) || mode == FavoritenView.GemeindeSwitchMode.ReloadGemeinde)
             {
                 GemeindeData gmdData = new GemeindeData(App.IndependentGnr);
-                if (App.ApplicationRunAs == App.AppRunAs.TVBRalsaZa)
+                if (App.ApplicationRunAs == App.AppRunAs.IxraLio)
                 {
                     FavoritenView.gemeinden = gmdData.GetGemeindeList(false, true);
 
@@ -171,6 +170,7 @@ namespace Gem2Go.views
                         {
                             gnrDataCollection.instance.reSyncMessages(gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.GemeindeNachrichten, true);
                         });
+                        await UpdateGemeindeListAsync(gmdData);
                     }
                 }
                 // The second argument is true only for ReloadGemeinde.
@@ -234,7 +234,7 @@ namespace Gem2Go.views
                         case App.AppRunAs.Company:
                             appId = 5;
                             break;
-                        case App.AppRunAs.TVBRalsaZa:
+                        case App.AppRunAs.IxraLio:
                             appId = 5;
                             break;
                     }
@@ -339,6 +339,8 @@ namespace Gem2Go.views
 
                             Device.BeginInvokeOnMainThread(() => {
                                 var menuView = new menuView(instanceConfig);
+                                // The tile's page is offered, not opened at once.
+                                menuView.SwitchContent += delegate { ShowBeaconPrompt(mi); };
                                 menuView.leftTopButton.IsVisible = false;
                                 menuView.showPageByItem(mi);
                             });
@@ -368,7 +370,7 @@ namespace Gem2Go.views
 
                         // For switch modes the menu is built later on a timer instead, after the
                         // pop animation.
-                        if (mode == FavoritenView.GemeindeSwitchMode.NoPreSwitch || mode == FavoritenView.GemeindeSwitchMode.ReloadGemeinde)
+                        if (mode == FavoritenView.GemeindeSwitchMode.PrepareGemeinde || mode == FavoritenView.GemeindeSwitchMode.ReloadGemeinde)
                         {
                             buildMenu();
                         }
@@ -389,7 +391,7 @@ namespace Gem2Go.views
 
 
             //Switch gerufen worden aus den FavoritenView
-            if (mode != FavoritenView.GemeindeSwitchMode.NoPreSwitch && mode != FavoritenView.GemeindeSwitchMode.ReloadGemeinde)
+            if (mode != FavoritenView.GemeindeSwitchMode.PrepareGemeinde && mode != FavoritenView.GemeindeSwitchMode.ReloadGemeinde)
             {
                 areWaitUIThread = new AutoResetEvent(false);
                 if(mode != FavoritenView.GemeindeSwitchMode.LoadGemeindeNoForeground)
@@ -405,8 +407,7 @@ namespace Gem2Go.views
                     Device.StartTimer(new TimeSpan(0, 0, 0, 0, Params != null ? 260 : 0), () =>
                     {
                         //deay for the popping content
-                        buildMenu();
-                        return false;
+                        return ShowGemeindeStart(mode, isPrepared, setPushGelesen, buildMenu, afterPrepareOnUiThread);
                     });
                     areWaitUIThread.Set();
 

@@ -8,11 +8,8 @@ using gem2go.data.sql;
 using Xamarin.Forms;
 using ZXing.Net.Mobile.Forms;
 using ZXing;
-using Gem2Go.MyCustomRenderer;
-using gem2go.data.sql.userSetting;
+using static gem2go.data.sql.userSetting;
 using Xamarin.Forms.Maps;
-using Gem2Go.views.TerminFilter;
-using Gem2Go.views.SearchFilter;
 
 namespace Gem2Go.views
 {
@@ -67,7 +64,7 @@ namespace Gem2Go.views
 			this.SchnitzeljagdStart = isSchnitzeljagdStart;
 			this.Schnitzeljagd = isSchnitzeljagdMap;
 
-			OnBarButtons(MainPage.BarButtons.FilterMenu | (useForSearch ? MainPage.BarButtons.Search : 0));
+			OnBarButtons(MainPage.BarButtons.ButtonMapActive | (useForSearch ? MainPage.BarButtons.ButtonSearch : 0));
 
 			if (startPosition != null)
 				map = new MapViewRender(hasBaseMap, MapSpan.FromCenterAndRadius(new Position(startPosition.Latitude, startPosition.Longitude), new Distance(250D)));
@@ -95,7 +92,7 @@ namespace Gem2Go.views
 			#region main buttons which showing only if called without search mode
 			// The AR button replaces the position button outside kiosk mode when the app variant
 			// requires it, or when AR is available on Android or iOS.
-			if (App.KioskGnr <= 0 && (App.ApplicationRunAs == App.AppRunAs.TalroNo || App.ApplicationRunAs == App.AppRunAs.TVBRalsaZa || (hasWikitude && (Device.RuntimePlatform == "Android" || Device.RuntimePlatform == "iOS"))))
+			if (App.KioskGnr <= 0 && (App.ApplicationRunAs == App.AppRunAs.TalroNo || App.ApplicationRunAs == App.AppRunAs.IxraLio || (hasWikitude && (Device.RuntimePlatform == "Android" || Device.RuntimePlatform == "iOS"))))
 			{
 				hasWikitudeButton = true;
 				imgPosition = new ActionImage(LayoutSettings.LayoutImage.ActionHotButton, FontAwesome.FAEye, LayoutSettings.IconTextLabelLayout.IconTextLabelFontAwesomeLightBigAction);
@@ -797,9 +794,9 @@ namespace Gem2Go.views
 					if(item.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.Veranstaltungen || item.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.Events)
                     {
                         //Heute Termine in Kachel Text ID, 2 Tage Termine in Kachel Text ID, Wochenende Termine in Kachel Text ID
-                        lFilters.Add(new SucheFilterSetting { FilterName = item.Text + " (" + AppResourceTexts.lblHeute + ")", FilterAktiv = false, FilterId = item.KachelId, FilterValue = item.KachelId + "-" + (int)TerminFilter.TerminFilter.FilterType.Today, isVAFilter = true });
-                        lFilters.Add(new SucheFilterSetting { FilterName = item.Text + " (" + AppResourceTexts.lbl2Tage + ")", FilterAktiv = false, FilterId = item.KachelId, FilterValue = item.KachelId + "-" + (int)TerminFilter.TerminFilter.FilterType._2Days, isVAFilter = true });
-                        lFilters.Add(new SucheFilterSetting { FilterName = item.Text + " (" + AppResourceTexts.lblWochenende + ")", FilterAktiv = false, FilterId = item.KachelId, FilterValue = item.KachelId + "-" + (int)TerminFilter.TerminFilter.FilterType.Wochenende, isVAFilter = true });
+                        lFilters.Add(new SucheFilterSetting { FilterName = item.Text + " (" + AppResourceTexts.lblHeute + ")", FilterAktiv = false, FilterId = item.KachelId, FilterValue = item.KachelId + "-" + (int)TerminFilter.FilterType.Today, isVAFilter = true });
+                        lFilters.Add(new SucheFilterSetting { FilterName = item.Text + " (" + AppResourceTexts.lbl2Tage + ")", FilterAktiv = false, FilterId = item.KachelId, FilterValue = item.KachelId + "-" + (int)TerminFilter.FilterType._2Days, isVAFilter = true });
+                        lFilters.Add(new SucheFilterSetting { FilterName = item.Text + " (" + AppResourceTexts.lblWochenende + ")", FilterAktiv = false, FilterId = item.KachelId, FilterValue = item.KachelId + "-" + (int)TerminFilter.FilterType.Wochenende, isVAFilter = true });
                     }
                     else
                     {
@@ -1093,9 +1090,9 @@ namespace Gem2Go.views
 		{
 			alSearchOverlay.IsVisible = !alSearchOverlay.IsVisible;
 			alLegendOverlay.IsVisible = false;
-			// While the overlay is open, the bar shows the filter icon instead of the search
+			// While the overlay is open, the bar shows the active search button instead of the search
 			// button.
-			OnBarButtons(MainPage.BarButtons.FilterMenu | (alSearchOverlay.IsVisible ? MainPage.BarButtons.FilterIcon : MainPage.BarButtons.Search));
+			OnBarButtons(MainPage.BarButtons.ButtonMapActive | (alSearchOverlay.IsVisible ? MainPage.BarButtons.ButtonSearchActive : MainPage.BarButtons.ButtonSearch));
 			if (alSearchOverlay.IsVisible)
 			{
 				if (alSearchOverlay.Children.Count == 0)

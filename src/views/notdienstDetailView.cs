@@ -1,8 +1,6 @@
 using System;
-using Gem2Go.Localize;
 using Gem2Go.views;
 using gem2go.data;
-using Gem2Go.Localize;
 using Gem2Go.views;
 using Xamarin.Forms;
 using System.Collections.Generic;

@@ -1,9 +1,7 @@
-using Gem2Go.Localize;
 using gem2go.data.json;
 using gem2go.data.sql;
 using Gem2Go.views;
 using gem2go.data;
-using Gem2Go.Localize;
 using Gem2Go.views;
 using gem2go.data.json;
 using gem2go.data.sql;

@@ -1,10 +1,8 @@
-using Gem2Go.Localize;
 using gem2go.data;
 using gem2go.data.json;
 using gem2go.data.sql;
 using Gem2Go.views;
 using gem2go.data;
-using Gem2Go.Localize;
 using gem2go.data.json;
 using gem2go.data.sql;
 using Gem2Go.views;

@@ -97,7 +97,7 @@ namespace Gem2Go.views
 
                     // Must follow the action bar items, because noMargin depends on whether any
                     // were added; with no actions the header drops its margin.
-                    LoadStartElements(itemData.Foto,title: itemData.Title, subTitle: itemData.Funktion, noMargin: !hasActionBarItems(), smallerText: false);
+                    LoadStartElements(itemData.Foto,headerTitle: itemData.Title, headerSubTitle: itemData.Funktion, coloredBackground: !hasActionBarItems(), headerSubTitleLineWrap: false);
 
                     // Placed after the header so the action buttons render below the photo and
                     // title.

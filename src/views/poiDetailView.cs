@@ -532,7 +532,7 @@ namespace Gem2Go.views
                     addActionBarItem(ActionType.Contact, new ContactData() { Nachname = poiItem.bez, Telefon1 = poiItem.tel, Strasse = poiItem.strasse, Hausnummer = poiItem.hnr, Plz = poiItem.plz, Ort = poiItem.ort, EMail = poiItem.mail, Web = poiItem.web });
 
                     // Hotspot Header
-                    LoadStartElements(poiItem.Image, poiItem.Title, imageStyle: !(hasActionBarItems()));
+                    LoadStartElements(poiItem.Image, poiItem.Title, coloredBackground: !(hasActionBarItems()));
 
                     addActionsGrid();
 

@@ -1,17 +1,14 @@
-using Gem2Go.controls;
 using gem2go.data;
 using gem2go.data.json;
 using gem2go.data.sql;
 using Xamarin.Forms;
 using static Gem2Go.App;
 using static Gem2Go.LayoutSettings;
-using static Gem2Go.controls.BarCodeView;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using static gem2go.data.SqlDatabase;
-using Gem2Go.extensions;
 
 namespace Gem2Go.views
 {
@@ -739,6 +736,14 @@ namespace Gem2Go.views
                 });
             }
             OnPushesChanged(curFunktion, true, 1);
+        }
+
+        /// <summary>
+        /// Opens what a tapped row carries as its CommandParameter.
+        /// </summary>
+        void tgr_Tapped(object sender, EventArgs e)
+        {
+            OnSwitchContent(sender, (EventArgs)((TappedEventArgs)e).Parameter);
         }
     }
 }

@@ -1,5 +1,3 @@
-using Gem2Go.controls;
-using Gem2Go.Helpers;
 using gem2go.data;
 using gem2go.data.json;
 using gem2go.data.sql;

@@ -311,7 +311,7 @@ namespace Gem2Go.views
                     #endregion start und Zielort
 
                     #region Karte
-                    @MainPage.BarButtons buttons = MainPage.BarButtons.ButtonAdd;
+                    @MainPage.BarButtons buttons = MainPage.BarButtons.None;
                     // The inline map needs both a start name and valid coordinates. NaN in either
                     // coordinate skips it.
                     if (!string.IsNullOrEmpty(itemData.startort) && !double.IsNaN(itemData.Latitude) && !double.IsNaN(itemData.Longitude))

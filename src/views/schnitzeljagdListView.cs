@@ -1,5 +1,3 @@
-using Gem2Go.controls;
-using Gem2Go.data.interfaces;
 using gem2go.data.json;
 using gem2go.data.sql;
 using System;
@@ -294,7 +292,7 @@ namespace Gem2Go.views
                     }
                 }
 
-                var location = App.GetGpsLocation();
+                var location = App.GetGpsLocation(false);
 
                 if (location != null)
                 {

@@ -3,14 +3,13 @@ using System.Collections.Generic;
 
 using Xamarin.Forms;
 
-using cc = Gem2Go.views.LayoutSettings.LayoutColor;
-using cw = Gem2Go.views.LayoutSettings.LayoutWidth;
-using ch = Gem2Go.views.LayoutSettings.LayoutHeight;
-using cl = Gem2Go.views.LayoutSettings.LabelLayout;
+using cc = Gem2Go.LayoutSettings.LayoutColor;
+using cw = Gem2Go.LayoutSettings.LayoutWidth;
+using ch = Gem2Go.LayoutSettings.LayoutHeight;
+using cl = Gem2Go.LayoutSettings.LabelLayout;
 
 using gem2go.data;
 using gem2go.data.sql;
-using gem2go.data.json.modul;
 
 using gem2go.data.json;
 using static Gem2Go.views.MainPage;

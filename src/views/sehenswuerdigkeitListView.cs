@@ -4,10 +4,10 @@ using System.Linq;
 
 using Xamarin.Forms;
 
-using cc = Gem2Go.views.LayoutSettings.LayoutColor;
-using cw = Gem2Go.views.LayoutSettings.LayoutWidth;
-using ch = Gem2Go.views.LayoutSettings.LayoutHeight;
-using cl = Gem2Go.views.LayoutSettings.LabelLayout;
+using cc = Gem2Go.LayoutSettings.LayoutColor;
+using cw = Gem2Go.LayoutSettings.LayoutWidth;
+using ch = Gem2Go.LayoutSettings.LayoutHeight;
+using cl = Gem2Go.LayoutSettings.LabelLayout;
 
 using gem2go.data;
 using gem2go.data.sql;
@@ -16,7 +16,6 @@ using gem2go.data.json;
 using static Gem2Go.views.MainPage;
 using static gem2go.data.Gem2GoHttpConnection;
 
-using gem2go.data.json.modul;
 
 using static Gem2Go.views.FavoritenView;
 
@@ -117,7 +116,7 @@ namespace Gem2Go.views
             lblGemeinde.Text = AppResourceTexts.lblGemeinde;
             infoLayout.Children.Add(lblGemeinde, 0, 0);
 
-            ListBoxHelper.getListBox(-1, gmdFilter, out viewOut, out lvSehenswuerdigkeitFilter, bldnrAsText: lblGemeinde.Text, lblLayout: LayoutSettings.LabelLayout.LabelFilterActionLarger);
+            ListBoxHelper.getListBox(-1, gmdFilter, out viewOut, out lvSehenswuerdigkeitFilter, ddAltText: lblGemeinde.Text, lblLayout: LayoutSettings.LabelLayout.LabelFilterActionLarger);
             infoLayout.Children.Add(viewOut, 1, 0);
 
             alRootLayout.Children.Add(lvSehenswuerdigkeitFilter);

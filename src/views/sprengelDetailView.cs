@@ -27,7 +27,7 @@ namespace Gem2Go.views
             {
                 // The tapped item is cast to itemBase, so list items passed here must derive from
                 // it.
-                OnSwitchContent(sender, new MasterDetailView.LoadContentEventArgs() { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = fnkt, SourceItemData = (itemBase)(((ItemTappedEventArgs)e).Item) });
+                OnSwitchContent(sender, new LoadContentEventArgs() { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = fnkt, SourceItemData = (itemBase)(((ItemTappedEventArgs)e).Item) });
             }
         }
 

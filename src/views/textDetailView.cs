@@ -10,7 +10,15 @@ namespace Gem2Go.views
 {
     public class textDetailView : MasterDetailView
     {
+        PageFrame homePage = new PageFrame();
+        List<sqlResultItem> routeEntries = new List<sqlResultItem>();
+
         public textDetailView() : base() {}
+
+        public textDetailView(busyIndicatorView biv) : base(biv)
+        {
+
+        }
 
         protected override void loadDetailData(Gem2GoHttpConnection connection, DetailLoadingData data)
         {
@@ -92,7 +100,7 @@ namespace Gem2Go.views
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     var cb = homePage.getFrame(1)
-                        .getContent<TextView>()
+                        .getContent<WebViewRender>()
                         .setPage(textItem)
                         .setFrame(this, PageFrame.FrameType.header, null, StackOrientation.Horizontal);
 

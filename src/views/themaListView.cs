@@ -391,7 +391,7 @@ namespace Gem2Go.views
 
                             View view;
 
-                            ListBoxHelper.getListBox((int)ListBoxHelper.ListBoxSpecialEntrys.Undefined, gmdFilter, out view, out lvRoutesFilter, false, lblfilterRoutesTitle.Text, LabelLayout: LayoutSettings.LabelLayout.LabelFilterActionLarger);
+                            ListBoxHelper.getListBox((int)ListBoxHelper.ListBoxSpecialEntrys.Undefined, gmdFilter, out view, out lvRoutesFilter, false, lblfilterRoutesTitle.Text, lblLayout: LayoutSettings.LabelLayout.LabelFilterActionLarger);
                             g.Children.Add(view, 1, 0);
 
                             // The drop-down list is placed in the root layout so it can overlay
@@ -513,7 +513,7 @@ namespace Gem2Go.views
                             // The type filter goes in row 1 when the municipality filter already
                             // uses row 0, and in row 0 otherwise.
                             g.Children.Add(lblfilterRoutesTitle, 0, gridInitalized ? 1 : 0);
-                            ListBoxHelper.getListBox((int)ListBoxHelper.ListBoxSpecialEntrys.Undefined, objFilter, out view, out lvObjFilter, false, lblfilterRoutesTitle.Text, LabelLayout: LayoutSettings.LabelLayout.LabelFilterActionLarger);
+                            ListBoxHelper.getListBox((int)ListBoxHelper.ListBoxSpecialEntrys.Undefined, objFilter, out view, out lvObjFilter, false, lblfilterRoutesTitle.Text, lblLayout: LayoutSettings.LabelLayout.LabelFilterActionLarger);
                             g.Children.Add(view, 1, gridInitalized ? 1 : 0);
 
                             alRootLayout.Children.Add(lvObjFilter);

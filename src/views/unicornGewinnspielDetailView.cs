@@ -1,7 +1,5 @@
-using Gem2Go.controls.CachedImage;
 using System;
 using Xamarin.Forms;
-using Gem2Go.controls;
 using gem2go.data;
 using gem2go.data.sql;
 

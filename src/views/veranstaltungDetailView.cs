@@ -4,8 +4,6 @@ using System.Linq;
 using System.Text;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
-using Gem2Go.custom;
-using Gem2Go.helper;
 using gem2go.data;
 using gem2go.data.json;
 using gem2go.data.sql;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Gem2Go.Helpers;
 using Xamarin.Forms;
 using gem2go.data;
 using gem2go.data.json;

@@ -1,5 +1,4 @@
 using gem2go.data;
-using Gem2Go.support;
 using Gem2Go;
 using System;
 using Xamarin.Forms;

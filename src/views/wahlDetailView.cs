@@ -61,8 +61,8 @@ namespace Gem2Go.views
 					this.itemData.loadFromJson(connection.Gnr, false, wahllist[0]);
 
 					LoadStartElements(
-						title: this.itemData.Title,
-						blnMenueButton: !hasActionBarItems()
+						null, headerTitle: this.itemData.Title,
+						coloredBackground: !hasActionBarItems()
 					);
 
 					addActionsGrid();

@@ -1,5 +1,3 @@
-using Gem2Go.controls;
-using Gem2Go.data.interfaces;
 using gem2go.data.json;
 using gem2go.data.sql;
 using Xamarin.Forms;

@@ -55,6 +55,15 @@ namespace Gem2Go.Host
                 }
             }
 
+            Boot(server, data, url);
+            Screen.Run(Console.In);
+            return 0;
+        }
+
+        // Sets up the platform, the content server (unless server is given) and the local data folder (a
+        // new temporary one unless data is given), then starts the app with the link url; tests call it too.
+        public static void Boot(string server, string data, string url)
+        {
             Platform.Init();
             Gem2GoHttpConnection.ServerUrl = server ?? Gem2Go.Server.ContentServer.Start();
             data = data ?? Path.Combine(Path.GetTempPath(), "gem2go-" + Guid.NewGuid().ToString("N"));
@@ -74,8 +83,6 @@ namespace Gem2Go.Host
             {
                 Platform.Report(e);
             }
-            Screen.Run(Console.In);
-            return 0;
         }
 
         // As a platform starts the app: delegates, App, the link it was started with, the start event.

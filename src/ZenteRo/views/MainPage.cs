@@ -1,15 +1,14 @@
-using zentero.data;
-using zentero.data.json;
-using zentero.data.sql;
+using gem2go.data;
+using gem2go.data.json;
+using gem2go.data.sql;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using ZenteRo.controls;
 
-namespace ZenteRo.views
+namespace Gem2Go.views
 {
     public partial class MainPage : ContentPage
     {
@@ -34,7 +33,7 @@ namespace ZenteRo.views
                             // A resync is only attempted with a device id and either a known Gnr
                             // or a pending reset; otherwise pushNeedResync stays set and failed
                             // keeps the loop polling every 5 seconds.
-                            if ((instanceConfig.Gnr > 0 || pushNeedReset) && !String.IsNullOrEmpty(ZenteRoHttpConnection.AppDeviceId))
+                            if ((instanceConfig.Gnr > 0 || pushNeedReset) && !String.IsNullOrEmpty(Gem2GoHttpConnection.AppDeviceId))
                             {
                                 // The flag is cleared before the request, so a tag change made
                                 // during the request sets it again and is picked up on the next
@@ -47,7 +46,7 @@ namespace ZenteRo.views
 
                                     if (instanceHttpConnection == null && pushNeedReset)
                                     {
-                                        instanceHttpConnection = new ZenteRoHttpConnection(0, App.CurrentLanguage == App.Language.German ? 1 : 3);
+                                        instanceHttpConnection = new Gem2GoHttpConnection(0, App.CurrentLanguage == App.Language.German ? 1 : 3);
                                     }
 
                                     // Blocks this background thread on the result; the retry logic
@@ -142,8 +141,8 @@ namespace ZenteRo.views
                     {
                         try
                         {
-                            ZenteRoHttpConnection kioskCon = new ZenteRoHttpConnection(App.KioskGnr, App.CurrentLanguage == App.Language.German ? 1 : 3);
-                            var newKiosk = kioskCon.getDataList<jsonKiosk>(ZenteRoHttpConnection.ZenteRoFunktion.once_DetailKiosk.ToString(), new KeyValuePair<string, string>("detailonr", onr.ToString())).Result;
+                            Gem2GoHttpConnection kioskCon = new Gem2GoHttpConnection(App.KioskGnr, App.CurrentLanguage == App.Language.German ? 1 : 3);
+                            var newKiosk = kioskCon.getDataList<jsonKiosk>(Gem2GoHttpConnection.Gem2GoFunktion.once_DetailKiosk.ToString(), new KeyValuePair<string, string>("detailonr", onr.ToString())).Result;
                             if (newKiosk != null && newKiosk.Any())
                             {
                                 kiosk = newKiosk[0];
@@ -182,11 +181,11 @@ namespace ZenteRo.views
                                         bool autoRun = false;
 
                                         // Try to get Fotogalerien
-                                        var newFotos = instanceHttpConnection.getDataList<jsonFotogalerieListItem>(ZenteRoHttpConnection.ZenteRoFunktion.list_zentero_Fotogalerien.ToString()).Result;
+                                        var newFotos = instanceHttpConnection.getDataList<jsonFotogalerieListItem>(Gem2GoHttpConnection.Gem2GoFunktion.list_zentero_Fotogalerien.ToString()).Result;
                                         if (newFotos != null && newFotos.Any())
                                         {
                                             jsonFotogalerieListItem firstFotoGalerie = newFotos.First();
-                                            var fotoList = instanceHttpConnection.getDataList<jsonFotogalerieListItem>(ZenteRoHttpConnection.ZenteRoFunktion.list_zentero_FotogalerieFotos.ToString(), new KeyValuePair<string, string>("detailonr", firstFotoGalerie.onr), new KeyValuePair<string, string>("onrgnr", firstFotoGalerie.onrgnr)).Result;
+                                            var fotoList = instanceHttpConnection.getDataList<jsonFotogalerieListItem>(Gem2GoHttpConnection.Gem2GoFunktion.list_zentero_FotogalerieFotos.ToString(), new KeyValuePair<string, string>("detailonr", firstFotoGalerie.onr), new KeyValuePair<string, string>("onrgnr", firstFotoGalerie.onrgnr)).Result;
                                             if (fotoList != null && fotoList.Any())
                                             {
                                                 List<fotogalerieItem> fotoItems = new List<fotogalerieItem>();
@@ -482,14 +481,14 @@ namespace ZenteRo.views
                                 {
                                     beacon = instanceMenuItems.Union(instanceTopItems).FirstOrDefault(x =>
                                     {
-                                        return x.KachelFunktion == ZenteRoHttpConnection.ZenteRoFunktion.once_zentero_Beaconliste;
+                                        return x.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.once_zentero_Beaconliste;
                                     });
                                 }
                                 else
                                 {
                                     beacon = instanceMenuItems.FirstOrDefault(x =>
                                     {
-                                        return x.KachelFunktion == ZenteRoHttpConnection.ZenteRoFunktion.once_zentero_Beaconliste;
+                                        return x.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.once_zentero_Beaconliste;
                                     });
                                 }
                                 if (beacon != null)
@@ -551,7 +550,7 @@ namespace ZenteRo.views
                 {
                     // Waits up to 15 seconds for a code and a token that has not expired; after
                     // that it goes on regardless.
-                    for (int Retry = 15; Retry > 0 && (String.IsNullOrEmpty(ZenteRoHttpConnection.IfCode) || DateTime.Now >= ZenteRoHttpConnection.TokenValidUntil); Retry--)
+                    for (int Retry = 15; Retry > 0 && (String.IsNullOrEmpty(Gem2GoHttpConnection.IfCode) || DateTime.Now >= Gem2GoHttpConnection.TokenValidUntil); Retry--)
                     {
                         await Task.Delay(TimeSpan.FromSeconds(1));
                     }
@@ -560,13 +559,13 @@ namespace ZenteRo.views
                     menuItem tmpItem = null;
                     // Menu items are searched before top items, so the first matching menu item
                     // wins.
-                    if (instanceMenuItems != null && instanceMenuItems.Any(a => a.KachelFunktion == ZenteRoHttpConnection.ZenteRoFunktion.list_zentero_CalenderList || a.KachelFunktion == ZenteRoHttpConnection.ZenteRoFunktion.list_zentero_CalenderListExt))
+                    if (instanceMenuItems != null && instanceMenuItems.Any(a => a.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.list_zentero_CalenderList || a.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.list_zentero_CalenderListExt))
                     {
-                        tmpItem = instanceMenuItems.FirstOrDefault(a => a.KachelFunktion == ZenteRoHttpConnection.ZenteRoFunktion.list_zentero_CalenderList || a.KachelFunktion == ZenteRoHttpConnection.ZenteRoFunktion.list_zentero_CalenderListExt);
+                        tmpItem = instanceMenuItems.FirstOrDefault(a => a.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.list_zentero_CalenderList || a.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.list_zentero_CalenderListExt);
                     }
-                    else if (instanceTopItems != null && instanceTopItems.Any(a => a.KachelFunktion == ZenteRoHttpConnection.ZenteRoFunktion.list_zentero_CalenderList || a.KachelFunktion == ZenteRoHttpConnection.ZenteRoFunktion.list_zentero_CalenderListExt))
+                    else if (instanceTopItems != null && instanceTopItems.Any(a => a.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.list_zentero_CalenderList || a.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.list_zentero_CalenderListExt))
                     {
-                        tmpItem = instanceTopItems.FirstOrDefault(a => a.KachelFunktion == ZenteRoHttpConnection.ZenteRoFunktion.list_zentero_CalenderList || a.KachelFunktion == ZenteRoHttpConnection.ZenteRoFunktion.list_zentero_CalenderListExt);
+                        tmpItem = instanceTopItems.FirstOrDefault(a => a.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.list_zentero_CalenderList || a.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.list_zentero_CalenderListExt);
                     }
                     if (tmpItem != null)
                     {
@@ -575,13 +574,13 @@ namespace ZenteRo.views
 
                     // News preloaden
                     tmpItem = null;
-                    if (instanceMenuItems != null && instanceMenuItems.Any(a => a.KachelFunktion == ZenteRoHttpConnection.ZenteRoFunktion.list_zentero_Neuigkeiten || a.KachelFunktion == ZenteRoHttpConnection.ZenteRoFunktion.list_zentero_Neuigkeiten_IN_Kat))
+                    if (instanceMenuItems != null && instanceMenuItems.Any(a => a.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.list_zentero_Neuigkeiten || a.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.list_zentero_Neuigkeiten_IN_Kat))
                     {
-                        tmpItem = instanceMenuItems.FirstOrDefault(a => a.KachelFunktion == ZenteRoHttpConnection.ZenteRoFunktion.list_zentero_Neuigkeiten || a.KachelFunktion == ZenteRoHttpConnection.ZenteRoFunktion.list_zentero_Neuigkeiten_IN_Kat);
+                        tmpItem = instanceMenuItems.FirstOrDefault(a => a.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.list_zentero_Neuigkeiten || a.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.list_zentero_Neuigkeiten_IN_Kat);
                     }
-                    else if (instanceTopItems != null && instanceTopItems.Any(a => a.KachelFunktion == ZenteRoHttpConnection.ZenteRoFunktion.list_zentero_Neuigkeiten || a.KachelFunktion == ZenteRoHttpConnection.ZenteRoFunktion.list_zentero_Neuigkeiten_IN_Kat))
+                    else if (instanceTopItems != null && instanceTopItems.Any(a => a.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.list_zentero_Neuigkeiten || a.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.list_zentero_Neuigkeiten_IN_Kat))
                     {
-                        tmpItem = instanceTopItems.FirstOrDefault(a => a.KachelFunktion == ZenteRoHttpConnection.ZenteRoFunktion.list_zentero_Neuigkeiten || a.KachelFunktion == ZenteRoHttpConnection.ZenteRoFunktion.list_zentero_Neuigkeiten_IN_Kat);
+                        tmpItem = instanceTopItems.FirstOrDefault(a => a.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.list_zentero_Neuigkeiten || a.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.list_zentero_Neuigkeiten_IN_Kat);
                     }
                     if (tmpItem != null)
                     {
@@ -593,9 +592,9 @@ namespace ZenteRo.views
                     // Calendar lists are only looked up among menu items, not top items.
                     if (instanceMenuItems != null)
                     {
-                        if (instanceMenuItems.Any(a => a.KachelFunktion == ZenteRoHttpConnection.ZenteRoFunktion.list_zentero_CalenderList_3_Termin_From_Day))
+                        if (instanceMenuItems.Any(a => a.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.list_zentero_CalenderList_3_Termin_From_Day))
                         {
-                            tmpItem = instanceMenuItems.FirstOrDefault(a => a.KachelFunktion == ZenteRoHttpConnection.ZenteRoFunktion.list_zentero_CalenderList_3_Termin_From_Day);
+                            tmpItem = instanceMenuItems.FirstOrDefault(a => a.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.list_zentero_CalenderList_3_Termin_From_Day);
                         }
                     }
                     if (tmpItem != null)
@@ -607,9 +606,9 @@ namespace ZenteRo.views
                     tmpItem = null;
                     if (instanceMenuItems != null)
                     {
-                        if (instanceMenuItems.Any(a => a.KachelFunktion == ZenteRoHttpConnection.ZenteRoFunktion.list_zentero_CalenderList_From_Day))
+                        if (instanceMenuItems.Any(a => a.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.list_zentero_CalenderList_From_Day))
                         {
-                            tmpItem = instanceMenuItems.FirstOrDefault(a => a.KachelFunktion == ZenteRoHttpConnection.ZenteRoFunktion.list_zentero_CalenderList_From_Day);
+                            tmpItem = instanceMenuItems.FirstOrDefault(a => a.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.list_zentero_CalenderList_From_Day);
                         }
                     }
                     if (tmpItem != null)
@@ -621,9 +620,9 @@ namespace ZenteRo.views
                     tmpItem = null;
                     if (instanceMenuItems != null)
                     {
-                        if (instanceMenuItems.Any(a => a.KachelFunktion == ZenteRoHttpConnection.ZenteRoFunktion.list_zentero_GelbeSeite))
+                        if (instanceMenuItems.Any(a => a.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.list_zentero_GelbeSeite))
                         {
-                            tmpItem = instanceMenuItems.FirstOrDefault(a => a.KachelFunktion == ZenteRoHttpConnection.ZenteRoFunktion.list_zentero_GelbeSeite);
+                            tmpItem = instanceMenuItems.FirstOrDefault(a => a.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.list_zentero_GelbeSeite);
                         }
                     }
                     if (tmpItem != null)
@@ -642,10 +641,13 @@ namespace ZenteRo.views
             var t = Task.Factory.StartNew(async () =>
             {
                 // Waits up to 10 seconds for the code, then loads anyway.
-                for (int Retry = 10; Retry > 0 && String.IsNullOrEmpty(ZenteRoHttpConnection.IfCode); Retry--)
+                for (int Retry = 10; Retry > 0 && String.IsNullOrEmpty(Gem2GoHttpConnection.IfCode); Retry--)
                 {
                     await Task.Delay(TimeSpan.FromSeconds(1));
                 }
+
+                // The tile's list is asked for once, so that it is at hand when the tile opens.
+                await PreloadAsync<T>(menuItem);
 
                 var lastView = viewContainers.Last();
                 // Skips preloading while the favourites view is on top.
@@ -707,7 +709,7 @@ namespace ZenteRo.views
             {
 
                 // Waits up to 10 seconds for the code before asking for notifications.
-                for (int Retry = 10; Retry > 0 && String.IsNullOrEmpty(ZenteRoHttpConnection.IfCode); Retry--)
+                for (int Retry = 10; Retry > 0 && String.IsNullOrEmpty(Gem2GoHttpConnection.IfCode); Retry--)
                 {
                     await Task.Delay(TimeSpan.FromSeconds(1));
                 }

@@ -1,9 +1,10 @@
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using Syncfusion.SfChart.XForms;
+using gem2go.data;
+using gem2go.data.sql;
 
-namespace ZenteRo.views
+namespace Gem2Go.views
 {
     /// <summary>
     /// View-Container für die Komponenten im MainPage Layout (Content, Menu, InnerLayout, ItemLayout)
@@ -14,6 +15,16 @@ namespace ZenteRo.views
     {
 
         public Boolean ViewStackClearParents { get; set; }
+
+        /// <summary>
+        /// The look of the municipality the layout shows (MainPage's main layout, on a switch).
+        /// </summary>
+        public IntroVisual Intro { get; }
+
+        public MainPageViewContainer()
+        {
+            Intro = new IntroVisual(this);
+        }
         public ViewContentType ContentType { get; set; } = ViewContentType.Unspecified;
         public ViewParking ParkPosition { get; set; } = ViewParking.Visible;
 
@@ -176,6 +187,29 @@ namespace ZenteRo.views
         {
             await Task.Delay(milliSeconds);
             return true;
+        }
+
+        public class IntroVisual
+        {
+            private readonly MainPageViewContainer container;
+
+            internal IntroVisual(MainPageViewContainer container)
+            {
+                this.container = container;
+            }
+
+            /// <summary>
+            /// Gives the container the background colour of municipality gnr, as its stored
+            /// configuration names it; without one (not stored yet, no colour) it stays as it is.
+            /// </summary>
+            public void UpdateVisual(int gnr)
+            {
+                gemeindeKonfig konfig = SqlDatabase.gemeindeKonfigGet(gnr);
+                if (konfig != null && konfig.GetBackgroundColor != Color.Transparent)
+                {
+                    container.BackgroundColor = konfig.GetBackgroundColor;
+                }
+            }
         }
 
         public enum ViewContentType

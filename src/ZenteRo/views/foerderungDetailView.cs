@@ -4,12 +4,12 @@ using System.Linq;
 
 using Xamarin.Forms;
 
-using zentero.data;
-using zentero.data.json;
-using zentero.data.sql;
+using gem2go.data;
+using gem2go.data.json;
+using gem2go.data.sql;
 using CarouselView.FormsPlugin.Abstractions;
 
-namespace ZenteRo.views
+namespace Gem2Go.views
 {
     public class foerderungDetailView : MasterDetailView
     {
@@ -24,7 +24,7 @@ namespace ZenteRo.views
 
         }
 
-        protected virtual void DoSwitchContent(object sender, EventArgs e, ZenteRoHttpConnection.ZenteRoFunktion fnkt)
+        protected virtual void DoSwitchContent(object sender, EventArgs e, Gem2GoHttpConnection.Gem2GoFunktion fnkt)
         {
             if (e is ItemTappedEventArgs)
             {
@@ -37,7 +37,7 @@ namespace ZenteRo.views
             }
         }
 
-        protected override void loadDetailData(ZenteRoHttpConnection connection, MasterDetailView.DetailLoadingData data)
+        protected override void loadDetailData(Gem2GoHttpConnection connection, MasterDetailView.DetailLoadingData data)
         {
             // Blocks on the request with .Result, so this runs off the UI thread; only the first
             // returned record is used for the detail, and an empty or null list leaves the page
@@ -94,7 +94,7 @@ namespace ZenteRo.views
                         // lets the same row be tapped again and leaves no row highlighted.
                         itemList.ItemTapped += (sender, e) =>
                         {
-                            DoSwitchContent(sender, e, ZenteRoHttpConnection.ZenteRoFunktion.Personenkarte);
+                            DoSwitchContent(sender, e, Gem2GoHttpConnection.Gem2GoFunktion.Personenkarte);
                             ((ListView)sender).SelectedItem = null;
                         };
                         itemList.RowHeight = (int)LayoutSettings.getLayoutHeight(LayoutSettings.LayoutHeight.ListItem);

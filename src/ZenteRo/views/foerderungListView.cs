@@ -2,11 +2,11 @@ using System.Collections.Generic;
 
 using Xamarin.Forms;
 
-using zentero.data;
-using zentero.data.json;
-using zentero.data.sql;
+using gem2go.data;
+using gem2go.data.json;
+using gem2go.data.sql;
 
-namespace ZenteRo.views
+namespace Gem2Go.views
 {
     /// <summary>
     /// List of funding programmes; tapping an entry opens the funding detail and rows show no
@@ -19,9 +19,9 @@ namespace ZenteRo.views
         {
         }
 
-        protected override ZenteRoHttpConnection.ZenteRoFunktion ItemTappedFunction()
+        protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return ZenteRoHttpConnection.ZenteRoFunktion.Foerderungdetail;
+            return Gem2GoHttpConnection.Gem2GoFunktion.Foerderungdetail;
         }
 
         protected override bool ListHasSubtitle()
@@ -29,7 +29,7 @@ namespace ZenteRo.views
             return false;
         }
 
-        protected override void loadListData(ZenteRoHttpConnection connection, ListLoadingData data)
+        protected override void loadListData(Gem2GoHttpConnection connection, ListLoadingData data)
         {
             // Blocks on .Result, so this runs off the UI thread; the items are then added on the
             // main thread because Items drives the UI.

@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
-using zentero.data;
-using zentero.data.json;
-using zentero.data.sql;
+using gem2go.data;
+using gem2go.data.json;
+using gem2go.data.sql;
 using System.Threading;
 
-namespace ZenteRo.views
+namespace Gem2Go.views
 {
     /// <summary>
     /// Gallery detail: a shortened description that expands to full HTML, then a two-column
@@ -42,7 +42,7 @@ namespace ZenteRo.views
             }
         }
 
-        protected override void loadDetailData(ZenteRoHttpConnection connection, DetailLoadingData data)
+        protected override void loadDetailData(Gem2GoHttpConnection connection, DetailLoadingData data)
         {
             List<jsonFotogalerieListItem> galerieitemlist = connection.getDataList<jsonFotogalerieListItem>(data.Funktion.ToString(),
                                                     new KeyValuePair<string, string>("detailonr", data.DetailOnr.ToString()),
@@ -87,7 +87,7 @@ namespace ZenteRo.views
                                 {
                                     /*workaround for prevent calling external navigation -> only for fotogalerie description*/
                                     string theUrl = u.ToString();
-                                    if (theUrl.StartsWith("zentero://"))
+                                    if (theUrl.StartsWith("gem2go://"))
                                     {
                                         OnSwitchContent(this, new LoadContentByUrlEventArgs() { Url = theUrl });
                                         return true;

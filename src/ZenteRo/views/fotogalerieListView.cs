@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using Xamarin.Forms;
-using zentero.data;
-using zentero.data.sql;
-using zentero.data.json;
+using gem2go.data;
+using gem2go.data.sql;
+using gem2go.data.json;
 
-namespace ZenteRo.views
+namespace Gem2Go.views
 {
     /// <summary>
     /// List of photo galleries with subtitles; tapping an entry opens the gallery detail.
@@ -16,9 +16,9 @@ namespace ZenteRo.views
         {
         }
 
-        protected override ZenteRoHttpConnection.ZenteRoFunktion ItemTappedFunction()
+        protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return ZenteRoHttpConnection.ZenteRoFunktion.Fotogaleriedetail;
+            return Gem2GoHttpConnection.Gem2GoFunktion.Fotogaleriedetail;
         }
 
         protected override bool ListHasSubtitle()
@@ -26,7 +26,7 @@ namespace ZenteRo.views
             return true;
         }
 
-        protected override void loadListData(ZenteRoHttpConnection connection, ListLoadingData data)
+        protected override void loadListData(Gem2GoHttpConnection connection, ListLoadingData data)
         {
             // Unlike the funding list, this one also sends the typ parameter. It blocks on .Result
             // and then adds the items on the main thread.

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using CarouselView.FormsPlugin.Abstractions;
 
-namespace ZenteRo.views
+namespace Gem2Go.views
 {
     public class nachrichtencenterView : MasterDetailView
     {
@@ -18,7 +18,7 @@ namespace ZenteRo.views
 		/// </summary>
 		public bool scrollTaskRunning = false;
 		private ImageSourceValueConverter imageSrcConverter;
-		private zentero.data.ZenteRoHttpConnection con;
+		private gem2go.data.Gem2GoHttpConnection con;
 		private PanGestureRecognizer panGesture = new PanGestureRecognizer();
 		public int allgemeineInfoCount, detailCount, strassenCount, interessenCount;
 		public AbsoluteLayout alInteresse, alBenachrichtigungen, alStrassen;
@@ -34,7 +34,7 @@ namespace ZenteRo.views
 			};
 		}
 
-		protected override void loadDetailData(zentero.data.ZenteRoHttpConnection connection, DetailLoadingData data)
+		protected override void loadDetailData(gem2go.data.Gem2GoHttpConnection connection, DetailLoadingData data)
 		{
 			con = connection;
 			// The counters are reset on every load, because the loops below only ever increment
@@ -42,7 +42,7 @@ namespace ZenteRo.views
 			allgemeineInfoCount = strassenCount = interessenCount = 0;
 
 			//Neue Nachrichten laden, wenn Funktion 136 (also aus dem Menü) die Nachrichten angezeigt werden sollen.
-			MainPage.GetNewNotifications (con, data.Funktion == zentero.data.ZenteRoHttpConnection.ZenteRoFunktion.NachrichtencenterView, true).Wait();
+			MainPage.GetNewNotifications (con, data.Funktion == gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.NachrichtencenterView, true).Wait();
 
 			Device.BeginInvokeOnMainThread (() => {
 
@@ -133,7 +133,7 @@ namespace ZenteRo.views
 						gridContainer.Children.Add(gridHeaderline, 0, 0);
 
 						AbsoluteLayout al = new AbsoluteLayout();
-						CachedImage headerImage = new CachedImage(useShadow: false, releaseImageAfterOpening: true)
+						CachedImage headerImage = new CachedImage(false, true)
 						{
 							HeightRequest = (Int32)(this.imageSrcConverter.PreferedHeight),
 							WidthRequest = (Int32)(this.imageSrcConverter.PreferedWidth),
@@ -149,7 +149,7 @@ namespace ZenteRo.views
 
 						MenuImage mig = new MenuImage();
 
-						CachedImage ci = new CachedImage(useShadow: false, releaseImageAfterOpening: true);
+						CachedImage ci = new CachedImage(false, true);
 
 						int size = (int)LayoutSettings.getLayoutWidth(LayoutSettings.LayoutWidth.MenuImage);
 						int imgSize = (int)(size * 0.71);
@@ -260,7 +260,7 @@ namespace ZenteRo.views
 
 						// When opened from the menu, the button leads back to the menu view
 						// instead of the message's target. In that case the item is not removed.
-						if (data.Funktion == zentero.data.ZenteRoHttpConnection.ZenteRoFunktion.NachrichtencenterView)
+						if (data.Funktion == gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.NachrichtencenterView)
 						{						
 							linkFrame.Padding = new Thickness(0, 0, 0, 20);
 							TapGestureRecognizer webGesture = new TapGestureRecognizer();
@@ -304,7 +304,7 @@ namespace ZenteRo.views
 						return gridContainer;
 					});
 
-				((BindableObject)this.carousel).BindingContext = new zentero.data.sql.notificationItem() { };
+				((BindableObject)this.carousel).BindingContext = new gem2go.data.sql.notificationItem() { };
 				this.carousel.ItemTemplate = itemTemplate;
 				// For the independent Gnr, only items with both onr and onr-Gnr parsed (not
 				// Int32.MinValue) or with a DataRecordId above 0 are shown. Every other Gnr shows
@@ -352,7 +352,7 @@ namespace ZenteRo.views
 				// The Notifications badge shows general info and detail subscriptions together,
 				// matching the later SetNavigationBadgeLabel call.
 				mianButtonView.Children.Add(GetMenuItem(AppResourceTexts.nachrichtendienstBenachrichtigungen, FontAwesome.FABell, 
-					zentero.data.ZenteRoHttpConnection.ZenteRoFunktion.NachrichtenView,
+					gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.NachrichtenView,
 					allgemeineInfoCount + detailCount, out alBenachrichtigungen));
 
 				// The street shortcut exists only outside the independent Gnr and when the
@@ -360,22 +360,22 @@ namespace ZenteRo.views
 				// updates are skipped.
 				if(App.IndependentGnr != connection.Gnr && MainPage.instanceConfig.HasStrassenPush)
 				mianButtonView.Children.Add(GetMenuItem(AppResourceTexts.nachrichtendienstStrasse, FontAwesome.FARoad, 
-					zentero.data.ZenteRoHttpConnection.ZenteRoFunktion.StrassenView,
+					gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.StrassenView,
 					strassenCount, out alStrassen));
 
 				mianButtonView.Children.Add(GetMenuItem(AppResourceTexts.nachrichtendienstInteressen, FontAwesome.FAStar, 
-					zentero.data.ZenteRoHttpConnection.ZenteRoFunktion.InteressenView,
+					gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.InteressenView,
 					interessenCount, out alInteresse));
 				
 				AbsoluteLayout alArchiv;
 				mianButtonView.Children.Add(GetMenuItem(AppResourceTexts.nachrichtendienstArchiv, FontAwesome.FACopy, 
-					zentero.data.ZenteRoHttpConnection.ZenteRoFunktion.NachrichtenArchivView,
+					gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.NachrichtenArchivView,
 					0, out alArchiv));
 
 				AbsoluteLayout alPushTestT;
 				mianButtonView.Children.Add(
 				GetMenuItem(AppResourceTexts.lblPushTesten, FontAwesome.FAVial, 
-					zentero.data.ZenteRoHttpConnection.ZenteRoFunktion.PushTesten,
+					gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.PushTesten,
 					0, out alPushTestT));
 
 				mainLayout.Children.Add(mianButtonView);
@@ -395,50 +395,50 @@ namespace ZenteRo.views
 			{
 				try
 				{
-					List<zentero.data.sql.pushInteressenItem> interessenItems = new List<zentero.data.sql.pushInteressenItem>();
-					List<zentero.data.json.jsonInteressenItem> jsonInteressen = await connection.getDataList<zentero.data.json.jsonInteressenItem>("interessenlist", null);
+					List<gem2go.data.sql.pushInteressenItem> interessenItems = new List<gem2go.data.sql.pushInteressenItem>();
+					List<gem2go.data.json.jsonInteressenItem> jsonInteressen = await connection.getDataList<gem2go.data.json.jsonInteressenItem>("interessenlist", null);
 					if (jsonInteressen != null && jsonInteressen.Any())
 					{
-						foreach (zentero.data.json.jsonInteressenItem jsonInteresse in jsonInteressen)
+						foreach (gem2go.data.json.jsonInteressenItem jsonInteresse in jsonInteressen)
 						{
-							zentero.data.sql.pushInteressenItem interesse = new zentero.data.sql.pushInteressenItem();
+							gem2go.data.sql.pushInteressenItem interesse = new gem2go.data.sql.pushInteressenItem();
 							interesse.loadFromJson(connection.Gnr, false, jsonInteresse);
 							interessenItems.Add(interesse);
 						}
 					}
 
-					List<zentero.data.json.jsonGemeindePushListItem> gemeindePush = await connection.getDataList<zentero.data.json.jsonGemeindePushListItem>("getgemeindepush", new KeyValuePair<string, string>[]
+					List<gem2go.data.json.jsonGemeindePushListItem> gemeindePush = await connection.getDataList<gem2go.data.json.jsonGemeindePushListItem>("getgemeindepush", new KeyValuePair<string, string>[]
 						{
 							new KeyValuePair<string, string>("kachelgid", data.KachelGuid.ToString()),
 							new KeyValuePair<string, string>("gnrs", connection.Gnr.ToString()),
 							new KeyValuePair<string, string>("position", data.KachelPosition.ToString()),
 						});
 
-					List<zentero.data.sql.pushTags> savedTags = zentero.data.SqlDatabase.gemeindePushList(MainPage.instanceConfig.Gnr);
+					List<gem2go.data.sql.pushTags> savedTags = gem2go.data.SqlDatabase.gemeindePushList(MainPage.instanceConfig.Gnr);
 
-					List<zentero.data.sql.pushItem> pushItems = new List<zentero.data.sql.pushItem>();
+					List<gem2go.data.sql.pushItem> pushItems = new List<gem2go.data.sql.pushItem>();
 					// Without a standard interest, an empty pushItem is added. Its kachelGid can
 					// then match a saved general tag in the loop below.
 					if (interessenItems == null || !interessenItems.Any(a => a.IsStandard))
-						pushItems.Add(new zentero.data.sql.pushItem());
+						pushItems.Add(new gem2go.data.sql.pushItem());
 
 					if (gemeindePush != null && gemeindePush.Any())
 					{
-						foreach (zentero.data.json.jsonPushListItem detail in gemeindePush[0].kacheldetail)
+						foreach (gem2go.data.json.jsonPushListItem detail in gemeindePush[0].kacheldetail)
 						{
-							zentero.data.sql.pushItem pushItem = new zentero.data.sql.pushItem();
+							gem2go.data.sql.pushItem pushItem = new gem2go.data.sql.pushItem();
 							pushItem.loadFromJson(connection.Gnr, false, detail);
 							pushItem.bez = string.Concat(AppResourceTexts.lblPushInfoObjekt, pushItem.bez);
 							pushItems.Add(pushItem);
 						}
 					}
 
-					foreach (zentero.data.sql.pushItem p in pushItems)
+					foreach (gem2go.data.sql.pushItem p in pushItems)
 					{
 						// A general tag has Onr 0, no TypoOnr and no HnrId, and matches the tile
 						// GID. Tags with FunktionTypId above 0 count toward general info; all
 						// others count toward interests.
-						zentero.data.sql.pushTags tag = savedTags.Where(x => x.Onr == 0 && string.IsNullOrEmpty(x.TypoOnr) && x.KachelGid == p.kachelGid && string.IsNullOrEmpty(x.HnrId)).FirstOrDefault();
+						gem2go.data.sql.pushTags tag = savedTags.Where(x => x.Onr == 0 && string.IsNullOrEmpty(x.TypoOnr) && x.KachelGid == p.kachelGid && string.IsNullOrEmpty(x.HnrId)).FirstOrDefault();
 						if (tag != null)
 						{
 							if (tag.FunktionTypId > 0)
@@ -448,7 +448,7 @@ namespace ZenteRo.views
 						}
 					}
 
-					foreach (zentero.data.sql.pushInteressenItem p in interessenItems)
+					foreach (gem2go.data.sql.pushInteressenItem p in interessenItems)
 					{
 						// A standard interest matches a tag whose TypoOnr is null. Any other
 						// interest matches a tag whose TypoOnr equals its own onr.
@@ -462,10 +462,10 @@ namespace ZenteRo.views
 					// added to.
 					detailCount = savedTags.Where(x => x.Onr > 0 || x.FunktionTypId > 0 && (x.TypoOnr != null || x.HnrId != null && x.StrassenName != null && x.Hausnummer != null)).Count();
 
-					zentero.data.sql.pushStrassenSaveItem savedItem = zentero.data.SqlDatabase.gemeindeStrassenItemGet(connection.Gnr);
+					gem2go.data.sql.pushStrassenSaveItem savedItem = gem2go.data.SqlDatabase.gemeindeStrassenItemGet(connection.Gnr);
 					if (savedItem != null)
 					{
-						List<zentero.data.json.jsonPushStrassen> pushStrassen = await connection.getDataList<zentero.data.json.jsonPushStrassen>(zentero.data.ZenteRoHttpConnection.ZenteRoFunktion.PushStrassen.ToString(), new KeyValuePair<string, string>[]
+						List<gem2go.data.json.jsonPushStrassen> pushStrassen = await connection.getDataList<gem2go.data.json.jsonPushStrassen>(gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.PushStrassen.ToString(), new KeyValuePair<string, string>[]
 							{
 								new KeyValuePair<string, string>("search", savedItem.StrBezeichnung),
 								new KeyValuePair<string, string>("detailonr", savedItem.HnrOnr),
@@ -475,7 +475,7 @@ namespace ZenteRo.views
 						// onr, or else the one matching the saved street name.
 						if (pushStrassen != null && pushStrassen.Count > 0 && pushStrassen[0].strassen != null && pushStrassen[0].strassen.FirstOrDefault(x => x.onr == savedItem.onr || x.bez == savedItem.StrBezeichnung) != null)
 						{
-							zentero.data.json.jsonMuellkalenderStrassen strasse = pushStrassen[0].strassen.FirstOrDefault(x => x.onr == savedItem.onr);
+							gem2go.data.json.jsonMuellkalenderStrassen strasse = pushStrassen[0].strassen.FirstOrDefault(x => x.onr == savedItem.onr);
 							if (strasse == null)
 								strasse = pushStrassen[0].strassen.FirstOrDefault(x => x.bez == savedItem.StrBezeichnung);
 							if (strasse != null)
@@ -485,7 +485,7 @@ namespace ZenteRo.views
 							}
 						}
 
-						zentero.data.sql.pushTags strassenTag = savedTags.FirstOrDefault(x => x.TypoOnr == "" && !string.IsNullOrEmpty(x.HnrId));
+						gem2go.data.sql.pushTags strassenTag = savedTags.FirstOrDefault(x => x.TypoOnr == "" && !string.IsNullOrEmpty(x.HnrId));
 						// A street tag has an empty, non-null TypoOnr and a HnrId. Together with
 						// exactly one response element, it counts as one street subscription.
 						if (savedItem != null && pushStrassen != null && pushStrassen.Count == 1 && strassenTag != null)
@@ -494,9 +494,9 @@ namespace ZenteRo.views
 
 					// The badges are created with the counts that exist at build time. These calls
 					// overwrite them with the totals once the server and database data are in.
-					SetNavigationBadgeLabel(zentero.data.ZenteRoHttpConnection.ZenteRoFunktion.NachrichtenView, true, allgemeineInfoCount + detailCount);
-					SetNavigationBadgeLabel(zentero.data.ZenteRoHttpConnection.ZenteRoFunktion.StrassenView, true, strassenCount);
-					SetNavigationBadgeLabel(zentero.data.ZenteRoHttpConnection.ZenteRoFunktion.InteressenView, true, interessenCount);
+					SetNavigationBadgeLabel(gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.NachrichtenView, true, allgemeineInfoCount + detailCount);
+					SetNavigationBadgeLabel(gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.StrassenView, true, strassenCount);
+					SetNavigationBadgeLabel(gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.InteressenView, true, interessenCount);
 				}
 				catch (Exception)
 				{
@@ -575,11 +575,11 @@ namespace ZenteRo.views
 		{
 			if (e is TappedEventArgs)
 			{
-				var selectedItem = (zentero.data.sql.notificationItem)((TappedEventArgs)e).Parameter;
+				var selectedItem = (gem2go.data.sql.notificationItem)((TappedEventArgs)e).Parameter;
 
 				if (selectedItem.DataRecordId > 0) 
 				{	                    
-					List<zentero.data.sql.menuItem> menuItems = zentero.data.SqlDatabase.gemeindeKachelGetList(selectedItem.Gnr);
+					List<gem2go.data.sql.menuItem> menuItems = gem2go.data.SqlDatabase.gemeindeKachelGetList(selectedItem.Gnr);
 					if (menuItems != null && menuItems.Any(a => a.KachelGid == selectedItem.Kachelgid)) //0-Error when neu notification after date change
 					{
 						OnSwitchContent(sender, new LoadContentEventArgs()
@@ -613,7 +613,7 @@ namespace ZenteRo.views
 			{
 		    if (e is TappedEventArgs)
 		    {
-		        var selectedItem = (zentero.data.sql.notificationItem)((TappedEventArgs)e).Parameter;
+		        var selectedItem = (gem2go.data.sql.notificationItem)((TappedEventArgs)e).Parameter;
 
 				Device.BeginInvokeOnMainThread(() =>
 				{
@@ -673,13 +673,13 @@ namespace ZenteRo.views
 		        if (selectedItem.DataRecordId > 0) 
 		        {	                    
 			        //liste updaten
-					List<zentero.data.sql.newMenuItem> newMenuItems = zentero.data.SqlDatabase.gemeindeKachelGetListNew(selectedItem.Gnr);
+					List<gem2go.data.sql.menuItem> newMenuItems = gem2go.data.SqlDatabase.gemeindeKachelGetListNew(selectedItem.Gnr);
 			        if (newMenuItems != null && newMenuItems.Any(a => a.DataRecordId == selectedItem.DataRecordId)) //0-Error when neu notification after date change
 			        {
 					    var filtered = newMenuItems.FirstOrDefault(a => a.DataRecordId == selectedItem.DataRecordId);
 					    if (filtered != null)
 					    {
-					        zentero.data.SqlDatabase.gemeindeKachelDelNew(filtered);
+					        gem2go.data.SqlDatabase.gemeindeKachelDelNew(filtered);
 					    }
 			        }
 				}
@@ -691,8 +691,8 @@ namespace ZenteRo.views
 			        if (selectedItem.MsgId == Guid.Empty && selectedItem.onrAsInt == 0 && !string.IsNullOrEmpty(selectedItem.ExternalLink)) //Info-Update
 		            {
 						int ifVersion = 0;
-						int.TryParse(zentero.data.ZenteRoHttpConnection.IfVersion, out ifVersion);
-						zentero.data.SqlDatabase.setSetting<int>(0, zentero.data.sql.userSetting.SettingType.ifAppVersion, ifVersion);
+						int.TryParse(gem2go.data.Gem2GoHttpConnection.IfVersion, out ifVersion);
+						gem2go.data.SqlDatabase.setSetting<int>(0, gem2go.data.sql.userSetting.SettingType.ifAppVersion, ifVersion);
 			        }
 			        else if (gelesen)
 			        {
@@ -724,7 +724,7 @@ namespace ZenteRo.views
 		}
 
 		private StackLayout GetMenuItem(string Text, string FontawesomeText, 
-			zentero.data.ZenteRoHttpConnection.ZenteRoFunktion TargetFunktion, 
+			gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion TargetFunktion, 
 			int Count, out AbsoluteLayout alMenuBadge )
 		{
             MenuImage mi = new MenuImage();
@@ -809,7 +809,7 @@ namespace ZenteRo.views
 		        gesture.Tapped += (object sender, EventArgs ev) => {
                     // Any tap on a shortcut stops the auto-scroll loop in MenuAnimation.
                     scrollTaskRunning = false;
-                    if(TargetFunktion == zentero.data.ZenteRoHttpConnection.ZenteRoFunktion.PushTesten)
+                    if(TargetFunktion == gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.PushTesten)
                     {
                         if(!pushclicked)
                         {
@@ -824,7 +824,7 @@ namespace ZenteRo.views
                                     Task.Factory.StartNew(()=>{
                                         if(MainPage.piwikTracker != null)
                                             MainPage.piwikTracker.trackAction(null, "Aktion, Push testen", null);
-                                        List<zentero.data.json.jsonStatusResponse> testResult = ((isPushEnabled) ? con.testPush().Result : null);
+                                        List<gem2go.data.json.jsonStatusResponse> testResult = ((isPushEnabled) ? con.testPush().Result : null);
                                         // An empty result or a first entry without success both
                                         // count as failure.
                                         if(testResult == null || testResult.Count == 0 || (testResult != null && testResult.Count > 0 && !testResult[0].success))
@@ -882,7 +882,7 @@ namespace ZenteRo.views
     		            OnSwitchContent(sender, new LoadContentEventArgs()
     		            {
     		                Target = LoadContentEventArgs.SwitchTarget.GenericView,
-    		                SourceItemData = new zentero.data.sql.menuItem() {
+    		                SourceItemData = new gem2go.data.sql.menuItem() {
     		                    KachelFunktion = TargetFunktion,
     		                },
     		                TargetFunktion = TargetFunktion
@@ -908,7 +908,7 @@ namespace ZenteRo.views
 		/// A totalCount of 0 or more sets the value directly. The default Int32.MinValue instead
 		/// adds or subtracts 1 depending on add. The result never goes below 0.
 		/// </summary>
-		public void SetNavigationBadgeLabel(zentero.data.ZenteRoHttpConnection.ZenteRoFunktion TargetFunktion, bool add, int totalCount = Int32.MinValue)
+		public void SetNavigationBadgeLabel(gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion TargetFunktion, bool add, int totalCount = Int32.MinValue)
 		{
 			//Get AbsoluteLayout from Badge in Functionbutton and set badge count
 			Device.BeginInvokeOnMainThread (() => {
@@ -918,7 +918,7 @@ namespace ZenteRo.views
 
 				switch (TargetFunktion) {
 				
-				case zentero.data.ZenteRoHttpConnection.ZenteRoFunktion.InteressenView:
+				case gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.InteressenView:
 				
 					if (alInteresse != null) {
 						al = alInteresse;
@@ -930,7 +930,7 @@ namespace ZenteRo.views
 					}
 					break;
 
-				case zentero.data.ZenteRoHttpConnection.ZenteRoFunktion.StrassenView:
+				case gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.StrassenView:
 					
 					if (alStrassen != null) {
 						al = alStrassen;
@@ -940,7 +940,7 @@ namespace ZenteRo.views
 					}
 					break;
 
-				case zentero.data.ZenteRoHttpConnection.ZenteRoFunktion.NachrichtenView:
+				case gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.NachrichtenView:
 				
 					if (alBenachrichtigungen != null) {
 						al = alBenachrichtigungen;

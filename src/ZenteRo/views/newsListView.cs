@@ -1,12 +1,12 @@
-using zentero.data;
-using zentero.data.json;
-using zentero.data.sql;
+using gem2go.data;
+using gem2go.data.json;
+using gem2go.data.sql;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 
-namespace ZenteRo.views
+namespace Gem2Go.views
 {
     /// <summary>
     ///   Newsliste
@@ -46,12 +46,12 @@ namespace ZenteRo.views
             return true;
         }
 
-        protected override ZenteRoHttpConnection.ZenteRoFunktion ItemTappedFunction()
+        protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return ZenteRoHttpConnection.ZenteRoFunktion.GetNewsDetail;
+            return Gem2GoHttpConnection.Gem2GoFunktion.GetNewsDetail;
         }
 
-        protected override void loadListData(ZenteRoHttpConnection connection, ListLoadingData data)
+        protected override void loadListData(Gem2GoHttpConnection connection, ListLoadingData data)
         {
             var newslist = connection.getDataList<jsonNewsListItem>(data.Funktion.ToString(),
                 new KeyValuePair<string, string>("kachelgid", data.KachelGuid.ToString()),
@@ -115,7 +115,7 @@ namespace ZenteRo.views
                         gridFilter.Children.Add(lblGemeinde, 0, 0);
 
                         View gemeindeList;
-                        ListBoxHelper.getListBox(-1, gmdFilter, out gemeindeList, out lvNewsFilter, false, lblGemeinde.Text, labelLayout: LayoutSettings.LabelLayout.LabelFilterActionLarger);
+                        ListBoxHelper.getListBox(-1, gmdFilter, out gemeindeList, out lvNewsFilter, false, lblGemeinde.Text, lblLayout: LayoutSettings.LabelLayout.LabelFilterActionLarger);
                         gridFilter.Children.Add(gemeindeList, 1, 0);
 
                         // The popup list goes into the root layout so it can lie over the page

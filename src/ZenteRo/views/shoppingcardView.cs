@@ -4,14 +4,14 @@ using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using zentero.data;
-using zentero.data.sql;
+using gem2go.data;
+using gem2go.data.sql;
 using Xamarin.Forms;
 using ZXing;
 using ZXing.Net.Mobile.Forms;
 using System.Linq;
 
-namespace ZenteRo.views
+namespace Gem2Go.views
 {
 	public class shoppingcardView : MasterDetailView
 	{
@@ -29,7 +29,7 @@ namespace ZenteRo.views
 		}
 
 		// Overrides and Events
-		protected override void loadDetailData(ZenteRoHttpConnection connection, DetailLoadingData data)
+		protected override void loadDetailData(Gem2GoHttpConnection connection, DetailLoadingData data)
 		{
 			Device.BeginInvokeOnMainThread(() =>
 				{

@@ -1,10 +1,10 @@
-using zentero.data;
-using zentero.data.json;
-using zentero.data.sql;
+using gem2go.data;
+using gem2go.data.json;
+using gem2go.data.sql;
 using System.Collections.Generic;
 using Xamarin.Forms;
 
-namespace ZenteRo.views
+namespace Gem2Go.views
 {
     /// <summary>
     ///   Zusatzseiten Liste
@@ -26,12 +26,12 @@ namespace ZenteRo.views
             return false;
         }
 
-        protected override ZenteRoHttpConnection.ZenteRoFunktion ItemTappedFunction()
+        protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return ZenteRoHttpConnection.ZenteRoFunktion.GetCmszusatzseite;
+            return Gem2GoHttpConnection.Gem2GoFunktion.GetCmszusatzseite;
         }
 
-        protected override void loadListData(ZenteRoHttpConnection connection, ListLoadingData data)
+        protected override void loadListData(Gem2GoHttpConnection connection, ListLoadingData data)
         {
             // Blocks on the request; besides the tile data this call also sends the tile id, which
             // the news list does not.

@@ -19,6 +19,12 @@ namespace gem2go.data.json
         public string querverweisobjekttyp { get; set; }
 
         public int themareihung { get; set; }
+
+        /// <summary>
+        /// How a scavenger-hunt station is unlocked (6901-6906).
+        /// </summary>
+        public int sicherheitsstufe { get; set; }
+
         public List<jsonPoiKatListItem> themen { get; set; }
 
         /// <summary>

@@ -39,6 +39,22 @@ namespace gem2go.data.sql
         public List<jsonPoiKatListItem> themen { get; set; }
 
         /// <summary>
+        /// How a scavenger-hunt station is unlocked: 6901 GPS, 6902 QR code, 6903 beacon, 6904 GPS
+        /// or beacon, 6905 QR code or beacon, 6906 all three; else GPS or QR code.
+        /// </summary>
+        public int sicherheitsstufe { get; set; }
+
+        /// <summary>
+        /// The word after a station's points ("Punkt", "Punkte"); null without points.
+        /// </summary>
+        public string SubTitleFormat { get; set; }
+
+        /// <summary>
+        /// How the station is unlocked ("Freischalten per GPS", …), from sicherheitsstufe.
+        /// </summary>
+        public string QrGpsString { get; set; }
+
+        /// <summary>
         /// Reviews; null when the POI can't be reviewed.
         /// </summary>
         public List<ratingItem> ratings { get; set; }
@@ -182,6 +198,7 @@ namespace gem2go.data.sql
             querverweisobjekttyp = json.querverweisobjekttyp;
             themaReihung = json.themareihung;
             punkte = json.punkte;
+            sicherheitsstufe = json.sicherheitsstufe;
             themen = json.themen;
             ratings = ratingItem.loadList(Gnr, json.ratings);
             return true;
