@@ -1,0 +1,50 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Gem2Go.Host;
+using Xunit;
+
+// The app, the connection's ServerUrl and the local database are statics that several test classes
+// set: the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Gem2Go.Tests
+{
+    /// <summary>
+    /// Drives the app on the phone stand-in as a user does.
+    /// </summary>
+    static class AppDriver
+    {
+        /// <summary>
+        /// Starts the app with a new local data folder and its own content server; url is the link the
+        /// phone starts it with (null: a normal start).
+        /// </summary>
+        public static void Start(string url = null)
+        {
+            Program.Boot(null, Directory.CreateTempSubdirectory().FullName, url);
+        }
+
+        /// <summary>
+        /// Does what a user does once the screen shows it: retries step until it goes through (the app
+        /// loads in the background), at most 30 seconds.
+        /// </summary>
+        public static void AsSoonAsShown(Action step)
+        {
+            var clock = Stopwatch.StartNew();
+            while (true)
+            {
+                Platform.WaitIdle();
+                try
+                {
+                    step();
+                    return;
+                }
+                catch (Exception) when (clock.Elapsed < TimeSpan.FromSeconds(30))
+                {
+                    Thread.Sleep(200);
+                }
+            }
+        }
+    }
+}
