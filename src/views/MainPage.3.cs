@@ -44,7 +44,7 @@ namespace Gem2Go.views
                 // SOLNOREN variants, even when instanceConfig is null.
                 if ((instanceConfig != null && instanceConfig.HasApp) || App.ApplicationRunAs == App.AppRunAs.Gem2GoSOLNOREN || App.ApplicationRunAs == App.AppRunAs.Gem2GoSOLNORENShell)
                 {
-                    source.Add(new SettingsListItem() { Title = AppResourceTexts.lblPushVerwalten, FontAweSomeImage = FontAwesome.FABell, Image = DeviceExtensions.OnPlatform("settingErinnerung.png", "settingErinnerung.png", "Assets/settingErinnerung.png"), ea = new LoadContentEventArgs() { Target = LoadContentEventArgs.SwitchTarget.GenericView, SourceItemData = new menuItem(), TargetFunktion = gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.PushVerwalten } });
+                    source.Add(new SettingsListItem() { Title = AppResourceTexts.lblPushVerwalten, FontAweSomeImage = FontAwesome.FABell, Image = DeviceExtensions.OnPlatform("settingErinnerung.png", "settingErinnerung.png", "Assets/settingErinnerung.png"), ea = new LoadContentEventArgs() { Target = LoadContentEventArgs.SwitchTarget.GenericView, SourceItemData = new menuItem(), TargetFunktion = gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.PushList_Stadt } });
                 }
 
                 source.Add(new SettingsListItem()
@@ -62,7 +62,7 @@ namespace Gem2Go.views
             }
 
 			// This entry is tied to the fixed value of IndependentGnr only. It adds a second
-			// login-titled entry that uses DemoLogin.
+			// login-titled entry that opens the visitor profile (UserLogin).
 			if (App.IndependentGnr == 3091)
 			{
 				source.Add(new SettingsListItem() {
@@ -72,7 +72,7 @@ namespace Gem2Go.views
 					ea = new LoadContentEventArgs () {
 						Target = LoadContentEventArgs.SwitchTarget.GenericView,
 						SourceItemData = new menuItem (),
-						TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.DemoLogin
+						TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.UserLogin
 					}
 				});
 			}
@@ -86,7 +86,7 @@ namespace Gem2Go.views
                 {
                     Target = LoadContentEventArgs.SwitchTarget.GenericView,
                     SourceItemData = new menuItem(),
-                    TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.AppSetting
+                    TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.AppSettings
                 }
             });
 
@@ -102,10 +102,10 @@ namespace Gem2Go.views
                     ea = new LoadContentEventArgs()
                     {
                         Target = LoadContentEventArgs.SwitchTarget.GenericView,
-                        TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.bildNachweise,
+                        TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.FotogalerieBildnachweis,
                         SourceItemData = new menuItem()
                         {
-                            KachelFunktion = Gem2GoHttpConnection.Gem2GoFunktion.bildNachweise,
+                            KachelFunktion = Gem2GoHttpConnection.Gem2GoFunktion.FotogalerieBildnachweis,
                             Text = AppResourceTexts.lblBildnachweis
                         }
                     }
@@ -121,10 +121,10 @@ namespace Gem2Go.views
                         ea = new LoadContentEventArgs()
                         {
                             Target = LoadContentEventArgs.SwitchTarget.GenericView,
-                            TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.Login,
+                            TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.ACO_LOGIN,
                             SourceItemData = new menuItem()
                             {
-                                KachelFunktion = Gem2GoHttpConnection.Gem2GoFunktion.Login,
+                                KachelFunktion = Gem2GoHttpConnection.Gem2GoFunktion.ACO_LOGIN,
                                 Text = AppResourceTexts.frmLogin
                             }
                         }
@@ -168,10 +168,10 @@ namespace Gem2Go.views
                     ea = new LoadContentEventArgs()
                     {
                         Target = LoadContentEventArgs.SwitchTarget.GenericView,
-                        TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.Datenschutzerklaerung,
+                        TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.DatenschutzListView,
                         SourceItemData = new menuItem()
                         {
-                            KachelFunktion = Gem2GoHttpConnection.Gem2GoFunktion.Datenschutzerklaerung,
+                            KachelFunktion = Gem2GoHttpConnection.Gem2GoFunktion.DatenschutzListView,
                             Text = AppResourceTexts.lblDatenschutz
                         }
                     }
@@ -221,10 +221,10 @@ namespace Gem2Go.views
                         ea = new LoadContentEventArgs()
                         {
                             Target = LoadContentEventArgs.SwitchTarget.GenericView,
-                            TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.Faq,
+                            TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.FAQListView,
                             SourceItemData = new menuItem()
                             {
-                                KachelFunktion = Gem2GoHttpConnection.Gem2GoFunktion.Faq,
+                                KachelFunktion = Gem2GoHttpConnection.Gem2GoFunktion.FAQListView,
                                 Text = AppResourceTexts.lblFaq
                             }
                         }

@@ -192,7 +192,7 @@ namespace Gem2Go.views
 
             // This one municipality requires login before any content; the request is replayed
             // through this method once Submit fires.
-            if (App.IndependentGnr == 3091 && App.ReloadInitialization != null && !SqlDatabase.getSetting<bool>(0, userSetting.SettingType.Authentified, false))
+            if (App.IndependentGnr == 3091 && App.ReloadInitialization != null && !SqlDatabase.getSetting<bool>(0, userSetting.SettingType.signIn, false))
             {
                 var authLayout = new userAuthentificationDetailView(busyIndicator, true);
 
@@ -206,10 +206,10 @@ namespace Gem2Go.views
                     busyIndicator.setLoading(false);
                 };
 
-                var vcAuth = new MainPageViewContainer { Content = authLayout, ContentType = MainPageViewContainer.ViewContentType.MainLayout, ParkPosition = MainPageViewContainer.ViewParking.Visible };
+                var vcAuth = new MainPageViewContainer { Content = authLayout, ContentType = MainPageViewContainer.ViewContentType.GemeindeStart, ParkPosition = MainPageViewContainer.ViewParking.Visible };
 
                 // After login the items are reloaded first, then the auth view is removed and the
-                // same parameters are loaded again, now passing the Authentified check.
+                // same parameters are loaded again, now passing the signIn check.
                 authLayout.Submit += delegate
                 {
                     // Items reloaden
@@ -225,7 +225,7 @@ namespace Gem2Go.views
                     });
                 };
 
-                addViewContainer(new MainPageViewContainer { Content = authLayout, ContentType = MainPageViewContainer.ViewContentType.GemeindeStart, ParkPosition = MainPageViewContainer.ViewParking.Visible });
+                addViewContainer(vcAuth);
 
                 // Call
                 authLayout.LoadDetailData(

@@ -399,9 +399,9 @@ namespace Gem2Go.views
 					{
 						//Overlay
 						piwikTracker.trackAction(null, "Overlay", null);
-                        // The help overlay is switched off for good, and the current community is
-                        // reloaded to leave it.
-                        SqlDatabase.setSetting(0, userSetting.SettingType.helpOverlayViewActive, false);
+                        // The help overlay is marked as not yet shown, and the current community is
+                        // reloaded, so that its start page shows the overlay again.
+                        SqlDatabase.setSetting(0, userSetting.SettingType.HilfeOverlayAngezeigt, false);
                         MainPage_OnGemeindeSwitch(instanceConfig.Gnr, FavoritenView.GemeindeSwitchMode.LoadGemeindeWithoutWelcome, null, null);
                         return;
 					}

@@ -529,7 +529,7 @@ namespace Gem2Go.views
                         }
                     case TapImageType.NotificationCenter:
                         {
-                            MainPage_SwitchContent(this, new LoadContentEventArgs { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.gem2goGetWarnungsnachrichten });
+                            MainPage_SwitchContent(this, new LoadContentEventArgs { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.Nachrichtencenter });
                             break;
                         }
                     case TapImageType.BackButton:
@@ -562,7 +562,7 @@ namespace Gem2Go.views
                         }
                     case TapImageType.NotificationButton:
                         {
-                            MainPage_SwitchContent(this, new LoadContentEventArgs { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.gem2goWarnungsnachrichten });
+                            MainPage_SwitchContent(this, new LoadContentEventArgs { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.NotificationListView });
                             break;
                         }
                     case TapImageType.HomeButton:
@@ -594,7 +594,7 @@ namespace Gem2Go.views
 
                             if (viewCont.Content is GemeindeStartView)
                             {
-                                MainPage_SwitchContent(this, new LoadContentEventArgs { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.allObjekteNachKat });
+                                MainPage_SwitchContent(this, new LoadContentEventArgs { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.Textsuche });
                                 break;
                             }
 

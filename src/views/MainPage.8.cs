@@ -237,7 +237,7 @@ namespace Gem2Go.views
 						if (viewContainers.Last ().Content is nachrichtencenterView) {
 							MainPage_SwitchContent (this, new LoadContentEventArgs {
 								Target = LoadContentEventArgs.SwitchTarget.GenericView,
-								TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.GET_ALL_USERNOTIFICATION_MESSAGES_NOTIFICATION_CENTER });
+								TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.Nachrichtencenter });
 						}
 					}
 				};

@@ -623,6 +623,15 @@ namespace Gem2Go.views
         #endregion
 
         /// <summary>
+        /// The phone's back button goes back as the bar's back button does.
+        /// </summary>
+        protected override bool OnBackButtonPressed()
+        {
+            this.SendBackButton();
+            return true;
+        }
+
+        /// <summary>
         /// Back: closes the full-screen photo or kiosk view, the intro, or the top container (a
         /// view that handles back itself, e.g. by closing its search, keeps it); the container
         /// below comes back into view. The first container (favourites or start page) stays.

@@ -29,7 +29,7 @@ namespace Gem2Go.views
 
         protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return Gem2GoHttpConnection.Gem2GoFunktion.datenschutz;
+            return Gem2GoHttpConnection.Gem2GoFunktion.Text;
         }
 
         /// <summary>
@@ -38,7 +38,7 @@ namespace Gem2Go.views
         protected override void DoSwitchContent(object sender, EventArgs e)
         {
             if(((ItemTappedEventArgs)e).Item is datenschutzItem)
-                OnSwitchContent(sender, new LoadContentEventArgs() { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion=Gem2GoHttpConnection.Gem2GoFunktion.datenschutz, SourceItemData = ((ItemTappedEventArgs)e).Item as datenschutzItem });
+                OnSwitchContent(sender, new LoadContentEventArgs() { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion=Gem2GoHttpConnection.Gem2GoFunktion.Text, SourceItemData = ((ItemTappedEventArgs)e).Item as datenschutzItem });
         }
 
         /// <summary>

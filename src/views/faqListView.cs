@@ -21,7 +21,7 @@ namespace Gem2Go.views
 
         protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return Gem2GoHttpConnection.Gem2GoFunktion.FragenListe;
+            return Gem2GoHttpConnection.Gem2GoFunktion.FAQDetailView;
 
         }
 

@@ -30,7 +30,7 @@ namespace Gem2Go.views
 
         protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return Gem2GoHttpConnection.Gem2GoFunktion.PushNachrichtenkanalDetail;
+            return Gem2GoHttpConnection.Gem2GoFunktion.NotificationDetailView;
         }
 
         protected override void loadListData(Gem2GoHttpConnection connection, MasterListView.ListLoadingData data)

@@ -20,11 +20,8 @@ namespace Gem2Go.Host
             App.IsConnectedFast = () => true;
             App.IsPushEnabled = () => true;
             App.SDKVersion = () => 33;
-            App.CheckPermission = (permissions, enableToast, callback) =>
-            {
-                callback?.Invoke(true);
-                return true;
-            };
+            // Granted already: true at once; the callback is only for the answer to a prompt.
+            App.CheckPermission = (permissions, enableToast, callback) => true;
             App.GetMessageBoxDialog = (title, text, buttons, callback) =>
             {
                 string[] names = Enum.GetValues<App.MessageBoxButtons>()

@@ -66,6 +66,8 @@ namespace Gem2Go.Host
         {
             Platform.Init();
             Gem2GoHttpConnection.ServerUrl = server ?? Gem2Go.Server.ContentServer.Start();
+            // The phone's device id, which the platform projects read from the device: one for each start.
+            Gem2GoHttpConnection.AppDeviceId = Guid.NewGuid().ToString("N");
             data = data ?? Path.Combine(Path.GetTempPath(), "gem2go-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
             gem2go.data.FileInfo.BaseFolder = data;

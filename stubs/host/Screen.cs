@@ -553,7 +553,8 @@ namespace Gem2Go.Host
                 item.Line = "web: " + url.Url;
                 return;
             }
-            string html = (web.Source as HtmlWebViewSource)?.Html;
+            // The app's WebViewRender is drawn by the phone's renderer from its HtmlBodyContent.
+            string html = (web as Gem2Go.WebViewRender)?.HtmlBodyContent ?? (web.Source as HtmlWebViewSource)?.Html;
             item.Text = Shown(HtmlText(html));
             item.Line = item.Text == null ? null : "web: " + item.Text;
             foreach (Match link in Regex.Matches(html ?? "", @"<a\s[^>]*href\s*=\s*[""']([^""']*)[""'][^>]*>(.*?)</a>", RegexOptions.IgnoreCase | RegexOptions.Singleline))
@@ -563,7 +564,13 @@ namespace Gem2Go.Host
                 {
                     Depth = depth + 1,
                     Text = Shown(HtmlText(link.Groups[2].Value)) ?? href,
-                    Tap = () => ((IWebViewController)web).SendNavigating(new WebNavigatingEventArgs(WebNavigationEvent.NewPage, web.Source, href))
+                    Tap = () =>
+                    {
+                        ((IWebViewController)web).SendNavigating(new WebNavigatingEventArgs(WebNavigationEvent.NewPage, web.Source, href));
+                        // The phone's renderer asks the app's WebViewRender whether to follow the link.
+                        if (web is Gem2Go.WebViewRender render && Uri.TryCreate(href, UriKind.Absolute, out Uri to))
+                            render.CheckNavigation(to);
+                    }
                 });
             }
         }

@@ -34,7 +34,6 @@ namespace Gem2Go.Tests
             var clock = Stopwatch.StartNew();
             while (true)
             {
-                Platform.WaitIdle();
                 try
                 {
                     step();
@@ -42,7 +41,7 @@ namespace Gem2Go.Tests
                 }
                 catch (Exception) when (clock.Elapsed < TimeSpan.FromSeconds(30))
                 {
-                    Thread.Sleep(200);
+                    Thread.Sleep(100);
                 }
             }
         }
