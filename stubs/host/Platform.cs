@@ -26,6 +26,7 @@ namespace Gem2Go.Host
         static int busy;
         static long lastWork;
         static int httpRequests;
+        static int starts;
 
         // Errors the app threw on the main thread or in a task nobody awaited; each is also printed.
         public static readonly List<Exception> Errors = new List<Exception>();
@@ -53,6 +54,13 @@ namespace Gem2Go.Host
         }
 
         public static bool IsMainThread => Thread.CurrentThread == mainThread;
+
+        // A new start of the app in this process (tests start one after another): the timers of the
+        // app started before stop, as they do when a phone ends an app's process.
+        public static void NewStart()
+        {
+            Interlocked.Increment(ref starts);
+        }
 
         // Queues work for the main thread, as Device.BeginInvokeOnMainThread does.
         public static void BeginInvoke(Action action)
@@ -225,9 +233,10 @@ namespace Gem2Go.Host
             public void StartTimer(TimeSpan interval, Func<bool> callback)
             {
                 Timer timer = null;
+                int start = Volatile.Read(ref starts);
                 timer = new Timer(_ => BeginInvoke(() =>
                 {
-                    if (callback())
+                    if (start == Volatile.Read(ref starts) && callback())
                         timer.Change(interval, Timeout.InfiniteTimeSpan);
                     else
                         timer.Dispose();

@@ -65,6 +65,8 @@ namespace Gem2Go.Host
         public static void Boot(string server, string data, string url)
         {
             Platform.Init();
+            Platform.NewStart();
+            Screen.CloseDialogs();
             Gem2GoHttpConnection.ServerUrl = server ?? Gem2Go.Server.ContentServer.Start();
             // The phone's device id, which the platform projects read from the device: one for each start.
             Gem2GoHttpConnection.AppDeviceId = Guid.NewGuid().ToString("N");

@@ -215,6 +215,13 @@ namespace Gem2Go.Host
                     dialogs.Add(d);
         }
 
+        // Closes the open dialogs unanswered, as a phone does when it ends the app.
+        public static void CloseDialogs()
+        {
+            lock (dialogs)
+                dialogs.Clear();
+        }
+
         // Answers the oldest open dialog with its button named button.
         public static void Answer(string button)
         {

@@ -1,8 +1,11 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Gem2Go.Host;
+using Gem2Go.views;
+using Xamarin.Forms;
 using Xunit;
 
 // The app, the connection's ServerUrl and the local database are statics that several test classes
@@ -16,6 +19,8 @@ namespace Gem2Go.Tests
     /// </summary>
     static class AppDriver
     {
+        static readonly FieldInfo sliding = typeof(MainPage).GetField("_userTapped", BindingFlags.NonPublic | BindingFlags.Instance);
+
         /// <summary>
         /// Starts the app with a new local data folder and its own content server; url is the link the
         /// phone starts it with (null: a normal start).
@@ -26,8 +31,8 @@ namespace Gem2Go.Tests
         }
 
         /// <summary>
-        /// Does what a user does once the screen shows it: retries step until it goes through (the app
-        /// loads in the background), at most 30 seconds.
+        /// Does what a user does once the screen shows it and stands still: retries step until it goes
+        /// through (the app loads in the background), at most 30 seconds.
         /// </summary>
         public static void AsSoonAsShown(Action step)
         {
@@ -36,6 +41,9 @@ namespace Gem2Go.Tests
             {
                 try
                 {
+                    // the app ignores taps while a page or panel slides
+                    Platform.WaitIdle();
+                    Assert.False(Platform.Run(() => Application.Current?.MainPage is MainPage page && (bool)sliding.GetValue(page)));
                     step();
                     return;
                 }

@@ -58,7 +58,7 @@ namespace Gem2Go.Tests
                 Assert.Contains("Beispielstadt zu den Favoriten hinzufügen", screen);
                 Assert.DoesNotContain("Musterdorf", screen);
             });
-            Screen.Tap("Beispielstadt zu den Favoriten hinzufügen");
+            AsSoonAsShown(() => Screen.Tap("Beispielstadt zu den Favoriten hinzufügen"));
 
             AsSoonAsShown(() => Assert.Contains("Benachrichtigungen von Beispielstadt", Screen.Show()));
             Assert.Equal(99002, MainPage.instanceConfig.Gnr);
@@ -66,7 +66,7 @@ namespace Gem2Go.Tests
             AsSoonAsShown(() => Screen.Answer("No"));
 
             CloseHints();
-            Screen.Tap("Favoriten anzeigen");
+            AsSoonAsShown(() => Screen.Tap("Favoriten anzeigen"));
             AsSoonAsShown(() => Assert.Equal(new[] { "Beispielstadt", "Gemeinde hinzufügen" }, Rows()));
         }
 
@@ -79,7 +79,7 @@ namespace Gem2Go.Tests
             Assert.Equal(99001, MainPage.instanceConfig.Gnr);
 
             CloseHints();
-            Screen.Tap("Favoriten anzeigen");
+            AsSoonAsShown(() => Screen.Tap("Favoriten anzeigen"));
             AsSoonAsShown(() => Screen.Tap("Beispielstadt"));
 
             AsSoonAsShown(() => Assert.Contains("Benachrichtigungen von Beispielstadt", Screen.Show()));
@@ -98,7 +98,7 @@ namespace Gem2Go.Tests
             OpenManageMode();
             AsSoonAsShown(() => Assert.Equal(new[] { "Musterdorf", "Beispielstadt" }, Rows()));
 
-            Screen.Tap("Beispielstadt aus den Favoriten entfernen");
+            AsSoonAsShown(() => Screen.Tap("Beispielstadt aus den Favoriten entfernen"));
             AsSoonAsShown(() => Assert.Contains("Möchten Sie Beispielstadt aus Ihren Gemeinden entfernen?", Screen.Show()));
             Screen.Answer("Ok");
 
@@ -115,11 +115,11 @@ namespace Gem2Go.Tests
             Screen.Answer("No");
 
             CloseHints();
-            Screen.Tap("Favoriten anzeigen");
+            AsSoonAsShown(() => Screen.Tap("Favoriten anzeigen"));
             AsSoonAsShown(() => Assert.Equal(new[] { "Beispielstadt", "Musterdorf", "Gemeinde hinzufügen" }, Rows()));
 
             // Using Musterdorf puts it first, also in the list read again from the database.
-            Screen.Tap("Musterdorf");
+            AsSoonAsShown(() => Screen.Tap("Musterdorf"));
             AsSoonAsShown(() => Assert.Contains("Benachrichtigungen von Musterdorf", Screen.Show()));
             Screen.Answer("No");
             OpenManageMode();
@@ -145,7 +145,7 @@ namespace Gem2Go.Tests
         static void CloseHints()
         {
             for (int i = 0; i < 20 && Screen.Show().Contains("Hinweis schließen"); i++)
-                Screen.Tap("Hinweis schließen");
+                AsSoonAsShown(() => Screen.Tap("Hinweis schließen"));
         }
 
         /// <summary>

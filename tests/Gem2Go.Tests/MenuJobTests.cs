@@ -51,13 +51,13 @@ namespace Gem2Go.Tests
             Assert.DoesNotContain("RATHAUS", screen);
 
             // a most-used shortcut opens its tile and counts its use
-            Screen.Tap("Veranstaltungen");
+            AsSoonAsShown(() => Screen.Tap("Veranstaltungen"));
             AsSoonAsShown(() =>
             {
                 Assert.StartsWith(Lines("Zurück", "Musterdorf", "Veranstaltungen"), Screen.Show());
                 Assert.Equal(1, UsedCounter("Veranstaltungen"));
             });
-            Screen.Tap("Zurück");
+            AsSoonAsShown(() => Screen.Tap("Zurück"));
 
             AsSoonAsShown(() => Screen.Tap("Entdecken"));
 
@@ -74,7 +74,7 @@ namespace Gem2Go.Tests
         public void TappingATileCountsItsUseAndOpensItsScreen()
         {
             StartAtMusterdorf();
-            Screen.Tap("Entdecken");
+            AsSoonAsShown(() => Screen.Tap("Entdecken"));
             AsSoonAsShown(() => Screen.Tap("Fundamt"));
 
             AsSoonAsShown(() =>
@@ -94,7 +94,7 @@ namespace Gem2Go.Tests
                 var launch = App.GetUriLauncher;
                 App.GetUriLauncher = uri => { opened.Add(uri); launch(uri); };
             });
-            Screen.Tap("Entdecken");
+            AsSoonAsShown(() => Screen.Tap("Entdecken"));
             AsSoonAsShown(() => Screen.Tap("Website"));
 
             AsSoonAsShown(() => Assert.Equal(new[] { "https://musterdorf.example/" }, opened));
@@ -104,7 +104,7 @@ namespace Gem2Go.Tests
         public void ATileOfFunctionNotavailableOpensTheNotAvailablePage()
         {
             StartAtMusterdorf();
-            Screen.Tap("Entdecken");
+            AsSoonAsShown(() => Screen.Tap("Entdecken"));
             AsSoonAsShown(() => Screen.Tap("Handyparken"));
 
             AsSoonAsShown(() => Assert.Contains("Dieser Inhalt ist in der App leider nicht verfügbar.", Screen.Show()));
@@ -116,16 +116,16 @@ namespace Gem2Go.Tests
         public void MostUsedTilesComeFirstInTheOrderOfTheirUse()
         {
             StartAtMusterdorf();
-            Screen.Tap("Entdecken");
+            AsSoonAsShown(() => Screen.Tap("Entdecken"));
             foreach (string tile in new[] { "Glossar", "Fundamt", "Fundamt" })
             {
                 AsSoonAsShown(() => Screen.Tap(tile));
                 // the tile's page (its header: back and the municipality) stands over the menu
                 AsSoonAsShown(() => Assert.StartsWith(Lines("Zurück", "Musterdorf"), Screen.Show()));
-                Screen.Tap("Zurück");
+                AsSoonAsShown(() => Screen.Tap("Zurück"));
                 AsSoonAsShown(() => Assert.StartsWith("AKTUELLES", Screen.Show()));
             }
-            Screen.Tap("Zurück");
+            AsSoonAsShown(() => Screen.Tap("Zurück"));
 
             AsSoonAsShown(() =>
             {

@@ -30,7 +30,7 @@ namespace Gem2Go.Tests
         }
 
         // Taps the entry of the settings list (its row shows "Bild für ENTRY | ENTRY"), opening the
-        // menu and the settings first where they are closed.
+        // menu and the settings first where they are closed; each tap once no panel slides.
         static void OpenSetting(string entry)
         {
             AsSoonAsShown(() =>
@@ -39,29 +39,26 @@ namespace Gem2Go.Tests
                 if (!screen.Contains("Einstellungen schließen"))
                 {
                     if (!screen.Contains("Menü schließen"))
-                        Screen.Tap("Menü anzeigen");
-                    Platform.WaitIdle();
-                    Screen.Tap("Einstellungen öffnen");
-                    Platform.WaitIdle();
+                        AsSoonAsShown(() => Screen.Tap("Menü anzeigen"));
+                    AsSoonAsShown(() => Screen.Tap("Einstellungen öffnen"));
                 }
-                Screen.Tap("Bild für " + entry);
+                AsSoonAsShown(() => Screen.Tap("Bild für " + entry));
             });
         }
 
-        // The phone's back button, once the app has done what is under way.
+        // The phone's back button, once no panel slides.
         static void Back()
         {
-            Platform.WaitIdle();
-            Assert.True(Screen.Back());
-            Platform.WaitIdle();
+            AsSoonAsShown(() => Assert.True(Screen.Back()));
         }
 
-        // Closes the help overlay, a tap for each of its pages.
+        // Closes the help overlay once it shows, a tap for each of its pages (SOLNOREN shows it again
+        // at each start page).
         static void CloseHelpOverlay()
         {
-            for (int page = 0; page < 4; page++)
-                AsSoonAsShown(() => Screen.Tap("Hinweis schließen"));
-            AsSoonAsShown(() => Assert.DoesNotContain("Hinweis schließen", Screen.Show()));
+            AsSoonAsShown(() => Screen.Tap("Hinweis schließen"));
+            for (Platform.WaitIdle(); Screen.Show().Contains("(Hinweis schließen)"); Platform.WaitIdle())
+                Screen.Tap("Hinweis schließen");
         }
 
         [Fact]
@@ -149,11 +146,13 @@ namespace Gem2Go.Tests
             try
             {
                 StartWithMusterdorf(null);
+                CloseHelpOverlay();
 
                 OpenSetting("Sprachen verwalten");
                 AsSoonAsShown(() => Screen.Tap("Italiano"));
                 AsSoonAsShown(() => Assert.Equal(App.Language.Italian, App.CurrentLanguage));
                 AsSoonAsShown(() => Screen.Tap("Musterdorf"));
+                CloseHelpOverlay();
                 OpenSetting("Datenschutz");
                 AsSoonAsShown(() => Screen.Tap("Musterdorf"));
                 AsSoonAsShown(() => Assert.Contains("Il Comune di Musterdorf tratta i Suoi dati", Screen.Show()));
@@ -164,6 +163,7 @@ namespace Gem2Go.Tests
                 AsSoonAsShown(() => Screen.Tap("Deutsch"));
                 AsSoonAsShown(() => Assert.Equal(App.Language.German, App.CurrentLanguage));
                 AsSoonAsShown(() => Screen.Tap("Musterdorf"));
+                CloseHelpOverlay();
                 OpenSetting("Datenschutz");
                 AsSoonAsShown(() => Screen.Tap("Musterdorf"));
                 AsSoonAsShown(() => Assert.Contains("Die Gemeinde Musterdorf verarbeitet Ihre Daten", Screen.Show()));
