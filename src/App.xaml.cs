@@ -547,7 +547,7 @@ namespace Gem2Go
                                             if (SchnitzeljagdView != null)
                                                 SchnitzeljagdView.UpdateSchnitzeljadgPoints(foundItem);
                                             if (SendLocalNotificaton != null)
-                                                SendLocalNotificaton(AppResourceTexts.lblSnPush, "detailview?category=poi&onr=" + foundItem.poiOnr + "&onrgnr=" + foundItem.Gnr + "&gnr=" + ScannerGnr + "&schnitzeljagd=true" + extraParam);
+                                                SendLocalNotificaton(AppResourceTexts.lblSnPush, "detailview?category=PoiView&onr=" + foundItem.poiOnr + "&onrgnr=" + foundItem.Gnr + "&gnr=" + ScannerGnr + "&schnitzeljagd=true" + extraParam);
                                         });
                                     }
                                     else
@@ -558,10 +558,10 @@ namespace Gem2Go
                                         // be sent to the POI; without one it opens the POI
                                         // directly.
                                         if (foundItem.quizOnr > 0)
-                                            snlink += "quiz&onr=" + foundItem.quizOnr + "&onrgnr=" + foundItem.Gnr + "&gnr=" + ScannerGnr + "&redirectonr=" + foundItem.poiOnr +
+                                            snlink += "QuizView&onr=" + foundItem.quizOnr + "&onrgnr=" + foundItem.Gnr + "&gnr=" + ScannerGnr + "&redirectonr=" + foundItem.poiOnr +
                                                         "&senderonr=" + foundItem.onrAsInt + "&schnitzeljagd=true" + extraParam;
                                         else
-                                            snlink += "poi&onr=" + foundItem.poiOnr + "&onrgnr=" + foundItem.Gnr + "&gnr=" + ScannerGnr + "&senderonr=" + foundItem.onrAsInt + "&schnitzeljagd=true" + extraParam;
+                                            snlink += "PoiView&onr=" + foundItem.poiOnr + "&onrgnr=" + foundItem.Gnr + "&gnr=" + ScannerGnr + "&senderonr=" + foundItem.onrAsInt + "&schnitzeljagd=true" + extraParam;
                                         // Only one quiz redirect happens while in the foreground;
                                         // solvingQuiz is not reset here, so further quiz stations,
                                         // or ones found while sleeping, become notifications.

@@ -27,49 +27,49 @@ namespace gem2go.data
         public enum Gem2GoFunktion
         {
             None,
-            Abfall, Abteilung_Detail, Abteilung_KatList, abteilungDetail, ACO_AMTSWEGE_DETAIL,
+            Abfall, Abteilung_Detail, Abteilung_KatList, ACO_AMTSWEGE_DETAIL,
             ACO_AMTSWEGE_LIST, ACO_BEACON_VIEW, ACO_BEACONS_LIST, ACO_BESCHLUSS_DETAIL, ACO_DYNAMIC_VIEW,
             ACO_ELECTIONCHANCE, ACO_HTML_SIMPLE, ACO_LOGIN, ACO_NEWS_BOARD_MOBILE_VIEW, ACO_PHONEBOOK_LIST,
             ACO_QR_OPEN_NAVIGATION, ACO_SHOPPINGCARD_VIEW, ACO_SPRENGELDETAIL, ACO_VALECTIONSLISTE,
             ACO_VETERINARY_CATEGORY_LIST, ACO_WASTE_ASSIGNMENT_LIST, ACO_WASTE_LIST, addRezension,
             AmtlichesTermine_List, AmtlichesTermine_View, Amtstafel,
-            amtstafelContentSolnorenList, amtstafelContentSolnorenView, Amtstafelliste, AmtstafelMembers,
-            amtstafelSolnorenDetails, amtstafelSolnorenList, AmtsTafelView, AmtstafelWithoutList, ANFRAGE,
-            anfrageDetails, AnfrageFragen, ANFRAGELIST, AnfrageList, appmessages, AppSettings,
-            archiv_detail, ArchivCategories, ArchivDetail, ArchivList, ausschreibungDetail, Authentification,
-            AwardviewDetail, AwardviewQuestionnaire, Beacons, BehördenDetail, beschluesseSolnorenDetailView,
+            amtstafelContentSolnorenList, amtstafelContentSolnorenView, AmtstafelMembers,
+            AmtsTafelView, AmtstafelWithoutList, ANFRAGE,
+            AnfrageFragen, AnfrageList, appmessages, AppSettings,
+            ArchivCategories, ArchivDetail, ArchivList, ausschreibungDetail, Authentification,
+            AwardviewDetail, AwardviewQuestionnaire, Beacons,
             Betrieb_Detail, Betrieb_KatList, Betrieb_List, BT_Gem2Go_Sehenswuerdigkeit_Details,
             CALL_TARGET_AND_DISPLAY, content, dashboard_view, dashboardPager, DATEI, Datei_View,
             DateiMenuFunktionen, DateiVerwaltung_List, DateiVerwaltung_Stadt_List,
             DatenschutzListView, detailSchnitzeljagd, detailVeranstaltung,
             detailwahlsprengel, DISPLAY_ROUTE_DETAILS, DISPLAY_ROUTES_KAT, Ecombranchenliste, Einkaufen, Essen,
             Event, Events, Externaler_Link, F1007_PreparePushService, F1008_GetVeranstaltungsTermine,
-            F1009_GremiumDetail, F1030_GetPersonDetail, F2_GetCalendarDocument, FAQDetailView, FAQListView,
-            fDetailSitzungsprotokoll, fDetailSprechzeit, fDetailTelevoting, fktAmtlicherTerminDetail,
-            fktGenericViewDetail, FloPersonList, foodCourt, FoPf, FoPfList, fotogalerieAnzeigenEins,
+            F2_GetCalendarDocument, FAQDetailView, FAQListView,
+            fDetailSprechzeit, fDetailTelevoting, fktAmtlicherTerminDetail,
+            FloPersonList, foodCourt, FoPf, FoPfList, fotogalerieAnzeigenEins,
             FotogalerieBildnachweis, FotogalerieList, FotogalerieView, Fuehrungskraefte, fundamt,
             fundamtList, fundamtView, Galerie, Gastgeberverzeichnis, Gebuehr_Detail, Gebuehr_KatList,
             GelbeSeiten, GelbeseitenBranchen, GelbeseitenList, GelbeseitenNotdienste, GelbeseitenStadt,
-            GelbeseitenVerordnungList, gem2goWebKiosk,
-            gem2goWebPdf, gemeindebetriebDetail, GemeindeInfo, GemeindeNachrichten, GemeldeteStoerung,
+            GelbeseitenVerordnungList,
+            gemeindebetriebDetail, GemeindeInfo, GemeindeNachrichten, GemeldeteStoerung,
             Gesundheit, GET_ALL_USERNOTIFICATION_MESSAGES_NOTIFICATION_CENTER, GetBeaconById,
-            getDatenByThemaNodeId, getFrageTreeItemDetail, getFuehrungspersonDetail, getGebuehrDetail,
+            getDatenByThemaNodeId, getFuehrungspersonDetail,
             getGelbeSeite, getGelbeSeiteBranche, getGelbeSeiteByRelationId, getGemeindebetriebe, getHelpText,
             getHtml133, getHtmlUrlFromJsonData, getKachelDetails, getKalenderDetail65, getKalenderList64,
             getMapDetails, GetNewsDetail_RSS, getNodeGruppenPoisByTextsuche, getNodeGruppenRoutesByTextsuche,
             getPoiByRelationId, getPushStreetsJson, getRouteByRelationId, getStrassenRegister, getThemaPois,
             getThemaPoisRoutes, getThemaRoutes, getThemenPoisRoutes, GETTYPO, getVeranstaltungDetail13,
             getVeranstaltungList100, GetZeitungDetail, glossarView, Highlights, Home, hotbuttonsaward,
-            htmlLinkModulGet, Hyperlink, IMMOBILIE_DETAIL, ImmobilienList, ImmobilienView, Internal_HtmlView,
+            Hyperlink, IMMOBILIE_DETAIL, ImmobilienList, ImmobilienView, Internal_HtmlView,
             JobList, KachelOnly, kalender_detail, KalenderKatList, KalenderSearchList, KalenderSearchList_Stadt,
-            KalenderView, KontaktInfo, lastpush, lebenslage, Lebenslagen, LebenslagenDetail, link, LinkCatList,
+            KalenderView, KontaktInfo, lastpush, Lebenslagen, LebenslagenDetail, link, LinkCatList,
             LinkList, LISTCONTENT, listSchnitzeljagdHints, Map_mit_Pins, MapView, menuePdfView,
             mitgliederList, mitgliedView, more, Muellkalender, Nachrichtencenter, NewsList, NewsView, NONE,
             notavailable, Notdienst_Detail, Notdienste, NotdiensteView, NotificationDetailView,
-            NotificationListView, Notruf, Notruf_Detail, NotrufList, openWahlDialog, pcard, pcardView, PdfView,
-            Person, personDetail, Personendetail, Personenliste, playSchnitzeljagd, poi, POIDETAIL, POIDetail,
+            NotificationListView, Notruf, Notruf_Detail, NotrufList, openWahlDialog, pcardView, PdfView,
+            Person, Personenliste, playSchnitzeljagd, poi, POIDETAIL, POIDetail,
             PoiDetail, poiDetail, poiGetDetailData, PoiKategorie, PoiKategorieDetail, PoiListAll,
-            PoiListAll_Stadt, PoiView, PRESSEINFO_DETAIL, PresseinfoList, pressReleaseView, PushList_Quartier,
+            PoiListAll_Stadt, PoiView, PresseinfoList, pressReleaseView, PushList_Quartier,
             PushList_Stadt, pushreminder, pushtags, QRCode, Quiz,
             quiz, QuizView, readDatenschutzDetail, Review, RundgangKatList, saveMuellkalender,
             saveMuellkalenderData, SaveNotification, Schnitzel, SchnitzelJagd, schnitzeljagdDetail,
@@ -83,18 +83,18 @@ namespace gem2go.data
             Textsuche, ThemenListAll, topicWithContent, TourenListAll, TourenView, tourinfo_calendar,
             tourinfo_cityselect, tourinfo_headlineDetail, undefiniert, UserLogin, v1_benutzer_aendern, v1_start,
             Veranstaltung, Veranstaltungen, VeranstaltungList, VeranstaltungList_Stadt, veranstaltungsliste,
-            VeranstaltungView, VeranstaltungView_SS, Verkehrsknotenpunkte, verordnung_detail, verordnungDetail,
-            verordnungList, video, videoList, videoList_Stadt, videoView, VorlagenBasicView,
+            VeranstaltungView, VeranstaltungView_SS, Verkehrsknotenpunkte, verordnungDetail,
+            verordnungList, videoList, videoList_Stadt, videoView, VorlagenBasicView,
             VorlagenBasicView_ACTIVETIME, VorlagenBasicView_SS, WebDetail, Wissenswertes, WLANCheck, Zeitung,
             ZeitungArchiv, Zusatzseite_List, Zusatzseite_View, Zusatzseiten_Stadt_List, Zustaendigkeit_AbtList,
-            Zustaendigkeit_Detail, Zustaendigkeitsdetail, Zustaendigkeitsliste,
+            Zustaendigkeit_Detail,
             // the ZenteRo views' names (DESIGN.md joins ZenteRoFunktion onto this enum)
-            Foerderungdetail, Fotogaleriedetail, GetCmszusatzseite, GetNewsDetail, InteressenView,
+            InteressenView,
             list_zentero_CalenderList, list_zentero_CalenderList_3_Termin_From_Day,
             list_zentero_CalenderList_From_Day, list_zentero_CalenderListExt, list_zentero_FotogalerieFotos,
             list_zentero_Fotogalerien, list_zentero_GelbeSeite, list_zentero_Neuigkeiten,
             list_zentero_Neuigkeiten_IN_Kat, NachrichtenArchivView, NachrichtencenterView, NachrichtenView,
-            once_DetailKiosk, once_zentero_Beaconliste, Personenkarte, PushStrassen, PushTesten, StrassenView
+            once_DetailKiosk, once_zentero_Beaconliste, PushStrassen, PushTesten, StrassenView
         }
 
         private readonly bool useCache;
@@ -359,6 +359,9 @@ namespace gem2go.data
             if (Gnr > 0)
                 parameters.Add("gnr=" + Gnr);
             parameters.Add("lang=" + SprachId);
+            // reads within a login (the bonus card) answer for its session, as the writes do
+            if (!string.IsNullOrEmpty(SessionId))
+                parameters.Add("sessionid=" + Uri.EscapeDataString(SessionId));
             if (args != null)
                 foreach (var arg in args)
                     if (!string.IsNullOrEmpty(arg.Key))

@@ -108,6 +108,7 @@ namespace gem2go.data
                 IconImage = (string)kachel.Attribute("icon"),
                 DetailOnr = (int?)kachel.Attribute("onr") ?? 0,
                 ExternalLink = string.IsNullOrEmpty(link) ? null : link,
+                ListImageTyp = (int?)kachel.Attribute("listimagetyp") ?? 0,
                 KachelIsQuickscan = (bool?)kachel.Attribute("quickscan") ?? false
             };
         }

@@ -209,7 +209,7 @@ namespace Gem2Go.views
                 lvPersons.ItemTapped += (sender, e) =>
                 {
                     // A tapped person opens the person detail screen.
-                    DoSwitchContent(sender, e, Gem2GoHttpConnection.Gem2GoFunktion.F1030_GetPersonDetail);//Person
+                    DoSwitchContent(sender, e, Gem2GoHttpConnection.Gem2GoFunktion.Person);//Person
                     // Clearing the selection lets the same row be tapped again and drops the
                     // highlight.
                     lvPersons.SelectedItem = null;

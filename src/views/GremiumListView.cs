@@ -22,7 +22,7 @@ namespace Gem2Go.views
         protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
             // A tapped entry opens the committee detail screen.
-            return Gem2GoHttpConnection.Gem2GoFunktion.F1009_GremiumDetail;
+            return Gem2GoHttpConnection.Gem2GoFunktion.mitgliedView;
         }
 
         protected override void loadListData(Gem2GoHttpConnection connection, ListLoadingData data)

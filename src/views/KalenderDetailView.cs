@@ -279,7 +279,7 @@ namespace Gem2Go.views
                         tgr.CommandParameter = new LoadContentEventArgs
                         {
                             Target = LoadContentEventArgs.SwitchTarget.GenericView,
-                            TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.F2_GetCalendarDocument,
+                            TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.Veranstaltung,
                             SourceItemData = itemData,
                             HnrId = data.HnrId
                         };

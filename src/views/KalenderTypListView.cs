@@ -19,8 +19,8 @@ namespace Gem2Go.views
 
         protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            // A tapped type goes to F1007_PreparePushService, not to a detail screen.
-            return Gem2GoHttpConnection.Gem2GoFunktion.F1007_PreparePushService;
+            // A tapped type opens the calendar list of that type.
+            return Gem2GoHttpConnection.Gem2GoFunktion.KalenderKatList;
         }
 
         protected override bool ListHasSubtitle()

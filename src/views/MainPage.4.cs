@@ -133,7 +133,7 @@ namespace Gem2Go.views
                         // is set.
                         if (sItem.quizOnr > 0)
                         {
-                            f = Gem2GoHttpConnection.Gem2GoFunktion.Quiz;
+                            f = Gem2GoHttpConnection.Gem2GoFunktion.QuizView;
                             ro = sItem.poiOnr;
                             o = sItem.quizOnr;
                         }

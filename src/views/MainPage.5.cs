@@ -892,8 +892,8 @@ namespace Gem2Go.views
 								case Gem2GoFunktion.NotdiensteView:
 									// Emergency-service items with a positive type open a list
 									// filtered by that type, and other items open a detail view. A
-									// source of any other type creates no view, and the switch
-									// then returns through the default path with nothing set.
+									// source of any other type (a link) creates no view and
+									// returns as the default case does.
 									if (lcd.SourceItemData != null && lcd.SourceItemData is notdienstItem)
 									{
 										notdienstItem n = (notdienstItem)lcd.SourceItemData;
@@ -906,6 +906,10 @@ namespace Gem2Go.views
 										{
 											masterDetailView = new notdienstDetailView(null);
 										}
+									}
+									else
+									{
+										return;
 									}
 									break;
 
@@ -984,6 +988,10 @@ namespace Gem2Go.views
 
 								case Gem2GoFunktion.FloPersonList:
 									masterListView = new fuehrungspersonListView();
+									break;
+
+								case Gem2GoFunktion.getFuehrungspersonDetail:
+									masterDetailView = new fuehrungspersonDetailView();
 									break;
 
 								case Gem2GoFunktion.AmtlichesTermine_List:
@@ -1268,6 +1276,7 @@ namespace Gem2Go.views
 
 								case Gem2GoFunktion.ACO_DYNAMIC_VIEW:
 								case Gem2GoFunktion.ACO_NEWS_BOARD_MOBILE_VIEW:
+								case Gem2GoFunktion.schnitzeljagdReset:
 									masterDetailView = new schnitzeljagdDetailView();
 									break;
 

@@ -64,9 +64,9 @@ namespace Gem2Go.views
 								dateiLink = new dateiItem { dateibez = ((MasterDetailView.FileData)ale.ActionValue).FileBez, datei = ((MasterDetailView.FileData)ale.ActionValue).FileUrl, dateisize = ((MasterDetailView.FileData)ale.ActionValue).FileSize };
 							}
 
-							// Kiosk requests open in the kiosk web function, and all others open
-							// in the PDF function.
-							MainPage_SwitchContent(this, new LoadContentEventArgs { TargetFunktion = ale is kioskView.KioskLoadEventArgs ? Gem2GoHttpConnection.Gem2GoFunktion.gem2goWebKiosk : Gem2GoHttpConnection.Gem2GoFunktion.gem2goWebPdf, Target = LoadContentEventArgs.SwitchTarget.GenericView, SourceItemData = dateiLink });
+							// A document of the kiosk playlist opens in the menu PDF view, which
+							// leaves the idle timer running, and all others in the PDF view.
+							MainPage_SwitchContent(this, new LoadContentEventArgs { TargetFunktion = ale is kioskView.KioskLoadEventArgs ? Gem2GoHttpConnection.Gem2GoFunktion.menuePdfView : Gem2GoHttpConnection.Gem2GoFunktion.PdfView, Target = LoadContentEventArgs.SwitchTarget.GenericView, SourceItemData = dateiLink });
 						}
 						else
 						{

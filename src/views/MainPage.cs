@@ -143,7 +143,7 @@ namespace Gem2Go.views
 
 			// KioskGnr must be read before InitRating, which only counts starts when it is zero or
 			// negative.
-			App.KioskGnr = SqlDatabase.getSetting<int>(0, userSetting.SettingType.GemeindeId, 0);
+			App.KioskGnr = SqlDatabase.getSetting<int>(0, userSetting.SettingType.KioskMode, 0);
 			InitRating();
 			// INIT MAIN CONTENT FLOW FOR CONTROLLED PAGE LOADING
 			this.isInitialContentLoading = true;

@@ -792,19 +792,19 @@ namespace Gem2Go.views
 					tgr.CommandParameter = new LoadContentEventArgs() { Target = LoadContentEventArgs.SwitchTarget.MapView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.detailSchnitzeljagd, MapData=getOnMapClickData() };
 
 				else if (data.actionType == ActionType.SNLogin)
-					tgr.CommandParameter = new LoadContentEventArgs() { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.showSNProfil, SourceItemData = (itemBase)data.actionData };
+					tgr.CommandParameter = new LoadContentEventArgs() { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.smartNewsLogin, SourceItemData = (itemBase)data.actionData };
 
 		        else if (data.actionType == ActionType.ResetSchnitzeljagd)
-		            tgr.CommandParameter = new LoadContentEventArgs { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.sendaction, SourceItemData = (itemBase)data.actionData };
+		            tgr.CommandParameter = new LoadContentEventArgs { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.schnitzeljagdReset, SourceItemData = (itemBase)data.actionData };
                     
 				else if (data.actionType == ActionType.NextSnPoi)
 					tgr.CommandParameter = new LoadContentEventArgs { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.listSchnitzeljagdHints, SourceItemData = (itemBase)data.actionData };
 
 				else if (data.actionType == ActionType.Bestenliste)
-					tgr.CommandParameter = new LoadContentEventArgs { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.showSNFinisher, SourceItemData = (itemBase)data.actionData };
+					tgr.CommandParameter = new LoadContentEventArgs { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.smartNewsRangliste, SourceItemData = (itemBase)data.actionData };
 
 				else if (data.actionType == ActionType.CalenderEvents)
-					tgr.CommandParameter = new LoadContentEventArgs() { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.detailVeranstaltung, SourceItemData = (itemBase)data.actionData };
+					tgr.CommandParameter = new LoadContentEventArgs() { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.Veranstaltung, SourceItemData = (itemBase)data.actionData };
 				
 				else
 					tgr.CommandParameter = new ActionLoadEventArgs() { TypeOfAction = data.actionType, ActionValue = data.actionData };
@@ -1006,7 +1006,7 @@ namespace Gem2Go.views
 										if (em.ButtonClicked == DeviceExtensions.OnPlatform<App.MessageBoxButtons>(App.MessageBoxButtons.Yes,App.MessageBoxButtons.Yes,App.MessageBoxButtons.Ok))
 											OnSwitchContent(sender, new LoadContentEventArgs() {
 												Target = LoadContentEventArgs.SwitchTarget.GenericView,
-												TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.showSNProfil,
+												TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.smartNewsLogin,
 												SourceItemData = (itemBase)data.actionData
 											});
 									})

@@ -165,7 +165,7 @@ namespace Gem2Go.views
                     lvPersons = new ListView();
                     lvPersons.ItemTapped += ((s, e) =>
                     {
-                        this.DoSwitchContent(s, e, Gem2GoHttpConnection.Gem2GoFunktion.personDetail);
+                        this.DoSwitchContent(s, e, Gem2GoHttpConnection.Gem2GoFunktion.Person);
                         lvPersons.SelectedItem = null;
                     });
                     lvPersons.RowHeight = (int)LayoutSettings.getLayoutHeight(LayoutSettings.LayoutHeight.ListItem);

@@ -17,7 +17,7 @@ namespace Gem2Go.views
 
         protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return Gem2GoHttpConnection.Gem2GoFunktion.abteilungDetail;
+            return Gem2GoHttpConnection.Gem2GoFunktion.Abteilung_Detail;
         }
 
         protected override void loadListData(Gem2GoHttpConnection connection, ListLoadingData data)

@@ -22,7 +22,7 @@ namespace Gem2Go.views
         override protected data.Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
             // Tapping a list entry opens the official appointment detail function.
-            return data.Gem2GoHttpConnection.Gem2GoFunktion.fktAmtlicherTerminDetail;
+            return data.Gem2GoHttpConnection.Gem2GoFunktion.AmtlichesTermine_View;
         }
         /// <summary>
         /// Amtliche Termine laden

@@ -65,7 +65,7 @@ namespace Gem2Go.views
                     {
                         Target = LoadContentEventArgs.SwitchTarget.GenericView,
                         SourceItemData = (data.sql.itemBase)((TappedEventArgs)e).Parameter,
-                        TargetFunktion = data.Gem2GoHttpConnection.Gem2GoFunktion.fktGenericViewDetail
+                        TargetFunktion = data.Gem2GoHttpConnection.Gem2GoFunktion.AmtstafelWithoutList
                     });
                 }
             }

@@ -51,7 +51,7 @@ namespace Gem2Go.views
 
 		protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction ()
 		{
-			return Gem2GoHttpConnection.Gem2GoFunktion.Amtstafelliste;
+			return Gem2GoHttpConnection.Gem2GoFunktion.AmtstafelWithoutList;
 		}
 
 		protected override void loadListData (Gem2GoHttpConnection connection, ListLoadingData data)

@@ -30,7 +30,7 @@ namespace Gem2Go.views
 
         protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return Gem2GoHttpConnection.Gem2GoFunktion.amtstafelSolnorenDetails;
+            return Gem2GoHttpConnection.Gem2GoFunktion.amtstafelContentSolnorenView;
         }
 
         protected override bool ListHasSubtitle()
@@ -52,7 +52,7 @@ namespace Gem2Go.views
             {
                 // The target becomes the list function again, so navigation goes one level deeper
                 // instead of to a detail page.
-                contentfunktion = Gem2GoHttpConnection.Gem2GoFunktion.amtstafelSolnorenList;
+                contentfunktion = Gem2GoHttpConnection.Gem2GoFunktion.amtstafelContentSolnorenList;
                 typeIds = ((AmtstafelSolnorenListItem)((ItemTappedEventArgs)e).Item).TypId;
             }
             if (e is ItemTappedEventArgs)
@@ -77,7 +77,7 @@ namespace Gem2Go.views
         /// </summary>
         protected override void loadListData(Gem2GoHttpConnection connection, ListLoadingData data)
         {
-            if (data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.amtstafelSolnorenList && data.ListItems != null)
+            if (data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.amtstafelContentSolnorenList && data.ListItems != null)
             {
                 // Only the document mode shows subtitles. The flag is set before the items are
                 // added.

@@ -43,7 +43,7 @@ namespace Gem2Go.views
 
         protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return Gem2GoHttpConnection.Gem2GoFunktion.BehördenDetail;
+            return Gem2GoHttpConnection.Gem2GoFunktion.ACO_AMTSWEGE_DETAIL;
         }
 
         /// <summary>

@@ -205,7 +205,7 @@ namespace Gem2Go.views
                                         OnSwitchContent(this, new LoadContentEventArgs()
                                         {
                                             SourceItemData = new AnfrageAntwortHelper() { anfrage = itemData, antwortOnr = answer.onrAsInt },
-                                            TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.ANFRAGE,
+                                            TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.AnfrageFragen,
                                             Target = LoadContentEventArgs.SwitchTarget.GenericView
                                         });
                                     };
@@ -254,7 +254,7 @@ namespace Gem2Go.views
                             btnAnfragen.Text = AppResourceTexts.btnMeineAnfragen;
                             btnAnfragen.Clicked += (s, e) =>
                              {
-                                 OnSwitchContent(this, new LoadContentEventArgs() { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.ANFRAGELIST, SourceItemData = new gem2go.data.sql.menuItem() { Text = btnAnfragen.Text, KachelFunktion = Gem2GoHttpConnection.Gem2GoFunktion.ANFRAGELIST } });
+                                 OnSwitchContent(this, new LoadContentEventArgs() { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.AnfrageList, SourceItemData = new gem2go.data.sql.menuItem() { Text = btnAnfragen.Text, KachelFunktion = Gem2GoHttpConnection.Gem2GoFunktion.AnfrageList } });
                              };
                             if (App.KioskGnr <= 0)
                             {

@@ -31,7 +31,7 @@ namespace Gem2Go.views
 
         protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return Gem2GoHttpConnection.Gem2GoFunktion.anfrageDetails;
+            return Gem2GoHttpConnection.Gem2GoFunktion.AnfrageFragen;
         }
 
 

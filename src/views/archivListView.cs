@@ -6,7 +6,7 @@ using gem2go.data.sql;
 namespace Gem2Go.views
 {
     /// <summary>
-    /// List of archive entries for a tile; tapping an item opens archiv_detail.
+    /// List of archive entries for a tile; tapping an item opens ArchivDetail.
     /// </summary>
     public class archivListView : MasterListView
     {
@@ -16,7 +16,7 @@ namespace Gem2Go.views
         }
         protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return Gem2GoHttpConnection.Gem2GoFunktion.archiv_detail;
+            return Gem2GoHttpConnection.Gem2GoFunktion.ArchivDetail;
         }
         protected override void loadListData(Gem2GoHttpConnection connection, ListLoadingData data)
         {

@@ -8,7 +8,7 @@ using gem2go.data.sql;
 namespace Gem2Go.views
 {
     /// <summary>
-    /// List of tenders for one tile; tapping an item opens ausschreibungDetail.
+    /// List of tenders for one tile; tapping an item opens termineVorschlagView.
     /// </summary>
     public class ausschreibungListView : MasterListView
     {
@@ -24,7 +24,7 @@ namespace Gem2Go.views
 
         protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return Gem2GoHttpConnection.Gem2GoFunktion.ausschreibungDetail;
+            return Gem2GoHttpConnection.Gem2GoFunktion.termineVorschlagView;
         }
 
         protected override void loadListData(Gem2GoHttpConnection connection, ListLoadingData data)

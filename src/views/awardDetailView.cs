@@ -38,7 +38,7 @@ namespace Gem2Go.views
             // Only taps lead to the details. The award comes from the recognizer's
             // CommandParameter.
             if(e is TappedEventArgs)
-                OnSwitchContent(sender, new LoadContentEventArgs { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.hotbuttonsaward, KachelPosition = _loaderData.KachelPosition, SourceItemData = (awardItem)((TappedEventArgs)e).Parameter });
+                OnSwitchContent(sender, new LoadContentEventArgs { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.AwardviewDetail, KachelPosition = _loaderData.KachelPosition, SourceItemData = (awardItem)((TappedEventArgs)e).Parameter });
         }
 
         public override bool OnBackButtonPressed()

@@ -33,7 +33,7 @@ namespace Gem2Go.views
 
         protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return Gem2GoHttpConnection.Gem2GoFunktion.GetBeaconById; 
+            return Gem2GoHttpConnection.Gem2GoFunktion.ACO_BEACON_VIEW; 
         }
 
         protected override void DoSwitchContent(object sender, EventArgs e)

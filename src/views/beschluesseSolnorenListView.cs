@@ -21,7 +21,7 @@ namespace Gem2Go.views
         List<ListBoxHelper.ListBoxEntry> beschluesseYear;
         protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return Gem2GoHttpConnection.Gem2GoFunktion.beschluesseSolnorenDetailView; 
+            return Gem2GoHttpConnection.Gem2GoFunktion.solnorenBeschlusssammlung; 
         }
         /// <summary>
         /// The back button first closes an open filter list, the department list before the year

@@ -24,7 +24,7 @@ namespace Gem2Go.views
 
         protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return Gem2GoHttpConnection.Gem2GoFunktion.Ecombranchenliste;
+            return Gem2GoHttpConnection.Gem2GoFunktion.GelbeseitenList;
         }
 
         protected override void loadListData(Gem2GoHttpConnection connection, MasterListView.ListLoadingData data)

@@ -34,7 +34,7 @@ namespace Gem2Go.views
 
         protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return Gem2GoHttpConnection.Gem2GoFunktion.fundamt;
+            return Gem2GoHttpConnection.Gem2GoFunktion.fundamtView;
         }
 
         /// <summary>
@@ -268,6 +268,7 @@ namespace Gem2Go.views
                                          fundamtItem ili = new fundamtItem();
                                          ili.loadFromJson(connection.Gnr, true, fundamtItem);
                                          ili.loadTypen(fundamt[0]);
+                                         ili.Meldungstext = fundamt[0].meldungstext;
                                          fundamtList.Add(ili);
 
                                          int vorgaengerId;

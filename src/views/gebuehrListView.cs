@@ -17,7 +17,7 @@ namespace Gem2Go.views
 
         protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return Gem2GoHttpConnection.Gem2GoFunktion.getGebuehrDetail;
+            return Gem2GoHttpConnection.Gem2GoFunktion.Gebuehr_Detail;
         }
 
         protected override void DoSwitchContent(object sender, EventArgs e)
@@ -30,7 +30,7 @@ namespace Gem2Go.views
                 // opens that responsibility entry instead of the fee detail.
                 if (((gebuehrItem)((ItemTappedEventArgs)e).Item).nurzustaendigkeit && ((gebuehrItem)((ItemTappedEventArgs)e).Item).zustaendigkeitOnr > 0)
                 {
-                    fnkt = Gem2GoHttpConnection.Gem2GoFunktion.getFrageTreeItemDetail;
+                    fnkt = Gem2GoHttpConnection.Gem2GoFunktion.Zustaendigkeit_Detail;
 
                     gebuehrItem childItem = (gebuehrItem)((ItemTappedEventArgs)e).Item;
                     // The tapped list item is changed in place, so its onr keeps the
@@ -47,7 +47,7 @@ namespace Gem2Go.views
                 }
                 else
                 {
-                    fnkt = Gem2GoHttpConnection.Gem2GoFunktion.getGebuehrDetail;
+                    fnkt = Gem2GoHttpConnection.Gem2GoFunktion.Gebuehr_Detail;
                     OnSwitchContent(sender, new LoadContentEventArgs()
                     {
                         Target = LoadContentEventArgs.SwitchTarget.GenericView,

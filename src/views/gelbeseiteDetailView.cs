@@ -384,7 +384,7 @@ namespace Gem2Go.views
                                 string url = u.ToString();
                                 if (url.StartsWith("http"))
                                 {
-                                    OnSwitchContent(this, new LoadContentEventArgs() { SourceItemData = new htmlLinkItem() { Url = url }, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.getHtml133, Target = LoadContentEventArgs.SwitchTarget.GenericView });
+                                    OnSwitchContent(this, new LoadContentEventArgs() { SourceItemData = new htmlLinkItem() { Url = url }, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.ACO_HTML_SIMPLE, Target = LoadContentEventArgs.SwitchTarget.GenericView });
                                     return true;
                                 }
                                 // Non-http URLs navigate normally except about:blank, which is
@@ -435,11 +435,11 @@ namespace Gem2Go.views
                 #region Kalenderdaten
                 // Calendar and event lists are fetched on this worker thread after the main UI
                 // block was queued, so they are appended after it; the busy-wait spins until the
-                // queued block has called loadFromJson and set a non-zero onr, and never ends if
-                // the entry's onr stays 0.
+                // queued block has called loadFromJson and set the onr (int.MinValue until then),
+                // and never ends if the entry has no onr.
                 if (gelbeseitelist[0].showkalendar == true)
                 {
-                    while (itemData.onrAsInt == 0) ;  //try wait for onr
+                    while (itemData.onrAsInt == int.MinValue) ;  //try wait for onr
 
                     // The detail onr comes from the loaded item rather than data.DetailOnr, so
                     // this request cannot be built before the queued UI block has run.
@@ -468,7 +468,7 @@ namespace Gem2Go.views
                         };
                         lvKalender.ItemTapped += delegate (object s, ItemTappedEventArgs e)
                         {
-                            DoSwitchContent(s, e, Gem2GoHttpConnection.Gem2GoFunktion.getKalenderDetail65);
+                            DoSwitchContent(s, e, Gem2GoHttpConnection.Gem2GoFunktion.KalenderView);
                         };
                         lvKalender.RowHeight = (int)LayoutSettings.getLayoutHeight(LayoutSettings.LayoutHeight.ListItem);
                         slKalender.Children.Add(lblKalender);
@@ -490,7 +490,7 @@ namespace Gem2Go.views
                 // are appended, calendar first.
                 if (gelbeseitelist[0].showva == true)
                 {
-                    while (itemData.onrAsInt == 0) ;  //try wait for onr
+                    while (itemData.onrAsInt == int.MinValue) ;  //try wait for onr
 
                     var va = connection.getDataList<jsonVeranstaltungListItem>(Gem2GoHttpConnection.Gem2GoFunktion.getVeranstaltungList100.ToString(), new KeyValuePair<string, string>("detailonr", itemData.onrAsInt.ToString())).Result;
                     if (va != null && va.Count != 0)
@@ -515,7 +515,7 @@ namespace Gem2Go.views
                         };
                         lvEvents.ItemTapped += delegate (object s, ItemTappedEventArgs e)
                         {
-                            DoSwitchContent(s, e, Gem2GoHttpConnection.Gem2GoFunktion.getVeranstaltungDetail13);
+                            DoSwitchContent(s, e, Gem2GoHttpConnection.Gem2GoFunktion.VeranstaltungView);
                         };
                         lvEvents.RowHeight = (int)LayoutSettings.getLayoutHeight(LayoutSettings.LayoutHeight.ListItem);
                         slVeranstaltungen.Children.Add(lblVeranstaltung);

@@ -22,7 +22,7 @@ namespace Gem2Go.views
 
         protected override gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.getGelbeSeite;
+            return gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.WebDetail;
         }
 
         private App.GpsLocation gpsLocation;
@@ -44,17 +44,18 @@ namespace Gem2Go.views
         protected override void DoSwitchContent(object sender, EventArgs e)
         {
             // Picks the detail function from the tapped entry: a municipal business comes first,
-            // then a branch id, then a type id above 2. Anything else keeps getGelbeSeite.
+            // then a branch id (the branch's entries), then a type id above 2 (the entries of that
+            // type). Anything else keeps the entry's detail page.
             gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion gefunden = ItemTappedFunction();
             if (((ItemTappedEventArgs)e).Item is gelbeseiteItem)
             {
                 if (((gelbeseiteItem)((ItemTappedEventArgs)e).Item).IsGmdbetrieb)
                 {
-                    gefunden = Gem2GoHttpConnection.Gem2GoFunktion.getGemeindebetriebe;
+                    gefunden = Gem2GoHttpConnection.Gem2GoFunktion.Betrieb_Detail;
                 }
                 else if (((gelbeseiteItem)((ItemTappedEventArgs)e).Item).BranchenId != Int32.MinValue && ((gelbeseiteItem)((ItemTappedEventArgs)e).Item).BranchenId != 0)
                 {
-                    gefunden = Gem2GoHttpConnection.Gem2GoFunktion.getGelbeSeiteBranche;
+                    gefunden = Gem2GoHttpConnection.Gem2GoFunktion.GelbeseitenList;
                 }
                 else if (((gelbeseiteItem)((ItemTappedEventArgs)e).Item).TypId != "")
                 {
@@ -64,7 +65,7 @@ namespace Gem2Go.views
                     Int32.TryParse(((gelbeseiteItem)((ItemTappedEventArgs)e).Item).TypId, out typId);
                     if (typId > 2)
                     {
-                        gefunden = Gem2GoHttpConnection.Gem2GoFunktion.Suche;
+                        gefunden = Gem2GoHttpConnection.Gem2GoFunktion.GelbeseitenList;
                     }
                 }
 
@@ -338,7 +339,7 @@ namespace Gem2Go.views
                             ClickInfo = mapItem.Text,
                             ClickActionData = new LoadContentEventArgs()
                             {
-                                TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.getGelbeSeite,
+                                TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.WebDetail,
                                 SourceItemData = mapItem,
                                 Target = LoadContentEventArgs.SwitchTarget.GenericView
                             }

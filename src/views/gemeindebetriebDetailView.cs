@@ -264,7 +264,7 @@ namespace Gem2Go.views
                         lvPersons.ItemsSource = lstPersons;
                         lvPersons.ItemTapped += (sender, e) =>
                         {
-                            DoSwitchContent(sender, e, Gem2GoFunktion.KontaktInfo);
+                            DoSwitchContent(sender, e, Gem2GoFunktion.Person);
                             // Clearing the selection lets the same row be tapped again.
                             lvPersons.SelectedItem = null;
                         };
@@ -297,7 +297,7 @@ namespace Gem2Go.views
 									OnSwitchContent(this, new LoadContentEventArgs
 									{
 										SourceItemData = new htmlLinkItem { Url = url },
-										TargetFunktion = Gem2GoFunktion.getHtmlUrlFromJsonData,
+										TargetFunktion = Gem2GoFunktion.ACO_HTML_SIMPLE,
 										Target = LoadContentEventArgs.SwitchTarget.GenericView
 									});
 									return true;

@@ -10,7 +10,7 @@ using Syncfusion.SfChart.XForms;
 namespace Gem2Go.views
 {
     /// <summary>
-    /// List of businesses or services for one tile. Tapping a row opens gemeindebetriebDetail.
+    /// List of businesses or services for one tile. Tapping a row opens Betrieb_Detail.
     /// </summary>
     public class gemeindebetriebListView : MasterListView
     {
@@ -28,7 +28,7 @@ namespace Gem2Go.views
 
         protected override Gem2GoFunktion ItemTappedFunction()
         {
-            return Gem2GoFunktion.gemeindebetriebDetail;
+            return Gem2GoFunktion.Betrieb_Detail;
         }
 
 

@@ -69,7 +69,7 @@ namespace Gem2Go.views
 										OnSwitchContent(this, new LoadContentEventArgs
 										{
 											Target = LoadContentEventArgs.SwitchTarget.GenericView,
-											TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.htmlLinkModulGet,
+											TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.ACO_HTML_SIMPLE,
 											SourceItemData = new htmlLinkItem
 											{
 												Url = ev.Url,
@@ -132,7 +132,7 @@ namespace Gem2Go.views
 							OnSwitchContent(this, new LoadContentEventArgs
 							{
 								Target = LoadContentEventArgs.SwitchTarget.GenericView,
-								TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.htmlLinkModulGet,
+								TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.ACO_HTML_SIMPLE,
 								SourceItemData = new htmlLinkItem
 								{
 									Url = u.OriginalString,

@@ -27,7 +27,7 @@ namespace Gem2Go.views
 
         protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return Gem2GoHttpConnection.Gem2GoFunktion.IMMOBILIE_DETAIL;
+            return Gem2GoHttpConnection.Gem2GoFunktion.ImmobilienView;
         }
 
         /// <summary>
@@ -215,7 +215,7 @@ namespace Gem2Go.views
                         PinTitle = item.Title,
                         ClickActionData = new LoadContentEventArgs()
                         {                            
-                            TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.IMMOBILIE_DETAIL,
+                            TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.ImmobilienView,
                             SourceItemData = item,
                             Target = LoadContentEventArgs.SwitchTarget.GenericView
                         }

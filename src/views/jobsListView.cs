@@ -22,7 +22,7 @@ namespace Gem2Go.views
 
         protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return Gem2GoHttpConnection.Gem2GoFunktion.STELLE_DETAIL;
+            return Gem2GoHttpConnection.Gem2GoFunktion.VeranstaltungView_SS;
         }
 
         /// <summary>

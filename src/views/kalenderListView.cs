@@ -36,7 +36,7 @@ namespace Gem2Go.views
 
         protected override gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return Gem2GoHttpConnection.Gem2GoFunktion.kalender_detail;
+            return Gem2GoHttpConnection.Gem2GoFunktion.KalenderView;
         }
 
         protected override bool ListHasSubtitle()
@@ -85,7 +85,7 @@ namespace Gem2Go.views
             // The push tags are read once per load. The same snapshot is used for every later
             // rebind in the street branch.
             List<pushTags> pushTagsCurrent = SqlDatabase.gemeindePushList(connection.Gnr);
-            if (data.Funktion != Gem2GoHttpConnection.Gem2GoFunktion.tourinfo_cityselect)
+            if (data.Funktion != Gem2GoHttpConnection.Gem2GoFunktion.KalenderSearchList_Stadt)
             {
                 // .Result blocks the calling thread until the request finishes. The list is then
                 // built inside BeginInvokeOnMainThread, because only the UI thread may change the
@@ -263,7 +263,7 @@ namespace Gem2Go.views
             }
             else
             {
-                if (data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.tourinfo_cityselect)
+                if (data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.KalenderSearchList_Stadt)
                 {
                     // The street list is fetched once. The function is then switched to
                     // tourinfo_calendar, so the requests in rebindKalender, which capture data,

@@ -89,7 +89,7 @@ namespace Gem2Go.views {
 								if (m.Success && m.Groups.Count > 1) { contentid = m.Groups[1].Value; }
 								this.OnSwitchContent(this, new LoadContentEventArgs() {
 									Target = LoadContentEventArgs.SwitchTarget.GenericView,
-									TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.lebenslage,
+									TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.LebenslagenDetail,
 									SourceItemData = this.itemData,
 									LebenslageTypId = typId,
 									LebenslagePageContentId = contentid,

@@ -6,7 +6,7 @@ namespace Gem2Go.views {
 	using Xamarin.Forms;
 
 	/// <summary>
-	/// List of life-situation guides without subtitles; tapping opens the lebenslage function.
+	/// List of life-situation guides without subtitles; tapping opens the guide (LebenslagenDetail).
 	/// </summary>
 	public class lebenslageListView : MasterListView {
 
@@ -18,7 +18,7 @@ namespace Gem2Go.views {
 		}
 
 		protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction() {
-			return Gem2GoHttpConnection.Gem2GoFunktion.lebenslage;
+			return Gem2GoHttpConnection.Gem2GoFunktion.LebenslagenDetail;
 		}
 
 		protected override void loadListData(Gem2GoHttpConnection connection, ListLoadingData data) {

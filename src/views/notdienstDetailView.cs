@@ -167,7 +167,7 @@ namespace Gem2Go.views
                                        new LoadContentEventArgs
                                        {
                                            SourceItemData = new gem2go.data.sql.htmlLinkItem() { Url = osUri },
-                                           TargetFunktion = gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.Event,
+                                           TargetFunktion = gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.ACO_HTML_SIMPLE,
                                            Target = LoadContentEventArgs.SwitchTarget.GenericView
                                        }
                                    );

@@ -27,7 +27,7 @@ namespace Gem2Go.views
 
         override protected gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.Notdienst_Detail;
+            return gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.NotdiensteView;
         }
 
 

@@ -25,7 +25,7 @@ namespace Gem2Go.views
 
 		override protected gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
 		{
-			return gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.Notruf_Detail;
+			return gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.Notruf;
 		}
 
 

@@ -88,7 +88,7 @@ namespace Gem2Go.views
                         case global::gem2go.data.sql.pcardItem.PCardUser.isUser:
                             //Anzeige QR mit gnr und onr
                             this.GenerateUser(itemData);
-                            addContainer(ContainerType.Content, GenerateQR("gem2go://detailview?category=pcard&gnr=" + itemData.Gnr + "&onr=" + itemData.onrAsInt));
+                            addContainer(ContainerType.Content, GenerateQR("gem2go://detailview?category=pcardView&gnr=" + itemData.Gnr + "&onr=" + itemData.onrAsInt));
 
                             break;
                         case global::gem2go.data.sql.pcardItem.PCardUser.isFahrer:

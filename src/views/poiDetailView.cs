@@ -498,8 +498,8 @@ namespace Gem2Go.views
                             // The QR-scanner tile is looked up so the popup's arrow can open the
                             // scanner for non-quiz points. sqlMenuItem stays null if there is no
                             // such tile.
-                            if (kachelDataList.Any(a => a.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.SchnitzelJagdQRScanner))
-                                sqlMenuItem = kachelDataList.FirstOrDefault(f => f.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.SchnitzelJagdQRScanner);
+                            if (kachelDataList.Any(a => a.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.ACO_QR_OPEN_NAVIGATION))
+                                sqlMenuItem = kachelDataList.FirstOrDefault(f => f.KachelFunktion == Gem2GoHttpConnection.Gem2GoFunktion.ACO_QR_OPEN_NAVIGATION);
                         }
                     }
                 }
@@ -900,7 +900,7 @@ namespace Gem2Go.views
                 if (alertItem.isQuiz)
                     OnSwitchContent(s, new LoadContentEventArgs() { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.SchnitzelJagdPoiGoTo, SourceItemData = alertItem });
                 else
-                    OnSwitchContent(s, new LoadContentEventArgs() { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.SchnitzelJagdQRScanner, SourceItemData = sqlMenuItem });
+                    OnSwitchContent(s, new LoadContentEventArgs() { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.ACO_QR_OPEN_NAVIGATION, SourceItemData = sqlMenuItem });
             };
             weiterPixel.GestureRecognizers.Add(weiterTap);
 

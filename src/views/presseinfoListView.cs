@@ -16,7 +16,7 @@ namespace Gem2Go.views
 
         protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return Gem2GoHttpConnection.Gem2GoFunktion.PRESSEINFO_DETAIL;
+            return Gem2GoHttpConnection.Gem2GoFunktion.pressReleaseView;
         }
 
         protected override void loadListData(Gem2GoHttpConnection connection, ListLoadingData data)

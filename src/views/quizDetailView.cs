@@ -132,7 +132,7 @@ namespace Gem2Go.views
                                 OnSwitchContent(sender, new LoadContentEventArgs()
                                 {
                                     Target = LoadContentEventArgs.SwitchTarget.GenericView,
-                                    TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.POIDETAIL,
+                                    TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.PoiView,
                                     SenderOnr = startParam.SenderOnr,
                                     Schnitzeljagd = true,
                                     SourceItemData = new poiItem() { onr = startParam.RedirectOnr.ToString(), onrgnr = startParam.onrgnr }

@@ -34,7 +34,7 @@ namespace Gem2Go.views
                     // A tap on a POI pin opens that POI's detail view, the same target as tapping
                     // it in the list.
                     pls.Pins.Add(new mapViewDataPin() { Latitude = poi.Latitude, Longitude = poi.Longitude, PinTitle = poi.bez, PinFoto = poi.foto, PinIcon = poi.mapIcon, PinIconDesc = poi.mapIconDesc, ClickInfo = poi.text,
-                        ClickActionData = new LoadContentEventArgs() { TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.poiDetail, SourceItemData = poi, Target = LoadContentEventArgs.SwitchTarget.GenericView }
+                        ClickActionData = new LoadContentEventArgs() { TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.PoiView, SourceItemData = poi, Target = LoadContentEventArgs.SwitchTarget.GenericView }
                     });
                 }
             }
@@ -341,7 +341,7 @@ namespace Gem2Go.views
 
                         var lvPois = new ListViewCustomSeparator();
                         // Clearing the selection after a tap lets the same row be tapped again.
-                        lvPois.ItemTapped += (object sender, ItemTappedEventArgs e) => { DoSwitchContent(sender, e, Gem2GoHttpConnection.Gem2GoFunktion.poiDetail); lvPois.SelectedItem = null; };
+                        lvPois.ItemTapped += (object sender, ItemTappedEventArgs e) => { DoSwitchContent(sender, e, Gem2GoHttpConnection.Gem2GoFunktion.PoiView); lvPois.SelectedItem = null; };
                         lvPois.RowHeight = (int)LayoutSettings.getLayoutHeight(LayoutSettings.LayoutHeight.ListItem);
                         lvPois.ItemTemplate = getListItemTemplate();
                         lvPois.ItemsSource = nextPois;

@@ -46,7 +46,7 @@ namespace Gem2Go.views
 
         protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return Gem2GoHttpConnection.Gem2GoFunktion.getKachelDetails;
+            return Gem2GoHttpConnection.Gem2GoFunktion.ACO_DYNAMIC_VIEW;
         }
 
         protected override DataTemplate getDataTemplate()
@@ -155,7 +155,7 @@ namespace Gem2Go.views
                         OnSwitchContent(s, new LoadContentEventArgs
                         {
                             Target = LoadContentEventArgs.SwitchTarget.GenericView,
-                            TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.getHelpText,
+                            TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.Text,
                             SourceItemData = new textItem { Text = sjlist[0].helptext }
                         });
                     };
@@ -198,6 +198,12 @@ namespace Gem2Go.views
                             SqlDatabase.SchnitzelJagdUpdate(pk);
                         }
                     }
+                    // Stations of the listed routes that have no local record yet get one, which
+                    // the hunt task watches (by GPS or beacon) and the stations update.
+                    foreach (jsonRouteListItem route in sjlist[0].routes.Where(r => r.pois != null))
+                        foreach (jsonPoiListItem poi in route.pois.Where(p => pkBezogen == null || !pkBezogen.Any(a => a.onrAsInt == route.onrAsInt && a.poiOnr == p.onrAsInt)))
+                            SqlDatabase.SchnitzelJagdUpdate(new schnitzeljagdUserPunkteItem { Gnr = connection.Gnr, onr = route.onr, poiOnr = poi.onrAsInt, reihung = route.pois.IndexOf(poi), punkte = poi.punkte, aktiv = true,
+                                sicherheitsstufe = poi.sicherheitsstufe, Latitude = poi.lat, Longitude = poi.lng, maxDistance = poi.maxdistance, instanceId = poi.instanceid, beaconDistance = poi.beacondistance, isQuiz = poi.isquiz, quizOnr = poi.quizonr });
 
 
                     Grid actionHeader = new Grid

@@ -83,7 +83,7 @@ namespace Gem2Go.views
 		}
 		protected override gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
 		{
-			return gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.fDetailSitzungsprotokoll;
+			return gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.Sitzungsbuch_Detail;
 		}
 
 		protected override void loadListData(Gem2GoHttpConnection connection, ListLoadingData data)

@@ -96,7 +96,7 @@ namespace Gem2Go.views
 							OnSwitchContent(sender, new LoadContentEventArgs()
 							{
 								Target = LoadContentEventArgs.SwitchTarget.GenericView,
-								TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.LISTCONTENT,
+								TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.Schnitzel,
 								SourceItemData = data.SourceItem
 							});
 						}
@@ -135,7 +135,7 @@ namespace Gem2Go.views
 					OnSwitchContent(sender, new LoadContentEventArgs()
 					{
 						Target = LoadContentEventArgs.SwitchTarget.GenericView,
-						TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.LISTCONTENT,
+						TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.Schnitzel,
 						SourceItemData = data.SourceItem
 					});
 				};

@@ -91,9 +91,9 @@ namespace Gem2Go.views
                 return;
             }
 
-            // A stored text item with DetailOnr 0 is rendered from the local item, so nothing is
-            // fetched.
-            if (data.DetailOnr == 0 && data.SourceItem is gem2go.data.sql.textItem)
+            // A stored text item with no DetailOnr (0, or int.MinValue when it has no onr) is
+            // rendered from the local item, so nothing is fetched.
+            if (data.DetailOnr <= 0 && data.SourceItem is gem2go.data.sql.textItem)
             {
                 var textItem = (gem2go.data.sql.textItem)data.SourceItem;
 

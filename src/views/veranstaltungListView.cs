@@ -21,7 +21,7 @@ namespace Gem2Go.views
 
         protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return Gem2GoHttpConnection.Gem2GoFunktion.veranstaltungsliste;
+            return Gem2GoHttpConnection.Gem2GoFunktion.VeranstaltungView;
         }
 
         public override bool OnBackButtonPressed()
@@ -344,7 +344,7 @@ namespace Gem2Go.views
                         ClickInfo = item.Text,
                         ClickActionData = new LoadContentEventArgs()
                         {
-                            TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.veranstaltungsliste,
+                            TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.VeranstaltungView,
                             SourceItemData = item,
                             Target = LoadContentEventArgs.SwitchTarget.GenericView
                         }

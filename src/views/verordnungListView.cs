@@ -6,7 +6,7 @@ using gem2go.data.sql;
 namespace Gem2Go.views
 {
     /// <summary>
-    /// List of regulations for a tile; tapping an item opens verordnung_detail.
+    /// List of regulations for a tile; tapping an item opens verordnungDetail.
     /// </summary>
     public class verordnungListView : MasterListView
     {
@@ -16,7 +16,7 @@ namespace Gem2Go.views
         }
         protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return Gem2GoHttpConnection.Gem2GoFunktion.verordnung_detail;
+            return Gem2GoHttpConnection.Gem2GoFunktion.verordnungDetail;
         }
         protected override void loadListData(Gem2GoHttpConnection connection, ListLoadingData data)
         {

@@ -24,7 +24,7 @@ namespace Gem2Go.views
 
         protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return Gem2GoHttpConnection.Gem2GoFunktion.video;
+            return Gem2GoHttpConnection.Gem2GoFunktion.videoView;
         }
 
         protected override void loadListData(Gem2GoHttpConnection connection, ListLoadingData data)

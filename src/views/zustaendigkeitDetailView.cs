@@ -89,7 +89,7 @@ namespace Gem2Go.views
                         {
                             // Tapping a funding programme opens another responsibility detail, not
                             // a separate funding view.
-                            DoSwitchContent(sender, e, Gem2GoHttpConnection.Gem2GoFunktion.Zustaendigkeitsdetail);
+                            DoSwitchContent(sender, e, Gem2GoHttpConnection.Gem2GoFunktion.Zustaendigkeit_Detail);
                             ((ListViewCustomSeparator)sender).SelectedItem = null;
                         };
                         lvPersons.RowHeight = (int)LayoutSettings.getLayoutHeight(LayoutSettings.LayoutHeight.ListItem);
@@ -114,7 +114,7 @@ namespace Gem2Go.views
                         ListViewCustomSeparator lvPersons = new ListViewCustomSeparator();
                         lvPersons.ItemTapped += delegate(object sender, ItemTappedEventArgs e)
                         {
-                            DoSwitchContent(sender, e, Gem2GoHttpConnection.Gem2GoFunktion.Personendetail);
+                            DoSwitchContent(sender, e, Gem2GoHttpConnection.Gem2GoFunktion.Person);
                             ((ListViewCustomSeparator)sender).SelectedItem = null;
                         };
                         lvPersons.RowHeight = (int)LayoutSettings.getLayoutHeight(LayoutSettings.LayoutHeight.ListItem);
@@ -152,7 +152,7 @@ namespace Gem2Go.views
                                 }
                                 else
                                 {
-                                    DoSwitchContent(sender, e, Gem2GoHttpConnection.Gem2GoFunktion.Zustaendigkeitsdetail);
+                                    DoSwitchContent(sender, e, Gem2GoHttpConnection.Gem2GoFunktion.Zustaendigkeit_Detail);
                                 }
                             }
                             ((ListViewCustomSeparator)sender).SelectedItem = null;

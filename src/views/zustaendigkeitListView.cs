@@ -32,11 +32,11 @@ namespace Gem2Go.views
         }
 
         /// <summary>
-        /// Tapping an entry loads another responsibility list, allowing nested lists.
+        /// Tapping an entry opens that responsibility.
         /// </summary>
         protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return Gem2GoHttpConnection.Gem2GoFunktion.Zustaendigkeitsliste;
+            return Gem2GoHttpConnection.Gem2GoFunktion.Zustaendigkeit_Detail;
         }
 
         protected override void loadListData(Gem2GoHttpConnection connection, MasterListView.ListLoadingData data)

@@ -68,6 +68,8 @@ namespace Gem2Go.Host
             Platform.NewStart();
             Screen.CloseDialogs();
             Gem2GoHttpConnection.ServerUrl = server ?? Gem2Go.Server.ContentServer.Start();
+            // The prepaid-card balance service is a route of the content server stand-in.
+            Gem2Go.views.shoppingcardView.BalanceInquiryUrl = Gem2GoHttpConnection.ServerUrl.TrimEnd('/') + "/plb/PayLifeBalanceInquiry/";
             // The phone's device id, which the platform projects read from the device: one for each start.
             Gem2GoHttpConnection.AppDeviceId = Guid.NewGuid().ToString("N");
             data = data ?? Path.Combine(Path.GetTempPath(), "gem2go-" + Guid.NewGuid().ToString("N"));

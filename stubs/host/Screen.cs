@@ -1,8 +1,9 @@
 // Stand-in for the phone's screen, touch and sensors (which can't be had here): a text screen over the
 // Xamarin.Forms elements that Application.Current.MainPage shows, driven one command a line:
 // show, tap TEXT, type FIELD TEXT, back, open URL, answer BUTTON, gps LAT,LNG, photo PATH,
-// beacon ID DISTANCE, sleep, resume, quit. Lines starting with # are skipped.
-// Tests can call Show, Tap, Type, Back and Answer directly; each runs on the main thread.
+// beacon ID DISTANCE, scan CODE (the text of the code held before the open camera), sleep, resume, quit.
+// Lines starting with # are skipped.
+// Tests can call Show, Tap, Type, Back, Answer and Scan directly; each runs on the main thread.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -51,6 +52,7 @@ namespace Gem2Go.Host
             public string Name;
             public Action Tap;
             public Action<string> Fill;
+            public Func<string, bool> Scan;
         }
 
         class NotFound : Exception
@@ -120,6 +122,9 @@ namespace Gem2Go.Host
                         if (!File.Exists(rest))
                             throw new NotFound("no file " + rest);
                         PhotoPath = rest;
+                        break;
+                    case "scan":
+                        Console.WriteLine(Scan(rest) ? "code taken" : "code refused");
                         break;
                     case "beacon":
                         string[] beacon = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -196,6 +201,19 @@ namespace Gem2Go.Host
                 if (item == null)
                     throw new NotFound("no field \"" + field + "\"");
                 item.Fill(text);
+            });
+        }
+
+        // Holds a code before the camera the screen shows: the scanner reads its text (in the first
+        // format it looks for); whether the app took it.
+        public static bool Scan(string code)
+        {
+            return Platform.Run(() =>
+            {
+                Item camera = Items().FirstOrDefault(i => i.Scan != null);
+                if (camera == null)
+                    throw new NotFound("no camera is shown");
+                return camera.Scan(code);
             });
         }
 
@@ -448,6 +466,14 @@ namespace Gem2Go.Host
                 case WebView web:
                     CollectWeb(web, depth, item, items);
                     return;
+                case Gem2Go.VideoViewRender player:
+                    // The phone's video player plays the address it was given.
+                    item.Line = "video: " + player.FileSource;
+                    return;
+                case Gem2Go.QrScanRender scanner:
+                    item.Line = "(camera)";
+                    item.Scan = code => scanner.ScanResultHandle(new ZXing.Result(code, null, null, scanner.Formats?.FirstOrDefault() ?? ZXing.BarcodeFormat.QR_CODE));
+                    return;
                 case Map map:
                     item.Line = "map" + (map.VisibleRegion == null ? "" : string.Format(CultureInfo.InvariantCulture, " at {0:0.#####},{1:0.#####}", map.VisibleRegion.Center.Latitude, map.VisibleRegion.Center.Longitude));
                     foreach (Pin pin in map.Pins)
@@ -555,6 +581,13 @@ namespace Gem2Go.Host
         // A web view shows its page's text; its links can be tapped and go to the app as a navigation.
         static void CollectWeb(WebView web, int depth, Item item, List<Item> items)
         {
+            // The phone's PDF renderer shows the file at Uri and reports it loaded (Navigated).
+            if (web is Gem2Go.PdfWebViewRender pdf)
+            {
+                item.Line = "pdf: " + pdf.Uri;
+                ((IWebViewController)web).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, web.Source, pdf.Uri, WebNavigationResult.Success));
+                return;
+            }
             if (web.Source is UrlWebViewSource url)
             {
                 item.Line = "web: " + url.Url;

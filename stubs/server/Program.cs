@@ -6,12 +6,25 @@
 //   case-insensitively) holds the same value. An unknown funktion answers [].
 // - POST /{funktion} with a JSON object stores it (with the query parameters) in memory and answers it
 //   back with "status": 1 and "success": true, overlaid by the "answer" of its entry in data/writes.json.
-// data/writes.json, per write function: "joins" = the read whose answer lists the stored writes;
+// data/writes.json, per write function: "joins" = the read (or reads) whose answer lists the stored writes;
 // "id" = a field that gets a new number on each write (answered too); "answer" = fields of the answer;
 // "feeds" = reads whose records summarise the writes: for each record (or each element of its array
 // "in"), "field" becomes "count" (the record's value plus the number of matching writes), "avg" (the
 // average of the writes' "of" values) or "exists" (true if any write matches). A write matches when, for
 // each "match" pair recordField: writeField, the write's value (or one element of it) equals the record's.
+// "accounts" = a data file the write must match: unless a record of it has the write's values in each
+// field of "match", the write is refused (status 0, success false) and not stored (a wrong password).
+// "session" = reads that answer only within a session: their request must carry the write's "id" field
+// naming a stored write, and records with the fields of "by" must hold that write's values (whose card).
+// "ends" = the write function whose stored writes with the same "id" value this write removes (logout).
+// data/reads.json, per read function: "asker" = request parameters that tell who asks, not which records
+// (a ranking answers every player, the asker's own row among them): they filter nothing; "names" =
+// request parameters that filter another field of the records (an enquiry's detail asks "detailonr" for
+// its "onr").
+// /plb/PayLifeBalanceInquiry/: the prepaid-card balance service, see MapBalanceInquiry.
+// GET or HEAD /files/{name} answers data/files/{name} with the content type of its extension (the
+// attachments and PDFs the content links to); "{server}" in a read's answer stands for this server's
+// own address, so that the data files can link to those files.
 using System.Globalization;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -64,7 +77,7 @@ public static class ContentServer
 				foreach (var (write, rule) in ReadObject("writes.json"))
 				{
 					var writes = stored.GetValueOrDefault(write) ?? new List<JsonObject>();
-					if (Same(Str(rule["joins"]), funktion))
+					if (Values(rule["joins"]).Any(j => Same(j, funktion)))
 						records.AddRange(writes.Select(w => (JsonObject)w.DeepClone()));
 					foreach (var feed in (rule["feeds"] as JsonArray ?? new JsonArray()).OfType<JsonObject>())
 						if (Same(Str(feed["read"]), funktion))
@@ -72,8 +85,26 @@ public static class ContentServer
 								Feed(record, feed, writes);
 				}
 			}
-			var answer = records.Where(r => request.Query.All(q => Matches(r, q.Key, q.Value)));
-			return Results.Text(JsonSerializer.Serialize(answer), "application/json");
+			var filters = request.Query.ToDictionary(q => q.Key, q => q.Value.ToString());
+			foreach (var asker in ReadObject("reads.json")[funktion]?["asker"] as JsonArray ?? new JsonArray())
+				filters.Remove(Str(asker));
+			foreach (var (name, field) in ReadObject("reads.json")[funktion]?["names"] as JsonObject ?? new JsonObject())
+				if (filters.Remove(name, out string value))
+					filters[Str(field)] = value;
+			foreach (var (write, rule) in ReadObject("writes.json"))
+				if (rule["session"] is JsonObject session && session["reads"].AsArray().Any(r => Same(Str(r), funktion)))
+				{
+					string idField = Str(rule["id"]);
+					JsonObject login;
+					lock (stored)
+						login = stored.GetValueOrDefault(write)?.LastOrDefault(w => Str(w[idField]) == filters.GetValueOrDefault(idField));
+					if (login == null)
+						return Results.Text("[]", "application/json");
+					foreach (var by in session["by"].AsArray())
+						filters[Str(by)] = Str(login[Str(by)]);
+				}
+			var answer = records.Where(r => filters.All(q => Matches(r, q.Key, q.Value)));
+			return Results.Text(JsonSerializer.Serialize(answer).Replace("{server}", request.Scheme + "://" + request.Host), "application/json");
 		});
 
 		app.MapPost("/{funktion}", async (string funktion, HttpRequest request) =>
@@ -86,10 +117,15 @@ public static class ContentServer
 				record[name] = value?.DeepClone();
 
 			var rule = ReadObject("writes.json").FirstOrDefault(p => Same(p.Key, funktion)).Value as JsonObject;
+			if (rule?["accounts"] is JsonObject accounts && !ReadArray(Str(accounts["file"])).OfType<JsonObject>()
+					.Any(a => accounts["match"].AsArray().All(m => Str(a[Str(m)]) == Str(record[Str(m)]))))
+				return Results.Text(new JsonObject { ["status"] = 0, ["success"] = false }.ToJsonString(), "application/json");
 			if (Str(rule?["id"]) is string idField)
 				record[idField] = Interlocked.Increment(ref nextId);
 			lock (stored)
 			{
+				if (Str(rule?["ends"]) is string ends && ReadObject("writes.json")[ends] is JsonObject endRule)
+					stored.GetValueOrDefault(ends)?.RemoveAll(w => Str(w[Str(endRule["id"])]) == Str(record[Str(endRule["id"])]));
 				if (!stored.ContainsKey(funktion))
 					stored[funktion] = new List<JsonObject>();
 				stored[funktion].Add(record);
@@ -103,7 +139,63 @@ public static class ContentServer
 			return Results.Text(answer.ToJsonString(), "application/json");
 		});
 
+		MapBalanceInquiry(app);
+		app.MapMethods("/files/{name}", new[] { "GET", "HEAD" }, (string name) =>
+		{
+			string file = Path.Combine(DataDir, "files", Path.GetFileName(name));
+			if (!File.Exists(file))
+				return Results.NotFound();
+			new Microsoft.AspNetCore.StaticFiles.FileExtensionContentTypeProvider().TryGetContentType(file, out string type);
+			return Results.File(file, type ?? "application/octet-stream");
+		});
 		return app;
+	}
+
+	// The prepaid-card balance service (an outside service the shopping-card page calls, reached through
+	// shoppingcardView.BalanceInquiryUrl): GET …/ opens a session (cookie JSESSIONID); POST …/j_security_check
+	// with j_username (card number) and j_password (control number) in that session answers the card's page
+	// from data/PayLifeBalanceInquiry.json: "Remaining Balance" with the balance in <b>, then its receipts
+	// as a table. A number that names no card, or no session, gets the login page again with its refusal.
+	static void MapBalanceInquiry(WebApplication app)
+	{
+		var sessions = new HashSet<string>();
+		const string path = "/plb/PayLifeBalanceInquiry/";
+		const string loginPage = "<html><body><h1>Balance Inquiry</h1>{0}<form method=\"post\" action=\"j_security_check\">"
+			+ "<input name=\"j_username\"/><input name=\"j_password\" type=\"password\"/></form></body></html>";
+
+		app.MapGet(path, (HttpResponse response) =>
+		{
+			string id = Guid.NewGuid().ToString("N").ToUpperInvariant();
+			lock (sessions)
+				sessions.Add(id);
+			response.Headers["Set-Cookie"] = "JSESSIONID=" + id + "; Path=/plb";
+			return Results.Content(string.Format(loginPage, ""), "text/html");
+		});
+
+		app.MapPost(path + "j_security_check", async (HttpRequest request) =>
+		{
+			var form = await request.ReadFormAsync();
+			bool inSession;
+			lock (sessions)
+				inSession = sessions.Contains(request.Cookies["JSESSIONID"] ?? "");
+			var card = ReadArray("PayLifeBalanceInquiry.json").OfType<JsonObject>().FirstOrDefault(c =>
+				Str(c["kartennummer"]) == form["j_username"].ToString() && Str(c["kontrollnummer"]) == form["j_password"].ToString());
+			if (!inSession || card == null)
+				return Results.Content(string.Format(loginPage, "<p class=\"error\">Invalid card number or control number.</p>"), "text/html");
+
+			var page = new System.Text.StringBuilder("<html><body><h1>Balance Inquiry</h1><p>Card " + card["kartennummer"] + "</p>");
+			page.Append("<p>Remaining Balance: <b>" + card["guthaben"] + " EUR</b></p>");
+			if (card["kassabons"] is JsonArray receipts && receipts.Count > 0)
+			{
+				page.Append("<table><tr><td>Datum</td><td>Terminal</td><td>Händler</td><td>Beleg</td><td>Karte</td><td>Währung</td><td>Art</td><td>Betrag</td><td></td></tr>");
+				foreach (var r in receipts.OfType<JsonObject>())
+					page.Append("<tr><td>" + r["datum"] + "</td><td>" + r["terminal"] + "</td><td>" + r["haendler"] + "</td><td>" + r["beleg"]
+						+ "</td><td>Gutscheinkarte</td><td>EUR</td><td>Kauf</td><td>" + r["betrag"] + "</td><td><a href=\"beleg?nr=" + r["beleg"] + "\">Details</a></td></tr>");
+				page.Append("</table>");
+			}
+			page.Append("</body></html>");
+			return Results.Content(page.ToString(), "text/html");
+		});
 	}
 
 	// One "feeds" entry of writes.json applied to one record of the read.

@@ -133,9 +133,10 @@ namespace Gem2Go.views
                 areIdleTimer = new AutoResetEvent(false);
                 taskIdleTimer = Task.Factory.StartNew(() =>
                 {
-                    // A kiosk id of 0 means no kiosk record: the loop then runs the photo
-                    // slideshow branch with the default 300 second timeout.
-                    int onr = SqlDatabase.getSetting<int>(0, userSetting.SettingType.DisplayKioskModeID);
+                    // The kiosk the player is licensed for (the status setKioskPlayer answered); 0,
+                    // no licence, means no kiosk record: the loop then runs the photo slideshow
+                    // branch with the default 300 second timeout.
+                    int onr = SqlDatabase.getSetting<int>(0, userSetting.SettingType.LicensedOnrForLicensedVersion);
 
                     if (onr > 0)
                     {

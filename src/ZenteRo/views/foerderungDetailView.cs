@@ -94,7 +94,7 @@ namespace Gem2Go.views
                         // lets the same row be tapped again and leaves no row highlighted.
                         itemList.ItemTapped += (sender, e) =>
                         {
-                            DoSwitchContent(sender, e, Gem2GoHttpConnection.Gem2GoFunktion.Personenkarte);
+                            DoSwitchContent(sender, e, Gem2GoHttpConnection.Gem2GoFunktion.Person);
                             ((ListView)sender).SelectedItem = null;
                         };
                         itemList.RowHeight = (int)LayoutSettings.getLayoutHeight(LayoutSettings.LayoutHeight.ListItem);

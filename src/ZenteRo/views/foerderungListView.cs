@@ -21,7 +21,7 @@ namespace Gem2Go.views
 
         protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return Gem2GoHttpConnection.Gem2GoFunktion.Foerderungdetail;
+            return Gem2GoHttpConnection.Gem2GoFunktion.FoPf;
         }
 
         protected override bool ListHasSubtitle()

@@ -48,7 +48,7 @@ namespace Gem2Go.views
 
         protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return Gem2GoHttpConnection.Gem2GoFunktion.GetNewsDetail;
+            return Gem2GoHttpConnection.Gem2GoFunktion.NewsView;
         }
 
         protected override void loadListData(Gem2GoHttpConnection connection, ListLoadingData data)

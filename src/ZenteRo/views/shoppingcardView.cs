@@ -23,6 +23,9 @@ namespace Gem2Go.views
 		Button btn;
 		int gnr = 0;
 
+		/// <summary>The card provider's balance inquiry (ending in "/"), set by the platform or a test.</summary>
+		public static string BalanceInquiryUrl { get; set; }
+
 		// Constructor
 		public shoppingcardView() : base()
 		{
@@ -135,7 +138,7 @@ namespace Gem2Go.views
 					Cookie cookie = GetCookie().Result;
 					if (cookie != null)
 					{
-						CheckCard("https://b2bpr.vaservices.eu/plb/PayLifeBalanceInquiry/j_security_check", true, cookie);
+						CheckCard(BalanceInquiryUrl + "j_security_check", true, cookie);
 					}
 				});
 			}
@@ -155,7 +158,7 @@ namespace Gem2Go.views
 			{
 				var client = new HttpClient();
 				client.Timeout = new TimeSpan(0, 0, 15); //15 seconds
-				Uri uri = new Uri("https://b2bpr.vaservices.eu/plb/PayLifeBalanceInquiry/");
+				Uri uri = new Uri(BalanceInquiryUrl);
 
 				HttpResponseMessage response = await client.GetAsync(uri, HttpCompletionOption.ResponseHeadersRead);
 				if (response != null && response.IsSuccessStatusCode && response.Headers != null)

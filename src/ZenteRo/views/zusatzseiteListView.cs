@@ -28,7 +28,7 @@ namespace Gem2Go.views
 
         protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return Gem2GoHttpConnection.Gem2GoFunktion.GetCmszusatzseite;
+            return Gem2GoHttpConnection.Gem2GoFunktion.Zusatzseite_View;
         }
 
         protected override void loadListData(Gem2GoHttpConnection connection, ListLoadingData data)

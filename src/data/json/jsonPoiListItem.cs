@@ -24,6 +24,16 @@ namespace gem2go.data.json
         /// How a scavenger-hunt station is unlocked (6901-6906).
         /// </summary>
         public int sicherheitsstufe { get; set; }
+        /// <summary>
+        /// How near (m) a scavenger-hunt station is found by GPS, its beacon's instance id and the
+        /// beacon distance (m) within which it counts, and the quiz the station asks (quizonr 0:
+        /// none).
+        /// </summary>
+        public double maxdistance { get; set; }
+        public string instanceid { get; set; }
+        public double beacondistance { get; set; }
+        public bool isquiz { get; set; }
+        public int quizonr { get; set; }
 
         public List<jsonPoiKatListItem> themen { get; set; }
 

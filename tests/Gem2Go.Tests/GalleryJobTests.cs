@@ -1,0 +1,169 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using Gem2Go.Host;
+using Gem2Go.views;
+using Xamarin.Forms;
+using Xunit;
+using static Gem2Go.Tests.AppDriver;
+
+namespace Gem2Go.Tests
+{
+    /// <summary>
+    /// Step 17: photo galleries and videos of Musterdorf (tiles of getGemeindeDetail_99001.xml,
+    /// content of stubs/server/data/FotogalerieList.json, FotogalerieView.json, fotoinfo.json,
+    /// videoList.json, videoView.json).
+    /// </summary>
+    public class GalleryJobTests
+    {
+        // Starts on Musterdorf's start page, past the start's questions, and opens the tile.
+        static void OpenTile(string tile)
+        {
+            Start("gem2go://home?gnr=99001");
+            var clock = Stopwatch.StartNew();
+            while (true)
+            {
+                Platform.WaitIdle();
+                string screen = Screen.Show();
+                string firstDialog = screen.StartsWith("dialog:") ? screen.Split('\n')[2] : null;
+                if (firstDialog != null && firstDialog.Contains("[No]"))
+                    Screen.Answer("No");
+                else if (firstDialog != null && firstDialog.Contains("[Cancel]"))
+                    Screen.Answer("Cancel");
+                else if (screen.Contains("(Hinweis schließen)"))
+                    Screen.Tap("Hinweis schließen");
+                else if (screen.Contains("Entdecken"))
+                    break;
+                else if (clock.Elapsed > TimeSpan.FromSeconds(30))
+                    Assert.Contains("Entdecken", screen);
+                Thread.Sleep(200);
+            }
+            AsSoonAsShown(() => Screen.Tap("Entdecken"));
+            AsSoonAsShown(() => Screen.Tap(tile));
+        }
+
+        static string Shows(params string[] texts)
+        {
+            string screen = null;
+            AsSoonAsShown(() =>
+            {
+                screen = Screen.Show();
+                foreach (string text in texts)
+                    Assert.Contains(text, screen);
+            });
+            return screen;
+        }
+
+        // Opens the Dorffest gallery and its photo full screen.
+        static void OpenPhoto(string photo)
+        {
+            OpenTile("Fotogalerie");
+            AsSoonAsShown(() => Screen.Tap("Fotos vom Dorffest"));
+            AsSoonAsShown(() => Screen.Tap(photo));
+            Shows("(Vollbild schließen)");
+        }
+
+        // A horizontal swipe over the full-screen photo, as the phone's gesture detector reports
+        // it: to the left (forward) or to the right.
+        static void Swipe(bool forward)
+        {
+            Platform.Run(() =>
+            {
+                var page = (MainPage)Application.Current.MainPage;
+                Point left = new Point(60, 320), right = new Point(300, 320);
+                return page.GestureMovement(forward ? right : left, forward ? left : right, 40, 0);
+            });
+            Platform.WaitIdle();
+        }
+
+        [Fact]
+        public void GalleryListOpensAGalleryAndItsPhotosFullScreen()
+        {
+            OpenTile("Fotogalerie");
+            Shows("Fotos vom Dorffest | 16.08.2026", "Winterwanderung", "Baustelle Radweg | 02.11.2026");
+
+            AsSoonAsShown(() => Screen.Tap("Fotos vom Dorffest"));
+            string gallery = Shows("Drei Tage lang feierte Musterdorf sein Dorffest am Hauptplatz: mit Blasmusik, Kinderprogramm, ...",
+                "Mehr", "(Festzug am Hauptplatz)", "(Kinderprogramm im Pfarrgarten)", "(Feuerwerk zum Abschluss)");
+            Assert.DoesNotContain("Foto ohne Vorschaubild", gallery);
+
+            // the text expands
+            AsSoonAsShown(() => Screen.Tap("Mehr"));
+            Assert.DoesNotContain("Mehr", Shows("und einem großen Feuerwerk zum Abschluss."));
+
+            // full screen with the photo's info, next and previous, back to the gallery
+            AsSoonAsShown(() => Screen.Tap("Festzug am Hauptplatz"));
+            Shows("(Festzug mit Musikkapelle am Hauptplatz)", "Der Festzug zieht über den Hauptplatz", "© Foto: Anna Beispiel");
+            Swipe(true);
+            Shows("(Kinderprogramm im Pfarrgarten)", "Kinderschminken im Pfarrgarten", "© Gemeinde Musterdorf");
+            Swipe(false);
+            Shows("Der Festzug zieht über den Hauptplatz");
+            AsSoonAsShown(() => Screen.Tap("Vollbild schließen"));
+            Assert.DoesNotContain("Vollbild schließen", Shows("(Festzug am Hauptplatz)", "(Feuerwerk zum Abschluss)"));
+        }
+
+        [Fact]
+        public void ZoomedPhotoStaysWhileSwipedAndZoomsBackOut()
+        {
+            OpenPhoto("Festzug am Hauptplatz");
+            Shows("Der Festzug zieht über den Hauptplatz");
+
+            AsSoonAsShown(() => Screen.Tap("Festzug mit Musikkapelle am Hauptplatz")); // double tap: zoom in
+            Swipe(true);
+            Shows("Der Festzug zieht über den Hauptplatz");
+
+            AsSoonAsShown(() => Screen.Tap("Festzug mit Musikkapelle am Hauptplatz")); // zoom out
+            Swipe(true);
+            Shows("Kinderschminken im Pfarrgarten");
+        }
+
+        // Rule: next and previous stop at the ends of the gallery.
+        [Theory]
+        [InlineData("Festzug am Hauptplatz", false, "Der Festzug zieht über den Hauptplatz")]
+        [InlineData("Feuerwerk zum Abschluss", true, "(Feuerwerk zum Abschluss)")]
+        public void NextAndPreviousStopAtTheEnds(string photo, bool forward, string stays)
+        {
+            OpenPhoto(photo);
+            Shows(stays);
+
+            Swipe(forward);
+
+            Shows(stays);
+            // the other way goes on, past the photo without a thumbnail (not in the gallery)
+            Swipe(!forward);
+            Shows("Kinderschminken im Pfarrgarten");
+        }
+
+        // Rule: only photos the server serves through getimage have an info (title, copyright).
+        [Fact]
+        public void PhotoWithoutServerInfoShowsNoInfo()
+        {
+            OpenPhoto("Feuerwerk zum Abschluss");
+
+            string screen = Shows("(Feuerwerk zum Abschluss)");
+            Assert.DoesNotContain("©", screen);
+        }
+
+        [Fact]
+        public void VideoListOpensAVideoInThePlayer()
+        {
+            OpenTile("Videos");
+            Shows("Imagefilm Musterdorf | 20.05.2026", "Dorffest-Rückblick");
+
+            AsSoonAsShown(() => Screen.Tap("Imagefilm Musterdorf"));
+
+            Shows("video: https://musterdorf.example/videos/imagefilm.mp4", "web: Musterdorf in drei Minuten: Natur, Vereine und Wirtschaft.");
+        }
+
+        // Branch: a video entry without an address has no player, only its text.
+        [Fact]
+        public void VideoWithoutAddressShowsNoPlayer()
+        {
+            OpenTile("Videos");
+
+            AsSoonAsShown(() => Screen.Tap("Gemeinderatssitzung (Aufzeichnung folgt)"));
+
+            Assert.DoesNotContain("video:", Shows("web: Die Aufzeichnung der Sitzung vom 12. Dezember folgt in Kürze."));
+        }
+    }
+}
