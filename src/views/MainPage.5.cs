@@ -796,6 +796,8 @@ namespace Gem2Go.views
 								//Push Nachrichten
 								case Gem2GoFunktion.PushList_Stadt:
 								case Gem2GoFunktion.PushList_Quartier:
+								case Gem2GoFunktion.pushtags:
+								case Gem2GoFunktion.pushreminder:
 									// Push lists set keepMenuOnStack to false explicitly.
 									keepMenuOnStack = false;
                                     masterDetailView =
@@ -1241,6 +1243,7 @@ namespace Gem2Go.views
 								case Gem2GoFunktion.topicWithContent:
 								case Gem2GoFunktion.ACO_WASTE_LIST:
 								case Gem2GoFunktion.ACO_WASTE_ASSIGNMENT_LIST:
+								case Gem2GoFunktion.getThemaPoisRoutes:
 									masterListView = new themaListView();
 									break;
 

@@ -786,7 +786,7 @@ namespace Gem2Go.views
 			if (data.actionType != ActionType.scrollViewScrollToPosKalender && data.actionType != ActionType.scrollViewScrollToPosKalender)
 			{
 				if (data.actionType == ActionType.Review)
-					tgr.CommandParameter = new LoadContentEventArgs() { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.addRezension, SourceItemData = (itemBase)data.actionData };
+					tgr.CommandParameter = new LoadContentEventArgs() { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.Review, SourceItemData = (itemBase)data.actionData };
 
 				else if (data.actionType == ActionType.StartSchnitzeljagd)
 					tgr.CommandParameter = new LoadContentEventArgs() { Target = LoadContentEventArgs.SwitchTarget.MapView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.detailSchnitzeljagd, MapData=getOnMapClickData() };

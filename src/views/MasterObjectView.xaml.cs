@@ -24,7 +24,7 @@ namespace Gem2Go.views
             if (_loaderData.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.PoiKategorie)
                 return Gem2GoHttpConnection.Gem2GoFunktion.PoiKategorieDetail;
 
-            return Gem2GoHttpConnection.Gem2GoFunktion.PoiDetail;
+            return Gem2GoHttpConnection.Gem2GoFunktion.PoiView;
         }
 
         protected override bool ListHasSubtitle()
@@ -344,7 +344,7 @@ namespace Gem2Go.views
                             ClickInfo = d.text,
                             ClickActionData = new LoadContentEventArgs()
                             {
-                                TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.PoiDetail,
+                                TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.PoiView,
                                 SourceItemData = d,
                                 Target = LoadContentEventArgs.SwitchTarget.GenericView
                             }

@@ -52,7 +52,7 @@ namespace Gem2Go.views
 						ClickInfo = poi.text,
 						ClickActionData = new LoadContentEventArgs()
 						{
-							TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.poiGetDetailData,
+							TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.PoiView,
 							SourceItemData = poi,
 							Target = LoadContentEventArgs.SwitchTarget.GenericView
 						}
@@ -312,7 +312,7 @@ namespace Gem2Go.views
 						var lvPois = new ListViewCustomSeparator();
 						lvPois.ItemTapped += (object sender, ItemTappedEventArgs e) =>
 						{
-							DoSwitchContent(sender, e, Gem2GoHttpConnection.Gem2GoFunktion.poiGetDetailData);
+							DoSwitchContent(sender, e, Gem2GoHttpConnection.Gem2GoFunktion.PoiView);
 							// Clearing the selection lets the same POI be tapped again.
 							lvPois.SelectedItem = null;
 						};

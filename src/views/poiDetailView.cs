@@ -112,7 +112,7 @@ namespace Gem2Go.views
                         ClickInfo = pi.text,
                         ClickActionData = new LoadContentEventArgs()
                         {
-                            TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.POIDetail,
+                            TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.PoiView,
                             SourceItemData = pi,
                             Target = LoadContentEventArgs.SwitchTarget.GenericView
                         }
@@ -136,13 +136,12 @@ namespace Gem2Go.views
             if (e is ItemTappedEventArgs)
             {
                 poiItem Item = (poiItem)((ItemTappedEventArgs)e).Item;
-                LoadContentEventArgs eNew = new LoadContentEventArgs { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.POIDetail, SourceItemData = Item };
+                LoadContentEventArgs eNew = new LoadContentEventArgs { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.PoiView, SourceItemData = Item };
 
-                // A POI whose cross-reference type is "GELBESEITE" is opened through the
-                // Terminbeschreibung function instead of POIDetail. Every other type keeps
-                // POIDetail.
+                // A POI whose cross-reference type is "GELBESEITE" opens its yellow-pages entry
+                // (WebDetail) instead of PoiView. Every other type keeps PoiView.
                 if (Item.querverweisobjekttyp == "GELBESEITE")
-                    eNew.TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.Terminbeschreibung;
+                    eNew.TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.WebDetail;
 
                 OnSwitchContent(sender, eNew);
             }

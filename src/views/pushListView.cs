@@ -107,8 +107,8 @@ namespace Gem2Go.views
             sw.HorizontalOptions = LayoutOptions.Center;
             sw.Tag = pushTag;
             // A tag counts as subscribed only when it already has a stored record (DataRecordId >
-            // 0). Tags built fresh on this page start as off.
-            sw.IsSwitchOn = pushTag.DataRecordId > 0 ? itemBase.SwitchStatus.On : itemBase.SwitchStatus.Off;
+            // 0): it shows as Off (checked), a tag built fresh on this page as On (unchecked).
+            sw.IsSwitchOn = pushTag.DataRecordId > 0 ? itemBase.SwitchStatus.Off : itemBase.SwitchStatus.On;
             sw.OnSwitchStatusChanged += (s, e) =>
             {
                 // The switch carries its own tag, so toggling adds or deletes exactly that tag.
@@ -131,8 +131,8 @@ namespace Gem2Go.views
         /// <summary>
         /// Blocks on .Result for each request, so it has to run off the UI thread. Only the code
         /// passed to BeginInvokeOnMainThread touches views. Which sections load depends on
-        /// data.Funktion: appmessages loads everything, pushtags loads interests, pushreminder
-        /// loads council messages, and stStr loads the street section.
+        /// data.Funktion: PushList_Stadt loads everything, pushtags loads interests, pushreminder
+        /// loads council messages, and PushList_Quartier loads the street section.
         /// </summary>
         protected override void loadDetailData(Gem2GoHttpConnection connection, DetailLoadingData data)
         {
@@ -147,9 +147,9 @@ namespace Gem2Go.views
 
 
             var interessenPush = new List<pushInteressenItem>();
-            if (data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.appmessages || data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.pushtags)
+            if (data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.PushList_Stadt || data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.pushtags)
             {
-                // Interests are fetched only for appmessages and pushtags. In every other mode
+                // Interests are fetched only for PushList_Stadt and pushtags. In every other mode
                 // interessenPush stays empty, so its loop adds no rows.
                 var listInput = connection.getDataList<jsonInteressenItem>("interessenlist").Result;
 
@@ -166,7 +166,7 @@ namespace Gem2Go.views
 
             List<jsonGemeindePushListItem> gemeindePush = null;
 
-            if (data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.appmessages || data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.pushreminder)
+            if (data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.PushList_Stadt || data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.pushreminder)
             {
                 gemeindePush = connection.getDataList<jsonGemeindePushListItem>("getgemeindepush",
                         new KeyValuePair<string, string>("kachelgid", data.KachelGuid.ToString()),
@@ -177,7 +177,7 @@ namespace Gem2Go.views
 
             var pushTags = gemeindePushList(MainPage.instanceConfig.Gnr);
             var allgemeinePush = new List<pushItem>();
-            if (data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.appmessages || data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.pushtags)
+            if (data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.PushList_Stadt || data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.pushtags)
             {
                 string title = "";
                 if (interessenPush != null)
@@ -197,7 +197,7 @@ namespace Gem2Go.views
                 else
                     title = string.Format(AppResourceTexts.lblPushGenericInfo, (App.IsShell(connection.Gnr) ? AppResourceTexts.lblRegion : AppResourceTexts.lblGemeinde));
 
-                // For appmessages and pushtags this general row is always the first entry. The
+                // For PushList_Stadt and pushtags this general row is always the first entry. The
                 // "last push" tap handler depends on that, since it reads allgemeinePush[0].
                 allgemeinePush.Add(new pushItem { bez = title });
             }
@@ -216,7 +216,7 @@ namespace Gem2Go.views
 
             if (MainPage.instanceConfig.HasStrassenPush)
             {
-                if (data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.appmessages || data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.stStr)
+                if (data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.PushList_Stadt || data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.PushList_Quartier)
                 {
                     SavedItem = gemeindeStrassenItemGet(connection.Gnr);
                     if (selectedStrassenItem != null)
@@ -265,7 +265,7 @@ namespace Gem2Go.views
 
             Device.BeginInvokeOnMainThread(() =>
             {
-                if (data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.stStr)
+                if (data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.PushList_Quartier)
                     LoadStartElements(null, AppResourceTexts.nachrichtendienstStrasse, null, false);
                 else
                     if (data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.pushtags)
@@ -274,7 +274,7 @@ namespace Gem2Go.views
                     LoadStartElements(null, AppResourceTexts.lblPushVerwaltenHeader, null, false);
 
 
-                if (data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.appmessages)
+                if (data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.PushList_Stadt)
                 {
 
                     var gridH1 = new Grid
@@ -326,7 +326,7 @@ namespace Gem2Go.views
                     tgr1.Tapped += tgr_Tapped;
                     // Opens the last-push view with the general row as its source. Its kachelGid
                     // identifies which messages to list.
-                    tgr1.CommandParameter = new LoadContentEventArgs { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.lastpush, SourceItemData = allgemeinePush[0] };
+                    tgr1.CommandParameter = new LoadContentEventArgs { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.NotificationListView, SourceItemData = allgemeinePush[0] };
                     gridH1.GestureRecognizers.Add(tgr1);
                     addContainer(ContainerType.FormInput, gridH1);
                 }
@@ -335,7 +335,7 @@ namespace Gem2Go.views
                 // Street alerts are not offered for App.IndependentGnr.
                 if (App.IndependentGnr != connection.Gnr)
                 {
-                    if (data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.appmessages || data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.stStr)
+                    if (data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.PushList_Stadt || data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.PushList_Quartier)
                     {
                         if (MainPage.instanceConfig.HasStrassenPush)
                         {
@@ -352,7 +352,7 @@ namespace Gem2Go.views
                                 OnSwitchContent(this, new LoadContentEventArgs
                                 {
                                     Target = LoadContentEventArgs.SwitchTarget.GenericView,
-                                    TargetFunktion = (data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.appmessages ? Gem2GoHttpConnection.Gem2GoFunktion.SearchStreetPush : Gem2GoHttpConnection.Gem2GoFunktion.SearchStreetAndNumberPush)
+                                    TargetFunktion = (data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.PushList_Stadt ? Gem2GoHttpConnection.Gem2GoFunktion.StreetSearch : Gem2GoHttpConnection.Gem2GoFunktion.StreetSearchDep)
                                 });
                             };
                             addContainer(ContainerType.Content, btn1);
@@ -465,7 +465,7 @@ namespace Gem2Go.views
                 // rows with no header. A detail reminder has an object onr, or it has a function
                 // type together with either an interest or a full street address.
                 if (allgemeinePush.Any() || interessenPush.Any() ||
-                    ((data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.appmessages || data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.pushreminder) &&
+                    ((data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.PushList_Stadt || data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.pushreminder) &&
                          pushTags.Where(x => x.Onr > 0 || (x.FunktionTypId > 0 && (x.TypoOnr != null || (x.HnrId != null &&
                          x.StrassenName != null && x.Hausnummer != null)))).Any()))
                 {
@@ -522,7 +522,7 @@ namespace Gem2Go.views
                     }
 
 
-                    if (data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.appmessages || data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.pushreminder)
+                    if (data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.PushList_Stadt || data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.pushreminder)
                     {
                         if (pushTags.Where(x => x.Onr > 0 || (x.FunktionTypId > 0 && (x.TypoOnr != null || (x.HnrId != null &&
                                 x.StrassenName != null && x.Hausnummer != null)))).Any())
@@ -566,7 +566,7 @@ namespace Gem2Go.views
                         }
                     }
                 }
-                if (data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.appmessages)
+                if (data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.PushList_Stadt)
                 {
                     Button btnPushTest = getLayoutButton();
                     btnPushTest.Text = AppResourceTexts.lblPushTesten;

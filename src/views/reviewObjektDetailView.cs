@@ -53,7 +53,7 @@ namespace Gem2Go.views
             if (data?.SourceItem != null)
             {
                 //reviews loaden
-                List<jsonRating> jsonRatings = connection.getDataList<jsonRating>(data.SourceItem is sql.routeItem ? "getroutereview" : "getpoireview", new KeyValuePair<string, string>("deviceId", Uri.EscapeDataString(Gem2GoHttpConnection.AppUniqueDeviceId)),
+                List<jsonRating> jsonRatings = connection.getDataList<jsonRating>(data.SourceItem is sql.routeItem ? "getroutereview" : "getpoireview", new KeyValuePair<string, string>("deviceId", Uri.EscapeDataString(Gem2GoHttpConnection.AppUniqueDeviceId ?? Gem2GoHttpConnection.AppDeviceId)),
                     new KeyValuePair<string, string>("detailonr", data.SourceItem.onrAsInt.ToString()), new KeyValuePair<string, string>("onrgnr", data.SourceItem.onrGnrAsInt.ToString())).Result;
                 // A null result means nothing is built: no form, no list and no start elements are
                 // shown.
@@ -84,7 +84,7 @@ namespace Gem2Go.views
                         // The device id is compared in its escaped form, matching how it is sent
                         // to the server and stored on new ratings. The newest own rating decides
                         // whether the form is offered.
-                        sql.ratingItem ownRating = ratings.Where(w => w.deviceId.Equals(Uri.EscapeDataString(Gem2GoHttpConnection.AppUniqueDeviceId))).OrderByDescending(o => o.datum).FirstOrDefault();
+                        sql.ratingItem ownRating = ratings.Where(w => w.deviceId.Equals(Uri.EscapeDataString(Gem2GoHttpConnection.AppUniqueDeviceId ?? Gem2GoHttpConnection.AppDeviceId))).OrderByDescending(o => o.datum).FirstOrDefault();
 
                         slForm = new StackLayout();
                         // The form is hidden while caching is on, or when this device's latest
@@ -166,7 +166,7 @@ namespace Gem2Go.views
                                                     newRating.onr = ratingId.ToString();
                                                     newRating.Gnr = connection.Gnr;
                                                     newRating.onrgnr = data.SourceItem.onrgnr;
-                                                    newRating.deviceId = Uri.EscapeDataString(Gem2GoHttpConnection.AppUniqueDeviceId);
+                                                    newRating.deviceId = Uri.EscapeDataString(Gem2GoHttpConnection.AppUniqueDeviceId ?? Gem2GoHttpConnection.AppDeviceId);
                                                     newRating.rating = (int)sfRating.Value;
                                                     newRating.ratingText = editorRatingText.Text;
                                                     // The local copy is dated with UtcNow and marked
@@ -257,7 +257,7 @@ namespace Gem2Go.views
             slRatingHead.Children.Add(lblReviewDate);
             // The delete icon appears only on this device's own reviews, and only while caching is
             // off.
-            if (!HttpRequest.EnableCaching && item.deviceId.Equals(Uri.EscapeDataString(Gem2GoHttpConnection.AppUniqueDeviceId)))
+            if (!HttpRequest.EnableCaching && item.deviceId.Equals(Uri.EscapeDataString(Gem2GoHttpConnection.AppUniqueDeviceId ?? Gem2GoHttpConnection.AppDeviceId)))
             {
                 FontAwesomeIconTextLabel lblDeleteIcon = LayoutSettings.getFontAwesomeIconsLabel(LayoutSettings.IconTextLabelLayout.IconTextLabelFontAwesomeLightListIconLarge);
                 lblDeleteIcon.Text = FontAwesome.FATimesCircle;
@@ -298,7 +298,7 @@ namespace Gem2Go.views
                                                 slHSL.IsVisible = false;
                                             }
                                             ratings.Remove(delItem);
-                                            sql.ratingItem ownRating = ratings.Where(w => w.deviceId.Equals(Uri.EscapeDataString(Gem2GoHttpConnection.AppUniqueDeviceId))).OrderByDescending(o => o.datum).FirstOrDefault();
+                                            sql.ratingItem ownRating = ratings.Where(w => w.deviceId.Equals(Uri.EscapeDataString(Gem2GoHttpConnection.AppUniqueDeviceId ?? Gem2GoHttpConnection.AppDeviceId))).OrderByDescending(o => o.datum).FirstOrDefault();
                                             // After the deletion, the form reappears unless
                                             // another own rating is still locked.
                                             if (ownRating == null ||

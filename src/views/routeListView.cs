@@ -57,11 +57,11 @@ namespace Gem2Go.views
             {
                 if (_loaderData.ListItems != null)
                 {
-                    return Gem2GoHttpConnection.Gem2GoFunktion.DISPLAY_ROUTE_DETAILS;
+                    return Gem2GoHttpConnection.Gem2GoFunktion.TourenView;
                 }
             }
 
-            return Gem2GoHttpConnection.Gem2GoFunktion.CALL_TARGET_AND_DISPLAY;
+            return Gem2GoHttpConnection.Gem2GoFunktion.TourenListAll;
         }
 
         public override mapViewData getOnMapClickData()
@@ -95,7 +95,7 @@ namespace Gem2Go.views
                         PinIconDesc = itm.MapIconDesc,
                         ClickInfo = itm.Title,
                         ClickActionData = new LoadContentEventArgs() {
-                            TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.DISPLAY_ROUTE_DETAILS,
+                            TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.TourenView,
                             SourceItemData = itm,
                             Target = LoadContentEventArgs.SwitchTarget.GenericView
                         }

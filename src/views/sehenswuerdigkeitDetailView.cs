@@ -203,7 +203,7 @@ namespace Gem2Go.views
                   OnSwitchContent(this, new LoadContentEventArgs()
                   {
                     SourceItemData = new htmlLinkItem() { Url = url },
-                    TargetFunktion = Gem2GoFunktion.Internal_HtmlView,
+                    TargetFunktion = Gem2GoFunktion.ACO_HTML_SIMPLE,
                     Target = LoadContentEventArgs.SwitchTarget.GenericView
                   });
                   return true;

@@ -50,7 +50,7 @@ namespace Gem2Go.views
     }
     protected override Gem2GoFunktion ItemTappedFunction()
     {
-      return Gem2GoFunktion.BT_Gem2Go_Sehenswuerdigkeit_Details;
+      return Gem2GoFunktion.SehenwuerdigkeitView;
     }
     protected override void loadListData(Gem2GoHttpConnection connection, ListLoadingData data)
     {
@@ -247,7 +247,7 @@ namespace Gem2Go.views
             ClickInfo = sehenswuerdigkeit.kurztext,
             ClickActionData = new LoadContentEventArgs()
             {
-              TargetFunktion = Gem2GoFunktion.BT_Gem2Go_Sehenswuerdigkeit_Details,
+              TargetFunktion = Gem2GoFunktion.SehenwuerdigkeitView,
               SourceItemData = sehenswuerdigkeit,
               Target = LoadContentEventArgs.SwitchTarget.GenericView
             }

@@ -110,7 +110,7 @@ namespace Gem2Go.views
             // The tapped row is read through SelectedItem and cast to jsonMuellkalenderStrassen,
             // so the list items must be of that type. The save target depends on how the view was
             // opened: saveMuellkalender leads to saveMuellkalenderData, anything else leads to
-            // SaveNotification.
+            // the street pushes (PushList_Quartier).
             lvStrassen.ItemTapped += (s, e) =>
             {
                 OnSwitchContent(this, new LoadContentEventArgs
@@ -118,7 +118,7 @@ namespace Gem2Go.views
                     Target = LoadContentEventArgs.SwitchTarget.GenericView,
                     TargetFunktion = data.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.saveMuellkalender
                     ? Gem2GoHttpConnection.Gem2GoFunktion.saveMuellkalenderData
-                    : Gem2GoHttpConnection.Gem2GoFunktion.SaveNotification,
+                    : Gem2GoHttpConnection.Gem2GoFunktion.PushList_Quartier,
                     SourceItemData = new gem2go.data.sql.pushStrassenSaveItem
                     {
                         Gnr = conn.Gnr,

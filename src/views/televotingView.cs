@@ -339,7 +339,7 @@ namespace Gem2Go.views
 		}
 		protected override gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
 		{
-			return gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.fDetailTelevoting;
+			return gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.TelevotingDetail;
 		}
 
 		protected override void loadListData(Gem2GoHttpConnection connection, ListLoadingData data)

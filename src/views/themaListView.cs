@@ -53,13 +53,13 @@ namespace Gem2Go.views
 
         /// <summary>
         /// The tap target depends on which server function loaded this list. Any function not
-        /// listed here falls back to loading a route by relation id.
+        /// listed here (a topic of a category list) opens the topic's places and routes.
         /// </summary>
         protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
                 => _loaderData.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.getNodeGruppenPoisByTextsuche ? Gem2GoHttpConnection.Gem2GoFunktion.getThemaPoisRoutes :
             _loaderData.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.getNodeGruppenRoutesByTextsuche ? Gem2GoHttpConnection.Gem2GoFunktion.getThemaPois :
             _loaderData.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.getThemenPoisRoutes ? Gem2GoHttpConnection.Gem2GoFunktion.getThemaRoutes :
-            Gem2GoHttpConnection.Gem2GoFunktion.getRouteByRelationId;
+            Gem2GoHttpConnection.Gem2GoFunktion.getThemaPoisRoutes;
 
         protected override void DoSwitchContent(object sender, EventArgs e)
         {
@@ -69,20 +69,20 @@ namespace Gem2Go.views
             {
                 if (((ItemTappedEventArgs)e).Item is poiItem poi)
                 {
-                    LoadContentEventArgs data = new LoadContentEventArgs() { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.getPoiByRelationId, SourceItemData = poi };
+                    LoadContentEventArgs data = new LoadContentEventArgs() { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.PoiView, SourceItemData = poi };
                     // Yellow-pages POIs need their own detail function. Every other object type
                     // keeps the default POI detail function.
                     switch (poi.querverweisobjekttyp)
                     {
                         case "GELBESEITE":
-                            data.TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.getGelbeSeiteByRelationId;
+                            data.TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.WebDetail;
                             break;
                     }
                     OnSwitchContent(sender, data);
                 }
                 else if (((ItemTappedEventArgs)e).Item is routesListListItem route)
                 {
-                    LoadContentEventArgs data = new LoadContentEventArgs() { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.getRouteByRelationId, SourceItemData = route };
+                    LoadContentEventArgs data = new LoadContentEventArgs() { Target = LoadContentEventArgs.SwitchTarget.GenericView, TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.TourenView, SourceItemData = route };
                     OnSwitchContent(sender, data);
                 }
                 else
@@ -128,7 +128,7 @@ namespace Gem2Go.views
                             ClickInfo = route.Title,
                             ClickActionData = new LoadContentEventArgs()
                             {
-                                TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.getRouteByRelationId,
+                                TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.TourenView,
                                 SourceItemData = route,
                                 Target = LoadContentEventArgs.SwitchTarget.GenericView
                             }
@@ -153,7 +153,7 @@ namespace Gem2Go.views
                             ClickInfo = poi.text,
                             ClickActionData = new LoadContentEventArgs()
                             {
-                                TargetFunktion = poi.querverweisobjekttyp == "GELBESEITE" ? Gem2GoHttpConnection.Gem2GoFunktion.getGelbeSeiteByRelationId : Gem2GoHttpConnection.Gem2GoFunktion.getPoiByRelationId,
+                                TargetFunktion = poi.querverweisobjekttyp == "GELBESEITE" ? Gem2GoHttpConnection.Gem2GoFunktion.WebDetail : Gem2GoHttpConnection.Gem2GoFunktion.PoiView,
                                 SourceItemData = poi,
                                 Target = LoadContentEventArgs.SwitchTarget.GenericView
                             }

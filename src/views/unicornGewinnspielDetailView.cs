@@ -67,7 +67,7 @@ namespace Gem2Go.views
                             OnSwitchContent(this, new LoadContentEventArgs()
                             {
                                 Target = LoadContentEventArgs.SwitchTarget.GenericView,
-                                TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.TextItemOnly,
+                                TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.Text,
                                 SourceItemData = new textItem()
                                 {
                                     Text = @"<h2><strong>Teilnahmebedingungen:</strong></h2>

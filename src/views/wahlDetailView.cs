@@ -657,7 +657,7 @@ namespace Gem2Go.views
 								// Opens the polling-district detail for the tapped item. The
 								// selection is cleared afterwards so tapping the same district
 								// again raises ItemTapped again.
-								DoSwitchContent(sender, e, Gem2GoFunktion.detailwahlsprengel);
+								DoSwitchContent(sender, e, Gem2GoFunktion.ACO_SPRENGELDETAIL);
 								itemList.SelectedItem = null;
 							};
 						// Android uses a fixed row height taken from the layout settings; other

@@ -18,7 +18,7 @@ namespace Gem2Go.views
 
         protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
         {
-            return Gem2GoHttpConnection.Gem2GoFunktion.openWahlDialog;
+            return Gem2GoHttpConnection.Gem2GoFunktion.ACO_ELECTIONCHANCE;
         }
 
         /// <summary>

@@ -301,7 +301,8 @@ namespace Gem2Go.Host
             return found;
         }
 
-        // A tappable's texts: its own and its subtree's; with none, those of the elements beside it.
+        // A tappable's texts: its own and its subtree's; with none, those of the elements beside it
+        // (not those of another tappable beside it, which are that one's).
         static IEnumerable<string> TapTexts(List<Item> items, int i)
         {
             List<string> texts = Texts(items, i);
@@ -312,7 +313,14 @@ namespace Gem2Go.Host
                 parent--;
             if (parent < 0)
                 return texts;
-            return Texts(items, parent).Except(Texts(items, i));
+            for (int j = parent; j < SubtreeEnd(items, parent); j++)
+            {
+                if (j != parent && items[j].Tap != null)
+                    j = SubtreeEnd(items, j) - 1;
+                else if (!string.IsNullOrEmpty(items[j].Text))
+                    texts.Add(items[j].Text);
+            }
+            return texts;
         }
 
         static Item FindField(List<Item> items, string field, bool exact)

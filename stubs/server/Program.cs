@@ -8,19 +8,25 @@
 //   back with "status": 1 and "success": true, overlaid by the "answer" of its entry in data/writes.json.
 // data/writes.json, per write function: "joins" = the read (or reads) whose answer lists the stored writes;
 // "id" = a field that gets a new number on each write (answered too); "answer" = fields of the answer;
+// "record" = fields the stored write gets besides its values (the message a test push sends);
 // "feeds" = reads whose records summarise the writes: for each record (or each element of its array
 // "in"), "field" becomes "count" (the record's value plus the number of matching writes), "avg" (the
-// average of the writes' "of" values) or "exists" (true if any write matches). A write matches when, for
+// average of the writes' "of" values), "exists" (true if any write matches) or "add" (the matching writes
+// are added to the record's array "field", a place's reviews). A write matches when, for
 // each "match" pair recordField: writeField, the write's value (or one element of it) equals the record's.
 // "accounts" = a data file the write must match: unless a record of it has the write's values in each
 // field of "match", the write is refused (status 0, success false) and not stored (a wrong password).
 // "session" = reads that answer only within a session: their request must carry the write's "id" field
 // naming a stored write, and records with the fields of "by" must hold that write's values (whose card).
 // "ends" = the write function whose stored writes with the same "id" value this write removes (logout).
+// "deletes" = {"when", "of"}: a write whose field "when" is true is not stored but removes the stored
+// write of the same function whose "id" is the write's field "of" (a review deleted by its author).
 // data/reads.json, per read function: "asker" = request parameters that tell who asks, not which records
 // (a ranking answers every player, the asker's own row among them): they filter nothing; "names" =
 // request parameters that filter another field of the records (an enquiry's detail asks "detailonr" for
-// its "onr").
+// its "onr"); "contains" = request parameters that keep the records where one of the named fields
+// contains the parameter (a full-text search); "among" = a request parameter holding a comma-separated
+// list that keeps the records whose named field is one of them (the tiles a search looks in).
 // /plb/PayLifeBalanceInquiry/: the prepaid-card balance service, see MapBalanceInquiry.
 // GET or HEAD /files/{name} answers data/files/{name} with the content type of its extension (the
 // attachments and PDFs the content links to); "{server}" in a read's answer stands for this server's
@@ -52,6 +58,8 @@ public static class ContentServer
 
 	static WebApplication Build(string[] args, string urls)
 	{
+		// No watch on the settings files: a test process starts a server for each app start.
+		args = args.Append("--hostBuilder:reloadConfigOnChange=false").ToArray();
 		var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = DataDir });
 		if (urls != null)
 			builder.Logging.ClearProviders(); // inside another process: no log lines on its screen
@@ -91,6 +99,12 @@ public static class ContentServer
 			foreach (var (name, field) in ReadObject("reads.json")[funktion]?["names"] as JsonObject ?? new JsonObject())
 				if (filters.Remove(name, out string value))
 					filters[Str(field)] = value;
+			foreach (var (name, fields) in ReadObject("reads.json")[funktion]?["contains"] as JsonObject ?? new JsonObject())
+				if (filters.Remove(name, out string text))
+					records = records.Where(r => fields.AsArray().Any(f => (Str(r[Str(f)]) ?? "").Contains(Uri.UnescapeDataString(text), StringComparison.OrdinalIgnoreCase))).ToList();
+			foreach (var (name, field) in ReadObject("reads.json")[funktion]?["among"] as JsonObject ?? new JsonObject())
+				if (filters.Remove(name, out string list))
+					records = records.Where(r => list.Split(',').Contains(Str(r[Str(field)]))).ToList();
 			foreach (var (write, rule) in ReadObject("writes.json"))
 				if (rule["session"] is JsonObject session && session["reads"].AsArray().Any(r => Same(Str(r), funktion)))
 				{
@@ -122,13 +136,18 @@ public static class ContentServer
 				return Results.Text(new JsonObject { ["status"] = 0, ["success"] = false }.ToJsonString(), "application/json");
 			if (Str(rule?["id"]) is string idField)
 				record[idField] = Interlocked.Increment(ref nextId);
+			foreach (var (name, value) in rule?["record"] as JsonObject ?? new JsonObject())
+				record[name] = value?.DeepClone();
 			lock (stored)
 			{
 				if (Str(rule?["ends"]) is string ends && ReadObject("writes.json")[ends] is JsonObject endRule)
 					stored.GetValueOrDefault(ends)?.RemoveAll(w => Str(w[Str(endRule["id"])]) == Str(record[Str(endRule["id"])]));
 				if (!stored.ContainsKey(funktion))
 					stored[funktion] = new List<JsonObject>();
-				stored[funktion].Add(record);
+				if (rule?["deletes"] is JsonObject deletes && Str(record[Str(deletes["when"])]) == "true")
+					stored[funktion].RemoveAll(w => Str(w[Str(rule["id"])]) == Str(record[Str(deletes["of"])]));
+				else
+					stored[funktion].Add(record);
 			}
 
 			var answer = (JsonObject)record.DeepClone();
@@ -218,6 +237,12 @@ public static class ContentServer
 				case "exists":
 					if (hits.Count > 0)
 						target[field] = true;
+					break;
+				case "add":
+					if (!(target[field] is JsonArray))
+						target[field] = new JsonArray();
+					foreach (var hit in hits)
+						((JsonArray)target[field]).Add(hit.DeepClone());
 					break;
 			}
 		}

@@ -55,6 +55,13 @@ namespace Gem2Go.Tests
             return screen;
         }
 
+        // The phone's back button, then waits until the screen below shows text.
+        static void BackTo(string text)
+        {
+            AsSoonAsShown(() => Assert.True(Screen.Back()));
+            Shows(text);
+        }
+
         // Picks entry in the drop-down list that shows selected (the filter's current entry).
         static void Pick(string selected, string entry)
         {
@@ -206,15 +213,15 @@ namespace Gem2Go.Tests
             Shows("Protokoll der Gemeinderatssitzung vom 9. Oktober", "09.10.2026", "Protokoll der Gründungssitzung");
             AsSoonAsShown(() => Screen.Tap("Protokoll der Gemeinderatssitzung vom 9. Oktober"));
             Shows("Datum: 09.10.2026", "Datei", "Beschlossen wurde die Sanierung des Gehsteigs");
-            AsSoonAsShown(() => Assert.True(Screen.Back()));
-            AsSoonAsShown(() => Assert.True(Screen.Back()));
+            BackTo("Protokoll der Gründungssitzung");
+            BackTo("AKTUELLES");
 
             AsSoonAsShown(() => Screen.Tap("Verordnungen"));
             Shows("Hundehaltungsverordnung", "12.03.2026", "Friedhofsordnung");
             AsSoonAsShown(() => Screen.Tap("Friedhofsordnung"));
             Shows("Der Friedhof ist von 7 bis 20 Uhr geöffnet.");
-            AsSoonAsShown(() => Assert.True(Screen.Back()));
-            AsSoonAsShown(() => Assert.True(Screen.Back()));
+            BackTo("Hundehaltungsverordnung");
+            BackTo("AKTUELLES");
 
             AsSoonAsShown(() => Screen.Tap("Gemeinderat"));
             Shows("Bauausschuss");

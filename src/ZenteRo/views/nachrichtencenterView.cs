@@ -352,7 +352,7 @@ namespace Gem2Go.views
 				// The Notifications badge shows general info and detail subscriptions together,
 				// matching the later SetNavigationBadgeLabel call.
 				mianButtonView.Children.Add(GetMenuItem(AppResourceTexts.nachrichtendienstBenachrichtigungen, FontAwesome.FABell, 
-					gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.NachrichtenView,
+					gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.pushreminder,
 					allgemeineInfoCount + detailCount, out alBenachrichtigungen));
 
 				// The street shortcut exists only outside the independent Gnr and when the
@@ -360,16 +360,16 @@ namespace Gem2Go.views
 				// updates are skipped.
 				if(App.IndependentGnr != connection.Gnr && MainPage.instanceConfig.HasStrassenPush)
 				mianButtonView.Children.Add(GetMenuItem(AppResourceTexts.nachrichtendienstStrasse, FontAwesome.FARoad, 
-					gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.StrassenView,
+					gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.PushList_Quartier,
 					strassenCount, out alStrassen));
 
 				mianButtonView.Children.Add(GetMenuItem(AppResourceTexts.nachrichtendienstInteressen, FontAwesome.FAStar, 
-					gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.InteressenView,
+					gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.pushtags,
 					interessenCount, out alInteresse));
 				
 				AbsoluteLayout alArchiv;
 				mianButtonView.Children.Add(GetMenuItem(AppResourceTexts.nachrichtendienstArchiv, FontAwesome.FACopy, 
-					gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.NachrichtenArchivView,
+					gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.NotificationListView,
 					0, out alArchiv));
 
 				AbsoluteLayout alPushTestT;
@@ -465,7 +465,7 @@ namespace Gem2Go.views
 					gem2go.data.sql.pushStrassenSaveItem savedItem = gem2go.data.SqlDatabase.gemeindeStrassenItemGet(connection.Gnr);
 					if (savedItem != null)
 					{
-						List<gem2go.data.json.jsonPushStrassen> pushStrassen = await connection.getDataList<gem2go.data.json.jsonPushStrassen>(gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.PushStrassen.ToString(), new KeyValuePair<string, string>[]
+						List<gem2go.data.json.jsonPushStrassen> pushStrassen = await connection.getDataList<gem2go.data.json.jsonPushStrassen>(gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.getStrassenRegister.ToString(), new KeyValuePair<string, string>[]
 							{
 								new KeyValuePair<string, string>("search", savedItem.StrBezeichnung),
 								new KeyValuePair<string, string>("detailonr", savedItem.HnrOnr),
@@ -494,9 +494,9 @@ namespace Gem2Go.views
 
 					// The badges are created with the counts that exist at build time. These calls
 					// overwrite them with the totals once the server and database data are in.
-					SetNavigationBadgeLabel(gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.NachrichtenView, true, allgemeineInfoCount + detailCount);
-					SetNavigationBadgeLabel(gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.StrassenView, true, strassenCount);
-					SetNavigationBadgeLabel(gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.InteressenView, true, interessenCount);
+					SetNavigationBadgeLabel(gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.pushreminder, true, allgemeineInfoCount + detailCount);
+					SetNavigationBadgeLabel(gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.PushList_Quartier, true, strassenCount);
+					SetNavigationBadgeLabel(gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.pushtags, true, interessenCount);
 				}
 				catch (Exception)
 				{
@@ -918,7 +918,7 @@ namespace Gem2Go.views
 
 				switch (TargetFunktion) {
 				
-				case gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.InteressenView:
+				case gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.pushtags:
 				
 					if (alInteresse != null) {
 						al = alInteresse;
@@ -930,7 +930,7 @@ namespace Gem2Go.views
 					}
 					break;
 
-				case gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.StrassenView:
+				case gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.PushList_Quartier:
 					
 					if (alStrassen != null) {
 						al = alStrassen;
@@ -940,7 +940,7 @@ namespace Gem2Go.views
 					}
 					break;
 
-				case gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.NachrichtenView:
+				case gem2go.data.Gem2GoHttpConnection.Gem2GoFunktion.pushreminder:
 				
 					if (alBenachrichtigungen != null) {
 						al = alBenachrichtigungen;
