@@ -56,22 +56,6 @@ namespace Gem2Go.Tests
             Shows("Gesamtpunkte");
         }
 
-        // Goes back to the municipality's start page, answering a question left open.
-        static void BackToStart(string name = "Musterdorf")
-        {
-            AsSoonAsShown(() =>
-            {
-                string screen = Screen.Show();
-                if (screen.StartsWith("dialog:"))
-                    Screen.Answer(screen.Contains("[No]") ? "No" : "Cancel");
-                else if (screen.Contains("Gemeinde hinzufügen"))
-                    Screen.Tap(name);
-                else if (!screen.Contains("Entdecken"))
-                    Screen.Back();
-                Assert.Contains("Entdecken", Screen.Show());
-            });
-        }
-
         static void Shows(params string[] texts)
         {
             AsSoonAsShown(() =>
@@ -90,6 +74,8 @@ namespace Gem2Go.Tests
         // Runs test with the phone at a place and near beacons, and the hunt and beacon tasks ended after.
         static void Outdoors(Action test, (double, double)? gps = null, params (string Id, double Distance)[] beacons)
         {
+            var wasAt = Screen.Gps;
+            var wereNear = new Dictionary<string, double>(Screen.Beacons);
             Screen.Gps = gps;
             foreach (var beacon in beacons)
                 Screen.Beacons[beacon.Id] = beacon.Distance;
@@ -99,8 +85,10 @@ namespace Gem2Go.Tests
             }
             finally
             {
-                Screen.Gps = null;
+                Screen.Gps = wasAt;
                 Screen.Beacons.Clear();
+                foreach (var beacon in wereNear)
+                    Screen.Beacons[beacon.Key] = beacon.Value;
                 if (App.taskSchnitzelJagd != null)
                     Platform.Run(App.StopSchnitzelJagdTask);
                 if (App.taskBeaconScanner != null)
