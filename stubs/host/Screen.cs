@@ -486,6 +486,17 @@ namespace Gem2Go.Host
                     item.Line = "map" + (map.VisibleRegion == null ? "" : string.Format(CultureInfo.InvariantCulture, " at {0:0.#####},{1:0.#####}", map.VisibleRegion.Center.Latitude, map.VisibleRegion.Center.Longitude));
                     foreach (Pin pin in map.Pins)
                         items.Add(new Item { Depth = depth + 1, Text = pin.Label, Line = string.Format(CultureInfo.InvariantCulture, "pin: {0} ({1:0.#####},{2:0.#####})", pin.Label, pin.Position.Latitude, pin.Position.Longitude) });
+                    // The app's own map draws its type and its pinData (the phone's map renderer does).
+                    if (map is Gem2Go.MapViewRender appMap)
+                    {
+                        item.Line += " (" + (appMap.ShowBaseMap ? "base map" : map.MapType.ToString().ToLowerInvariant()) + ")";
+                        foreach (Gem2Go.mapViewDataPin pin in appMap.pinData ?? new List<Gem2Go.mapViewDataPin>())
+                            items.Add(new Item { Depth = depth + 1, Text = pin.PinTitle, Line = string.Format(CultureInfo.InvariantCulture, "pin: {0} ({1:0.#####},{2:0.#####})", pin.PinTitle, pin.Latitude, pin.Longitude) });
+                    }
+                    return;
+                case Gem2Go.WikitudeRender ar:
+                    // The phone's AR renderer shows the pins it is given around the camera picture.
+                    item.Line = "AR: " + string.Join(", ", (ar.pins ?? new List<Gem2Go.mapViewDataPin>()).Select(p => string.Format(CultureInfo.InvariantCulture, "{0} ({1:0.#####},{2:0.#####})", p.PinTitle, p.Latitude, p.Longitude)));
                     return;
                 case ListView list:
                     CollectList(list, depth, items);

@@ -37,16 +37,6 @@ namespace Gem2Go.Tests
             AsSoonAsShown(() => Screen.Tap(tile));
         }
 
-        static void Shows(params string[] texts)
-        {
-            AsSoonAsShown(() =>
-            {
-                string screen = Screen.Show();
-                foreach (string text in texts)
-                    Assert.Contains(text, screen);
-            });
-        }
-
         // The screen once it shows text.
         static string ShownWith(string text)
         {
@@ -65,8 +55,13 @@ namespace Gem2Go.Tests
         // Picks entry in the drop-down list that shows selected (the filter's current entry).
         static void Pick(string selected, string entry)
         {
-            AsSoonAsShown(() => Screen.Tap(selected));
-            AsSoonAsShown(() => Screen.Tap(entry));
+            // a tap while the list still reloads is lost: open the choice again
+            AsSoonAsShown(() =>
+            {
+                Screen.Tap(selected);
+                Platform.WaitIdle();
+                Screen.Tap(entry);
+            });
         }
 
         // The addresses the phone is asked to open from now on.

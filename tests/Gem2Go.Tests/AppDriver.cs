@@ -53,5 +53,46 @@ namespace Gem2Go.Tests
                 }
             }
         }
+
+        /// <summary>
+        /// Waits until the screen shows every text (at most 30 seconds) and returns it.
+        /// </summary>
+        public static string Shows(params string[] texts)
+        {
+            string screen = null;
+            AsSoonAsShown(() =>
+            {
+                screen = Screen.Show();
+                foreach (string text in texts)
+                    Assert.True(screen.Contains(text), "not shown: " + text + "\n" + screen);
+            });
+            return screen;
+        }
+
+        /// <summary>
+        /// Answers the start's questions (location, push) with no and pages through the help overlay
+        /// until the screen shows text (at most 30 seconds); returns the screen.
+        /// </summary>
+        public static string ShownAfterTheStartQuestions(string text)
+        {
+            var clock = Stopwatch.StartNew();
+            while (true)
+            {
+                Platform.WaitIdle();
+                string screen = Screen.Show();
+                string firstDialog = screen.StartsWith("dialog:") ? screen.Split('\n')[2] : null;
+                if (firstDialog != null && firstDialog.Contains("[No]"))
+                    Screen.Answer("No");
+                else if (firstDialog != null && firstDialog.Contains("[Cancel]"))
+                    Screen.Answer("Cancel");
+                else if (screen.Contains("(Hinweis schließen)"))
+                    Screen.Tap("Hinweis schließen");
+                else if (screen.Contains(text))
+                    return screen;
+                else if (clock.Elapsed > TimeSpan.FromSeconds(30))
+                    Assert.Contains(text, screen);
+                Thread.Sleep(200);
+            }
+        }
     }
 }

@@ -42,16 +42,6 @@ namespace Gem2Go.Tests
             AsSoonAsShown(() => Screen.Tap(tile));
         }
 
-        static void Shows(params string[] texts)
-        {
-            AsSoonAsShown(() =>
-            {
-                string screen = Screen.Show();
-                foreach (string text in texts)
-                    Assert.Contains(text, screen);
-            });
-        }
-
         static void ShowsNot(params string[] texts)
         {
             string screen = Screen.Show();

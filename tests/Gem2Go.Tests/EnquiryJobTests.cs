@@ -27,16 +27,6 @@ namespace Gem2Go.Tests
             AsSoonAsShown(() => Screen.Tap(tile));
         }
 
-        static void Shows(params string[] texts)
-        {
-            AsSoonAsShown(() =>
-            {
-                string screen = Screen.Show();
-                foreach (string text in texts)
-                    Assert.True(screen.Contains(text), "no \"" + text + "\" on the screen:\n" + screen);
-            });
-        }
-
         static void ShowsNot(string text)
         {
             Platform.WaitIdle();

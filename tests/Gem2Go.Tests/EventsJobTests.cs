@@ -75,16 +75,6 @@ namespace Gem2Go.Tests
             });
         }
 
-        internal static void Shows(params string[] texts)
-        {
-            AsSoonAsShown(() =>
-            {
-                string screen = Screen.Show();
-                foreach (string text in texts)
-                    Assert.True(screen.Contains(text), "not shown: " + text + "\n" + screen);
-            });
-        }
-
         // What the phone was asked to open, dial, mail, save: the launchers the host sets, wrapped.
         internal static List<string> LaunchedActions()
         {

@@ -20,38 +20,9 @@ namespace Gem2Go.Tests
         static void OpenTile(string tile)
         {
             Start("gem2go://home?gnr=99001");
-            var clock = Stopwatch.StartNew();
-            while (true)
-            {
-                Platform.WaitIdle();
-                string screen = Screen.Show();
-                string firstDialog = screen.StartsWith("dialog:") ? screen.Split('\n')[2] : null;
-                if (firstDialog != null && firstDialog.Contains("[No]"))
-                    Screen.Answer("No");
-                else if (firstDialog != null && firstDialog.Contains("[Cancel]"))
-                    Screen.Answer("Cancel");
-                else if (screen.Contains("(Hinweis schließen)"))
-                    Screen.Tap("Hinweis schließen");
-                else if (screen.Contains("Entdecken"))
-                    break;
-                else if (clock.Elapsed > TimeSpan.FromSeconds(30))
-                    Assert.Contains("Entdecken", screen);
-                Thread.Sleep(200);
-            }
+            ShownAfterTheStartQuestions("Entdecken");
             AsSoonAsShown(() => Screen.Tap("Entdecken"));
             AsSoonAsShown(() => Screen.Tap(tile));
-        }
-
-        static string Shows(params string[] texts)
-        {
-            string screen = null;
-            AsSoonAsShown(() =>
-            {
-                screen = Screen.Show();
-                foreach (string text in texts)
-                    Assert.Contains(text, screen);
-            });
-            return screen;
         }
 
         // Opens the Dorffest gallery and its photo full screen.

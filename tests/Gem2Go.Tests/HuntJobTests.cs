@@ -56,16 +56,6 @@ namespace Gem2Go.Tests
             Shows("Gesamtpunkte");
         }
 
-        static void Shows(params string[] texts)
-        {
-            AsSoonAsShown(() =>
-            {
-                string screen = Screen.Show();
-                foreach (string text in texts)
-                    Assert.Contains(text, screen);
-            });
-        }
-
         static List<schnitzeljagdUserPunkteItem> Progress(int gnr = 99001)
         {
             return SqlDatabase.SchnitzelJagdList(gnr, "", "");

@@ -22,40 +22,6 @@ namespace Gem2Go.Tests
         const string Home = "gem2go://home?gnr=99001";
         const string ReadMsgId = "99001700-0000-0000-0000-000000007002";
 
-        // Answers the start's questions (location, push) with no, pages through the help overlay,
-        // until the screen shows text.
-        static string ShownAfterTheStartQuestions(string text)
-        {
-            var clock = Stopwatch.StartNew();
-            while (true)
-            {
-                Platform.WaitIdle();
-                string screen = Screen.Show();
-                string firstDialog = screen.StartsWith("dialog:") ? screen.Split('\n')[2] : null;
-                if (firstDialog != null && firstDialog.Contains("[No]"))
-                    Screen.Answer("No");
-                else if (firstDialog != null && firstDialog.Contains("[Cancel]"))
-                    Screen.Answer("Cancel");
-                else if (screen.Contains("(Hinweis schließen)"))
-                    Screen.Tap("Hinweis schließen");
-                else if (screen.Contains(text))
-                    return screen;
-                else if (clock.Elapsed > TimeSpan.FromSeconds(30))
-                    Assert.Contains(text, screen);
-                Thread.Sleep(200);
-            }
-        }
-
-        static void Shows(params string[] texts)
-        {
-            AsSoonAsShown(() =>
-            {
-                string screen = Screen.Show();
-                foreach (string text in texts)
-                    Assert.Contains(text, screen);
-            });
-        }
-
         [Fact]
         public void StartLinkOpensTheMunicipalitysStartPage()
         {

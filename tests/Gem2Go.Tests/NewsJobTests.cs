@@ -35,42 +35,6 @@ namespace Gem2Go.Tests
             AsSoonAsShown(() => Screen.Tap(tile));
         }
 
-        // Answers the start's questions (location, push) with no, pages through the help overlay,
-        // until the screen shows text.
-        static string ShownAfterTheStartQuestions(string text)
-        {
-            var clock = Stopwatch.StartNew();
-            while (true)
-            {
-                Platform.WaitIdle();
-                string screen = Screen.Show();
-                string firstDialog = screen.StartsWith("dialog:") ? screen.Split('\n')[2] : null;
-                if (firstDialog != null && firstDialog.Contains("[No]"))
-                    Screen.Answer("No");
-                else if (firstDialog != null && firstDialog.Contains("[Cancel]"))
-                    Screen.Answer("Cancel");
-                else if (screen.Contains("(Hinweis schließen)"))
-                    Screen.Tap("Hinweis schließen");
-                else if (screen.Contains(text))
-                    return screen;
-                else if (clock.Elapsed > TimeSpan.FromSeconds(30))
-                    Assert.Contains(text, screen);
-                Thread.Sleep(200);
-            }
-        }
-
-        static string Shows(params string[] texts)
-        {
-            string screen = null;
-            AsSoonAsShown(() =>
-            {
-                screen = Screen.Show();
-                foreach (string text in texts)
-                    Assert.Contains(text, screen);
-            });
-            return screen;
-        }
-
         void Opened(params string[] uris)
         {
             AsSoonAsShown(() =>

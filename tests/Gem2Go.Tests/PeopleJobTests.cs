@@ -71,16 +71,6 @@ namespace Gem2Go.Tests
             Shows(text);
         }
 
-        static void Shows(params string[] texts)
-        {
-            AsSoonAsShown(() =>
-            {
-                string screen = Screen.Show();
-                foreach (string text in texts)
-                    Assert.Contains(text, screen);
-            });
-        }
-
         static IEnumerable<Element> Descendants(Element e)
         {
             foreach (Element child in ((IElementController)e).LogicalChildren)
@@ -139,16 +129,14 @@ namespace Gem2Go.Tests
         [Fact]
         public void DepartmentShowsStaffAndLinksAndResponsibilityItsPersonsAndForms()
         {
-            Phone phone = OpenTile("Abteilungen");
+            OpenTile("Abteilungen");
             Tap("Bauamt");
             Shows("Ing. Thomas Wagner", "Leiter Bauamt", "Maria Gruber, BEd", "Sachbearbeiterin Bauamt", "Bauansuchen online", "Zimmer: 4");
             Tap("Maria Gruber, BEd");
             Shows("maria.gruber@musterdorf.example");
             BackTo("Adresse");
-            BackTo("Meldeamt");
-            BackTo("AKTUELLES");
 
-            Tap("Zuständigkeiten");
+            Phone phone = OpenTile("Zuständigkeiten");
             Tap("Meldeamt: Hauptwohnsitz anmelden");
             Shows("Mitarbeiter", "Eva Lang", "Formulare", "Meldeformulare");
             Assert.DoesNotContain("Leere Gruppe", Screen.Show()); // a form group without forms

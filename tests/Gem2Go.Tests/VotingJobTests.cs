@@ -36,16 +36,6 @@ namespace Gem2Go.Tests
             AsSoonAsShown(() => Screen.Tap(tile));
         }
 
-        static void Shows(params string[] texts)
-        {
-            AsSoonAsShown(() =>
-            {
-                string screen = Screen.Show();
-                foreach (string text in texts)
-                    Assert.Contains(text, screen);
-            });
-        }
-
         static string Detail(int onr)
         {
             return new HttpClient().GetStringAsync(Gem2GoHttpConnection.ServerUrl + "/TelevotingDetail?gnr=99001&lang=1&detailonr=" + onr).Result;
