@@ -69,7 +69,7 @@ namespace Gem2Go.Host
             work.Add(action);
         }
 
-        // Runs the action on the main thread and waits for it; what it throws is thrown here.
+        // Runs the action on the main thread and waits for it (at most a minute); what it throws is thrown here.
         public static void Run(Action action)
         {
             Run<object>(() =>
@@ -99,7 +99,8 @@ namespace Gem2Go.Host
                     }
                     done.Set();
                 });
-                done.Wait();
+                if (!done.Wait(TimeSpan.FromMinutes(1)))
+                    throw new TimeoutException("the main thread has not come to this for a minute; the screen showed last:\n" + Screen.LastShown);
             }
             error?.Throw();
             return result;

@@ -30,6 +30,9 @@ namespace Gem2Go.Host
         // Passes a link to the app (App.loadContentFromUrl), set by the start.
         public static Action<string> OpenUrl;
 
+        // What Show returned last.
+        public static string LastShown;
+
         static readonly List<Dialog> dialogs = new List<Dialog>();
         static readonly ConditionalWeakTable<Element, Dictionary<object, View>> realized = new ConditionalWeakTable<Element, Dictionary<object, View>>();
 
@@ -172,7 +175,7 @@ namespace Gem2Go.Host
                     else if (items[i].Line != null)
                         sb.AppendLine(items[i].Line);
                 }
-                return sb.ToString();
+                return LastShown = sb.ToString();
             });
         }
 

@@ -16,27 +16,6 @@ namespace Gem2Go.Tests
     // tiles of stubs/server/data/getGemeindeDetail_99001.xml / _99002.xml.
     public class AmtstafelJobTests
     {
-        // Starts on the municipality's start page, answering its questions (location, and push
-        // outside SOLNOREN), and opens the tile from the menu.
-        static void OpenTile(int gnr, string tile)
-        {
-            Start("gem2go://home?gnr=" + gnr);
-            var clock = Stopwatch.StartNew();
-            while (true)
-            {
-                Platform.WaitIdle();
-                string screen = Screen.Show();
-                if (screen.StartsWith("dialog:"))
-                    Screen.Answer(screen.Contains("[Cancel]") ? "Cancel" : "No");
-                else if (screen.Contains("Entdecken") && !screen.Contains("Bitte warten"))
-                    break;
-                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(30), screen);
-                Thread.Sleep(100);
-            }
-            AsSoonAsShown(() => Screen.Tap("Entdecken"));
-            AsSoonAsShown(() => Screen.Tap(tile));
-        }
-
         // The screen once it shows text.
         static string ShownWith(string text)
         {

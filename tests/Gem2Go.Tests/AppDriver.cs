@@ -70,8 +70,19 @@ namespace Gem2Go.Tests
         }
 
         /// <summary>
+        /// Starts on the municipality's start page, answers its questions and opens the tile from the menu.
+        /// </summary>
+        public static void OpenTile(int gnr, string tile)
+        {
+            Start("gem2go://home?gnr=" + gnr);
+            ShownAfterTheStartQuestions("Entdecken");
+            AsSoonAsShown(() => Screen.Tap("Entdecken"));
+            AsSoonAsShown(() => Screen.Tap(tile));
+        }
+
+        /// <summary>
         /// Answers the start's questions (location, push) with no and pages through the help overlay
-        /// until the screen shows text (at most 30 seconds); returns the screen.
+        /// until the screen shows text and no busy indicator (at most 30 seconds); returns the screen.
         /// </summary>
         public static string ShownAfterTheStartQuestions(string text)
         {
@@ -87,7 +98,7 @@ namespace Gem2Go.Tests
                     Screen.Answer("Cancel");
                 else if (screen.Contains("(Hinweis schließen)"))
                     Screen.Tap("Hinweis schließen");
-                else if (screen.Contains(text))
+                else if (screen.Contains(text) && !screen.Contains("Bitte warten"))
                     return screen;
                 else if (clock.Elapsed > TimeSpan.FromSeconds(30))
                     Assert.Contains(text, screen);

@@ -25,21 +25,7 @@ namespace Gem2Go.Tests
         static void StartAt(string url, string text)
         {
             Start(url);
-            AsSoonAsShown(() =>
-            {
-                string screen = Screen.Show();
-                if (screen.StartsWith("dialog:"))
-                    Screen.Answer(screen.Split('\n')[2].Contains("[No]") ? "No" : "Cancel");
-                Assert.DoesNotContain("dialog:", Screen.Show());
-                Assert.Contains(text, Screen.Show());
-            });
-        }
-
-        static void OpenTile(string tile)
-        {
-            StartAt(Home, "Entdecken");
-            AsSoonAsShown(() => Screen.Tap("Entdecken"));
-            AsSoonAsShown(() => Screen.Tap(tile));
+            ShownAfterTheStartQuestions(text);
         }
 
         static void ShowsNot(params string[] texts)
@@ -86,7 +72,7 @@ namespace Gem2Go.Tests
             Screen.Gps = (47.2100, 15.3300);
             try
             {
-                OpenTile("Betriebe");
+                OpenTile(99001, "Betriebe");
                 var launched = Launched();
 
                 // the nearest municipality is chosen first
@@ -122,7 +108,7 @@ namespace Gem2Go.Tests
         [Fact]
         public void TradesListOpensTheEntriesOfATradeAndTheirPages()
         {
-            OpenTile("Branchen");
+            OpenTile(99001, "Branchen");
             AsSoonAsShown(() => Screen.Tap("Handwerk"));
 
             Shows("Tischlerei Holzer", "Elektro Blitz");
@@ -136,7 +122,7 @@ namespace Gem2Go.Tests
         [Fact]
         public void YellowPagesRowsOpenTheirKindOfScreen()
         {
-            OpenTile("Betriebe");
+            OpenTile(99001, "Betriebe");
 
             // a municipal business opens its business page, a trade row its entries, a type row
             // the entries of that type
@@ -155,7 +141,7 @@ namespace Gem2Go.Tests
         [Fact]
         public void MunicipalBusinessShowsItsStaffAndMap()
         {
-            OpenTile("Gemeindebetriebe");
+            OpenTile(99001, "Gemeindebetriebe");
             AsSoonAsShown(() => Screen.Tap("Bauhof Musterdorf"));
 
             Shows("Der Bauhof betreut Straßen", "Karl Steiner", "Petra Lang", "Josef Maier", "Lena Gruber",
@@ -165,7 +151,7 @@ namespace Gem2Go.Tests
         [Fact]
         public void PropertyListingsFilterByKindAndTypeAndOpenAListing()
         {
-            OpenTile("Immobilien");
+            OpenTile(99001, "Immobilien");
             Shows("2 von 4 Immobilien", "Baugrund am Hang", "Einfamilienhaus mit Garten");
 
             AsSoonAsShown(() => Screen.Tap("Symbol für Art. Zum Auswählen tippen"));
@@ -180,7 +166,7 @@ namespace Gem2Go.Tests
         [Fact]
         public void JobOffersFilterByFieldAndOpenAnOffer()
         {
-            OpenTile("Jobs");
+            OpenTile(99001, "Jobs");
             Shows("Sachbearbeitung Bürgerservice", "Facharbeiter Bauhof", "Kinderbetreuung und Hausmeister");
 
             AsSoonAsShown(() => Screen.Tap("Symbol für Berufsfeld. Zum Auswählen tippen"));
@@ -198,7 +184,7 @@ namespace Gem2Go.Tests
         [Fact]
         public void OnDutyServiceAndEmergencyNumberCanBeCalled()
         {
-            OpenTile("Notdienste");
+            OpenTile(99001, "Notdienste");
             var launched = Launched();
             AsSoonAsShown(() => Screen.Tap("Dr. Anna Berger"));
             Shows("14.06.2025 08:00 - 16.06.2025 08:00", "Samstag 8:00 bis Montag 8:00", "Lindenweg 4");
@@ -217,7 +203,7 @@ namespace Gem2Go.Tests
         [Fact]
         public void LostAndFoundFiltersByRadiusCategoryAndSubcategoryAndAnItemCanBeContacted()
         {
-            OpenTile("Fundamt");
+            OpenTile(99001, "Fundamt");
             var launched = Launched();
             // first category by name: Bekleidung, all its subcategories
             Shows("Bezirk", "Rote Winterjacke", "Lederhandschuhe");
@@ -272,7 +258,7 @@ namespace Gem2Go.Tests
             Screen.Gps = gps ? (47.2610, 15.4120) : null;
             try
             {
-                OpenTile("Betriebe");
+                OpenTile(99001, "Betriebe");
                 Shows("Elektro Blitz");
 
                 var items = ListItems<gelbeseiteListView>().Cast<gelbeseiteItem>().ToDictionary(i => i.Title, i => i.Distance);
@@ -295,7 +281,7 @@ namespace Gem2Go.Tests
         [InlineData("Immobilien", "Typ", "Grundstück", "Baugrund am Hang", "Einfamilienhaus mit Garten")]
         public void ListFiltersKeepWhatMatches(string tile, string filter, string choice, string kept, string dropped)
         {
-            OpenTile(tile);
+            OpenTile(99001, tile);
             Shows(kept, dropped);
 
             AsSoonAsShown(() => Screen.Tap("Symbol für " + filter + ". Zum Auswählen tippen"));

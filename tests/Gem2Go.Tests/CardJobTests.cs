@@ -21,16 +21,7 @@ namespace Gem2Go.Tests
         static void StartAt(int gnr)
         {
             Start("gem2go://home?gnr=" + gnr);
-            AsSoonAsShown(() => Screen.Answer("Cancel"));
-            AsSoonAsShown(() => Screen.Answer("No"));
-            AsSoonAsShown(() => Assert.Contains("Entdecken", Screen.Show()));
-        }
-
-        static void OpenTile(int gnr, string tile)
-        {
-            StartAt(gnr);
-            AsSoonAsShown(() => Screen.Tap("Entdecken"));
-            AsSoonAsShown(() => Screen.Tap(tile));
+            ShownAfterTheStartQuestions("Entdecken");
         }
 
         static void LogIn(string user, string password)

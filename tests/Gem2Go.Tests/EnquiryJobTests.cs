@@ -18,15 +18,6 @@ namespace Gem2Go.Tests
     // stubs/server/data/AnfrageList.json, ANFRAGE.json, GETTYPO.json, Benutzerkonten.json.
     public class EnquiryJobTests
     {
-        static void OpenTile(int gnr, string tile)
-        {
-            Start("gem2go://home?gnr=" + gnr);
-            AsSoonAsShown(() => Screen.Answer("Cancel"));
-            AsSoonAsShown(() => Screen.Answer("No"));
-            AsSoonAsShown(() => Screen.Tap("Entdecken"));
-            AsSoonAsShown(() => Screen.Tap(tile));
-        }
-
         static void ShowsNot(string text)
         {
             Platform.WaitIdle();

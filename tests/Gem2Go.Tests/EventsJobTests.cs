@@ -29,24 +29,8 @@ namespace Gem2Go.Tests
         static void OpenMusterdorfsMenu()
         {
             StartAnew("gem2go://home?gnr=99001");
-            AnswerTheStartQuestions("Entdecken");
+            ShownAfterTheStartQuestions("Entdecken");
             AsSoonAsShown(() => Screen.Tap("Entdecken"));
-        }
-
-        // Answers the start's questions (location, push) with no until the screen shows text.
-        internal static void AnswerTheStartQuestions(string text)
-        {
-            AsSoonAsShown(() =>
-            {
-                string screen = Screen.Show();
-                if (screen.StartsWith("dialog:"))
-                {
-                    Screen.Answer(screen.Split('\n')[2].Contains("[No]") ? "No" : "Cancel");
-                    screen = Screen.Show();
-                }
-                Assert.False(screen.StartsWith("dialog:"));
-                Assert.Contains(text, screen);
-            });
         }
 
         /// <summary>
@@ -177,7 +161,7 @@ namespace Gem2Go.Tests
                 App.IndependentGnr = 99002;
                 Screen.Gps = null; // no position: the filter takes no nearest municipality
                 StartAnew("gem2go://home?gnr=99002");
-                AnswerTheStartQuestions("Entdecken");
+                ShownAfterTheStartQuestions("Entdecken");
                 AsSoonAsShown(() => Screen.Tap("Entdecken"));
                 AsSoonAsShown(() => Screen.Tap("Termine"));
                 Shows("Gemeinde", "Adventmarkt am Rathausplatz", "Stadtfest Beispielstadt", "Dorffest am Hauptplatz");

@@ -16,19 +16,10 @@ namespace Gem2Go.Tests
     /// </summary>
     public class GalleryJobTests
     {
-        // Starts on Musterdorf's start page, past the start's questions, and opens the tile.
-        static void OpenTile(string tile)
-        {
-            Start("gem2go://home?gnr=99001");
-            ShownAfterTheStartQuestions("Entdecken");
-            AsSoonAsShown(() => Screen.Tap("Entdecken"));
-            AsSoonAsShown(() => Screen.Tap(tile));
-        }
-
         // Opens the Dorffest gallery and its photo full screen.
         static void OpenPhoto(string photo)
         {
-            OpenTile("Fotogalerie");
+            OpenTile(99001, "Fotogalerie");
             AsSoonAsShown(() => Screen.Tap("Fotos vom Dorffest"));
             AsSoonAsShown(() => Screen.Tap(photo));
             Shows("(Vollbild schließen)");
@@ -50,7 +41,7 @@ namespace Gem2Go.Tests
         [Fact]
         public void GalleryListOpensAGalleryAndItsPhotosFullScreen()
         {
-            OpenTile("Fotogalerie");
+            OpenTile(99001, "Fotogalerie");
             Shows("Fotos vom Dorffest | 16.08.2026", "Winterwanderung", "Baustelle Radweg | 02.11.2026");
 
             AsSoonAsShown(() => Screen.Tap("Fotos vom Dorffest"));
@@ -118,7 +109,7 @@ namespace Gem2Go.Tests
         [Fact]
         public void VideoListOpensAVideoInThePlayer()
         {
-            OpenTile("Videos");
+            OpenTile(99001, "Videos");
             Shows("Imagefilm Musterdorf | 20.05.2026", "Dorffest-Rückblick");
 
             AsSoonAsShown(() => Screen.Tap("Imagefilm Musterdorf"));
@@ -130,7 +121,7 @@ namespace Gem2Go.Tests
         [Fact]
         public void VideoWithoutAddressShowsNoPlayer()
         {
-            OpenTile("Videos");
+            OpenTile(99001, "Videos");
 
             AsSoonAsShown(() => Screen.Tap("Gemeinderatssitzung (Aufzeichnung folgt)"));
 

@@ -25,16 +25,7 @@ namespace Gem2Go.Tests
         static void StartAt(int gnr, string shown)
         {
             Start("gem2go://home?gnr=" + gnr);
-            AsSoonAsShown(() =>
-            {
-                string screen = Screen.Show();
-                if (screen.Contains("[Cancel] [Ok]"))
-                    Screen.Answer("Cancel");
-                if (screen.Contains("[Yes] [No]"))
-                    Screen.Answer("No");
-                Assert.DoesNotContain("dialog:", Screen.Show());
-                Assert.Contains(shown, Screen.Show());
-            });
+            ShownAfterTheStartQuestions(shown);
         }
 
         static void OpenTile(string tile)

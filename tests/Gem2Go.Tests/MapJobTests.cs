@@ -19,25 +19,6 @@ namespace Gem2Go.Tests
     /// </summary>
     public class MapJobTests
     {
-        const string Home = "gem2go://home?gnr=99001";
-
-        // Starts on Musterdorf's start page, answering the start's questions with no, and opens
-        // the tile.
-        static void OpenTile(string tile)
-        {
-            Start(Home);
-            AsSoonAsShown(() =>
-            {
-                string screen = Screen.Show();
-                if (screen.StartsWith("dialog:"))
-                    Screen.Answer(screen.Split('\n')[2].Contains("[No]") ? "No" : "Cancel");
-                Assert.DoesNotContain("dialog:", Screen.Show());
-                Assert.Contains("Entdecken", Screen.Show());
-            });
-            AsSoonAsShown(() => Screen.Tap("Entdecken"));
-            AsSoonAsShown(() => Screen.Tap(tile));
-        }
-
         static void ShowsNot(params string[] texts)
         {
             string screen = Screen.Show();
@@ -95,7 +76,7 @@ namespace Gem2Go.Tests
             Screen.Gps = (47.2100, 15.3300);
             try
             {
-                OpenTile("Ausflugsziele");
+                OpenTile(99001, "Ausflugsziele");
                 var launched = new List<string>();
                 Platform.Run(() =>
                 {
@@ -132,7 +113,7 @@ namespace Gem2Go.Tests
         [Fact]
         public void AReviewIsWrittenListedAveragedAndDeletedByItsAuthor()
         {
-            OpenTile("Ausflugsziele");
+            OpenTile(99001, "Ausflugsziele");
             Tap("Baden und Wandern");
             Tap("Badesee");
             Tap("4.5|Bewerten");
@@ -175,7 +156,7 @@ namespace Gem2Go.Tests
         [Fact]
         public void RouteCategoriesRouteWithStationsAndElevationChartAndAStation()
         {
-            OpenTile("Wanderwege");
+            OpenTile(99001, "Wanderwege");
             Shows("Wanderungen", "Radtouren");
 
             Tap("Wanderungen");
@@ -192,7 +173,7 @@ namespace Gem2Go.Tests
         [Fact]
         public void TopicMixesPlacesAndRoutesAndEachOpensItsScreen()
         {
-            OpenTile("Themen");
+            OpenTile(99001, "Themen");
             Tap("Familienausflüge");
             Shows("Badesee", "Dorfrundgang", "Bäckerei Sonnenkorn");
 
@@ -213,7 +194,7 @@ namespace Gem2Go.Tests
             Screen.Gps = (47.2100, 15.3300);
             try
             {
-                OpenTile("Sehenswürdigkeiten");
+                OpenTile(99001, "Sehenswürdigkeiten");
                 // the nearest municipality is chosen first
                 Shows("Pfarrkirche", "Alte Mühle", "Gemeinde");
                 AsSoonAsShown(() => ShowsNot("Stadtturm"));
@@ -235,7 +216,7 @@ namespace Gem2Go.Tests
         [Fact]
         public void FullTextSearchHitOpensItsScreen()
         {
-            OpenTile("Suche");
+            OpenTile(99001, "Suche");
             Soon(() => Screen.Type("Suchen nach", "Badesee"));
             // a hit shows the tile it belongs to
             Soon(() => Assert.Contains("Dorfrundgang | Wanderwege", Screen.Show()));
@@ -259,7 +240,7 @@ namespace Gem2Go.Tests
         [InlineData("kirche", null, "Sehenswürdigkeiten | Sehenswürdigkeiten", "Badesee |")]
         public void SearchFindsTheTextInTheTilesLookedIn(string text, string filterOff, string found, string notFound)
         {
-            OpenTile("Suche");
+            OpenTile(99001, "Suche");
             if (filterOff != null)
             {
                 Soon(() => Screen.Tap("Suchfilter"));
@@ -280,7 +261,7 @@ namespace Gem2Go.Tests
         [InlineData("Baden und Wandern", "Aussichtswarte Kogel", "Bewerten")]
         public void RatingIsTheAverageOfTheReviews(string category, string place, string action)
         {
-            OpenTile("Ausflugsziele");
+            OpenTile(99001, "Ausflugsziele");
             Tap(category);
             Tap(place);
 

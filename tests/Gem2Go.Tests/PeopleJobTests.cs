@@ -30,18 +30,7 @@ namespace Gem2Go.Tests
         static Phone OpenTile(string tile)
         {
             Start("gem2go://home?gnr=99001");
-            var clock = Stopwatch.StartNew();
-            while (true)
-            {
-                Platform.WaitIdle();
-                string screen = Screen.Show();
-                if (screen.StartsWith("dialog:"))
-                    Screen.Answer(screen.Contains("[Cancel]") ? "Cancel" : "No");
-                else if (screen.Contains("Entdecken") && !screen.Contains("Bitte warten"))
-                    break;
-                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(30), screen);
-                Thread.Sleep(100);
-            }
+            ShownAfterTheStartQuestions("Entdecken");
             var phone = new Phone();
             Platform.Run(() =>
             {

@@ -22,7 +22,7 @@ namespace Gem2Go.Tests
         static void OpenMenuOf(int gnr)
         {
             StartAnew("gem2go://home?gnr=" + gnr);
-            AnswerTheStartQuestions("Entdecken");
+            ShownAfterTheStartQuestions("Entdecken");
             AsSoonAsShown(() => Screen.Tap("Entdecken"));
         }
 
@@ -30,7 +30,7 @@ namespace Gem2Go.Tests
         static void StartAt(int gnr)
         {
             StartAnew("gem2go://home?gnr=" + gnr);
-            AnswerTheStartQuestions("Entdecken");
+            ShownAfterTheStartQuestions("Entdecken");
             AsSoonAsShown(() =>
             {
                 if (Screen.Show().Contains("(Hinweis schließen)"))

@@ -18,24 +18,6 @@ namespace Gem2Go.Tests
     /// </summary>
     public class VotingJobTests
     {
-        // Starts on the municipality's start page, answers the start's questions and opens a tile.
-        static void OpenTile(int gnr, string tile)
-        {
-            Start("gem2go://home?gnr=" + gnr);
-            AsSoonAsShown(() =>
-            {
-                string screen = Screen.Show();
-                if (screen.Contains("[Cancel] [Ok]"))
-                    Screen.Answer("Cancel");
-                if (screen.Contains("[Yes] [No]"))
-                    Screen.Answer("No");
-                Assert.DoesNotContain("dialog:", Screen.Show());
-                Assert.Contains("Entdecken", Screen.Show());
-            });
-            AsSoonAsShown(() => Screen.Tap("Entdecken"));
-            AsSoonAsShown(() => Screen.Tap(tile));
-        }
-
         static string Detail(int onr)
         {
             return new HttpClient().GetStringAsync(Gem2GoHttpConnection.ServerUrl + "/TelevotingDetail?gnr=99001&lang=1&detailonr=" + onr).Result;
