@@ -197,9 +197,6 @@ namespace Gem2Go.Tests
         public void SettingsScannerOpensAnAppLinkAndRefusesOtherText()
         {
             StartAt(99001);
-            AsSoonAsShown(() => Screen.Tap("Hinweis schließen"));
-            for (Platform.WaitIdle(); Screen.Show().Contains("(Hinweis schließen)"); Platform.WaitIdle())
-                Screen.Tap("Hinweis schließen");
             AsSoonAsShown(() => Screen.Tap("Menü anzeigen"));
             AsSoonAsShown(() => Screen.Tap("Einstellungen öffnen"));
             AsSoonAsShown(() => Screen.Tap("Bild für QR-Scanner"));
