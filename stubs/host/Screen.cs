@@ -1,9 +1,9 @@
 // Stand-in for the phone's screen, touch and sensors (which can't be had here): a text screen over the
 // Xamarin.Forms elements that Application.Current.MainPage shows, driven one command a line:
-// show, tap TEXT, type FIELD TEXT, back, open URL, answer BUTTON, gps LAT,LNG, photo PATH,
+// show, tap TEXT, type FIELD TEXT, swipe left|right, back, open URL, answer BUTTON, gps LAT,LNG, photo PATH,
 // beacon ID DISTANCE, scan CODE (the text of the code held before the open camera), sleep, resume, quit.
 // Lines starting with # are skipped.
-// Tests can call Show, Tap, Type, Back, Answer and Scan directly; each runs on the main thread.
+// Tests can call Show, Tap, Type, Swipe, Back, Answer and Scan directly; each runs on the main thread.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -55,6 +55,8 @@ namespace Gem2Go.Host
             public string Name;
             public Action Tap;
             public Action<string> Fill;
+            // A field found by its name only, which takes no label before it (a rating's stars).
+            public bool ByNameOnly;
             public Func<string, bool> Scan;
         }
 
@@ -98,6 +100,11 @@ namespace Gem2Go.Host
                         break;
                     case "type":
                         TypeCommand(rest);
+                        break;
+                    case "swipe":
+                        if (rest != "left" && rest != "right")
+                            throw new FormatException();
+                        Swipe(rest == "left");
                         break;
                     case "back":
                         if (!Back())
@@ -204,6 +211,24 @@ namespace Gem2Go.Host
                 if (item == null)
                     throw new NotFound("no field \"" + field + "\"");
                 item.Fill(text);
+            });
+        }
+
+        // A horizontal swipe across the middle of the screen, to the left or to the right, handed to the
+        // app as the phone's page renderer hands a fling: to MainPage.GestureMovement (first and last
+        // touch, velocity), unless the app has taken the page's swipes off (RemovePanGestureRecognizer,
+        // a zoomed photo).
+        public static void Swipe(bool left)
+        {
+            Platform.Run(() =>
+            {
+                if (!(TopPage() is Gem2Go.views.MainPage page))
+                    throw new NotFound("the screen takes no swipe");
+                if (page.RemovePanGestureRecognizer)
+                    return;
+                double width = LayoutSettings.appContainerWidth, y = LayoutSettings.appContainerHeight / 2;
+                Point start = new Point(width * (left ? 5 : 1) / 6, y), end = new Point(width * (left ? 1 : 5) / 6, y);
+                page.GestureMovement(start, end, left ? -1000 : 1000, 0);
             });
         }
 
@@ -337,7 +362,7 @@ namespace Gem2Go.Host
                 {
                     if (match(item.Name))
                         return item;
-                    if (byLabel == null && match(before))
+                    if (byLabel == null && !item.ByNameOnly && match(before))
                         byLabel = item;
                 }
                 else if (item.Text != null)
@@ -454,6 +479,19 @@ namespace Gem2Go.Host
                     item.Name = name ?? picker.Title;
                     item.Line = "[" + item.Name + ": " + (picker.SelectedIndex >= 0 ? picker.Items[picker.SelectedIndex] : "") + " v]";
                     item.Fill = text => picker.SelectedIndex = picker.Items.IndexOf(picker.Items.First(i => Same(i, text)));
+                    return;
+                case Syncfusion.SfRating.XForms.SfRating rating:
+                    // The stars the rating holds; a touch on a star sets that many (0: before the first).
+                    item.Name = name ?? "rating";
+                    item.ByNameOnly = true;
+                    item.Line = "[" + item.Name + ": " + rating.Value + " of " + rating.ItemCount + " stars]";
+                    item.Fill = text =>
+                    {
+                        int stars = int.Parse(text);
+                        if (stars < 0 || stars > rating.ItemCount)
+                            throw new NotFound("the rating has " + rating.ItemCount + " stars");
+                        rating.Value = stars;
+                    };
                     return;
                 case DatePicker date:
                     item.Name = name;

@@ -25,17 +25,10 @@ namespace Gem2Go.Tests
             Shows("(Vollbild schließen)");
         }
 
-        // A horizontal swipe over the full-screen photo, as the phone's gesture detector reports
-        // it: to the left (forward) or to the right.
+        // A horizontal swipe over the full-screen photo: to the left (forward) or to the right.
         static void Swipe(bool forward)
         {
-            Platform.Run(() =>
-            {
-                var page = (MainPage)Application.Current.MainPage;
-                Point left = new Point(60, 320), right = new Point(300, 320);
-                return page.GestureMovement(forward ? right : left, forward ? left : right, 40, 0);
-            });
-            Platform.WaitIdle();
+            AsSoonAsShown(() => Screen.Swipe(forward));
         }
 
         [Fact]

@@ -6,7 +6,6 @@ using gem2go.data;
 using gem2go.data.sql;
 using Gem2Go.Host;
 using Syncfusion.SfChart.XForms;
-using Syncfusion.SfRating.XForms;
 using Xamarin.Forms;
 using Xunit;
 using static Gem2Go.Tests.AppDriver;
@@ -123,9 +122,10 @@ namespace Gem2Go.Tests
                 SqlDatabase.setSetting(0, userSetting.SettingType.settingPlattformObject, "0;App");
                 SqlDatabase.setSetting(0, userSetting.SettingType.settingReasonObject, "0;Erholung");
                 SqlDatabase.setSetting(0, userSetting.SettingType.settingTransportationTypeObject, "0;Rad");
-                Find<SfRating>(Application.Current.MainPage).Last().Value = 2;
                 Find<Editor>(Application.Current.MainPage).Last().Text = "Zu kalt zum Baden.";
             });
+            AsSoonAsShown(() => Screen.Type("rating", "4"));
+            Shows("[rating: 4 of 5 stars]");
 
             Tap("Senden");
             AsSoonAsShown(() => Screen.Answer("Yes"));
@@ -134,14 +134,14 @@ namespace Gem2Go.Tests
             Shows("Zu kalt zum Baden.");
             string reviews = Reviews(660);
             Assert.Contains("\"ratingtext\":\"Zu kalt zum Baden.\"", reviews);
-            Assert.Contains("\"rating\":2", reviews);
+            Assert.Contains("\"rating\":4", reviews);
             Assert.Contains("\"proTags\":\"App;Erholung;Rad;\"", reviews);
 
-            // the place's average takes the review in: (5 + 4 + 2) / 3
+            // the place's average takes the review in: (5 + 4 + 4) / 3
             AsSoonAsShown(() => Assert.True(Screen.Back()));
             AsSoonAsShown(() => Assert.True(Screen.Back()));
             Tap("Badesee");
-            Tap("3.7|Bewerten");
+            Tap("4.3|Bewerten");
 
             // only the author's own review can be deleted
             Shows("Zu kalt zum Baden.");

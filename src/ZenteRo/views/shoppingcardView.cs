@@ -23,8 +23,8 @@ namespace Gem2Go.views
 		Button btn;
 		int gnr = 0;
 
-		/// <summary>The card provider's balance inquiry (ending in "/"), set by the platform or a test.</summary>
-		public static string BalanceInquiryUrl { get; set; }
+		/// <summary>The card provider's balance inquiry (ending in "/"); the phone stand-in and the tests point it elsewhere.</summary>
+		public static string BalanceInquiryUrl { get; set; } = "https://b2bpr.vaservices.eu/plb/PayLifeBalanceInquiry/";
 
 		// Constructor
 		public shoppingcardView() : base()
