@@ -462,7 +462,7 @@ namespace Gem2Go.views
                                 item.sent = true;
                                 sqlSchnitzelAlertItem = item;
 
-                                connection.setSchnitzelJagdGeraetePoi(sqlSchnitzelAlertItem.poiOnr, SqlDatabase.getSetting<string>(0, userSetting.SettingType.setSchnitzeljagdEmail, ""), SqlDatabase.getSetting<string>(0, userSetting.SettingType.setSchnitzeljagdHandyNummer, ""));
+                                connection.setSchnitzelJagdGeraetePoi(sqlSchnitzelAlertItem.poiOnr, SqlDatabase.getSetting<string>(0, userSetting.SettingType.LoggedInEmail, ""), SqlDatabase.getSetting<string>(0, userSetting.SettingType.setSchnitzeljagdHandyNummer, ""));
                                 if (!string.IsNullOrEmpty(item.instanceId))
                                     connection.setBeaconDiscovered(item.instanceId, float.MinValue, true);
 

@@ -110,8 +110,8 @@ namespace Gem2Go.views
                         {
                             foreach (var checkbox in checkboxes)
                             {
-								if ((checkbox.IsSwitchOn == itemBase.SwitchStatus.On && ((bool)checkbox.Value) == false) ||
-                                    (checkbox.IsSwitchOn == itemBase.SwitchStatus.Off && ((bool)checkbox.Value) == true)
+								if ((checkbox.IsSwitchOn == itemBase.SwitchStatus.Off && ((bool)checkbox.Value) == false) ||
+                                    (checkbox.IsSwitchOn == itemBase.SwitchStatus.On && ((bool)checkbox.Value) == true)
                                 )
                                 {
                                     bPassed = false;
@@ -224,7 +224,7 @@ namespace Gem2Go.views
                             var checkbox = new PushSwitch(null) { Value = item.Correct, VerticalOptions = LayoutOptions.CenterAndExpand };
 							checkboxes.Add(checkbox);
 							
-							// Single-choice type: switching one on turns all the others off.
+							// Single-choice type: ticking one (PushSwitch draws Off ticked) clears the others.
 							if(frageItem.Typ == 6950)
 							{
 								checkbox.OnSwitchStatusChanged += new PushSwitch.SwitchStatusChanged(delegate (Object s, PushSwitchSwitchedEventArgs e)
@@ -232,7 +232,7 @@ namespace Gem2Go.views
 									foreach (PushSwitch p in checkboxes)
 									{
 										if (p != (PushSwitch)s)
-											p.IsSwitchOn = itemBase.SwitchStatus.Off;
+											p.IsSwitchOn = itemBase.SwitchStatus.On;
 									}
 								});																					
 							}

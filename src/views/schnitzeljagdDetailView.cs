@@ -127,6 +127,14 @@ namespace Gem2Go.views
                     if (itemData.pois != null && itemData.pois.Count > 0)
                     {
                         userdaten = SqlDatabase.SchnitzelJagdList(itemData.Gnr, SqlDatabase.getSetting<string>(0, userSetting.SettingType.seriennummer, ""), SqlDatabase.getSetting<string>(0, userSetting.SettingType.passwort, ""));
+                        // A hunt's stations with no record yet (opened from its tile, or reset) get one, as
+                        // the hunt list makes them, so that they count as not found.
+                        foreach (jsonPoiListItem poi in sjlistw[0].pois.Where(p => isSchnitzeljagd && !userdaten.Any(a => a.onrAsInt == itemData.onrAsInt && a.poiOnr == p.onrAsInt)))
+                        {
+                            userdaten.Add(new schnitzeljagdUserPunkteItem { Gnr = connection.Gnr, onr = itemData.onr, poiOnr = poi.onrAsInt, reihung = sjlistw[0].pois.IndexOf(poi), punkte = poi.punkte, aktiv = true,
+                                sicherheitsstufe = poi.sicherheitsstufe, Latitude = poi.lat, Longitude = poi.lng, maxDistance = poi.maxdistance, instanceId = poi.instanceid, beaconDistance = poi.beacondistance, isQuiz = poi.isquiz, quizOnr = poi.quizonr });
+                            SqlDatabase.SchnitzelJagdUpdate(userdaten.Last());
+                        }
                         bool canLast = true;
                         foreach (var poi in itemData.pois)
                         {

@@ -171,10 +171,13 @@ namespace Gem2Go.views
                     // records are checked against these further down.
                     List<int> routesOnrs = new List<int>();
                     Items.Clear();
+                    List<schnitzeljagdUserPunkteItem> pkBezogen = SqlDatabase.SchnitzelJagdList(connection.Gnr, SqlDatabase.getSetting<string>(0, userSetting.SettingType.schnitzeljagdname, ""), SqlDatabase.getSetting<string>(0, userSetting.SettingType.userkey, ""));
                     foreach (jsonRouteListItem route in sjlist[0].routes)
                     {
                         schnitzeljagdItem routeItem = new schnitzeljagdItem();
                         routeItem.loadFromJson(connection.Gnr, true, route);
+                        // The stations' points earned so far are those stored on the phone.
+                        routeItem.pois?.ForEach(p => p.userpunkte = pkBezogen.Where(a => a.onrAsInt == route.onrAsInt && a.poiOnr == p.onrAsInt).Sum(a => a.userpunkte));
                         // Label reads "earned/total Punkte", with the singular form for exactly 1
                         // point. Example: pois worth 3 + 0 earned and punkte 5 give "3/5 Punkte".
                         // Routes with 0 points get an empty label.
@@ -187,7 +190,6 @@ namespace Gem2Go.views
                     totalPoints = sjlist[0].routes.Sum(s => s.punkte);
                     setPunkteLabel(userPointsTotal, totalPoints);
 
-                    List<schnitzeljagdUserPunkteItem> pkBezogen = SqlDatabase.SchnitzelJagdList(connection.Gnr, SqlDatabase.getSetting<string>(0, userSetting.SettingType.schnitzeljagdname, ""), SqlDatabase.getSetting<string>(0, userSetting.SettingType.userkey, ""));
                     if (pkBezogen != null)
                     {
                         // Deactivates locally stored active, non-quiz point records whose route is

@@ -26,7 +26,13 @@
 // request parameters that filter another field of the records (an enquiry's detail asks "detailonr" for
 // its "onr"); "contains" = request parameters that keep the records where one of the named fields
 // contains the parameter (a full-text search); "among" = a request parameter holding a comma-separated
-// list that keeps the records whose named field is one of them (the tiles a search looks in).
+// list that keeps the records whose named field is one of them (the tiles a search looks in); "ranks" =
+// a ranking of what the players reported (the stations found in a hunt): the asking player (request
+// parameter "by", the same field of the writes) gets the points of their stored writes of "writes" whose
+// field named in "among" holds one of the request's list named there, each distinct value worth field
+// "of" of the record of data file "file" whose field "match" holds it; the points are added to the
+// player's record, or make a record of the "asker" parameters; then the records are ordered by "field",
+// best first, and "rank" numbers them from 1.
 // /plb/PayLifeBalanceInquiry/: the prepaid-card balance service, see MapBalanceInquiry.
 // GET or HEAD /files/{name} answers data/files/{name} with the content type of its extension (the
 // attachments and PDFs the content links to); "{server}" in a read's answer stands for this server's
@@ -117,6 +123,10 @@ public static class ContentServer
 					foreach (var by in session["by"].AsArray())
 						filters[Str(by)] = Str(login[Str(by)]);
 				}
+			if (ReadObject("reads.json")[funktion]?["ranks"] is JsonObject ranks)
+				lock (stored)
+					records = Rank(records.Where(r => filters.All(q => Matches(r, q.Key, q.Value))).ToList(), ranks, ReadObject("reads.json")[funktion]["asker"].AsArray(),
+						request.Query, stored.GetValueOrDefault(Str(ranks["writes"])) ?? new List<JsonObject>());
 			var answer = records.Where(r => filters.All(q => Matches(r, q.Key, q.Value)));
 			return Results.Text(JsonSerializer.Serialize(answer).Replace("{server}", request.Scheme + "://" + request.Host), "application/json");
 		});
@@ -246,6 +256,27 @@ public static class ContentServer
 					break;
 			}
 		}
+	}
+
+	// The "ranks" entry of reads.json applied to the records a read answers (see the top). The asking
+	// player's values come escaped once more than the query does (as the app sends them).
+	static List<JsonObject> Rank(List<JsonObject> records, JsonObject ranks, JsonArray asker, IQueryCollection query, List<JsonObject> writes)
+	{
+		string by = Str(ranks["by"]), field = Str(ranks["field"]), player = Uri.UnescapeDataString(query[by].ToString());
+		var (list, station) = ranks["among"].AsObject().Single();
+		var found = writes.Where(w => Same(Str(w[by]), player) && query[list].ToString().Split(',').Contains(Str(w[Str(station)]))).Select(w => Str(w[Str(station)])).Distinct().ToList();
+		if (player != "" && found.Count > 0)
+		{
+			var row = records.FirstOrDefault(r => Same(Str(r[by]), player));
+			if (row == null)
+				records.Add(row = new JsonObject(asker.Select(a => KeyValuePair.Create(Str(a), (JsonNode)Uri.UnescapeDataString(query[Str(a)].ToString())))));
+			row[field] = Number(row[field]) + found.Sum(f => ReadArray(Str(ranks["file"])).OfType<JsonObject>()
+				.Where(r => Str(r[Str(ranks["match"])]) == f).Sum(r => Number(r[Str(ranks["of"])])));
+		}
+		records = records.OrderByDescending(r => Number(r[field])).ToList();
+		for (int i = 0; i < records.Count; i++)
+			records[i][Str(ranks["rank"])] = i + 1;
+		return records;
 	}
 
 	// A record passes a request parameter unless it has that field with another value.

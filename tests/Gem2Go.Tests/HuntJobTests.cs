@@ -178,6 +178,13 @@ namespace Gem2Go.Tests
 
             Shows("Dorfbrunnen", "Den QR-Code finden Sie am Brunnenrand.", "Gratulation!", "5 Punkte");
             AsSoonAsShown(() => Assert.True(Progress().Where(p => p.poiOnr == 6701 || p.poiOnr == 6702).All(p => p.sent && p.userpunkte == 5)));
+
+            // the hunts, opened again, and the hunt's page show the points stored
+            Screen.Execute("open gem2go://home?gnr=99001");
+            OpenTile("Schnitzeljagd");
+            Shows("10/28", "Dorfrallye | 10/15 Punkte");
+            AsSoonAsShown(() => Screen.Tap("Dorfrallye"));
+            Shows("Alte Linde | 5/5 Punkte, Freischalten per GPS", "Dorfbrunnen | 5/5 Punkte, Freischalten per QR-Code");
         }
 
         // Job 1: the quiz at a station: the hunt opens it there, a wrong answer is refused, the
@@ -196,9 +203,9 @@ namespace Gem2Go.Tests
                 Shows("Die Antwort ist leider falsch.");
                 AsSoonAsShown(() => Screen.Answer("Ok"));
 
-                // every answer starts ticked; a tick clears the others
-                AsSoonAsShown(() => TapAnswer("1975"));
+                // the right answer ticked, and only it
                 AsSoonAsShown(() => TapAnswer("1908"));
+                Platform.Run(() => Assert.Single(Tree(Application.Current.MainPage).OfType<PushSwitch>(), p => p.IsSwitchOn == itemBase.SwitchStatus.Off));
                 AsSoonAsShown(() => Screen.Tap("Weiter"));
                 Shows("Das Schulhaus von Musterdorf.", "Gratulation!", "10 Punkte");
                 AsSoonAsShown(() => Assert.True(Progress().Single(p => p.poiOnr == 6711).quizSolved));
@@ -206,7 +213,7 @@ namespace Gem2Go.Tests
         }
 
         // Job 1: reset (resetSchnitzeJagd) starts a finished hunt over: the server is told, the
-        // points on the phone are gone.
+        // points on the phone are gone, the hunt starts again.
         [Fact]
         public void ResetStartsAFinishedHuntOver()
         {
@@ -218,8 +225,8 @@ namespace Gem2Go.Tests
             AsSoonAsShown(() => Screen.Tap("Neu starten"));
             AsSoonAsShown(() => Screen.Answer("Yes"));
 
-            AsSoonAsShown(() => Assert.DoesNotContain(Progress(99002), p => p.onrAsInt == 771));
-            Shows("Stadtrallye", "Stadttor");
+            Shows("Stadtrallye", "Stadttor", "Starten");
+            Assert.DoesNotContain(Progress(99002), p => p.onrAsInt == 771 && p.userpunkte > 0);
         }
 
         // Job 2: the nickname login of a hunt with a ranking, and the logout.
@@ -246,19 +253,32 @@ namespace Gem2Go.Tests
             Assert.Equal("", SqlDatabase.getSetting(0, userSetting.SettingType.LoggedInEmail, "x"));
         }
 
-        // Job 2: a hunt's ranking, best first, with the points.
+        // Job 2: a hunt's ranking, best first, with the points; a logged-in player is ranked with
+        // the points of the stations of this hunt they found.
         [Fact]
         public void RankingListsThePlayersBestFirst()
         {
             OpenHunts();
             AsSoonAsShown(() => Screen.Tap("Rätselweg"));
+            AsSoonAsShown(() => Screen.Tap("Profil"));
+            AsSoonAsShown(() => Screen.Type("Nickname*:", "Bachstelze"));
+            Screen.Type("max@mustermann.at", "bachstelze@musterdorf.example");
+            Screen.Tap("Anmelden");
+            Shows("Gesamtpunkte");
+            // a station of the Dorfrallye (5 points) and one of the Rätselweg (3)
+            Screen.Execute("open " + Station + "6701");
+            Shows("Alte Linde", "Gratulation!");
+            Screen.Execute("open " + Station + "6712");
+            Shows("Holzbrücke", "Gratulation!");
+            Screen.Execute("open gem2go://home?gnr=99001&category=ACO_DYNAMIC_VIEW&onr=671");
             AsSoonAsShown(() => Screen.Tap("Bestenliste"));
 
             AsSoonAsShown(() =>
             {
                 string screen = Screen.Show();
                 Assert.Contains("- 1 | Waldläufer | 10 Punkte", screen);
-                Assert.Contains("- 3 | Dorfkind | 1 Punkt" + Environment.NewLine, screen);
+                Assert.Contains("- 3 | Bachstelze | 3 Punkte", screen);
+                Assert.Contains("- 4 | Dorfkind | 1 Punkt" + Environment.NewLine, screen);
                 Assert.True(screen.IndexOf("Waldläufer") < screen.IndexOf("Rätselkönigin"));
             });
         }

@@ -158,9 +158,13 @@ namespace gem2go.data.sql
             return bez;
         }
 
+        /// <summary>
+        /// The place; a hunt's station (the hunt page sets its way to unlock) shows its points and
+        /// how it is unlocked instead ("5/5 Punkte, Freischalten per GPS").
+        /// </summary>
         protected override string getSubTitle()
         {
-            return ortname;
+            return QrGpsString == null ? ortname : (SubTitleFormat == null ? "" : userpunkte + "/" + punkte + " " + SubTitleFormat + ", ") + QrGpsString;
         }
 
         protected override string getImage()
