@@ -361,10 +361,11 @@ namespace gem2go.data
             // reads within a login (the bonus card) answer for its session, as the writes do
             if (!string.IsNullOrEmpty(SessionId))
                 parameters.Add("sessionid=" + Uri.EscapeDataString(SessionId));
+            // the values as the callers give them: a caller escapes what needs it (search, fotourl)
             if (args != null)
                 foreach (var arg in args)
                     if (!string.IsNullOrEmpty(arg.Key))
-                        parameters.Add(Uri.EscapeDataString(arg.Key) + "=" + Uri.EscapeDataString(arg.Value ?? ""));
+                        parameters.Add(Uri.EscapeDataString(arg.Key) + "=" + arg.Value);
             return string.Join("&", parameters);
         }
 

@@ -256,8 +256,8 @@ namespace Gem2Go.views
 		}
 
 		/// <summary>
-		/// The row: picture (ListPicturesTyp), Title, SubTitle (ListHasSubtitle) and the name of
-		/// the municipality, over a line.
+		/// The row: picture (ListPicturesTyp), Title, SubTitle (ListHasSubtitle), the distance
+		/// (yellow pages) and the name of the municipality, over a line.
 		/// </summary>
 		protected virtual DataTemplate getDataTemplate()
 		{
@@ -322,6 +322,14 @@ namespace Gem2Go.views
 					lblSubTitle.SetBinding (Label.TextProperty, "SubTitle");
 					lblSubTitle.SetBinding (Label.IsVisibleProperty, "SubTitleVisible");
 					slCont.Children.Add (lblSubTitle);
+				}
+
+				// The distance the yellow pages compute for their rows, as the place list shows it.
+				if (Items.OfType<gelbeseiteItem> ().Any (i => !string.IsNullOrEmpty (i.Distance)))
+				{
+					var lblDistance = LayoutSettings.getLayoutLabel (LayoutSettings.LabelLayout.LabelListSubItem);
+					lblDistance.SetBinding (Label.TextProperty, "Distance");
+					slCont.Children.Add (lblDistance);
 				}
 
 				var lblGemeinde = LayoutSettings.getLayoutLabel (LayoutSettings.LabelLayout.LabelListSubItemItalic);

@@ -11,7 +11,7 @@ namespace Gem2Go.views
         /// <summary>
         /// Kachellist with filter for Amtstafel-Kachel
         /// </summary>
-        private List<data.sql.amtstafelItem> itemData;
+        private List<data.sql.amtstafelItem> itemData = new List<data.sql.amtstafelItem>();
         /// <summary>
         /// Images for Amtstafel-Kachel
         /// </summary>
@@ -20,15 +20,12 @@ namespace Gem2Go.views
         private int selTypoOnr;
         private ListView lvAmtstafelFilter;
         /// <summary>
-        /// itemData is created only in preview mode, and only then is lazy loading attached to
-        /// scrolling. Without it, the grid branch of loadDetailData would hit a null list when
-        /// adding items.
+        /// Only in preview mode is lazy loading attached to scrolling.
         /// </summary>
         public amtstafelDetailView(bool IsVorschau = false)
         {
             if (IsVorschau)
             {
-                itemData = new List<data.sql.amtstafelItem>();
                 scrollView.Scrolled += ScrollView_Scrolled;
             }
         }

@@ -42,7 +42,7 @@ namespace Gem2Go.views
 
                     // Passed true only when there are no action bar items. This is why the web
                     // action has to be added before this call.
-                    LoadStartElements(null, itemData.Title, itemData.Datum.ToString("dd.MM.yyyy"), !hasActionBarItems());                       
+                    LoadStartElements(null, itemData.Title, itemData.Datum != DateTime.MinValue ? itemData.Datum.ToString("dd.MM.yyyy") : null, !hasActionBarItems());                       
                     addActionsGrid();
 
                     TextLabel label;

@@ -101,7 +101,7 @@ public static class ContentServer
 					filters[Str(field)] = value;
 			foreach (var (name, fields) in ReadObject("reads.json")[funktion]?["contains"] as JsonObject ?? new JsonObject())
 				if (filters.Remove(name, out string text))
-					records = records.Where(r => fields.AsArray().Any(f => (Str(r[Str(f)]) ?? "").Contains(Uri.UnescapeDataString(text), StringComparison.OrdinalIgnoreCase))).ToList();
+					records = records.Where(r => fields.AsArray().Any(f => (Str(r[Str(f)]) ?? "").Contains(text, StringComparison.OrdinalIgnoreCase))).ToList();
 			foreach (var (name, field) in ReadObject("reads.json")[funktion]?["among"] as JsonObject ?? new JsonObject())
 				if (filters.Remove(name, out string list))
 					records = records.Where(r => list.Split(',').Contains(Str(r[Str(field)]))).ToList();

@@ -124,6 +124,12 @@ namespace Gem2Go.Tests
             AsSoonAsShown(() => Screen.Tap("Stelle: Mitarbeiter/in Bauhof"));
 
             Shows("Stelle: Mitarbeiter/in Bauhof.", "Aushängezeitraum", "02.12.2026");
+
+            // the tile without list (Kundmachungen) shows the picture grid too
+            BackTo("(Kundmachung Budget 2027)");
+            BackTo("Kundmachungen");
+            AsSoonAsShown(() => Screen.Tap("Kundmachungen"));
+            Shows("(Kundmachung Budget 2027)", "(Stelle: Mitarbeiter/in Bauhof)");
         }
 
         // Job 2: with SOLNOREN, the notice board by categories, a category's documents and a

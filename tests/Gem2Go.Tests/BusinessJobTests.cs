@@ -80,6 +80,7 @@ namespace Gem2Go.Tests
                 ShowsNot("Elektro Blitz");
                 var holzer = (gelbeseiteItem)ListItems<gelbeseiteListView>().Single(i => i.Title == "Tischlerei Holzer");
                 Assert.Equal("Entfernung ~0.3km", holzer.Distance.Replace(',', '.'));
+                Assert.Contains("Tischlerei Holzer | Entfernung ~0.3km", Screen.Show().Replace(',', '.'));
 
                 // the filter offers the region's municipalities (Musterdorf has no neighbours)
                 AsSoonAsShown(() => Screen.Tap("Symbol für Gemeinde. Zum Auswählen tippen"));
@@ -178,7 +179,8 @@ namespace Gem2Go.Tests
             });
 
             AsSoonAsShown(() => Screen.Tap("Kinderbetreuung und Hausmeister"));
-            Shows("Handwerk und Technik", "Soziales", "Musterdorf");
+            // an offer without a date shows none
+            Assert.DoesNotContain("01.01.0001", Shows("Handwerk und Technik", "Soziales", "Musterdorf"));
         }
 
         [Fact]

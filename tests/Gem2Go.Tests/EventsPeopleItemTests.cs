@@ -124,6 +124,7 @@ namespace Gem2Go.Tests
 			Assert.Equal("Abholung", entry.Title);
 			Assert.Equal(7, entry.Gnr);
 			Assert.Equal(11, entry.onrAsInt);
+			Assert.Equal(7, entry.onrGnrAsInt); // no onrgnr of its own: the municipality it was read from
 			Assert.Equal("gem2go://x?category=Veranstaltung&onr=42", entry.getObjektlinkUrl());
 			Assert.Null(group.getObjektlinkUrl());
 		}

@@ -232,12 +232,13 @@ namespace Gem2Go.Tests
             Soon(() => Assert.Contains("Alte Mühle", Screen.Show()));
         }
 
-        // Rule: the search finds the text (any case) in the names and texts of the hits of the
-        // tiles it looks in (a switched filter searches again).
+        // Rule: the search finds the text (any case; spaces and umlauts reach the server escaped
+        // once) in the names and texts of the hits of the tiles it looks in (a switched filter
+        // searches again).
         [Theory]
         [InlineData("Badesee", null, "Badesee | Ausflugsziele", "Sehenswürdigkeiten |")]
         [InlineData("BADESEE", "Ausflugsziele der Region Suchfilter", "Dorfrundgang | Wanderwege", "Sehenswürdigkeiten |")]
-        [InlineData("kirche", null, "Sehenswürdigkeiten | Sehenswürdigkeiten", "Badesee |")]
+        [InlineData("alte MÜHLE", null, "Sehenswürdigkeiten | Sehenswürdigkeiten", "Badesee |")]
         public void SearchFindsTheTextInTheTilesLookedIn(string text, string filterOff, string found, string notFound)
         {
             OpenTile(99001, "Suche");

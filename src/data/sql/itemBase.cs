@@ -56,9 +56,13 @@ namespace gem2go.data.sql
             get { return parseNumber(onr); }
         }
 
+        /// <summary>
+        /// The object's municipality; a record without its own onrgnr belongs to the municipality
+        /// it was read from (Gnr).
+        /// </summary>
         public int onrGnrAsInt
         {
-            get { return parseNumber(onrgnr); }
+            get { return string.IsNullOrEmpty(onrgnr) ? Gnr : parseNumber(onrgnr); }
         }
 
         public string Title
