@@ -258,18 +258,17 @@ public static class ContentServer
 		}
 	}
 
-	// The "ranks" entry of reads.json applied to the records a read answers (see the top). The asking
-	// player's values come escaped once more than the query does (as the app sends them).
+	// The "ranks" entry of reads.json applied to the records a read answers (see the top).
 	static List<JsonObject> Rank(List<JsonObject> records, JsonObject ranks, JsonArray asker, IQueryCollection query, List<JsonObject> writes)
 	{
-		string by = Str(ranks["by"]), field = Str(ranks["field"]), player = Uri.UnescapeDataString(query[by].ToString());
+		string by = Str(ranks["by"]), field = Str(ranks["field"]), player = query[by].ToString();
 		var (list, station) = ranks["among"].AsObject().Single();
 		var found = writes.Where(w => Same(Str(w[by]), player) && query[list].ToString().Split(',').Contains(Str(w[Str(station)]))).Select(w => Str(w[Str(station)])).Distinct().ToList();
 		if (player != "" && found.Count > 0)
 		{
 			var row = records.FirstOrDefault(r => Same(Str(r[by]), player));
 			if (row == null)
-				records.Add(row = new JsonObject(asker.Select(a => KeyValuePair.Create(Str(a), (JsonNode)Uri.UnescapeDataString(query[Str(a)].ToString())))));
+				records.Add(row = new JsonObject(asker.Select(a => KeyValuePair.Create(Str(a), (JsonNode)query[Str(a)].ToString()))));
 			row[field] = Number(row[field]) + found.Sum(f => ReadArray(Str(ranks["file"])).OfType<JsonObject>()
 				.Where(r => Str(r[Str(ranks["match"])]) == f).Sum(r => Number(r[Str(ranks["of"])])));
 		}
