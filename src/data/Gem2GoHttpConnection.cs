@@ -22,7 +22,8 @@ namespace gem2go.data
         /// <summary>
         /// The server's function names. Links name them as text ("category=poi") and are parsed
         /// with Enum.Parse, so the names are exactly the server's, case variants included.
-        /// None comes first, so that it is the default value.
+        /// None comes first, so that it is the default value. 138 and 168 stay free: the kiosk
+        /// hides the tiles of those numbers (prepareMainPageForGemeinde), which no name here means.
         /// </summary>
         public enum Gem2GoFunktion
         {
@@ -61,12 +62,12 @@ namespace gem2go.data
             getThemaPoisRoutes, getThemaRoutes, getThemenPoisRoutes, GETTYPO, getVeranstaltungDetail13,
             getVeranstaltungList100, GetZeitungDetail, glossarView, Highlights, Home, hotbuttonsaward,
             Hyperlink, IMMOBILIE_DETAIL, ImmobilienList, ImmobilienView, Internal_HtmlView,
-            JobList, KachelOnly, KalenderKatList, KalenderSearchList, KalenderSearchList_Stadt,
+            JobList, KachelOnly = 139, KalenderKatList, KalenderSearchList, KalenderSearchList_Stadt,
             KalenderView, KontaktInfo, Lebenslagen, LebenslagenDetail, link, LinkCatList,
             LinkList, LISTCONTENT, listSchnitzeljagdHints, Map_mit_Pins, MapView, menuePdfView,
             mitgliederList, mitgliedView, more, Muellkalender, Nachrichtencenter, NewsList, NewsView, NONE,
             notavailable, Notdienst_Detail, Notdienste, NotdiensteView, NotificationDetailView,
-            NotificationListView, Notruf, Notruf_Detail, NotrufList, openWahlDialog, pcardView, PdfView,
+            NotificationListView = 169, Notruf, Notruf_Detail, NotrufList, openWahlDialog, pcardView, PdfView,
             Person, Personenliste, playSchnitzeljagd, poi, POIDETAIL, POIDetail,
             PoiDetail, poiDetail, poiGetDetailData, PoiKategorie, PoiKategorieDetail, PoiListAll,
             PoiListAll_Stadt, PoiView, PresseinfoList, pressReleaseView, PushList_Quartier,

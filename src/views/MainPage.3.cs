@@ -90,10 +90,27 @@ namespace Gem2Go.views
                 }
             });
 
-            // Picture credits, and the login below it, need a loaded configuration with a positive
-            // Gnr. The null check has to come first, because HasRole is read inside this block.
+            // My settings, picture credits and the login below them need a loaded configuration
+            // with a positive Gnr. The null check has to come first, because HasRole is read
+            // inside this block.
             if (instanceConfig != null && instanceConfig.Gnr > 0)
             {
+                // A kiosk's visitors keep no settings of their own.
+                if (!isKiosk)
+                {
+                    source.Add(new SettingsListItem()
+                    {
+                        Title = AppResourceTexts.lblEinstellungen,
+                        FontAweSomeImage = FontAwesome.FAUserCog,
+                        Image = DeviceExtensions.OnPlatform("settingAppSettings.png", "settingAppSettings.png", "Assets/settingAppSettings.png"),
+                        ea = new LoadContentEventArgs()
+                        {
+                            Target = LoadContentEventArgs.SwitchTarget.MySettings,
+                            SourceItemData = new menuItem()
+                        }
+                    });
+                }
+
                 source.Add(new SettingsListItem()
                 {
                     Title = AppResourceTexts.lblBildnachweis,

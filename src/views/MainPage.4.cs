@@ -457,8 +457,18 @@ namespace Gem2Go.views
                 }
 
                 // The returned gnr can differ from the requested one; values of 0 or less skip the
-                // visual update and the callback.
+                // visual update and the callback. A requested municipality that comes back as 0
+                // could not be loaded: the busy indicator goes and the error shows.
+                int requestedGnr = gnr;
                 gnr = FavoritenView.HandleGemeindeSwitch(gnr, mode);
+                if (requestedGnr > 0 && gnr == 0)
+                {
+                    Device.BeginInvokeOnMainThread(delegate ()
+                    {
+                        busyIndicator.setLoading(false);
+                        App.GetMessageBoxDialog(AppResourceTexts.dlgTitleError, AppResourceTexts.dlgErrCouldNotLoadData, App.MessageBoxButtons.Ok, null);
+                    });
+                }
 
                 
 

@@ -947,15 +947,15 @@ namespace Gem2Go.views
 
 								case Gem2GoFunktion.ZeitungArchiv:
 									// The newspaper archive is reopened through a URL switch on a
-									// worker task. The URL carries the item's onr and gnr as
-									// NewsId and GemeindeId.
+									// worker task. The URL carries the item's onr and gnr under the
+									// names loadAppParamFromUrl reads, and the newspaper as category.
 									new Task(() =>
 									{
 										MainPage_SwitchContent(sender, new LoadContentByUrlEventArgs()
 										{
 											Url =
-												"gem2goapp://zeitungView?zhid=1&NewsId=" + lcd.SourceItemData.onr +
-												"&GemeindeId=" + lcd.SourceItemData.gnr,
+												"gem2goapp://zeitungView?zhid=1&category=GetZeitungDetail&onr=" + lcd.SourceItemData.onr +
+												"&gnr=" + lcd.SourceItemData.gnr,
 										});
 									}).Start();
 									return;

@@ -686,6 +686,9 @@ namespace Gem2Go.views
             {
                 this.imgMenu.IsVisible = false;
                 this.imgMenuActive.IsVisible = true;
+                // The menu's bar buttons, as addViewContainer gives them.
+                if (App.ApplicationRunAs != App.AppRunAs.KioskMode && App.ApplicationRunAs != App.AppRunAs.TalroNo && App.ApplicationRunAs != App.AppRunAs.IxraLio)
+                    this.SetBarButtons(null, new ViewContainer.BarButtonEventArgs { addButton = false, barButtons = BarButtons.ButtonHome | BarButtons.ButtonNotification });
             }
 
             // Content views lie in the inner layout: it stays in view only when the container

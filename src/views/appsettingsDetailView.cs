@@ -177,12 +177,13 @@ namespace Gem2Go.views
                 PushSwitch swCache = new PushSwitch();
                 swCache.VerticalOptions = LayoutOptions.Start;
                 swCache.HorizontalOptions = LayoutOptions.Center;
-                // The switch shows the stored appCacheDisabled value directly as its on state,
-                // defaulting to on, and the handler writes the new state back under that key and
+                // The stored appCacheDisabled value is the caching state the handler wrote
+                // (NewState), defaulting to true; as in pushListView an active state is drawn as
+                // Off (the checked box). The handler writes the new state back under that key and
                 // into HttpRequest.EnableCaching.
                 swCache.IsSwitchOn = SqlDatabase.getSetting<Boolean>(0, SettingType.appCacheDisabled, true)
-                                        ? itemBase.SwitchStatus.On
-                                        : itemBase.SwitchStatus.Off;
+                                        ? itemBase.SwitchStatus.Off
+                                        : itemBase.SwitchStatus.On;
                 swCache.OnSwitchStatusChanged += (s, e) =>
                 {
                     SqlDatabase.setSetting<Boolean>(0, SettingType.appCacheDisabled, e.NewState);

@@ -431,6 +431,9 @@ namespace Gem2Go.views
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     updateSettingsPage((App.KioskGnr > 0));
+                    // The reload ends here (the other modes end in ShowGemeindeStart): the busy
+                    // indicator the switch turned on goes.
+                    busyIndicator.setLoading(false);
                 });
 
                 Device.BeginInvokeOnMainThread(afterPrepareOnUiThread);

@@ -21,7 +21,7 @@ namespace Gem2Go.views
                 this.LoadStartElements(null, data != null && data.SourceItem != null ? data.SourceItem.Title : null, null, false, false);
 
                 TextLabel lblText = LayoutSettings.getLayoutLabel(LayoutSettings.LabelLayout.LabelDetailViewText, null);
-                lblText.Text = "Dieser Inhalt ist in der App leider nicht verfügbar.";
+                lblText.Text = AppResourceTexts.txtNotAvailable;
                 this.addContainer(ContainerType.Content, new StackLayout { Children = { lblText } });
             });
         }

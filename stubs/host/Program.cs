@@ -70,8 +70,9 @@ namespace Gem2Go.Host
             Gem2GoHttpConnection.ServerUrl = server ?? Gem2Go.Server.ContentServer.Start();
             // The prepaid-card balance service is a route of the content server stand-in.
             Gem2Go.views.shoppingcardView.BalanceInquiryUrl = Gem2GoHttpConnection.ServerUrl.TrimEnd('/') + "/plb/PayLifeBalanceInquiry/";
-            // The phone's device id, which the platform projects read from the device: one for each start.
-            Gem2GoHttpConnection.AppDeviceId = Guid.NewGuid().ToString("N");
+            // The phone's device id, which the platform projects read from the device and set as its
+            // unique id too: one for each start.
+            Gem2GoHttpConnection.AppUniqueDeviceId = Gem2GoHttpConnection.AppDeviceId = Guid.NewGuid().ToString("N");
             data = data ?? Path.Combine(Path.GetTempPath(), "gem2go-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
             gem2go.data.FileInfo.BaseFolder = data;

@@ -187,6 +187,7 @@ namespace Gem2Go.Tests
             AsSoonAsShown(() => Screen.Tap("Abmelden"));
 
             Shows("Benutzername*:", "Passwort*:", "[Anmelden]");
+            AsSoonAsShown(() => Assert.DoesNotContain("Bitte warten", Screen.Show())); // the reload ends
             Assert.Null(Platform.Run(() => SqlDatabase.userLoginGet(99001)));
             Assert.Equal("[]", new HttpClient().GetStringAsync(Gem2GoHttpConnection.ServerUrl + "/pcardView?gnr=99001&lang=1&sessionid=" + session).Result);
         }

@@ -110,7 +110,8 @@ namespace Gem2Go.Tests
 
                 Taps("Menü anzeigen", "Einstellungen öffnen");
                 screen = Shows("Bild für App-Einstellungen", "Bild für Über die App", "Bild für Datenschutz", "Bild für Häufige Fragen");
-                foreach (string entry in new[] { "Gemeinden verwalten", "Benachrichtigungen verwalten", "QR-Scanner", "Bewerten", "iRiS/Intro", "Facebook" })
+                Assert.Contains("(Feuerwehr)", screen); // the menu keeps the emergency-number tile
+                foreach (string entry in new[] { "Gemeinden verwalten", "Benachrichtigungen verwalten", "Meine Einstellungen", "QR-Scanner", "Bewerten", "iRiS/Intro", "Facebook" })
                     Assert.DoesNotContain("Bild für " + entry, screen);
             });
         }

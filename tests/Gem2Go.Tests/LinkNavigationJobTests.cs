@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Net.Http;
@@ -48,6 +49,36 @@ namespace Gem2Go.Tests
             Screen.Execute("open gem2go://home?gnr=99002");
 
             ShownAfterTheStartQuestions("Beispielstadt");
+        }
+
+        [Fact]
+        public void LinkToAnUnknownMunicipalitySaysItCouldNotLoad()
+        {
+            Start(Home);
+            ShownAfterTheStartQuestions("Entdecken");
+
+            Screen.Execute("open gem2go://home?gnr=12345");
+
+            Shows("dialog: Fehler\n  Die Daten konnten nicht geladen werden.");
+            Screen.Answer("Ok");
+            Assert.DoesNotContain("Bitte warten", Shows("Gemeinde hinzufügen"));
+        }
+
+        [Fact]
+        public void ArchiveLinkOpensItsNewspaper()
+        {
+            Start(Home);
+            ShownAfterTheStartQuestions("Entdecken");
+            var opened = new List<string>();
+            Platform.Run(() =>
+            {
+                var launch = App.GetUriLauncher;
+                App.GetUriLauncher = uri => { opened.Add(uri); launch(uri); };
+            });
+
+            Screen.Execute("open " + Home + "&category=ZeitungArchiv&onr=633");
+
+            AsSoonAsShown(() => Assert.Equal(new[] { "https://musterdorf.example/zeitung/archiv-2025.zip" }, opened));
         }
 
         [Fact]

@@ -123,7 +123,15 @@ namespace Gem2Go.Tests
                 // the tile's page (its header: back and the municipality) stands over the menu
                 AsSoonAsShown(() => Assert.StartsWith(Lines("Zurück", "Musterdorf"), Screen.Show()));
                 AsSoonAsShown(() => Screen.Tap("Zurück"));
-                AsSoonAsShown(() => Assert.StartsWith("AKTUELLES", Screen.Show()));
+                AsSoonAsShown(() =>
+                {
+                    // back in the menu, with the menu's bottom bar
+                    string menu = Screen.Show();
+                    Assert.StartsWith("AKTUELLES", menu);
+                    Assert.Contains("Startseite anzeigen", menu);
+                    Assert.Contains("Erinnerungen anzeigen", menu);
+                    Assert.DoesNotContain("Suche anzeigen", menu);
+                });
             }
             AsSoonAsShown(() => Screen.Tap("Zurück"));
 

@@ -78,8 +78,7 @@ namespace Gem2Go.Tests
                     Assert.Contains("Zwischenspeicher verwenden", screen);
                     Assert.Contains("3.1.4", screen);
                 });
-                Screen.Tap("Benachrichtigung aktivieren"); // the cache switch, on
-                AsSoonAsShown(() => Screen.Tap("Benachrichtigung deaktivieren")); // and off
+                Screen.Tap("Benachrichtigung deaktivieren"); // the cache switch, on at first: off
                 AsSoonAsShown(() => Assert.False(SqlDatabase.getSetting(0, userSetting.SettingType.appCacheDisabled, true)));
                 Assert.False(HttpRequest.EnableCaching);
                 Screen.Tap("Zum Auswählen tippen");
@@ -87,6 +86,22 @@ namespace Gem2Go.Tests
                 AsSoonAsShown(() => Screen.Answer("No"));
                 Assert.Equal(1.125, SqlDatabase.getSetting(0, userSetting.SettingType.mainFontSkaleFaktor, 1.0));
                 AsSoonAsShown(() => Assert.Contains("Groß", Screen.Show()));
+                Back();
+                // reopened: the cache switch as it was left; five taps on the version show the device
+                OpenSetting("App-Einstellungen");
+                AsSoonAsShown(() => Assert.Contains("Benachrichtigung aktivieren", Screen.Show()));
+                for (int i = 0; i < 5; i++)
+                    Screen.Tap("Version");
+                Shows("Gerät", Gem2GoHttpConnection.AppUniqueDeviceId);
+                Back();
+
+                // my settings: a street of the waste calendar offers its house numbers
+                OpenSetting("Meine Einstellungen");
+                AsSoonAsShown(() => Screen.Tap("Symbol für Strasse"));
+                AsSoonAsShown(() => Screen.Tap("Bachgasse (Nord)"));
+                AsSoonAsShown(() => Screen.Tap("Symbol für Hausnummer"));
+                Shows("- 5", "- 7a");
+                Screen.Tap("7a");
                 Back();
 
                 // imprint
