@@ -61,7 +61,7 @@ namespace Gem2Go.Tests
 
             Shows("dialog: Fehler\n  Die Daten konnten nicht geladen werden.");
             Screen.Answer("Ok");
-            Assert.DoesNotContain("Bitte warten", Shows("Gemeinde hinzufügen"));
+            AsSoonAsShown(() => Assert.DoesNotContain("Bitte warten", Shows("Gemeinde hinzufügen")));
         }
 
         [Fact]
