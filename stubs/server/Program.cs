@@ -9,6 +9,11 @@
 // data/writes.json, per write function: "joins" = the read (or reads) whose answer lists the stored writes;
 // "id" = a field that gets a new number on each write (answered too); "answer" = fields of the answer;
 // "record" = fields the stored write gets besides its values (the message a test push sends);
+// "stamp" = a field that gets the time the write came in (the date a review or an enquiry shows);
+// "lists" = fields that become an array of records, the n-th made of the n-th element of each named
+// array of the write (an enquiry's photos from "files" and "fileNames"); "lookups" = fields taken
+// from "field" of the first record of the data file "file" that has, for each "match" pair
+// fileField: writeField, the write's value (the name of an enquiry's category);
 // "feeds" = reads whose records summarise the writes: for each record (or each element of its array
 // "in"), "field" becomes "count" (the record's value plus the number of matching writes), "avg" (the
 // average of the writes' "of" values), "exists" (true if any write matches) or "add" (the matching writes
@@ -138,6 +143,15 @@ public static class ContentServer
 				record[idField] = Interlocked.Increment(ref nextId);
 			foreach (var (name, value) in rule?["record"] as JsonObject ?? new JsonObject())
 				record[name] = value?.DeepClone();
+			if (Str(rule?["stamp"]) is string stamp)
+				record[stamp] = DateTime.Now.ToString("s", CultureInfo.InvariantCulture);
+			foreach (var (name, fields) in rule?["lists"] as JsonObject ?? new JsonObject())
+				if (record[Str(fields.AsObject().First().Value)] is JsonArray first)
+					record[name] = new JsonArray(first.Select((_, i) => (JsonNode)new JsonObject(fields.AsObject()
+						.Select(f => KeyValuePair.Create(f.Key, (record[Str(f.Value)] as JsonArray)?.ElementAtOrDefault(i)?.DeepClone())))).ToArray());
+			foreach (var (name, lookup) in rule?["lookups"] as JsonObject ?? new JsonObject())
+				if (ReadArray(Str(lookup["file"])).OfType<JsonObject>().FirstOrDefault(r => lookup["match"].AsObject().All(m => Str(r[m.Key]) == Str(record[Str(m.Value)]))) is JsonObject found)
+					record[name] = found[Str(lookup["field"])]?.DeepClone();
 			lock (stored)
 			{
 				if (Str(rule?["ends"]) is string ends && ReadObject("writes.json")[ends] is JsonObject endRule)

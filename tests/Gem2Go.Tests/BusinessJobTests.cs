@@ -90,6 +90,13 @@ namespace Gem2Go.Tests
                 AsSoonAsShown(() => Screen.Tap("Tischlerei Holzer"));
                 Shows("Jetzt geöffnet", "Möbel nach Maß seit 1952.", "Küchen, Treppen, Fenster",
                     "Tag der offenen Werkstatt", "Drechselkurs für Kinder", "Inhaber", "pin: Tischlerei Holzer");
+                // the business's own dates and events open their own pages
+                AsSoonAsShown(() => Screen.Tap("Tag der offenen Werkstatt"));
+                Shows("Termin: Samstag 06.09.2025 10:00 - 16:00", "Führungen zu jeder vollen Stunde.");
+                AsSoonAsShown(() => Assert.True(Screen.Back()));
+                AsSoonAsShown(() => Screen.Tap("Drechselkurs für Kinder"));
+                Shows("Termin: Samstag 11.10.2025 09:00 - 12:00", "drechseln ihren eigenen Kreisel");
+                AsSoonAsShown(() => Assert.True(Screen.Back()));
                 AsSoonAsShown(() => Screen.Tap("Anrufen"));
                 AsSoonAsShown(() => Screen.Tap("E-Mail: office@tischlerei-holzer.example"));
                 AsSoonAsShown(() => Assert.Equal(new[] { "call: +4399904711", "mail: office@tischlerei-holzer.example" }, launched));
@@ -136,6 +143,8 @@ namespace Gem2Go.Tests
             AsSoonAsShown(() => Screen.Tap("Direktvermarkter"));
             Shows("Hofladen Wiesinger", "Imkerei Summ");
             ShowsNot("Tischlerei Holzer");
+            AsSoonAsShown(() => Screen.Tap("Hofladen Wiesinger"));
+            Shows("Milch, Käse und Eier vom eigenen Hof.", "Wiesenweg 12");
         }
 
         [Fact]
@@ -146,6 +155,8 @@ namespace Gem2Go.Tests
 
             Shows("Der Bauhof betreut Straßen", "Karl Steiner", "Petra Lang", "Josef Maier", "Lena Gruber",
                 "Winterdienst", "map at 47.2031,15.3281", "pin: Bauhof Musterdorf");
+            AsSoonAsShown(() => Screen.Tap("Josef Maier"));
+            Shows("Kontakt", "Telefon: +43 664 1000330");
         }
 
         [Fact]
@@ -198,6 +209,14 @@ namespace Gem2Go.Tests
             Shows("Bei medizinischen Notfällen.");
             AsSoonAsShown(() => Screen.Tap("Anrufen"));
             AsSoonAsShown(() => Assert.Equal(new[] { "call: +4399901234", "call: 144" }, launched));
+
+            AsSoonAsShown(() => Assert.True(Screen.Back()));
+            AsSoonAsShown(() => Assert.True(Screen.Back()));
+            AsSoonAsShown(() => Screen.Tap("Notdienst-Betriebe"));
+            AsSoonAsShown(() => Screen.Tap("Schlüsseldienst Riegel"));
+            Shows("Türöffnung im Notfall");
+            AsSoonAsShown(() => Screen.Tap("Anrufen"));
+            AsSoonAsShown(() => Assert.Equal(new[] { "call: +4399901234", "call: 144", "call: +4399905580" }, launched));
         }
 
         [Fact]

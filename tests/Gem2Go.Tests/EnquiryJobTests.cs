@@ -104,9 +104,11 @@ namespace Gem2Go.Tests
             Shows("[Max Mustermann: Maria Beispiel]", "Anfrage*:\n[]");
             ShowsNot("laterne.jpg");
 
+            // listed and shown with the day it was sent, its category and its photo
             Screen.Tap("Meine Anfragen");
+            AsSoonAsShown(() => Assert.Matches(@"Laterne defekt \| " + DateTime.Today.ToString("dd.MM.yyyy") + @" \d\d:\d\d, Straßenbeleuchtung", Screen.Show()));
             AsSoonAsShown(() => Screen.Tap("Laterne defekt"));
-            Shows("Die Laterne vor Hausnummer 5 brennt nicht.", "pin: Laterne defekt (48.2005,16.3701)");
+            Shows("Die Laterne vor Hausnummer 5 brennt nicht.", "pin: Laterne defekt (48.2005,16.3701)", "Kategorie\nStraßenbeleuchtung", "- laterne.jpg");
         }
 
         // Job 1: the plain form (no categories, photos or map) is sent with its thanks.

@@ -260,6 +260,10 @@ namespace Gem2Go.Tests
             Assert.True(Screen.Back());
             AsSoonAsShown(() => Screen.Tap("Müllkalender"));
             Shows("Bachgasse (Nord)", "7a", "Altpapier | 15.01.2030");
+
+            // a date of the calendar opens its page
+            AsSoonAsShown(() => Screen.Tap("Altpapier"));
+            Shows("Termin: Dienstag 15.01.2030");
         }
 
         [Fact]

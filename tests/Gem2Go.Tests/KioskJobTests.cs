@@ -158,6 +158,12 @@ namespace Gem2Go.Tests
 
                 string screen = Shows("pdf: " + Gem2GoHttpConnection.ServerUrl + "/files/radwegeplan.pdf");
                 Assert.DoesNotContain("dialog:", screen); // no open-or-download question
+
+                // a notice of the picture board opens its file there too
+                AsSoonAsShown(() => Assert.True(Screen.Back()));
+                AsSoonAsShown(() => Assert.True(Screen.Back()));
+                Taps("Entdecken", "Amtstafel", "Kundmachung: Sitzung des Gemeinderates am 18. Dezember");
+                Shows("pdf: " + Gem2GoHttpConnection.ServerUrl + "/files/kundmachung-gr-1218.pdf");
                 lock (opened)
                     Assert.Empty(opened);
             });

@@ -131,7 +131,8 @@ namespace Gem2Go.Tests
             AsSoonAsShown(() => Screen.Answer("Yes"));
             AsSoonAsShown(() => Screen.Answer("Ok"));
 
-            Shows("Zu kalt zum Baden.");
+            // listed with the day it was written
+            Shows("Zu kalt zum Baden.", "(" + DateTime.Today.ToString("dd.MM.yyyy") + ")");
             string reviews = Reviews(660);
             Assert.Contains("\"ratingtext\":\"Zu kalt zum Baden.\"", reviews);
             Assert.Contains("\"rating\":2", reviews);
@@ -165,6 +166,11 @@ namespace Gem2Go.Tests
             Shows("4.2km", "1:15h", "Badesee", "Aussichtswarte Kogel");
             AsSoonAsShown(() => Assert.Equal(new[] { 470.0, 480, 495, 510, 520, 505, 490, 470 },
                 Platform.Run(() => ((IEnumerable<routeItem.elevationPoint>)Shown<SfChart>().Series[0].ItemsSource).Select(p => p.Elevation).ToArray())));
+
+            // the review behind the route's rating
+            Tap("4.0|Bewerten");
+            Shows("Schöne Runde, gut beschildert.");
+            AsSoonAsShown(() => Assert.True(Screen.Back()));
 
             Tap("Aussichtswarte Kogel");
             Shows("Blick über das ganze Tal.");
