@@ -101,8 +101,9 @@ namespace Gem2Go.Tests
                 else if (screen.Contains(text) && !screen.Contains("Bitte warten"))
                     return screen;
                 else if (clock.Elapsed > TimeSpan.FromSeconds(30))
-                    Assert.Contains(text, screen);
-                Thread.Sleep(200);
+                    Assert.Fail("not shown without the busy indicator: " + text + "\n" + screen);
+                else
+                    Thread.Sleep(200);
             }
         }
     }
