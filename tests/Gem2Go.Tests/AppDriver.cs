@@ -76,13 +76,15 @@ namespace Gem2Go.Tests
         {
             Start("gem2go://home?gnr=" + gnr);
             ShownAfterTheStartQuestions("Entdecken");
+            // the menu opens once the busy indicator has gone
+            AsSoonAsShown(() => Assert.DoesNotContain("Bitte warten", Screen.Show()));
             AsSoonAsShown(() => Screen.Tap("Entdecken"));
             AsSoonAsShown(() => Screen.Tap(tile));
         }
 
         /// <summary>
         /// Answers the start's questions (location, push) with no and pages through the help overlay
-        /// until the screen shows text and no busy indicator (at most 30 seconds); returns the screen.
+        /// until the screen shows text (at most 30 seconds); returns the screen.
         /// </summary>
         public static string ShownAfterTheStartQuestions(string text)
         {
@@ -98,10 +100,10 @@ namespace Gem2Go.Tests
                     Screen.Answer("Cancel");
                 else if (screen.Contains("(Hinweis schließen)"))
                     Screen.Tap("Hinweis schließen");
-                else if (screen.Contains(text) && !screen.Contains("Bitte warten"))
+                else if (screen.Contains(text))
                     return screen;
                 else if (clock.Elapsed > TimeSpan.FromSeconds(30))
-                    Assert.Fail("not shown without the busy indicator: " + text + "\n" + screen);
+                    Assert.Contains(text, screen);
                 else
                     Thread.Sleep(200);
             }

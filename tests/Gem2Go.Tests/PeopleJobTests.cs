@@ -29,8 +29,7 @@ namespace Gem2Go.Tests
         // menu; returns what the phone is asked from then on.
         static Phone OpenTile(string tile)
         {
-            Start("gem2go://home?gnr=99001");
-            ShownAfterTheStartQuestions("Entdecken");
+            AppDriver.OpenTile(99001, tile);
             var phone = new Phone();
             Platform.Run(() =>
             {
@@ -43,8 +42,6 @@ namespace Gem2Go.Tests
                 App.GetContactManager = contact => { phone.Contacts.Add(contact); save(contact); };
                 App.GetUriLauncher = uri => { phone.Opened.Add(uri); open(uri); };
             });
-            AsSoonAsShown(() => Screen.Tap("Entdecken"));
-            AsSoonAsShown(() => Screen.Tap(tile));
             return phone;
         }
 
