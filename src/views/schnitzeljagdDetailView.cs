@@ -131,8 +131,7 @@ namespace Gem2Go.views
                         // the hunt list makes them, so that they count as not found.
                         foreach (jsonPoiListItem poi in sjlistw[0].pois.Where(p => isSchnitzeljagd && !userdaten.Any(a => a.onrAsInt == itemData.onrAsInt && a.poiOnr == p.onrAsInt)))
                         {
-                            userdaten.Add(new schnitzeljagdUserPunkteItem { Gnr = connection.Gnr, onr = itemData.onr, poiOnr = poi.onrAsInt, reihung = sjlistw[0].pois.IndexOf(poi), punkte = poi.punkte, aktiv = true,
-                                sicherheitsstufe = poi.sicherheitsstufe, Latitude = poi.lat, Longitude = poi.lng, maxDistance = poi.maxdistance, instanceId = poi.instanceid, beaconDistance = poi.beacondistance, isQuiz = poi.isquiz, quizOnr = poi.quizonr });
+                            userdaten.Add(schnitzeljagdUserPunkteItem.notFound(connection.Gnr, itemData.onr, poi, sjlistw[0].pois.IndexOf(poi)));
                             SqlDatabase.SchnitzelJagdUpdate(userdaten.Last());
                         }
                         bool canLast = true;

@@ -204,8 +204,7 @@ namespace Gem2Go.views
                     // the hunt task watches (by GPS or beacon) and the stations update.
                     foreach (jsonRouteListItem route in sjlist[0].routes.Where(r => r.pois != null))
                         foreach (jsonPoiListItem poi in route.pois.Where(p => pkBezogen == null || !pkBezogen.Any(a => a.onrAsInt == route.onrAsInt && a.poiOnr == p.onrAsInt)))
-                            SqlDatabase.SchnitzelJagdUpdate(new schnitzeljagdUserPunkteItem { Gnr = connection.Gnr, onr = route.onr, poiOnr = poi.onrAsInt, reihung = route.pois.IndexOf(poi), punkte = poi.punkte, aktiv = true,
-                                sicherheitsstufe = poi.sicherheitsstufe, Latitude = poi.lat, Longitude = poi.lng, maxDistance = poi.maxdistance, instanceId = poi.instanceid, beaconDistance = poi.beacondistance, isQuiz = poi.isquiz, quizOnr = poi.quizonr });
+                            SqlDatabase.SchnitzelJagdUpdate(schnitzeljagdUserPunkteItem.notFound(connection.Gnr, route.onr, poi, route.pois.IndexOf(poi)));
 
 
                     Grid actionHeader = new Grid

@@ -33,6 +33,15 @@ namespace gem2go.data.sql
         public double beaconDistance { get; set; }
 
         /// <summary>
+        /// The record of a station not found yet: poi, the station at reihung of hunt onr.
+        /// </summary>
+        public static schnitzeljagdUserPunkteItem notFound(int gnr, string onr, jsonPoiListItem poi, int reihung)
+        {
+            return new schnitzeljagdUserPunkteItem { Gnr = gnr, onr = onr, poiOnr = poi.onrAsInt, reihung = reihung, punkte = poi.punkte, aktiv = true,
+                sicherheitsstufe = poi.sicherheitsstufe, Latitude = poi.lat, Longitude = poi.lng, maxDistance = poi.maxdistance, instanceId = poi.instanceid, beaconDistance = poi.beacondistance, isQuiz = poi.isquiz, quizOnr = poi.quizonr };
+        }
+
+        /// <summary>
         /// A progress record has no text of its own.
         /// </summary>
         protected override string getTitle()
