@@ -65,6 +65,11 @@ namespace Gem2Go.Host
         public static void Boot(string server, string data, string url)
         {
             Platform.Init();
+            // The app started before in this process goes to the background first, as a phone's app
+            // does before its process ends: its push tag sync loop, which waits on the event that the
+            // next start shares, ends with it.
+            if (Application.Current != null)
+                Platform.Run(() => Application.Current.SendSleep());
             Platform.NewStart();
             Screen.CloseDialogs();
             Gem2GoHttpConnection.ServerUrl = server ?? Gem2Go.Server.ContentServer.Start();

@@ -201,10 +201,6 @@ namespace Gem2Go.Tests
         public void SleepStopsTheAppsTasksAndResumeStartsThemAgain()
         {
             StartWithMusterdorf();
-            // The sync's wake-up event is static (a phone runs one app a process): a first sleep
-            // and resume also end the loop an earlier start in this process left running.
-            Screen.Execute("sleep");
-            Screen.Execute("resume");
             Task running = PushTagSync();
             Assert.False(running.IsCompleted);
             int starts = SqlDatabase.getSetting(0, userSetting.SettingType.AppStartCount, 0);
