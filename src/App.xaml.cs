@@ -409,9 +409,9 @@ namespace Gem2Go
                         }
                         foundBeacons = newFoundBeacons;
                     }
-                    await Task.Delay(TimeSpan.FromSeconds(5));
+                    await Task.Delay(TimeSpan.FromSeconds(5), token);
                 }
-            }, ctsBeaconScanner.Token);
+            }, ctsBeaconScanner.Token).Unwrap();
         }
 
         /// <summary>
@@ -588,9 +588,9 @@ namespace Gem2Go
                     catch (Exception)
                     {
                     }
-                    await Task.Delay( TimeSpan.FromSeconds(5));
+                    await Task.Delay( TimeSpan.FromSeconds(5), token);
                 }
-            }, cts.Token);
+            }, cts.Token).Unwrap();
         }
 
         public static void subscribeForSchnitzeljagd(schnitzeljagdListView SchnitzeljagdListView)
