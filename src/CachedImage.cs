@@ -432,9 +432,8 @@ namespace Gem2Go
                         lock (imagesTested)
                             imagesTested.Add(fileName);
                     }
-                    // This field belongs to the instance that started the worker, not necessarily
-                    // to img.
-                    if (!imageFromCacheLoaded)
+                    // This field belongs to the queued image itself.
+                    if (!img.imageFromCacheLoaded)
                         currentImageUpToDate = false;
 
                     // Nothing needs to be done on the UI thread when the image is current and no
