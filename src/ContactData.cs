@@ -141,7 +141,7 @@ namespace Gem2Go
 
         public static bool isTelefonValid(string tel)
         {
-            return Regex.IsMatch(tel, @"(\+\d{1,3})?[\d -/]+"); //test on regexpal.com
+            return Regex.IsMatch(tel, @"^(\+\d{1,3})?[\d -/]+$"); //test on regexpal.com
         }
     }
 }
