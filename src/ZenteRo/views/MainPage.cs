@@ -698,8 +698,6 @@ namespace Gem2Go.views
                     {
                         return;
                     }
-
-                    var task = SqlDatabase.loadAllContentItems<jsonGelbeSeiteListItem, gelbeSeiteContentItem>(instanceConfig, parameter);
                 }
             });
         }
