@@ -624,6 +624,7 @@ namespace Gem2Go.views
 				        if (MainPage.notifications.Where(w => (w.onrAsInt != Int32.MinValue && w.onrGnrAsInt != Int32.MinValue) || w.DataRecordId > 0).Count() <= 0 )
 				        {
 				            //Nachrichtendienst Interessen
+				            MainPage.notifications.Remove(selectedItem);
 				            carousel.ItemsSource = MainPage.notifications;
 				            carousel.Position = 0;
 				        }
@@ -1025,7 +1026,10 @@ namespace Gem2Go.views
                     {
                         // When x equals width, for example when both are 0, the loop starts again
                         // from 0 with the current scroll width.
-                        MenuAnimation(0, (int)scroll.Width);
+                        Device.BeginInvokeOnMainThread(async ()=>{
+                            await Task.Delay(2000);
+                            MenuAnimation(0, (int)scroll.Width);
+                        });
                     }
                 }
 
