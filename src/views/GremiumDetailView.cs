@@ -102,9 +102,8 @@ namespace Gem2Go.views
                     new KeyValuePair<string, string>("onrgnr", data.DetailOnrGnr.ToString())).Result;
 
                     var mitgliederSqlList = new List<personItem>();
-                    // A null answer here throws, since only the list's contents are checked, not
-                    // the list itself.
-                    foreach (var mitglied in jMitgliedList)
+                    // A null answer is treated as an empty list.
+                    foreach (var mitglied in jMitgliedList ?? new List<jsonFuehrungsPersonListItem>())
                     {
                         var sqlItem = new fuehrungspersonItem();
                         sqlItem.loadFromJson(connection.Gnr, true, mitglied);
@@ -137,7 +136,7 @@ namespace Gem2Go.views
                     new KeyValuePair<string, string>("onrgnr", data.DetailOnrGnr.ToString())).Result;
 
                     var ersatzmitgliederSqlList = new List<personItem>();
-                    foreach (var mitglied in jMitgliedErsatzList)
+                    foreach (var mitglied in jMitgliedErsatzList ?? new List<jsonFuehrungsPersonListItem>())
                     {
                         var sqlItem = new fuehrungspersonItem();
                         sqlItem.loadFromJson(connection.Gnr, true, mitglied);
@@ -166,7 +165,7 @@ namespace Gem2Go.views
                     new KeyValuePair<string, string>("onrgnr", data.DetailOnrGnr.ToString())).Result;
 
                     var beratendeMitgliederSqlList = new List<personItem>();
-                    foreach (var mitglied in jMitgliedBeratenderList)
+                    foreach (var mitglied in jMitgliedBeratenderList ?? new List<jsonFuehrungsPersonListItem>())
                     {
                         var sqlItem = new fuehrungspersonItem();
                         sqlItem.loadFromJson(connection.Gnr, true, mitglied);
