@@ -224,10 +224,9 @@ namespace Gem2Go.views
                                 }										  
                                 dtDateBest = date.dtVon;
                             }
-                            // A run shorter than the whole list shows start - end of the run; if
-                            // no gap was found, dtDateBest ends at the last start and only the
-                            // first date is shown.
-                            if (dtDateBest != dtBest)
+                            // A run ending on a later day than its start shows start - end of the
+                            // run; otherwise only the first date is shown.
+                            if (dtStart.Date != dtBest.Date)
                             {
                                 dateText2 = TextDayLong((int)dtStart.DayOfWeek + 1) + " " + dtStart.ToString("dd.MM.yyyy") + " - " +
                                             TextDayLong((int)dtBest.DayOfWeek + 1) + " " + dtBest.ToString("dd.MM.yyyy");

@@ -228,7 +228,7 @@ namespace Gem2Go.Tests
             Shows("Sammeltermine des Abfallverbands.", "Sperrmüllsammlung | 01.04.2030 - 07.10.2030", "Problemstoffsammlung | 11.05.2030");
             AsSoonAsShown(() => Screen.Tap("Sperrmüllsammlung"));
             Shows("Nächster Termin: Montag 01.04.2030", "Höchstens 3 m³ je Haushalt.", "Sperrmüll bitte bis 7 Uhr",
-                "Terminserie\nMontag 01.04.2030 und weitere Termine", "Alle Termine anzeigen", "Ein Service von");
+                "Terminserie\nMontag 01.04.2030 - Mittwoch 03.04.2030 und weitere Termine", "Alle Termine anzeigen", "Ein Service von");
 
             Screen.Tap("Datei");
             Shows("Möchten Sie die Datei „Merkblatt Sperrmüll“ (120 KB) öffnen oder herunterladen?");
