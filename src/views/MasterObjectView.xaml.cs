@@ -175,8 +175,8 @@ namespace Gem2Go.views
 
                             // A category is kept if any of its pois matches the municipality and
                             // any poi matches the theme; the two tests may be met by different
-                            // pois. Both tests read pois without a null check.
-                            foreach (var item in poilist.Where(w => w.pois.Any(a => a.gnr == selFilterVal || selFilterVal == 0) && w.pois.Any(a => selFilterValThema == 0 || (a.themen != null && a.themen.Any(b => Convert.ToInt32(b.katid) == selFilterValThema)))))
+                            // pois. Categories without a pois list are skipped.
+                            foreach (var item in poilist.Where(w => w.pois != null && w.pois.Any(a => a.gnr == selFilterVal || selFilterVal == 0) && w.pois.Any(a => selFilterValThema == 0 || (a.themen != null && a.themen.Any(b => Convert.ToInt32(b.katid) == selFilterValThema)))))
                             {
                                 var poikat = new gem2go.data.sql.poiKat();
                                 poikat.loadFromJson(connection.Gnr, true, item);
@@ -294,7 +294,7 @@ namespace Gem2Go.views
 
                             this.Items.Clear();
 
-                            foreach (var item in poilist.Where(w => w.pois.Any(a => a.gnr == selFilterVal || selFilterVal == 0) 
+                            foreach (var item in poilist.Where(w => w.pois != null && w.pois.Any(a => a.gnr == selFilterVal || selFilterVal == 0) 
                                 && w.pois.Any(a => selKatId == 0 || (a.themen != null && a.themen.Any(b => Convert.ToInt32(b.katid) == selKatId)))))
                             {
                                 var poikat = new gem2go.data.sql.poiKat();
@@ -326,7 +326,7 @@ namespace Gem2Go.views
 
             // Pins use the same municipality and theme filters as the list, but tested on each poi
             // rather than on the category. Pois without both coordinates are skipped.
-            foreach (var item in this.Items.Select(x=>((poiKat)x).pois.Where(w=> (w.onrGnrAsInt == this.selFilterVal || this.selFilterVal == 0) 
+            foreach (var item in this.Items.Where(x => ((poiKat)x).pois != null).Select(x=>((poiKat)x).pois.Where(w=> (w.onrGnrAsInt == this.selFilterVal || this.selFilterVal == 0) 
                             && (this.selFilterValThema == 0 || (w.themen != null && w.themen.Any(a => Convert.ToInt32(a.katid) == this.selFilterValThema))))))
             {
                 foreach (var d in item) {
