@@ -323,9 +323,9 @@ namespace Gem2Go.views
 
 						addContainer(ContainerType.ListOnDetail, lvPois);
 
-						// This adds the start/destination grid from the address section again, or
-						// the details table when that section did not run.
-						addContainer(ContainerType.Content, gridDetailTable);
+						// The last built grid is added here only when it has rows and is not on
+						// the page yet.
+						if (gridDetailTable.Parent == null && gridDetailTable.Children.Count > 0) addContainer(ContainerType.Content, gridDetailTable);
 					}
 
 					try
@@ -338,18 +338,18 @@ namespace Gem2Go.views
 							double routelength = 0;
 							var detailsteps = 1;
 							// The route length sums the distances from each kept point to the
-							// polygon entry at a running index. The index counts only points that
-							// pass the NaN filter, so once a point is skipped, later pairs no
-							// longer join neighbouring points. Distance2Postition's result is
+							// next kept point. Points failing the NaN filter are skipped before
+							// pairing. Distance2Postition's result is
 							// multiplied by 1000, so the sum is in metres.
-							foreach (var position in itemData.polygon.Where(w => (!Double.IsNaN(w.Latitude) && !Double.IsNaN(w.Longitude))))
+							var validPoints = itemData.polygon.Where(w => (!Double.IsNaN(w.Latitude) && !Double.IsNaN(w.Longitude))).ToList();
+							foreach (var position in validPoints)
 							{
 								// The last point has no successor, so it adds no distance; this
-								// check also keeps polygon[detailsteps] inside the list.
-								if (detailsteps < itemData.polygon.Count) //letzter nicht
+								// check also keeps validPoints[detailsteps] inside the list.
+								if (detailsteps < validPoints.Count) //letzter nicht
 								{
 									var d = gpsTools.Distance2Postition(position.Latitude, position.Longitude,
-																		itemData.polygon[detailsteps].Latitude, itemData.polygon[detailsteps].Longitude) * 1000;
+																		validPoints[detailsteps].Latitude, validPoints[detailsteps].Longitude) * 1000;
 									routelength += d;
 								}
 								detailsteps++;
