@@ -147,6 +147,8 @@ namespace Gem2Go.views
                     // exceptions inside are not observed here.
                     Task.Factory.StartNew(async () =>
                     {
+                        try
+                        {
                         // In kiosk mode only one municipality's settings are marked stale and
                         // UpdateFavs gets a null sender instead of a favourites list.
                         if (App.KioskGnr > 0)
@@ -187,6 +189,14 @@ namespace Gem2Go.views
                                 this.UpdateFavs(Favorites, null);
                             });
 
+                        }
+                        }
+                        catch (Exception)
+                        {
+                            Device.BeginInvokeOnMainThread(() =>
+                            {
+                                busyLoader.setLoading(false);
+                            });
                         }
                     });
                 }
