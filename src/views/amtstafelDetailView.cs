@@ -323,10 +323,13 @@ namespace Gem2Go.views
             int grid_rows_to_load = (int)System.Math.Ceiling(bot_end / (LayoutSettings.appContainerWidth / 2d));
             for (int i = 0; i < grid_rows_to_load*2 && i < fotoContainer.Children.Count; i++)
             {
-                // Only tiles without a URL are filled. Children index i is matched to itemData[i],
-                // which fits the unfiltered order filled by FillList(itemData).
+                // Only tiles without a URL are filled. Each tile's notice is taken from the tap
+                // gesture parameter set in FillList, so filtered lists match too.
                 if (string.IsNullOrEmpty(((CachedImage)fotoContainer.Children[i]).UrlSource))
-                    ((CachedImage)fotoContainer.Children[i]).UrlSource = itemData[i].getResizedImageUrl(itemData[i].Foto, image_size, image_size, true);
+                {
+                    data.sql.amtstafelItem tileItem = (data.sql.amtstafelItem)((TapGestureRecognizer)fotoContainer.Children[i].GestureRecognizers[0]).CommandParameter;
+                    ((CachedImage)fotoContainer.Children[i]).UrlSource = tileItem.getResizedImageUrl(tileItem.Foto, image_size, image_size, true);
+                }
             }
         }
     }
