@@ -132,9 +132,9 @@ namespace Gem2Go.views
 							// Each selection rebuilds the list from the downloaded notices instead
 							// of narrowing the current items.
 							Items.Clear ();
-							// Notices without a category list are left out here, even when "all"
-							// is chosen, though the unfiltered branch shows them.
-							foreach (var amtstafel in amtstafellist.Where (w => w.typolist != null && (w.typolist.Any (a => a.onrAsInt.Equals (selTypoOnr)) || selTypoOnr == 0)))
+							// Notices without a category list are shown only when "all"
+							// is chosen, as in the unfiltered branch.
+							foreach (var amtstafel in amtstafellist.Where (w => selTypoOnr == 0 || (w.typolist != null && w.typolist.Any (a => a.onrAsInt.Equals (selTypoOnr)))))
 							{
 								var listItem = new amtstafelItem ();
 								listItem.SubTitleFormat = AppResourceTexts.lblAmtstafelAushangVom;

@@ -212,10 +212,11 @@ namespace Gem2Go.Tests
             Shows("Liste Musterdorf", "maria.gruber@musterdorf.example");
         }
 
-        // Rule: the category filter shows with two categories or more ("Alle" first), and then
-        // leaves out the notices without a category; with one category the list shows every notice.
+        // Rule: the category filter shows with two categories or more ("Alle" first), and "Alle"
+        // lists every notice, those without a category too; with one category the list shows every
+        // notice.
         [Theory]
-        [InlineData("Amtstafel", true, "Verordnung über die Hundehaltung", "Ausschreibung Schneeräumung Gemeindestraßen")]
+        [InlineData("Amtstafel", true, "Ausschreibung Schneeräumung Gemeindestraßen", null)]
         [InlineData("Amtstafel der Region", false, "Regionalverband: Sitzungstermine 2027", null)]
         public void CategoryFilterShowsWithSeveralCategories(string tile, bool filter, string shown, string notShown)
         {
