@@ -432,7 +432,7 @@ namespace Gem2Go.views
                             // Awards on the other routes are checked too, each against its own
                             // route's points, so congratulations also appear for routes not
                             // currently shown.
-                            foreach (awardItem item in awardList.Where(x => !x.routesonr.Equals(selOnr)))
+                            foreach (awardItem item in awardList.Where(x => !x.routesonr.Equals(selOnr)).GroupBy(x => x.routesonr).Select(g => g.First()))
                             {
                                 int punkteRoute = 0;
 
