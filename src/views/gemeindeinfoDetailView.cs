@@ -248,7 +248,7 @@ namespace Gem2Go.views
                             this.addContainer(ContainerType.Line, LayoutSettings.getLayoutLine());
                         first = true;
 
-						if (itemData.Latitude != double.NaN  && itemData.Longitude != double.NaN)
+						if (!Double.IsNaN(itemData.Latitude) && !Double.IsNaN(itemData.Longitude))
 						{
 							this.addContainer(ContainerType.Content, ViewContainer.GetMap(
 								new mapViewDataPin()
