@@ -277,6 +277,11 @@ namespace Gem2Go.views
                 bool SetPushStreet = SqlDatabase.gemeindeStrassenItemGet(connection.Gnr) == null;
                 Device.BeginInvokeOnMainThread(() =>
                 {
+                    if (this.strassenListe == null)
+                    {
+                        App.GetMessageBoxDialog(AppResourceTexts.dlgTitleError, AppResourceTexts.dlgErrCouldNotLoadData, App.MessageBoxButtons.Ok, null);
+                        return;
+                    }
                     // Add the"Strassen" and "Hausnummer" Dropdown lists to the screen
                     Grid slActionBlock = new Grid();
                     slActionBlock.BackgroundColor = LayoutSettings.getLayoutColor(LayoutSettings.LayoutColor.BackgroundAction);
