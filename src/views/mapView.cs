@@ -1306,12 +1306,15 @@ namespace Gem2Go.views
                 }
 
                 // Starting T twice would throw, because a Task can be started only once. This path
-                // assumes the GPS loop has not been started yet by a tap on the GPS bar.
+                // starts the GPS loop only if it has not been started yet by a tap on the GPS bar.
                 if (App.CheckPermission(new App.AppPermission[] { App.AppPermission.Location }, true)){
                     if (App.GetGpsLocation(false) != null)
                     {
-                        RunTask = true;
-                        T.Start();
+                        if (T != null && T.Status == TaskStatus.Created)
+                        {
+                            RunTask = true;
+                            T.Start();
+                        }
                     }
                     else
                     {
