@@ -148,9 +148,8 @@ namespace Gem2Go.views
                             btnStartTranscation.Clicked += async (object sender, EventArgs e) =>
                             {
                                 // lvPraemien is only created when the card has rewards. With an
-                                // empty list this line would dereference null, and the click would
-                                // end with an exception rather than the category message.
-                                if (lvPraemien.SelectedItem != null && !string.IsNullOrEmpty(connection.SessionId))
+                                // empty list the category message is shown.
+                                if (lvPraemien != null && lvPraemien.SelectedItem != null && !string.IsNullOrEmpty(connection.SessionId))
                                 {
                                     try
                                     {
