@@ -384,7 +384,7 @@ namespace Gem2Go.views
                     lvPois.ItemsSource = poisShow;
 
                     if (Device.RuntimePlatform == Device.iOS)
-                        lvPois.HeightRequest = lvPois.RowHeight * poisShow.Count(); //Bugfix weil auf iOS der Listview das Layout nicht anpasst.
+                        lvPois.HeightRequest = lvPois.RowHeight * (poisShow != null ? poisShow.Count() : 0); //Bugfix weil auf iOS der Listview das Layout nicht anpasst.
                     
                     // Vorbelegung des Filters
                     if(gmdFilter != null && gmdFilter.Count > 2)
