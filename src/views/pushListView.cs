@@ -257,6 +257,8 @@ namespace Gem2Go.views
                                 hnrList.Add(d);
                             }
                         }
+                        else
+                            StrassenList = null;
                     }
                 }
             }
