@@ -32,6 +32,7 @@ namespace Gem2Go.views
 
         private StackLayout slFragen = new StackLayout();
         private List<string> answers = null;
+        private List<string> allAnswers = null;
         private List<EntryRender> entries = null;
         private List<PushSwitch> checkboxes = null;
         private int typId = 0;
@@ -89,13 +90,13 @@ namespace Gem2Go.views
                         bool bPassed = true;
 
 						// Fill-in type: each entry must equal the answer at the same position,
-						// trimmed and case-insensitively. entries and answers line up because both
+						// trimmed and case-insensitively. entries and allAnswers line up because both
 						// come from the same @{...} markers.
 						if (typId == 6952 && entries.Any())//eingabe text
 						{
                             for (int i = 0; i < entries.Count; i++)
                             {
-                                if (entries[i].Text == null || !entries[i].Text.Trim().ToLower().Equals(answers[i].Trim().ToLower()))
+                                if (entries[i].Text == null || !entries[i].Text.Trim().ToLower().Equals(allAnswers[i].Trim().ToLower()))
                                 {
                                     bPassed = false;
                                     entries[i].BackgroundColor = Color.Red;
@@ -106,7 +107,7 @@ namespace Gem2Go.views
                                 }
                             }
 						}
-                        else if (checkboxes.Any()) 
+                        else if (checkboxes != null && checkboxes.Any()) 
                         {
                             foreach (var checkbox in checkboxes)
                             {
@@ -190,6 +191,7 @@ namespace Gem2Go.views
 		            slFragen.Children.Add(vl);
 		
 		            entries = new List<EntryRender>();
+		            allAnswers = new List<string>();
 		            checkboxes = new List<PushSwitch>();
 		
 		            foreach (var item in frageItem.Antworten)
@@ -198,7 +200,7 @@ namespace Gem2Go.views
 			            sst = item.Antwort;		
 						
 			            // answers is replaced for every answer item, so after the loop it holds
-			            // only the gaps of the last item; the check on click relies on that.
+			            // only the gaps of the last item; allAnswers collects the gaps of all items.
 			            answers = new List<string>();
 			            Regex.Split(sst, @"@{(.*?)}");
 			            MatchCollection matchList = new Regex(@"@{(.*?)}", RegexOptions.IgnoreCase).Matches(sst);
@@ -211,6 +213,7 @@ namespace Gem2Go.views
                             answers.Insert(0, matchList[i].Groups[1].Value);
 				            sst = sst.Remove(matchList[i].Groups[1].Index, matchList[i].Groups[1].Length);
 			            }
+			            allAnswers.AddRange(answers);
 						
 			            if (frageItem.Typ != 6952)
 						{
