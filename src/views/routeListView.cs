@@ -390,9 +390,9 @@ namespace Gem2Go.views
                                 // municipality and the theme filter are kept. Both conditions are
                                 // checked separately, so a category passes when one route matches
                                 // the municipality and another route matches the theme. An entry
-                                // whose routes list is null would throw here, unlike the flatten
-                                // step that skips those entries.
-                                foreach (jsonRoutesKatListItem w in routelist.Where(w => w.routes.Any(a => a.gnr == selFilterVal || selFilterVal == 0)
+                                // whose routes list is null is skipped, like in the flatten
+                                // step.
+                                foreach (jsonRoutesKatListItem w in routelist.Where(w => w.routes != null && w.routes.Any(a => a.gnr == selFilterVal || selFilterVal == 0)
                                                                                         && w.routes.Any(a => selFilterValThema == 0 || (a.themen != null && a.themen.Any(b => System.Convert.ToInt32(b.katid) == selFilterValThema)))))
                                 {
                                     routesKatListItem itm = new routesKatListItem();
@@ -486,7 +486,7 @@ namespace Gem2Go.views
                                 // from the argument selKatId while the municipality comes from the
                                 // stored selFilterVal. Both filters therefore stay in effect after
                                 // either one changes.
-                                foreach (jsonRoutesKatListItem w in routelist.Where(w => w.routes.Any(a => a.gnr == selFilterVal || selFilterVal == 0)
+                                foreach (jsonRoutesKatListItem w in routelist.Where(w => w.routes != null && w.routes.Any(a => a.gnr == selFilterVal || selFilterVal == 0)
                                                                                         && w.routes.Any(a => selKatId == 0 || (a.themen != null && a.themen.Any(c => System.Convert.ToInt32(c.katid) == selKatId)))))
                                 {
                                     routesKatListItem itm = new routesKatListItem();
