@@ -355,7 +355,8 @@ namespace Gem2Go.views
                         addContainer(ContainerType.ListOnDetail, lvPois);
                         // gridInfo holds whichever info grid was built last. That is the
                         // start/destination grid if its block ran, otherwise the details grid.
-                        addContainer(ContainerType.Content, gridInfo, true, false);
+                        if (gridInfo.Children.Count > 0 && gridInfo.Parent == null)
+                            addContainer(ContainerType.Content, gridInfo, true, false);
                         #endregion POIs
                     }
                     // With no start coordinates, the map button is still shown if there is a route
