@@ -19,8 +19,8 @@ namespace Gem2Go.views
         /// </summary>
         private int totalPoints;
         /// <summary>
-        /// Points the user has earned so far. Each load adds to it and never resets it, so a second
-        /// load in the same instance counts the earned points twice.
+        /// Points the user has earned so far. Each load resets it before summing the earned points
+        /// of the listed routes.
         /// </summary>
         private int userPointsTotal;
         /// <summary>
@@ -171,6 +171,7 @@ namespace Gem2Go.views
                     // records are checked against these further down.
                     List<int> routesOnrs = new List<int>();
                     Items.Clear();
+                    userPointsTotal = 0;
                     List<schnitzeljagdUserPunkteItem> pkBezogen = SqlDatabase.SchnitzelJagdList(connection.Gnr, SqlDatabase.getSetting<string>(0, userSetting.SettingType.schnitzeljagdname, ""), SqlDatabase.getSetting<string>(0, userSetting.SettingType.userkey, ""));
                     foreach (jsonRouteListItem route in sjlist[0].routes)
                     {
