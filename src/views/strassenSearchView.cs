@@ -18,6 +18,7 @@ namespace Gem2Go.views
         Gem2GoHttpConnection conn;
         List<jsonPushStrassen> StrassenItem;
         busyIndicatorView busyView;
+        int searchVersion;
 
 
         public strassenSearchView(busyIndicatorView view)
@@ -33,8 +34,9 @@ namespace Gem2Go.views
             {
                 // The request runs off the UI thread because it blocks on Result below; every
                 // change of three or more characters starts its own request and none is cancelled,
-                // so results may arrive out of order and the last response to finish fills the
-                // list.
+                // but only the response of the most recent request fills the list.
+                int version = ++searchVersion;
+                string searchText = entrySearch.Text;
                 Task.Factory.StartNew(() =>
                 {
 
@@ -43,18 +45,22 @@ namespace Gem2Go.views
                     busyView.setLoading(true);
                 });
 
-                // The search text is read here on the background thread, so it can already differ
-                // from the text that raised this event. The shared field StrassenItem is
-                // overwritten by whichever request finishes.
-                StrassenItem = conn.getDataList<jsonPushStrassen>(
+                // The search text was read on the UI thread when this event was raised. The shared
+                // field StrassenItem is set on the main thread only by the most recent request.
+                List<jsonPushStrassen> result = conn.getDataList<jsonPushStrassen>(
                     Gem2GoHttpConnection.Gem2GoFunktion.getPushStreetsJson.ToString(),
-                    new KeyValuePair<String, String>("search", entrySearch.Text)
+                    new KeyValuePair<String, String>("search", searchText)
                 ).Result;
 
                 // Label visibility, ItemsSource and the busy indicator belong to the UI, so they
                 // are changed only through the main thread.
                 Device.BeginInvokeOnMainThread(() =>
                 {
+                    if (version != searchVersion)
+                    {
+                        return;
+                    }
+                    StrassenItem = result;
                     // The hint disappears after the first completed search and is never shown
                     // again, even when that search returns nothing.
                     lblStrassenPushHeader.IsVisible = false;
