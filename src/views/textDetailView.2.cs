@@ -46,8 +46,10 @@ namespace Gem2Go.views
             else
             {
                 // The list endpoint is used for any other detail type and only its first entry is
-                // shown; an empty list makes text[0] throw on the main thread.
+                // shown; an empty or missing list shows nothing.
                 List<jsonTextListItem> text = connection.getDataList<jsonTextListItem>(this.detailType.ToString(), data.navParams).Result;
+                if (text == null || text.Count == 0)
+                    return;
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     textItem textItem = new textItem();
