@@ -289,10 +289,15 @@ namespace Gem2Go.views {
 									this.textChangedTimeout = 8;
 								} else {
 
-									// A null result leaves the loading indicator running and the
+									// A failed request stops the loading indicator and leaves the
 									// list empty. The countdown stays at int.MaxValue until the
 									// text or a filter changes.
-									if (searchResult != null) {
+									if (searchResult == null) {
+										Device.BeginInvokeOnMainThread( () => {
+											this.alLoading.IsVisible = false;
+											this.loading.IsRunning = false;
+										});
+									} else {
 
 										// The list and the indicator are UI elements, so they are
 										// updated on the main thread. The task runs off it.
@@ -320,6 +325,10 @@ namespace Gem2Go.views {
 									}
 								}
 							} catch (Exception) {
+								Device.BeginInvokeOnMainThread( () => {
+									this.alLoading.IsVisible = false;
+									this.loading.IsRunning = false;
+								});
 							}
 						});
 						taskSearch.Start();
