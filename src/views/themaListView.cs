@@ -56,9 +56,9 @@ namespace Gem2Go.views
         /// listed here (a topic of a category list) opens the topic's places and routes.
         /// </summary>
         protected override Gem2GoHttpConnection.Gem2GoFunktion ItemTappedFunction()
-                => _loaderData.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.getNodeGruppenPoisByTextsuche ? Gem2GoHttpConnection.Gem2GoFunktion.getThemaPoisRoutes :
-            _loaderData.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.getNodeGruppenRoutesByTextsuche ? Gem2GoHttpConnection.Gem2GoFunktion.getThemaPois :
-            _loaderData.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.getThemenPoisRoutes ? Gem2GoHttpConnection.Gem2GoFunktion.getThemaRoutes :
+                => _loaderData.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.getNodeGruppenPoisByTextsuche ? Gem2GoHttpConnection.Gem2GoFunktion.getThemaPois :
+            _loaderData.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.getNodeGruppenRoutesByTextsuche ? Gem2GoHttpConnection.Gem2GoFunktion.getThemaRoutes :
+            _loaderData.Funktion == Gem2GoHttpConnection.Gem2GoFunktion.getThemenPoisRoutes ? Gem2GoHttpConnection.Gem2GoFunktion.getThemaPoisRoutes :
             Gem2GoHttpConnection.Gem2GoFunktion.getThemaPoisRoutes;
 
         protected override void DoSwitchContent(object sender, EventArgs e)
