@@ -217,6 +217,7 @@ namespace Gem2Go.views
                     }
                     // Age groups come from the same response entry as the visitor types. Only
                     // usertyps was checked for null above.
+                    if (auth[0].userages != null)
                     foreach (jsonAuthentificationTyp typ in auth[0].userages)
                     {
                         filProfAlterTyp.Add(new TerminFilter.FilterButton(typ.bez, typ.typid, true));
