@@ -61,8 +61,8 @@ namespace Gem2Go.views
                 var filterList = veranstaltunglist.GroupBy(x => new { id = x.onrGnrAsInt });
                 var filterListVaGnr = veranstaltunglist.GroupBy(x => new { id = x.vagnr });
 
-                if ((FavoritenView.gemeinden != null && filterList != null && filterList.Count() > 1)
-                    || (filterListVaGnr != null && filterListVaGnr.Count() > 1))
+                if (FavoritenView.gemeinden != null && ((filterList != null && filterList.Count() > 1)
+                    || (filterListVaGnr != null && filterListVaGnr.Count() > 1)))
                 {
                     var lstGmd = FavoritenView.gemeinden.Where(w => ((filterList != null && filterList.Any(a => a.Key.id.Equals(w.Gnr)))
                                                                      || (filterListVaGnr != null && filterListVaGnr.Any(a => a.Key.id.Equals(w.Gnr)))))
@@ -222,6 +222,7 @@ namespace Gem2Go.views
                         selGmd = ((List<ListBoxHelper.ListBoxEntry>)(lvVaFilter.ItemsSource)).FirstOrDefault();
                     }
 
+                    selGnr = (int)selGmd.Value;
                     var dtNow = DateTime.Now;
                     // Picks the narrowest period that has events, in the order today, two days,
                     // weekend; if none has any, the value stays -1 ("all").
@@ -257,6 +258,7 @@ namespace Gem2Go.views
                                 selGmd = ((List<ListBoxHelper.ListBoxEntry>)(lvVaFilter.ItemsSource)).FirstOrDefault();
                             }
 
+                            selGnr = (int)selGmd.Value;
                             dtNow = DateTime.Now;
                             if (FilteredList(veranstaltunglist, selGnr, 0).Any())
                             {
