@@ -89,7 +89,7 @@ namespace gem2go.data
             VorlagenBasicView_ACTIVETIME, VorlagenBasicView_SS, WebDetail, Wissenswertes, WLANCheck, Zeitung,
             ZeitungArchiv, Zusatzseite_List, Zusatzseite_View, Zusatzseiten_Stadt_List, Zustaendigkeit_AbtList,
             Zustaendigkeit_Detail,
-            // the ZenteRo views' names (DESIGN.md joins ZenteRoFunktion onto this enum)
+            // the ZenteRo views' names (ZenteRoFunktion's names, joined onto this enum)
             list_zentero_CalenderList, list_zentero_CalenderList_3_Termin_From_Day,
             list_zentero_CalenderList_From_Day, list_zentero_CalenderListExt, list_zentero_FotogalerieFotos,
             list_zentero_Fotogalerien, list_zentero_GelbeSeite, list_zentero_Neuigkeiten,
@@ -132,7 +132,7 @@ namespace gem2go.data
         }
 
         /// <summary>
-        /// Until when the server's access token holds; the protocol (DESIGN.md) has no token, so
+        /// Until when the server's access token holds; the server's protocol has no token, so
         /// it never runs out.
         /// </summary>
         public static DateTime TokenValidUntil

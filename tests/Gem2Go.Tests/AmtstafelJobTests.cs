@@ -11,7 +11,7 @@ using static Gem2Go.Tests.AppDriver;
 
 namespace Gem2Go.Tests
 {
-    // Step 14: the notice board (list with its category filter, picture grid), the SOLNOREN notice
+    // The notice board (list with its category filter, picture grid), the SOLNOREN notice
     // board and council decisions, session minutes, regulations and committees, opened from the
     // tiles of stubs/server/data/getGemeindeDetail_99001.xml / _99002.xml.
     public class AmtstafelJobTests
@@ -86,7 +86,7 @@ namespace Gem2Go.Tests
             return Descendants(Descendants(Application.Current.MainPage).OfType<amtstafelDetailView>().Last()).OfType<CachedImage>().Where(i => i.GestureRecognizers.OfType<TapGestureRecognizer>().Any()).ToList();
         }
 
-        // Job 1: the notice board list, its category filter and a notice with its file.
+        // The notice board list, its category filter and a notice with its file.
         [Fact]
         public void NoticeBoardListFiltersByCategoryAndOpensANoticeWithItsFile()
         {
@@ -112,7 +112,7 @@ namespace Gem2Go.Tests
             AsSoonAsShown(() => Assert.Equal(new[] { "https://musterdorf.example/amtstafel/kundmachung-gr-1218.pdf" }, opened));
         }
 
-        // Job 1: the picture-grid board (Beispielstadt's tile has list image type 8500) opens a
+        // The picture-grid board (Beispielstadt's tile has list image type 8500) opens a
         // notice from its picture.
         [Fact]
         public void PictureGridBoardOpensTheNoticeOfAPicture()
@@ -132,7 +132,7 @@ namespace Gem2Go.Tests
             Shows("(Kundmachung Budget 2027)", "(Stelle: Mitarbeiter/in Bauhof)");
         }
 
-        // Job 2: with SOLNOREN, the notice board by categories, a category's documents and a
+        // With SOLNOREN, the notice board by categories, a category's documents and a
         // document with its attachments.
         [Fact]
         public void SolnorenNoticeBoardOpensACategorysDocumentWithItsAttachments()
@@ -158,7 +158,7 @@ namespace Gem2Go.Tests
             });
         }
 
-        // Job 2: with SOLNOREN, council decisions with the department and year filters, and a
+        // With SOLNOREN, council decisions with the department and year filters, and a
         // decision.
         [Fact]
         public void SolnorenDecisionsFilterByDepartmentAndYearAndOpenADecision()
@@ -185,7 +185,7 @@ namespace Gem2Go.Tests
             });
         }
 
-        // Job 3: session minutes, regulations, committees and a member's person page.
+        // Session minutes, regulations, committees and a member's person page.
         [Fact]
         public void MinutesRegulationsAndACommitteesMemberOpenTheirPages()
         {

@@ -12,7 +12,7 @@ using static Gem2Go.Tests.AppDriver;
 namespace Gem2Go.Tests
 {
     /// <summary>
-    /// Step 16: the yellow pages and trades, municipal businesses, property listings, job offers,
+    /// The yellow pages and trades, municipal businesses, property listings, job offers,
     /// on-duty services, emergency numbers and lost and found, from Musterdorf's tiles; and the
     /// open state, distance and filter rules they rest on.
     /// </summary>

@@ -10,7 +10,7 @@ using static Gem2Go.Tests.AppDriver;
 
 namespace Gem2Go.Tests
 {
-    // Step 22: the bonus card (pcardDetailView, its login and the driver's rides), the prepaid card's
+    // The bonus card (pcardDetailView, its login and the driver's rides), the prepaid card's
     // balance (shoppingcardView, through the balance service's route on the server stand-in) and the QR
     // scanner of the settings list. Accounts: stubs/server/data/Benutzerkonten.json, cards: pcardView.json,
     // prepaid cards: PayLifeBalanceInquiry.json.
@@ -67,7 +67,7 @@ namespace Gem2Go.Tests
             return Platform.Run(() => SqlDatabase.transaktionGet(gnr, driver));
         }
 
-        // Job 1: a card holder logs in and shows the QR code a driver scans.
+        // A card holder logs in and shows the QR code a driver scans.
         [Fact]
         public void CardHolderLogsInAndShowsHerQrCode()
         {
@@ -78,7 +78,7 @@ namespace Gem2Go.Tests
             Assert.Equal("anna.berger", Platform.Run(() => SqlDatabase.userLoginGet(99001)).UserName);
         }
 
-        // Job 1: a driver scans the passenger's code, chooses a bonus, starts the ride (kept on the
+        // A driver scans the passenger's code, chooses a bonus, starts the ride (kept on the
         // device under the number the server gave) and stops it, which leads back to the scanner.
         [Fact]
         public void DriverScansAPassengerAndStartsAndStopsARide()
@@ -103,7 +103,7 @@ namespace Gem2Go.Tests
             Assert.Null(StoredRide(99001, 31));
         }
 
-        // Job 1: logout ends the session on the server and shows the login form again.
+        // Logout ends the session on the server and shows the login form again.
         [Fact]
         public void LogoutEndsTheSession()
         {
@@ -119,7 +119,7 @@ namespace Gem2Go.Tests
             Assert.Equal("[]", card);
         }
 
-        // Job 2: card number and control number give the balance and the receipts; the numbers are
+        // Card number and control number give the balance and the receipts; the numbers are
         // kept for the next check of the day.
         [Fact]
         public void PrepaidCardShowsItsBalanceAndReceipts()
@@ -137,7 +137,7 @@ namespace Gem2Go.Tests
             Shows("Kartennummer\n[6900000000000001234]", "Kontrollnummer\n[482913]");
         }
 
-        // Job 2: a scanned barcode fills the numbers; a card without receipts shows the balance only.
+        // A scanned barcode fills the numbers; a card without receipts shows the balance only.
         [Fact]
         public void ScannedBarcodeGivesTheBalance()
         {
@@ -192,7 +192,7 @@ namespace Gem2Go.Tests
                 Shows("dialog: Hinweis\n  Der erkannte Code wird leider nicht unterstützt!", "Kartennummer\n[]");
         }
 
-        // Job 3: the settings list's scanner opens a scanned app link's screen and refuses other text.
+        // The settings list's scanner opens a scanned app link's screen and refuses other text.
         [Fact]
         public void SettingsScannerOpensAnAppLinkAndRefusesOtherText()
         {

@@ -12,7 +12,7 @@ using static Gem2Go.Tests.AppDriver;
 
 namespace Gem2Go.Tests
 {
-    // Step 23: the enquiry form (anfrageDetailView; Musterdorf has the extended form with categories,
+    // The enquiry form (anfrageDetailView; Musterdorf has the extended form with categories,
     // photos and map, Beispielstadt the plain one with the address required), my enquiries with their
     // answers and the reply, and the citizen login (loginDetailView). Content:
     // stubs/server/data/AnfrageList.json, ANFRAGE.json, GETTYPO.json, Benutzerkonten.json.
@@ -72,7 +72,7 @@ namespace Gem2Go.Tests
                     yield return inner;
         }
 
-        // Job 1: the extended form with category, photo and GPS position is sent; the answer push is
+        // The extended form with category, photo and GPS position is sent; the answer push is
         // subscribed; the enquiry then stands in my enquiries and opens there.
         [Fact]
         public void EnquiryWithCategoryPhotoAndPositionIsSentAndListed()
@@ -111,7 +111,7 @@ namespace Gem2Go.Tests
             Shows("Die Laterne vor Hausnummer 5 brennt nicht.", "pin: Laterne defekt (48.2005,16.3701)", "Kategorie\nStraßenbeleuchtung", "- laterne.jpg");
         }
 
-        // Job 1: the plain form (no categories, photos or map) is sent with its thanks.
+        // The plain form (no categories, photos or map) is sent with its thanks.
         [Fact]
         public void PlainEnquiryIsSent()
         {
@@ -129,7 +129,7 @@ namespace Gem2Go.Tests
             Assert.Equal(("Parkstraße 3, 8010 Beispielstadt", 0, JTokenType.Null), ((string)sent["anschrift"], (int)sent["typoOnr"], sent["latitude"].Type));
         }
 
-        // Job 2: my enquiries → an enquiry with its category, text, place, file and answers → reply to
+        // My enquiries → an enquiry with its category, text, place, file and answers → reply to
         // an answer (the form prefilled), which the server gets for that enquiry and answer.
         [Fact]
         public void MyEnquiryShowsItsAnswersAndTakesAReply()
@@ -153,7 +153,7 @@ namespace Gem2Go.Tests
             Assert.Equal((801, 8011, 71, "Danke, es passt jetzt."), ((int)reply["anfrageOnr"], (int)reply["antwortOnr"], (int)reply["typoOnr"], (string)reply["anfrage"]));
         }
 
-        // Job 2: an enquiry without category, place, files or answers shows its text only.
+        // An enquiry without category, place, files or answers shows its text only.
         [Fact]
         public void AnEnquiryWithoutAnswersShowsItsText()
         {
@@ -166,7 +166,7 @@ namespace Gem2Go.Tests
             ShowsNot("map at");
         }
 
-        // Job 3: the citizen logs in, is shown as logged in (also when the login is opened again, and
+        // The citizen logs in, is shown as logged in (also when the login is opened again, and
         // the bonus card takes the session), and logs out, which ends the session on the server.
         [Fact]
         public void CitizenLogsInAndOut()

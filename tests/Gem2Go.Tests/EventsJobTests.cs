@@ -18,7 +18,7 @@ using static Gem2Go.Tests.AppDriver;
 namespace Gem2Go.Tests
 {
     /// <summary>
-    /// Step 13: events and calendars (stubs/server/data/Veranstaltung*.json, Kalender*.json,
+    /// Events and calendars (stubs/server/data/Veranstaltung*.json, Kalender*.json,
     /// tourinfo_*.json, AmtlichesTermine_*.json, termineVorschlag*.json), and the date filters,
     /// reminder tags and date texts they rest on.
     /// </summary>

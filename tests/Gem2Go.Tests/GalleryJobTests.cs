@@ -10,7 +10,7 @@ using static Gem2Go.Tests.AppDriver;
 namespace Gem2Go.Tests
 {
     /// <summary>
-    /// Step 17: photo galleries and videos of Musterdorf (tiles of getGemeindeDetail_99001.xml,
+    /// Photo galleries and videos of Musterdorf (tiles of getGemeindeDetail_99001.xml,
     /// content of stubs/server/data/FotogalerieList.json, FotogalerieView.json, fotoinfo.json,
     /// videoList.json, videoView.json).
     /// </summary>

@@ -14,7 +14,7 @@ using static Gem2Go.Tests.AppDriver;
 namespace Gem2Go.Tests
 {
     /// <summary>
-    /// Step 20: the scavenger hunt (list, stations, GPS/beacon/QR/quiz, stop, reset), nickname login,
+    /// The scavenger hunt (list, stations, GPS/beacon/QR/quiz, stop, reset), nickname login,
     /// ranking, awards and beacons, on the hunts of stubs/server/data/Schnitzel.json.
     /// </summary>
     public class HuntJobTests
@@ -120,7 +120,7 @@ namespace Gem2Go.Tests
             });
         }
 
-        // Job 1: the hunts with their points, the help text, a hunt's stations and a station's place.
+        // The hunts with their points, the help text, a hunt's stations and a station's place.
         [Fact]
         public void HuntsListShowsPointsHelpAndAHuntsStations()
         {
@@ -140,7 +140,7 @@ namespace Gem2Go.Tests
             Shows("Die Linde am Anger ist über 300 Jahre alt.", "Angerweg 2", "pin: Alte Linde");
         }
 
-        // Job 1: the started hunt follows the GPS position, finds the station there; stop ends it.
+        // The started hunt follows the GPS position, finds the station there; stop ends it.
         [Fact]
         public void StartedHuntFindsTheStationAtThePhonesPositionAndStopEndsIt()
         {
@@ -163,7 +163,7 @@ namespace Gem2Go.Tests
             }, (47.2061, 15.3312));
         }
 
-        // Job 1: a found station's page awards its points and leads to the QR scanner, whose code
+        // A found station's page awards its points and leads to the QR scanner, whose code
         // unlocks the next station.
         [Fact]
         public void FoundStationLeadsToTheQrScannerWhoseCodeUnlocksAStation()
@@ -187,7 +187,7 @@ namespace Gem2Go.Tests
             Shows("Alte Linde | 5/5 Punkte, Freischalten per GPS", "Dorfbrunnen | 5/5 Punkte, Freischalten per QR-Code");
         }
 
-        // Job 1: the quiz at a station: the hunt opens it there, a wrong answer is refused, the
+        // The quiz at a station: the hunt opens it there, a wrong answer is refused, the
         // right one unlocks the station.
         [Fact]
         public void QuizAtAStationIsCheckedAndTheRightAnswerUnlocksTheStation()
@@ -212,7 +212,7 @@ namespace Gem2Go.Tests
             }, (47.2071, 15.3325));
         }
 
-        // Job 1: reset (resetSchnitzeJagd) starts a finished hunt over: the server is told, the
+        // Reset (resetSchnitzeJagd) starts a finished hunt over: the server is told, the
         // points on the phone are gone, the hunt starts again.
         [Fact]
         public void ResetStartsAFinishedHuntOver()
@@ -229,7 +229,7 @@ namespace Gem2Go.Tests
             Assert.DoesNotContain(Progress(99002), p => p.onrAsInt == 771 && p.userpunkte > 0);
         }
 
-        // Job 2: the nickname login of a hunt with a ranking, and the logout.
+        // The nickname login of a hunt with a ranking, and the logout.
         [Fact]
         public void NicknameLoginAndLogout()
         {
@@ -253,7 +253,7 @@ namespace Gem2Go.Tests
             Assert.Equal("", SqlDatabase.getSetting(0, userSetting.SettingType.LoggedInEmail, "x"));
         }
 
-        // Job 2: a hunt's ranking, best first, with the points; a logged-in player is ranked with
+        // A hunt's ranking, best first, with the points; a logged-in player is ranked with
         // the points of the stations of this hunt they found.
         [Fact]
         public void RankingListsThePlayersBestFirst()
@@ -283,7 +283,7 @@ namespace Gem2Go.Tests
             });
         }
 
-        // Job 2: the awards with their points and the points collected; an award reached pops up,
+        // The awards with their points and the points collected; an award reached pops up,
         // once.
         [Fact]
         public void AwardsShowThePointsAndPopUpWhenOneIsReached()
@@ -306,7 +306,7 @@ namespace Gem2Go.Tests
             }, (47.2061, 15.3312));
         }
 
-        // Job 3: the beacons page starts and stops the scanner; a beacon not near enough opens
+        // The beacons page starts and stops the scanner; a beacon not near enough opens
         // nothing.
         [Fact]
         public void BeaconsPageStartsAndStopsScanning()
@@ -329,7 +329,7 @@ namespace Gem2Go.Tests
             }, null, ("beacon-rathaus", 8.0));
         }
 
-        // Job 3: a beacon reported near enough opens its linked screen.
+        // A beacon reported near enough opens its linked screen.
         [Fact]
         public void NearBeaconOpensItsLinkedScreen()
         {
@@ -343,7 +343,7 @@ namespace Gem2Go.Tests
             }, null, ("beacon-rathaus", 2.0));
         }
 
-        // Job 3: while the app sleeps, a found beacon is a local notification.
+        // While the app sleeps, a found beacon is a local notification.
         [Fact]
         public void BeaconFoundWhileAsleepIsANotification()
         {
@@ -366,7 +366,7 @@ namespace Gem2Go.Tests
             }, null, ("beacon-spielplatz", 1.5));
         }
 
-        // Job 3: a beacon's page, opened by its link.
+        // A beacon's page, opened by its link.
         [Fact]
         public void BeaconDetailShowsTheBeaconAndItsLink()
         {

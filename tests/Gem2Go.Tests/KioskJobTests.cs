@@ -18,7 +18,7 @@ using static Gem2Go.Tests.AppDriver;
 namespace Gem2Go.Tests
 {
     /// <summary>
-    /// Step 24: kiosk mode (the kiosk link, the idle slideshow, documents in the in-app PDF viewer)
+    /// Kiosk mode (the kiosk link, the idle slideshow, documents in the in-app PDF viewer)
     /// and the rules it rests on. The player licence is always refused (setKioskPlayer answers
     /// status 0), so every test runs as an unlicensed kiosk: the kiosk playlist stays behind it.
     /// </summary>

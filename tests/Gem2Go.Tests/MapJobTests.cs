@@ -13,7 +13,7 @@ using static Gem2Go.Tests.AppDriver;
 namespace Gem2Go.Tests
 {
     /// <summary>
-    /// Step 18: places, reviews, routes, topics, sights and the full-text search from Musterdorf's
+    /// Places, reviews, routes, topics, sights and the full-text search from Musterdorf's
     /// tiles; and the average rating and search filter rules they rest on.
     /// </summary>
     public class MapJobTests

@@ -8,7 +8,7 @@ using static Gem2Go.Tests.AppDriver;
 namespace Gem2Go.Tests
 {
     /// <summary>
-    /// Step 18 job 1: the map from the bottom bar with the pins of the screen it was opened from,
+    /// The map from the bottom bar with the pins of the screen it was opened from,
     /// its type (kept), legend, own position, the in-map search (suchekarte) and the AR view.
     /// </summary>
     public class MapViewJobTests

@@ -8,7 +8,7 @@ using static Gem2Go.Tests.AppDriver;
 
 namespace Gem2Go.Tests
 {
-    // Step 11, jobs 3 and 4: a municipality's start page and its tile menu (the menu of
+    // A municipality's start page and its tile menu (the menu of
     // stubs/server/data/getGemeindeDetail_99001.xml).
     public class MenuJobTests
     {

@@ -12,7 +12,7 @@ using static Gem2Go.Tests.AppDriver;
 namespace Gem2Go.Tests
 {
     /// <summary>
-    /// Step 12: news and content pages of Musterdorf (tiles of getGemeindeDetail_99001.xml, content of
+    /// News and content pages of Musterdorf (tiles of getGemeindeDetail_99001.xml, content of
     /// stubs/server/data/NewsList.json, NewsView.json, Zusatzseite_*.json, Zeitung.json, …).
     /// </summary>
     public class NewsJobTests

@@ -10,7 +10,7 @@ using static Gem2Go.Tests.AppDriver;
 
 namespace Gem2Go.Tests
 {
-    // Step 15: people, departments, responsibilities, officials, the town hall's info card and
+    // People, departments, responsibilities, officials, the town hall's info card and
     // office hours, fees, life situations, administrative procedures and funding programmes, opened
     // from the tiles of stubs/server/data/getGemeindeDetail_99001.xml.
     public class PeopleJobTests
@@ -89,7 +89,7 @@ namespace Gem2Go.Tests
             return screen;
         }
 
-        // Job 1: people list -> person: call, mail, save the contact.
+        // People list -> person: call, mail, save the contact.
         [Fact]
         public void PersonPageCallsMailsAndSavesTheContact()
         {
@@ -110,7 +110,7 @@ namespace Gem2Go.Tests
             Assert.Equal("Berger", phone.Contacts[0].Nachname);
         }
 
-        // Job 2: departments list -> department with its staff and links; responsibilities list ->
+        // Departments list -> department with its staff and links; responsibilities list ->
         // responsibility with its persons and forms (file or web).
         [Fact]
         public void DepartmentShowsStaffAndLinksAndResponsibilityItsPersonsAndForms()
@@ -134,7 +134,7 @@ namespace Gem2Go.Tests
             AsSoonAsShown(() => Assert.Equal(new[] { "https://musterdorf.example/system/getdocument.ashx?id=811", "https://formulare.musterdorf.example/anmeldung" }, phone.Opened));
         }
 
-        // Job 3: officials list -> official; the town hall's info card; office hours.
+        // Officials list -> official; the town hall's info card; office hours.
         [Fact]
         public void OfficialInfoCardAndOfficeHoursShowTheirPages()
         {
@@ -154,7 +154,7 @@ namespace Gem2Go.Tests
             Shows("Öffnungszeiten Gemeindeamt", "Donnerstag auch 14 bis 18 Uhr", "Sprechtage", "Telefon: +43 3112 4455-10", "Notar Dr. Klaus Rainer", "Jeden ersten Montag im Monat");
         }
 
-        // Job 4: fees as a tree -> fee.
+        // Fees as a tree -> fee.
         [Fact]
         public void FeeListOpensAFee()
         {
@@ -167,7 +167,7 @@ namespace Gem2Go.Tests
             AsSoonAsShown(() => Assert.Equal(new[] { "https://musterdorf.example/gebuehren/kanal.pdf" }, phone.Opened));
         }
 
-        // Job 4: life situations -> situation with its sub-pages.
+        // Life situations -> situation with its sub-pages.
         [Fact]
         public void LifeSituationOpensItsSubPages()
         {
@@ -181,7 +181,7 @@ namespace Gem2Go.Tests
             Shows("Vom Grundstück zum Eigenheim (Übersicht).");
         }
 
-        // Job 4: administrative procedures with the category filter -> procedure, which opens its
+        // Administrative procedures with the category filter -> procedure, which opens its
         // online form.
         [Fact]
         public void ProcedureOfACategoryOpensItsOnlineForm()
@@ -197,7 +197,7 @@ namespace Gem2Go.Tests
             AsSoonAsShown(() => Assert.Equal(new[] { "https://amtswege.example/musterdorf/bauanzeige" }, phone.Opened));
         }
 
-        // Job 4: funding programmes -> programme with its file, contacts and forms.
+        // Funding programmes -> programme with its file, contacts and forms.
         [Fact]
         public void FundingProgrammeShowsFilesContactsAndForms()
         {

@@ -12,7 +12,7 @@ using static Gem2Go.Tests.EventsJobTests;
 namespace Gem2Go.Tests
 {
     /// <summary>
-    /// Step 19: push settings, notifications and the message centre (stubs/server/data/interessenlist.json,
+    /// Push settings, notifications and the message centre (stubs/server/data/interessenlist.json,
     /// getgemeindepush.json, getStrassenRegister.json, getPushStreetsJson.json, the message centre's
     /// GET_ALL_USERNOTIFICATION_MESSAGES_NOTIFICATION_CENTER.json and the writes that feed it), and the
     /// tag sync and unread count they rest on.

@@ -11,7 +11,7 @@ using static Gem2Go.Tests.AppDriver;
 
 namespace Gem2Go.Tests
 {
-    // Step 11, jobs 7 to 9: the settings list and its screens, sleep and resume, and the visitor
+    // The settings list and its screens, sleep and resume, and the visitor
     // profile the app asks first for IndependentGnr 3091.
     public class SettingsJobTests
     {

@@ -12,7 +12,7 @@ using static Gem2Go.Tests.AppDriver;
 namespace Gem2Go.Tests
 {
     /// <summary>
-    /// Step 21: election results, televoting and the prize draw, on the data of
+    /// Election results, televoting and the prize draw, on the data of
     /// stubs/server/data (ACO_VALECTIONSLISTE, ACO_ELECTIONCHANCE, ACO_SPRENGELDETAIL, TelevotingList,
     /// TelevotingDetail).
     /// </summary>
@@ -23,7 +23,7 @@ namespace Gem2Go.Tests
             return new HttpClient().GetStringAsync(Gem2GoHttpConnection.ServerUrl + "/TelevotingDetail?gnr=99001&lang=1&detailonr=" + onr).Result;
         }
 
-        // Job 1: the elections, an election's turnout and parties (set against the election
+        // The elections, an election's turnout and parties (set against the election
         // before), a polling district's results.
         [Fact]
         public void ElectionWithTurnoutAndPartiesAndADistrictsResults()
@@ -38,7 +38,7 @@ namespace Gem2Go.Tests
             Shows("Sprengel Ortsmitte", "540 (77.14%)", "300 (56.60%)", "290 (60.42%)", "-3.81%");
         }
 
-        // Job 2: a vote (setTelevoting) is counted and the result shown; this poll takes a second
+        // A vote (setTelevoting) is counted and the result shown; this poll takes a second
         // vote from the same phone.
         [Fact]
         public void VoteIsCountedAndASecondVoteIsTakenWhereThePollAllowsIt()
@@ -59,7 +59,7 @@ namespace Gem2Go.Tests
             Shows("Abgegebene Stimmen: 9");
         }
 
-        // Job 2: a poll that takes one vote a phone refuses the second: it shows the result only.
+        // A poll that takes one vote a phone refuses the second: it shows the result only.
         [Fact]
         public void PollAlreadyVotedOnShowsTheResultWithoutVoting()
         {
@@ -70,7 +70,7 @@ namespace Gem2Go.Tests
             Assert.DoesNotContain("Abstimmen", Screen.Show());
         }
 
-        // Job 3: the prize draw takes the e-mail (setUniCornGewinnspiel) and thanks; an empty field
+        // The prize draw takes the e-mail (setUniCornGewinnspiel) and thanks; an empty field
         // is refused; the terms page.
         [Fact]
         public void PrizeDrawTakesTheEMailRefusesAnEmptyFieldAndShowsTheTerms()
