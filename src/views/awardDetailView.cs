@@ -85,9 +85,9 @@ namespace Gem2Go.views
                     {
                         // Opening a reached award stores it locally, unless the same Gnr, route
                         // and onr are already stored.
-                        var jil = SqlDatabase.AwardList(connection.Gnr);
+                        var savedAwards = SqlDatabase.AwardList(connection.Gnr);
 
-                        if (jil == null || !jil.Any(a => a.Gnr == connection.Gnr && a.routesonr == awardItem.routesonr && a.onr == awardItem.onr))
+                        if (savedAwards == null || !savedAwards.Any(a => a.Gnr == connection.Gnr && a.routesonr == awardItem.routesonr && a.onr == awardItem.onr))
                         {
                             SqlDatabase.AwardAdd(awardItem);
                         }
@@ -109,13 +109,13 @@ namespace Gem2Go.views
 
                     var jawards = result[0];
 
-                    foreach (jsonAwardItem jilJson in jawards.awards)
+                    foreach (jsonAwardItem awardJson in jawards.awards)
                     {
-                        var jil = new awardItem();
+                        var award = new awardItem();
 
-                        jil.loadFromJson(connection.Gnr, true, jilJson);
+                        award.loadFromJson(connection.Gnr, true, awardJson);
 
-                        awardList.Add(jil);
+                        awardList.Add(award);
                     }
 
                     List<ListBoxHelper.ListBoxEntry> awardFilter = new List<ListBoxHelper.ListBoxEntry>();
@@ -249,9 +249,9 @@ namespace Gem2Go.views
 
                             int punkteGesammelt = 0;
 
-                            var jilListv0 = awardList.Where(x => x.routesonr.Equals(routesonr));
+                            var routeAwards = awardList.Where(x => x.routesonr.Equals(routesonr));
 
-                            if (jilListv0 != null && jilListv0.Any())
+                            if (routeAwards != null && routeAwards.Any())
                             {
                                 if(sqlSchnitzelJagdItems != null)
                                 {
@@ -282,15 +282,15 @@ namespace Gem2Go.views
                                     LeftContainerOverlapAwardPoints.Children.Add(grOverlap);
                                 }
 
-                                var jilList = SqlDatabase.AwardList(connection.Gnr);
+                                var savedAwards = SqlDatabase.AwardList(connection.Gnr);
 
-                                foreach (awardItem jilv0 in awardList.Where(x => x.routesonr.Equals(routesonr)))
+                                foreach (awardItem award in awardList.Where(x => x.routesonr.Equals(routesonr)))
                                 {
                                     var st = new StackLayout();
 
                                     TapGestureRecognizer tapAward = new TapGestureRecognizer();
 
-                                    tapAward.CommandParameter = jilv0;
+                                    tapAward.CommandParameter = award;
                                     tapAward.Tapped += delegate (object sender, EventArgs ev)
                                     {
                                         DoSwitchContent(sender, ev);
@@ -309,21 +309,21 @@ namespace Gem2Go.views
                                     awardImage.Aspect = Aspect.AspectFill;
 
                                     // Awards not yet reached are drawn almost transparent.
-                                    if (punkteGesammelt < jilv0.punkte)
+                                    if (punkteGesammelt < award.punkte)
                                         awardImage.Opacity = 0.1;
 
                                     awardImage.BackgroundColor = Color.White;
 
                                     // Whether an award is reached is decided again on every filter
                                     // change, from the points of the selected route.
-                                    jilv0.reached = punkteGesammelt >= jilv0.punkte;
+                                    award.reached = punkteGesammelt >= award.punkte;
 
-                                    if (jilv0.reached)
+                                    if (award.reached)
                                     {
                                         // A congratulation only appears for an award not yet
                                         // stored locally for that route and onr. Once it is
                                         // stored, later visits stay quiet.
-                                        if (jilList == null || !jilList.Any(a => a.routesonr == jilv0.routesonr && a.onr == jilv0.onr))
+                                        if (savedAwards == null || !savedAwards.Any(a => a.routesonr == award.routesonr && a.onr == award.onr))
                                         {
                                             // A 3-unit coloured padding frames the image of a
                                             // newly reached award until it is tapped or its pop-up
@@ -331,7 +331,7 @@ namespace Gem2Go.views
                                             st.Padding = new Thickness(3, 3, 3, 3);
                                             st.BackgroundColor = LayoutSettings.getLayoutColor(LayoutSettings.LayoutColor.ImageBorderColor);
 
-                                            popUps.Push(CreatePopupPanel(AppResourceTexts.lblGewonnen, jilv0.bez, "", st, jilv0));
+                                            popUps.Push(CreatePopupPanel(AppResourceTexts.lblGewonnen, award.bez, "", st, award));
                                         }
                                     }
 
@@ -347,7 +347,7 @@ namespace Gem2Go.views
                                     // Children.Count / 2 < 4, which covers the first 8 awards.
                                     if (LayoutSettings.appContainerHeight / (LayoutSettings.appContainerWidth / 2.0) > fotoContainer.Children.Count / 2)
                                     {
-                                        awardImage.UrlSource = jilv0.getResizedImageUrl(jilv0.foto, imgSize, imgSize, true);
+                                        awardImage.UrlSource = award.getResizedImageUrl(award.foto, imgSize, imgSize, true);
                                     }
 
                                     st.Children.Add(awardImage);
@@ -365,13 +365,13 @@ namespace Gem2Go.views
 
                                     lblAwardBez.HorizontalOptions = LayoutOptions.Start;
 
-                                    lblAwardBez.Text = jilv0.bez;
+                                    lblAwardBez.Text = award.bez;
 
                                     TextLabel lblAwardPunkte = LayoutSettings.getLayoutLabel(LayoutSettings.LabelLayout.LabelDetailViewText);
 
                                     lblAwardPunkte.HorizontalOptions = LayoutOptions.End;
 
-                                    lblAwardPunkte.Text = jilv0.punkte + " " + (jilv0.punkte != 1 ? AppResourceTexts.lblPunkte : AppResourceTexts.lblPunkt);
+                                    lblAwardPunkte.Text = award.punkte + " " + (award.punkte != 1 ? AppResourceTexts.lblPunkte : AppResourceTexts.lblPunkt);
 
                                     grAward.Children.Add(lblAwardBez, 0, 0);
                                     grAward.Children.Add(lblAwardPunkte, 1, 0);
@@ -379,11 +379,11 @@ namespace Gem2Go.views
                                     LeftContainerOverlapAward.Children.Add(grAward);
                                 }
 
-                                var jilListMax = awardList.Where(x => x.routesonr.Equals(routesonr));
+                                var routeAwardsForMax = awardList.Where(x => x.routesonr.Equals(routesonr));
 
                                 int awardMax = 0;
 
-                                if(jilListMax != null && jilListMax.Any())
+                                if(routeAwardsForMax != null && routeAwardsForMax.Any())
                                 {
                                     // The route's highest award threshold sets the full length of
                                     // the progress bar.
@@ -441,17 +441,17 @@ namespace Gem2Go.views
                                     punkteRoute = sqlSchnitzelJagdItems.Where(w => w.aktiv && w.onrAsInt == item.routesonr).Sum(sum => sum.userpunkte);
                                 }
 
-                                foreach (awardItem jil in awardList.Where(x => x.routesonr.Equals(item.routesonr)))
+                                foreach (awardItem award in awardList.Where(x => x.routesonr.Equals(item.routesonr)))
                                 {
                                     // These awards get no highlight frame, because their images
                                     // are not on screen; null is passed as the frame.
-                                    if (punkteRoute >= jil.punkte)
+                                    if (punkteRoute >= award.punkte)
                                     {
-                                        jil.reached = true;
+                                        award.reached = true;
 
-                                        if (savedAwards == null || !savedAwards.Any(a => a.routesonr == jil.routesonr && a.onr == jil.onr))
+                                        if (savedAwards == null || !savedAwards.Any(a => a.routesonr == award.routesonr && a.onr == award.onr))
                                         {
-                                            popUps.Push(CreatePopupPanel(AppResourceTexts.lblGewonnen, jil.bez, "", null, jil));
+                                            popUps.Push(CreatePopupPanel(AppResourceTexts.lblGewonnen, award.bez, "", null, award));
                                         }
                                     }
                                 }
@@ -508,7 +508,7 @@ namespace Gem2Go.views
         /// Builds a full-screen congratulation overlay. It is shown later by adding it to
         /// alRootLayout.
         /// </summary>
-        private AbsoluteLayout CreatePopupPanel(string HeaderText, string AwardBez, string AwardText, StackLayout st, awardItem jil)
+        private AbsoluteLayout CreatePopupPanel(string HeaderText, string AwardBez, string AwardText, StackLayout st, awardItem award)
         {
             AbsoluteLayout overlayPopUp = new AbsoluteLayout();
 
@@ -541,13 +541,13 @@ namespace Gem2Go.views
                     {
                         overlayPopUp.IsVisible = false;
 
-                        var jilv0 = SqlDatabase.AwardList(jil.Gnr);
+                        var savedAwards = SqlDatabase.AwardList(award.Gnr);
 
                         // The award is stored only once per Gnr, route and onr. Closing a pop-up
                         // is what marks the award as seen.
-                        if (jilv0 == null || !jilv0.Any(a => a.Gnr == jil.Gnr && a.routesonr == jil.routesonr && a.onr == jil.onr))
+                        if (savedAwards == null || !savedAwards.Any(a => a.Gnr == award.Gnr && a.routesonr == award.routesonr && a.onr == award.onr))
                         {
-                            SqlDatabase.AwardAdd(jil);
+                            SqlDatabase.AwardAdd(award);
                         }
 
                         if (popUps != null && popUps.Count > 0)
@@ -708,7 +708,7 @@ namespace Gem2Go.views
 
             TapGestureRecognizer tapLabelLinkWebView = new TapGestureRecognizer();
 
-            tapLabelLinkWebView.CommandParameter = jil;
+            tapLabelLinkWebView.CommandParameter = award;
             tapLabelLinkWebView.Tapped += delegate (object sender, EventArgs ev)
             {
 

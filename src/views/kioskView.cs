@@ -678,9 +678,9 @@ namespace Gem2Go.views
             if (line.currentTimelineItem != null)
             {
                 line.nextTimer = line.currentTimelineItem.duration;
-                var list = new gem2go.data.json.jsonGmdKonfig.KachelGruppeItem();
-                list.funktiontypid = line.currentTimelineItem.funktiontypid;
-                var values = instanceHttpConnection.getDataList<jsonKioskItem>(list.getFunktion.ToString(), new KeyValuePair<string, string>("isslideshow", "true"), new KeyValuePair<string, string>("detailonr", line.currentTimelineItem.detailonr.ToString()), new KeyValuePair<string, string>("onrgnr", line.currentTimelineItem.onrgnr.ToString())).Result;
+                var kachelGruppe = new gem2go.data.json.jsonGmdKonfig.KachelGruppeItem();
+                kachelGruppe.funktiontypid = line.currentTimelineItem.funktiontypid;
+                var values = instanceHttpConnection.getDataList<jsonKioskItem>(kachelGruppe.getFunktion.ToString(), new KeyValuePair<string, string>("isslideshow", "true"), new KeyValuePair<string, string>("detailonr", line.currentTimelineItem.detailonr.ToString()), new KeyValuePair<string, string>("onrgnr", line.currentTimelineItem.onrgnr.ToString())).Result;
                 // A nrofentries of 0 or less means no limit on the number of entries.
                 if (line.currentTimelineItem.nrofentries > 0 && values != null)
                 {
@@ -688,17 +688,17 @@ namespace Gem2Go.views
                 }
                 if (values != null && values.Any())
                 {
-                    var list2 = new List<gem2go.data.sql.kioskItem>();
+                    var kioskItems = new List<gem2go.data.sql.kioskItem>();
                     foreach (var item in values)
                     {
                         if (!string.IsNullOrEmpty(item.foto))
                         {
                             var si = new gem2go.data.sql.kioskItem();
                             si.loadFromJson(instanceHttpConnection.Gnr, false, item);
-                            list2.Add(si);
+                            kioskItems.Add(si);
                         }
                     }
-                    line.KioskItems = list2;
+                    line.KioskItems = kioskItems;
                     line.CurrentKioskItem = line.KioskItems.FirstOrDefault();
                 }
 

@@ -65,11 +65,11 @@ namespace Gem2Go.views
                             addContainer(ContainerType.Line, LayoutSettings.getLayoutLine());
 						}
 						bAddLine = true;
-						WebViewRender wvrPresse = new WebViewRender()
+						WebViewRender wvrText = new WebViewRender()
 						{
 							HtmlBodyContent = itemData.text
 						};
-						addContainer(ContainerType.FullWidth, wvrPresse);
+						addContainer(ContainerType.FullWidth, wvrText);
 					}
 				});
 			}

@@ -29,7 +29,7 @@ namespace Gem2Go.views
 		protected override void loadListData(Gem2GoHttpConnection connection, ListLoadingData data)
 		{
 			int typ = 0;
-			string katningpois = "";
+			string poiOnrs = "";
 			List<int> poisList = new List<int>();
 			// ListItems must be a schnitzeljagdItem with pois set; otherwise pois stays empty and
 			// typ stays 0, so no anonymous fallback is applied.
@@ -38,7 +38,7 @@ namespace Gem2Go.views
 				poisList = ((schnitzeljagdItem)data.ListItems).pois.Select(s => s.onrAsInt).ToList();
 				// The server receives the stop numbers as one comma-joined list, e.g. pois 12, 7
 				// and 40 become "12,7,40".
-				katningpois = String.Join(",", poisList);
+				poiOnrs = String.Join(",", poisList);
 				typ = ((schnitzeljagdItem)data.ListItems).schnitzeljagdtyp;
 			}
 
@@ -68,15 +68,15 @@ namespace Gem2Go.views
                 }
 			}
 
-			var anking = connection.getDataList<jsonSnRanking>(data.Funktion.ToString(),
-				new KeyValuePair<string, string>("pois", katningpois),
+			var rankingTask = connection.getDataList<jsonSnRanking>(data.Funktion.ToString(),
+				new KeyValuePair<string, string>("pois", poiOnrs),
 				new KeyValuePair<string, string>("email", Uri.EscapeDataString(email)),
 				new KeyValuePair<string, string>("nickname", Uri.EscapeDataString(nickname)),
 				new KeyValuePair<string, string>("typ", typ.ToString())
 			);
 
 			// Result blocks this loading thread until the request completes.
-			var snrankinglist = anking.Result;
+			var snrankinglist = rankingTask.Result;
 	
 			if (snrankinglist != null)
 			{

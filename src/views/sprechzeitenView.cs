@@ -56,11 +56,11 @@ namespace Gem2Go.views
 							addContainer(ContainerType.Content, labelText);
 						}
 
-						WebViewRender wvrPresse = new WebViewRender()
+						WebViewRender wvrZeiten = new WebViewRender()
 						{
 							HtmlBodyContent = itemData.zeiten
 						};
-						addContainer(ContainerType.FullWidth, wvrPresse);
+						addContainer(ContainerType.FullWidth, wvrZeiten);
 					}
 
 					// Each contact block is drawn after the hours block, and the first one gets a
@@ -99,11 +99,11 @@ namespace Gem2Go.views
 
 							if (!string.IsNullOrEmpty(person.zeiten))
 							{
-								WebViewRender wvrPresse = new WebViewRender()
+								WebViewRender wvrZeiten = new WebViewRender()
 								{
 									HtmlBodyContent = person.zeiten
 								};
-								addContainer(ContainerType.FullWidth, wvrPresse);
+								addContainer(ContainerType.FullWidth, wvrZeiten);
 							}
 						}
 					}

@@ -84,19 +84,19 @@ namespace Gem2Go.views
                         lbl.Text = AppResourceTexts.lblFoerderungen;
                         addContainer(MasterDetailView.ContainerType.Content, lbl);
 
-                        ListViewCustomSeparator lvPersons = new ListViewCustomSeparator();
-                        lvPersons.ItemTapped += delegate(object sender, ItemTappedEventArgs e)
+                        ListViewCustomSeparator lvFoerderungen = new ListViewCustomSeparator();
+                        lvFoerderungen.ItemTapped += delegate(object sender, ItemTappedEventArgs e)
                         {
                             // Tapping a funding programme opens another responsibility detail, not
                             // a separate funding view.
                             DoSwitchContent(sender, e, Gem2GoHttpConnection.Gem2GoFunktion.Zustaendigkeit_Detail);
                             ((ListViewCustomSeparator)sender).SelectedItem = null;
                         };
-                        lvPersons.RowHeight = (int)LayoutSettings.getLayoutHeight(LayoutSettings.LayoutHeight.ListItem);
-                        lvPersons.ItemTemplate = getListItemTemplate();
-                        lvPersons.ItemsSource = itemData.Foerderungen;
+                        lvFoerderungen.RowHeight = (int)LayoutSettings.getLayoutHeight(LayoutSettings.LayoutHeight.ListItem);
+                        lvFoerderungen.ItemTemplate = getListItemTemplate();
+                        lvFoerderungen.ItemsSource = itemData.Foerderungen;
 
-                        addContainer(MasterDetailView.ContainerType.ListOnDetail, lvPersons);
+                        addContainer(MasterDetailView.ContainerType.ListOnDetail, lvFoerderungen);
                     }
 
                     if (itemData.Personen != null && itemData.Personen.Count > 0)
@@ -136,8 +136,8 @@ namespace Gem2Go.views
                         lbl.Text = AppResourceTexts.lblWeitereInformationen;
                         addContainer(MasterDetailView.ContainerType.Content, lbl);
 
-                        ListViewCustomSeparator lvPersons = new ListViewCustomSeparator();
-                        lvPersons.ItemTapped += delegate(object sender, ItemTappedEventArgs e)
+                        ListViewCustomSeparator lvObjekte = new ListViewCustomSeparator();
+                        lvObjekte.ItemTapped += delegate(object sender, ItemTappedEventArgs e)
                         {
                             // ObjektTyp holds either a web address or a value for an in-app
                             // detail; entries with an empty value do nothing on tap.
@@ -157,11 +157,11 @@ namespace Gem2Go.views
                             }
                             ((ListViewCustomSeparator)sender).SelectedItem = null;
                         };
-                        lvPersons.RowHeight = (int)LayoutSettings.getLayoutHeight(LayoutSettings.LayoutHeight.ListItem);
-                        lvPersons.ItemTemplate = getListItemTemplate();
-                        lvPersons.ItemsSource = itemData.Objekts;
+                        lvObjekte.RowHeight = (int)LayoutSettings.getLayoutHeight(LayoutSettings.LayoutHeight.ListItem);
+                        lvObjekte.ItemTemplate = getListItemTemplate();
+                        lvObjekte.ItemsSource = itemData.Objekts;
 
-                        addContainer(MasterDetailView.ContainerType.ListOnDetail, lvPersons);
+                        addContainer(MasterDetailView.ContainerType.ListOnDetail, lvObjekte);
                     }
 
                     if (itemData.Formulare != null && itemData.Formulare.Count > 0)

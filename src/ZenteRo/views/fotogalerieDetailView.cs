@@ -209,8 +209,8 @@ namespace Gem2Go.views
             // checked. Cells already filled are left alone, including first-screen thumbnails.
             int bottomWhole = (int)(e.ScrollY + this.fotoContainer.Bounds.Top + LayoutSettings.appContainerHeight);
             int thumbnail_width = (int)(LayoutSettings.appContainerWidth / 2 * LayoutSettings.appDisplayDensity);
-            int nr2clockwiseDown = (int)(Math.Ceiling((double)bottomWhole / ((double)LayoutSettings.appContainerWidth / 2)));
-            for (int i = 0; i < (nr2clockwiseDown * 2) && i < this.fotoContainer.Children.Count; i++)
+            int visibleRows = (int)(Math.Ceiling((double)bottomWhole / (LayoutSettings.appContainerWidth / 2)));
+            for (int i = 0; i < (visibleRows * 2) && i < this.fotoContainer.Children.Count; i++)
             {
                 // Relies on grid child i matching itemData[i], which holds because both were added
                 // in the same order.
