@@ -993,7 +993,7 @@ namespace Gem2Go
                             // The inner height check can never fail here because the outer
                             // condition already requires a positive height, so the 1.82 fallback
                             // is never used.
-                            var widthToHeightRatio = (appContainerHeight > 0.0) ? similarDisplayFormat * ((double)appContainerWidth / (double)appContainerHeight) : 1.82;
+                            var widthToHeightRatio = (appContainerHeight > 0.0) ? similarDisplayFormat * (appContainerWidth / appContainerHeight) : 1.82;
                             return appContainerWidth / widthToHeightRatio;
                         }
                         // Reached only when width or height is zero or negative, for example

@@ -225,7 +225,7 @@ namespace Gem2Go.views
                     alContent.Children.Add(bv);
 
 
-                    TextLabel tlFavName = (TextLabel)LayoutSettings.getLayoutLabel(LayoutSettings.LabelLayout.LabelFavoriteView);
+                    TextLabel tlFavName = LayoutSettings.getLayoutLabel(LayoutSettings.LabelLayout.LabelFavoriteView);
                     tlFavName.PropertyChanged += (sender, ev) =>
                     {
                         if (ev.PropertyName == TextLabel.TextProperty.PropertyName)
@@ -326,7 +326,7 @@ namespace Gem2Go.views
                     StackLayout slTxt = new StackLayout();
                     slTxt.VerticalOptions = LayoutOptions.CenterAndExpand;
 
-                    TextLabel lblTitle = (TextLabel)LayoutSettings.getLayoutLabel(LayoutSettings.LabelLayout.LabelListItem);
+                    TextLabel lblTitle = LayoutSettings.getLayoutLabel(LayoutSettings.LabelLayout.LabelListItem);
 
                     if (((App.ApplicationRunAs == App.AppRunAs.Gem2GoSOLNOREN) || (App.ApplicationRunAs == App.AppRunAs.Gem2GoSOLNORENShell)))
                         lblTitle.LineBreakMode = LineBreakMode.TailTruncation;
@@ -342,7 +342,7 @@ namespace Gem2Go.views
                     slWeiter.HorizontalOptions = LayoutOptions.Center;
                     slWeiter.VerticalOptions = LayoutOptions.Center;
 
-                    FontAwesomeIconTextLabel imgNext = (FontAwesomeIconTextLabel)LayoutSettings.getFontAwesomeIconsLabel(LayoutSettings.IconTextLabelLayout.IconTextLabelFontAwesomeLightListIconLarge);
+                    FontAwesomeIconTextLabel imgNext = LayoutSettings.getFontAwesomeIconsLabel(LayoutSettings.IconTextLabelLayout.IconTextLabelFontAwesomeLightListIconLarge);
                     imgNext.Text = FontAwesome.FAMinusCircle;
 
 
@@ -488,18 +488,18 @@ namespace Gem2Go.views
                 #region Text
                 StackLayout slTxt = new StackLayout();
                 slTxt.VerticalOptions = LayoutOptions.CenterAndExpand;
-                TextLabel lblTitle = (TextLabel)LayoutSettings.getLayoutLabel(LayoutSettings.LabelLayout.LabelListItem);
+                TextLabel lblTitle = LayoutSettings.getLayoutLabel(LayoutSettings.LabelLayout.LabelListItem);
 
                 if (((App.ApplicationRunAs == App.AppRunAs.Gem2GoSOLNOREN) || (App.ApplicationRunAs == App.AppRunAs.Gem2GoSOLNORENShell)))
                     lblTitle.LineBreakMode = LineBreakMode.TailTruncation;
 
                 lblTitle.SetBinding(Label.TextProperty, "Name");
 
-                TextLabel lblSubTitle = (TextLabel)LayoutSettings.getLayoutLabel(LayoutSettings.LabelLayout.LabelListSubItem);
+                TextLabel lblSubTitle = LayoutSettings.getLayoutLabel(LayoutSettings.LabelLayout.LabelListSubItem);
                 lblSubTitle.SetBinding(Label.TextProperty, "SubTitle");
 
                 #region FontAwesomeIcons
-                FontAwesomeIconTextLabel imgNext = (FontAwesomeIconTextLabel)LayoutSettings.getFontAwesomeIconsLabel(LayoutSettings.IconTextLabelLayout.IconTextLabelFontAwesomeLightListIconLarge);
+                FontAwesomeIconTextLabel imgNext = LayoutSettings.getFontAwesomeIconsLabel(LayoutSettings.IconTextLabelLayout.IconTextLabelFontAwesomeLightListIconLarge);
                 imgNext.Text = FontAwesome.FAPlusCircle;
 
                 lblTitle.PropertyChanged += (sender, ev) =>
@@ -1195,7 +1195,7 @@ namespace Gem2Go.views
             AbsoluteLayout.SetLayoutBounds(ag_lupeimage, new Rectangle(0, 0, 1, 1));
             AbsoluteLayout.SetLayoutFlags(ag_lupeimage, AbsoluteLayoutFlags.All);
 
-            FontAwesomeIconTextLabel ftsearch = (FontAwesomeIconTextLabel)LayoutSettings.getFontAwesomeIconsLabel(LayoutSettings.IconTextLabelLayout.IconTextLabelFontAwesomeLightListIconLarge);
+            FontAwesomeIconTextLabel ftsearch = LayoutSettings.getFontAwesomeIconsLabel(LayoutSettings.IconTextLabelLayout.IconTextLabelFontAwesomeLightListIconLarge);
             ftsearch.Text = FontAwesome.FATimesCircle;
             ftsearch.AltText = AppResourceTexts.sprcleartextfield;
 

@@ -474,7 +474,7 @@ namespace Gem2Go.views
 
                 if (gnr > 0)
                 {
-                    if (gnr > 0 && gnr != (int)App.IndependentGnr)
+                    if (gnr > 0 && gnr != App.IndependentGnr)
                     {
                         Device.BeginInvokeOnMainThread(delegate ()
                         {

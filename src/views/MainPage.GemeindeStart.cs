@@ -354,8 +354,7 @@ namespace Gem2Go.views
         {
             // ?? binds tighter than ?:, so a null menu list gives null. Otherwise the tile id
             // is tried first and the function is used as the fallback.
-            var item = this.instanceMenuItems == null ? null : this.instanceMenuItems.FirstOrDefault(x => x.KachelId == er.KachelId) ?? this.instanceMenuItems.FirstOrDefault(x => x.KachelFunktion == er.KachelFunktion);
-            return item ?? null;
+            return this.instanceMenuItems == null ? null : this.instanceMenuItems.FirstOrDefault(x => x.KachelId == er.KachelId) ?? this.instanceMenuItems.FirstOrDefault(x => x.KachelFunktion == er.KachelFunktion);
         }
 
         /// <summary>

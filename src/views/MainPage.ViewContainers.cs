@@ -676,9 +676,7 @@ namespace Gem2Go.views
             imgSettingActive.IsVisible = show;
 
             // The settings panel is the second MainPageViewContainer in the menu grid.
-            object settingsContainer = ((Grid)menuLayout.Content).Children.Where(x => x is MainPageViewContainer).Skip(1).FirstOrDefault();
-
-            MainPageViewContainer mpvc = (MainPageViewContainer)settingsContainer;
+            MainPageViewContainer mpvc = (MainPageViewContainer)((Grid)menuLayout.Content).Children.Where(x => x is MainPageViewContainer).Skip(1).FirstOrDefault();
 
             // Blocks further taps until the slide has finished. The flag is cleared in the
             // continuation.

@@ -297,7 +297,7 @@ namespace Gem2Go.views
 				this.innerLayout,
 				AbsoluteLayoutFlags.All
 			);
-			((AbsoluteLayout)mainContainer).Children.Add(innerLayout);
+			mainContainer.Children.Add(innerLayout);
 
 			((Grid)this.mainLayout.Content).Children.Add(mainContainer, 0, 0);
 			((Grid)this.mainLayout.Content).Children.Add(this.menuLayout, 0, 0);

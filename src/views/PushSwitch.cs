@@ -24,7 +24,7 @@ namespace Gem2Go.views
 
         public object Item
         {
-            get { return (object)GetValue(ItemProperty); }
+            get { return GetValue(ItemProperty); }
             set { SetValue(ItemProperty, value); ; }
         }
         public object Tag { get; set; }

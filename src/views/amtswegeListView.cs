@@ -231,7 +231,7 @@ namespace Gem2Go.views
                         LayoutSettings.setLayoutImage(customLogo, LayoutSettings.LayoutImage.ExtLogo);
                         pStack.MinimumHeightRequest = customLogo.HeightRequest;
 
-                        customLogo.UrlSource = imgConverter.getResizedImageUrl((string)amtswegelist[0].providerlogo, (int)customLogo.WidthRequest, (int)customLogo.HeightRequest, false);
+                        customLogo.UrlSource = imgConverter.getResizedImageUrl(amtswegelist[0].providerlogo, (int)customLogo.WidthRequest, (int)customLogo.HeightRequest, false);
                         customLogo.Margin = new Thickness(5, 0, 5, 0);
                         pGrid.Children.Add(customLogo, 1, 0);
                         pStack.Children.Add(pGrid);

@@ -26,7 +26,7 @@ namespace Gem2Go.views {
 			if (this.itemData == null) {
 				return null;
 			}
-			mapViewData result = new mapViewData() { 
+			return new mapViewData() { 
 				Pins = new List<mapViewDataPin>() { 
 					new mapViewDataPin() { 
 						Latitude = itemData.Latitude, 
@@ -35,7 +35,6 @@ namespace Gem2Go.views {
 					},
 				},
 			};
-			return result;
 		}
 
 

@@ -365,8 +365,7 @@ namespace Gem2Go.views
 
                         filterThemaTyp.FilterChanged += (s, e) =>
                         {
-                            int selValue = (int)filterThemaTyp.SelectedValue;
-                            selFilterValThema = selValue;
+                            selFilterValThema = (int)filterThemaTyp.SelectedValue;
                             // Uses the same filter logic as the municipality handler, written as a
                             // conditional: items that fail the municipality filter return false.
                             IEnumerable<poiItem> pois = poiKat.pois.Where(pi => { return pi.onrGnrAsInt == selFilterVal || selFilterVal == 0 ? selFilterValThema == 0 || (pi.themen != null && pi.themen.Any(b => Convert.ToInt32(b.katid) == selFilterValThema)) : false; });

@@ -162,7 +162,7 @@ namespace Gem2Go.views
                     Padding = new Thickness(0, 0, LayoutSettings.getLayoutWidth(LayoutSettings.LayoutWidth.ContentSpacingRight), 0),
                     ColumnDefinitions = new Xamarin.Forms.ColumnDefinitionCollection { 
                     new ColumnDefinition(),
-                    new ColumnDefinition{ Width = (double)LayoutSettings.getLayoutWidth(LayoutSettings.LayoutWidth.ListWidthIcons) }
+                    new ColumnDefinition{ Width = LayoutSettings.getLayoutWidth(LayoutSettings.LayoutWidth.ListWidthIcons) }
                     },
                     RowDefinitions = new Xamarin.Forms.RowDefinitionCollection { 
                     new RowDefinition{}, 
@@ -237,7 +237,7 @@ namespace Gem2Go.views
                 
                 Xamarin.Forms.Grid gSearchbar = new Xamarin.Forms.Grid { RowSpacing = 3, ColumnSpacing = 0, ColumnDefinitions = new Xamarin.Forms.ColumnDefinitionCollection { 
                     new ColumnDefinition { },
-                    new ColumnDefinition(){ Width = (double)LayoutSettings.getLayoutWidth(LayoutSettings.LayoutWidth.BotTopButtonContainer)}
+                    new ColumnDefinition(){ Width = LayoutSettings.getLayoutWidth(LayoutSettings.LayoutWidth.BotTopButtonContainer)}
                 },
                     Padding = new Thickness(LayoutSettings.getLayoutWidth(LayoutSettings.LayoutWidth.ContentSpacingLeft), 0, LayoutSettings.getLayoutWidth(LayoutSettings.LayoutWidth.ContentSpacingRight),0)
                 };

@@ -378,14 +378,13 @@ namespace Gem2Go.views {
 			};
 			closeSearchLayout.GestureRecognizers.Add (tapGestureRecognizerCloseSearch);
 
-			var content = new StackLayout {
+			return new StackLayout {
 				BackgroundColor = Color.White,
 				Children = {
 					gridBounds,
 					LayoutSettings.getLayoutLine ()
 				}
 			};
-			return content;
 		}
 
         private void EntrySearch_TextChanged(object sender, TextChangedEventArgs e){

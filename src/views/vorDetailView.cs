@@ -21,8 +21,7 @@ namespace Gem2Go.views
         /// </summary>
         protected override void loadDetailData(Gem2GoHttpConnection connection, DetailLoadingData data)
         {
-            Gem2GoHttpConnection.Gem2GoFunktion vor = data.Funktion;
-            var vorText = connection.getDataList<jsonTextListItem>(vor.ToString()).Result;
+            var vorText = connection.getDataList<jsonTextListItem>(data.Funktion.ToString()).Result;
             if (vorText != null)
             {
                 // Only the first item is used; further items are ignored.

@@ -792,8 +792,7 @@ namespace Gem2Go.views
 			alMenuBadge.IsVisible = Count > 0;
 
 			TextLabel lbl = LayoutSettings.getLayoutLabel (LayoutSettings.LabelLayout.LabelMenuItem);
-			Color textColor = LayoutSettings.getLayoutColor(LayoutSettings.LayoutColor.MenuColor);
-			lbl.TextColor = textColor;
+			lbl.TextColor = LayoutSettings.getLayoutColor(LayoutSettings.LayoutColor.MenuColor);
 			lbl.Text = Text;
 
 			StackLayout slMenu = new StackLayout();
