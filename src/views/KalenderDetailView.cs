@@ -157,7 +157,7 @@ namespace Gem2Go.views
 				    {
                         if (!pushDisabled)
                         {
-                            TextLabel labelPush = (TextLabel)LayoutSettings.getLayoutLabel(LayoutSettings.LabelLayout.LabelDetailViewText);
+                            TextLabel labelPush = LayoutSettings.getLayoutLabel(LayoutSettings.LabelLayout.LabelDetailViewText);
                             labelPush.Text = AppResourceTexts.lblPushReminder;
                             addContainer(ContainerType.Content, labelPush);
 
@@ -165,11 +165,11 @@ namespace Gem2Go.views
                         }
                         //aktuellen Push-Stand holen
                         var currentPush = SqlDatabase.gemeindePushList(MainPage.instanceConfig.Gnr);
-                        // With pushes switched off, the saved entry is found by type 7165 and
+                        // With pushes switched off, the saved entry is found by the reminder type and
                         // HnrId; otherwise by event object with no action date.
                         if (pushDisabled && data.HnrId != Int32.MinValue)
                         {
-                            kalPush = currentPush.Where(x => x.FunktionTypId == 7165 && x.HnrId == data.HnrId.ToString()).FirstOrDefault();
+                            kalPush = currentPush.Where(x => x.FunktionTypId == (int)EventTypes.Reminder && x.HnrId == data.HnrId.ToString()).FirstOrDefault();
                         }
                         else
                         {
@@ -328,7 +328,7 @@ namespace Gem2Go.views
                         logosgrid.GestureRecognizers.Add(tgrumweltprofis);
 
                         //Service von
-                        TextLabel labelServiceextern = (TextLabel)LayoutSettings.getLayoutLabel(LayoutSettings.LabelLayout.LabelDetailViewTextBold);
+                        TextLabel labelServiceextern = LayoutSettings.getLayoutLabel(LayoutSettings.LabelLayout.LabelDetailViewTextBold);
                         labelServiceextern.Text = AppResourceTexts.lblServiceVon;
                         labelServiceextern.VerticalOptions = LayoutOptions.Center;
                         logosgrid.Children.Add(labelServiceextern, 0, 0);

@@ -401,7 +401,7 @@ namespace Gem2Go.views
                         // This reminder block is a placeholder without an address. It is replaced
                         // after every calendar load by one that carries the selected street and
                         // house number.
-                        alReminder = this.getReminderPushSettings(true, 7165, null);
+                        alReminder = this.getReminderPushSettings(true, (int)EventTypes.Reminder, null);
                         this.addViewBeforeList(alReminder);
                     }
 
@@ -513,7 +513,7 @@ namespace Gem2Go.views
                                         // is added, so only one reminder block remains.
                                         this.RemoveViewBeforeList(alReminder);
                                         alReminder = this.getReminderPushSettings(true,
-                                       7165,
+                                       (int)EventTypes.Reminder,
                                        null, hnrOnr.ToString(), ((ListBoxHelper.ListBoxEntry)this.lvStrassen.SelectedItem).Text,
                                        ((ListBoxHelper.ListBoxEntry)this.lvHnr.SelectedItem).Text);
                                         this.addViewBeforeList(alReminder);

@@ -97,9 +97,9 @@ namespace Gem2Go.views
                 int selGnr = 0;
 
                 List<TerminFilter.FilterButton> filterElements = new List<TerminFilter.FilterButton>();
-                filterElements.Add(new TerminFilter.FilterButton(AppResourceTexts.lblHeute, 0));
-                filterElements.Add(new TerminFilter.FilterButton(AppResourceTexts.lbl2Tage, 1));
-                filterElements.Add(new TerminFilter.FilterButton(AppResourceTexts.lblWochenende, 2));
+                filterElements.Add(new TerminFilter.FilterButton(AppResourceTexts.lblHeute, (int)TerminFilter.FilterType.Today));
+                filterElements.Add(new TerminFilter.FilterButton(AppResourceTexts.lbl2Tage, (int)TerminFilter.FilterType._2Days));
+                filterElements.Add(new TerminFilter.FilterButton(AppResourceTexts.lblWochenende, (int)TerminFilter.FilterType.Wochenende));
                 filterElements.Add(new TerminFilter.FilterButton(AppResourceTexts.lblAlleFilter, -1));
                 // Starts as the last button's value, -1 ("all"), so every event is shown unless a
                 // narrower period has entries.
@@ -226,17 +226,17 @@ namespace Gem2Go.views
                     var dtNow = DateTime.Now;
                     // Picks the narrowest period that has events, in the order today, two days,
                     // weekend; if none has any, the value stays -1 ("all").
-                    if (FilteredList(veranstaltunglist, selGnr, 0).Any())
+                    if (FilteredList(veranstaltunglist, selGnr, (int)TerminFilter.FilterType.Today).Any())
                     {
-                        terminfilterValue = 0;
+                        terminfilterValue = (int)TerminFilter.FilterType.Today;
                     }
-                    else if (FilteredList(veranstaltunglist, selGnr, 1).Any())
+                    else if (FilteredList(veranstaltunglist, selGnr, (int)TerminFilter.FilterType._2Days).Any())
                     {
-                        terminfilterValue = 1;
+                        terminfilterValue = (int)TerminFilter.FilterType._2Days;
                     }
-                    else if (FilteredList(veranstaltunglist, selGnr, 2).Any())
+                    else if (FilteredList(veranstaltunglist, selGnr, (int)TerminFilter.FilterType.Wochenende).Any())
                     {
-                        terminfilterValue = 2;
+                        terminfilterValue = (int)TerminFilter.FilterType.Wochenende;
                     }
 
 				    lvVaFilter.SelectedItem = selGmd;
@@ -260,17 +260,17 @@ namespace Gem2Go.views
 
                             selGnr = (int)selGmd.Value;
                             dtNow = DateTime.Now;
-                            if (FilteredList(veranstaltunglist, selGnr, 0).Any())
+                            if (FilteredList(veranstaltunglist, selGnr, (int)TerminFilter.FilterType.Today).Any())
                             {
-                                terminfilterValue = 0;
+                                terminfilterValue = (int)TerminFilter.FilterType.Today;
                             }
-                            else if (FilteredList(veranstaltunglist, selGnr, 1).Any())
+                            else if (FilteredList(veranstaltunglist, selGnr, (int)TerminFilter.FilterType._2Days).Any())
                             {
-                                terminfilterValue = 1;
+                                terminfilterValue = (int)TerminFilter.FilterType._2Days;
                             }
-                            else if (FilteredList(veranstaltunglist, selGnr, 2).Any())
+                            else if (FilteredList(veranstaltunglist, selGnr, (int)TerminFilter.FilterType.Wochenende).Any())
                             {
-                                terminfilterValue = 2;
+                                terminfilterValue = (int)TerminFilter.FilterType.Wochenende;
                             }
 
                             lvVaFilter.SelectedItem = selGmd;
@@ -280,17 +280,17 @@ namespace Gem2Go.views
                 else
                 {
                     var dtNow = DateTime.Now;
-                    if (FilteredList(veranstaltunglist, selGnr, 0).Any())
+                    if (FilteredList(veranstaltunglist, selGnr, (int)TerminFilter.FilterType.Today).Any())
                     {
-                        terminfilterValue = 0;
+                        terminfilterValue = (int)TerminFilter.FilterType.Today;
                     }
-                    else if (FilteredList(veranstaltunglist, selGnr, 1).Any())
+                    else if (FilteredList(veranstaltunglist, selGnr, (int)TerminFilter.FilterType._2Days).Any())
                     {
-                        terminfilterValue = 1;
+                        terminfilterValue = (int)TerminFilter.FilterType._2Days;
                     }
-                    else if (FilteredList(veranstaltunglist, selGnr, 2).Any())
+                    else if (FilteredList(veranstaltunglist, selGnr, (int)TerminFilter.FilterType.Wochenende).Any())
                     {
-                        terminfilterValue = 2;
+                        terminfilterValue = (int)TerminFilter.FilterType.Wochenende;
                     }
                 }
                 // Applied last, after the default period has been chosen.
@@ -315,9 +315,9 @@ namespace Gem2Go.views
                (w.onrGnrAsInt == selGnr || w.vagnr == selGnr || selGnr == 0)
                && (terminfilterValue >= 0
                     && (w.dtBeginnDate != DateTime.MinValue && (w.dtBeginnDate.Date - dtNow.Date).Days >= 0)
-                        && ((terminfilterValue == 0 && (w.dtBeginnDate.Date - dtNow.Date).Days == terminfilterValue)
-                            || (terminfilterValue == 1 && (w.dtBeginnDate.Date - dtNow.Date).Days <= 2)
-                            || (terminfilterValue == 2 && (w.dtBeginnDate.Date - dtNow.Date).Days <= (7 - (dtNow.DayOfWeek == DayOfWeek.Sunday ? 7 : (int)dtNow.DayOfWeek)) && (w.dtBeginnDate.DayOfWeek == DayOfWeek.Saturday || w.dtBeginnDate.DayOfWeek == DayOfWeek.Sunday || (w.dtBeginnDate.DayOfWeek == DayOfWeek.Friday && w.dtBeginnDate.Hour >= 18)))
+                        && ((terminfilterValue == (int)TerminFilter.FilterType.Today && (w.dtBeginnDate.Date - dtNow.Date).Days == terminfilterValue)
+                            || (terminfilterValue == (int)TerminFilter.FilterType._2Days && (w.dtBeginnDate.Date - dtNow.Date).Days <= 2)
+                            || (terminfilterValue == (int)TerminFilter.FilterType.Wochenende && (w.dtBeginnDate.Date - dtNow.Date).Days <= (7 - (dtNow.DayOfWeek == DayOfWeek.Sunday ? 7 : (int)dtNow.DayOfWeek)) && (w.dtBeginnDate.DayOfWeek == DayOfWeek.Saturday || w.dtBeginnDate.DayOfWeek == DayOfWeek.Sunday || (w.dtBeginnDate.DayOfWeek == DayOfWeek.Friday && w.dtBeginnDate.Hour >= 18)))
                         )
                     || terminfilterValue < 0
                 )
