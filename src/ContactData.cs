@@ -77,7 +77,6 @@ namespace Gem2Go
             if (!string.IsNullOrEmpty(telNr))
             {
                 //Normalisierung der Rufnummer nur wenn nicht SOLNOREN, da dort alle Rufnummern in der Form "0711 810 699 316" hinterlegt sind.
-                //siehe auch TFS Issue: 1566
                 if(App.ApplicationRunAs == Gem2Go.App.AppRunAs.Gem2GoSOLNOREN || App.ApplicationRunAs == Gem2Go.App.AppRunAs.Gem2GoSOLNORENShell)
                 {
                     // These editions only lose spaces. There is no trim, no digit filtering and no
