@@ -322,10 +322,6 @@ namespace Gem2Go.views
 						lvPois.ItemsSource = itemData.pois;
 
 						addContainer(ContainerType.ListOnDetail, lvPois);
-
-						// The last built grid is added here only when it has rows and is not on
-						// the page yet.
-						if (gridDetailTable.Parent == null && gridDetailTable.Children.Count > 0) addContainer(ContainerType.Content, gridDetailTable);
 					}
 
 					try

@@ -118,7 +118,6 @@ namespace Gem2Go.views
                     if (data.SourceItem != null && data.SourceItem is routesListListItem && !string.IsNullOrEmpty(((routesListListItem)data.SourceItem).MapIcon))
                         itemData.MapIcon = ((routesListListItem)data.SourceItem).MapIcon;
                     List<schnitzeljagdUserPunkteItem> userdaten;
-                    Grid gridInfo;
                     bool isSchnitzeljagd = (itemData.schnitzeljagdtyp == 6991 || itemData.schnitzeljagdtyp == 6992 || itemData.schnitzeljagdtyp == 6993);
                     // isAnyPoi stays true when there are no POIs, or when every listed POI is sent
                     // and (for a hunt) solved. Only then does the view offer Reset instead of
@@ -237,7 +236,7 @@ namespace Gem2Go.views
                         g.Children.Add(lbl, 2, g.Children.Count / 2);
                     };
 
-                    var gdt = gridInfo = new Grid() { ColumnSpacing = 0, RowSpacing = 0 };
+                    var gdt = new Grid() { ColumnSpacing = 0, RowSpacing = 0 };
                     gdt.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(0, GridUnitType.Auto) });
                     gdt.ColumnDefinitions.Add(new ColumnDefinition() { Width = 5 });
                     gdt.ColumnDefinitions.Add(new ColumnDefinition());
@@ -289,7 +288,7 @@ namespace Gem2Go.views
                         hasContent = true;
 
                         // nur vorhandene Einträge aufnehmen
-                        var gststart = gridInfo = new Grid() { ColumnSpacing = 0, RowSpacing = 0 };
+                        var gststart = new Grid() { ColumnSpacing = 0, RowSpacing = 0 };
                         gststart.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(0, GridUnitType.Auto) });
                         gststart.ColumnDefinitions.Add(new ColumnDefinition() { Width = 5 });
                         gststart.ColumnDefinitions.Add(new ColumnDefinition());
@@ -353,10 +352,6 @@ namespace Gem2Go.views
                         lvPois.ItemTemplate = getListItemTemplate();
                         lvPois.ItemsSource = nextPois;
                         addContainer(ContainerType.ListOnDetail, lvPois);
-                        // gridInfo holds whichever info grid was built last. That is the
-                        // start/destination grid if its block ran, otherwise the details grid.
-                        if (gridInfo.Children.Count > 0 && gridInfo.Parent == null)
-                            addContainer(ContainerType.Content, gridInfo, true, false);
                         #endregion POIs
                     }
                     // With no start coordinates, the map button is still shown if there is a route
