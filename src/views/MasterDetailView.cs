@@ -880,7 +880,7 @@ namespace Gem2Go.views
 						break;
 
 					case ActionType.Review:
-						lbl = new TextLabel () { Text = data.actionText ?? AppResourceTexts.actionTelefon };
+						lbl = new TextLabel () { Text = data.actionText ?? AppResourceTexts.lblBewerten };
 						imgFont = LayoutSettings.getFontAwesomeIconsLabel (LayoutSettings.IconTextLabelLayout.IconTextLabelFontAwesomeSolidAction);
 						imgFont.Text = FontAwesome.FAStar;
 						break;
