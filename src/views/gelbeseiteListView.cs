@@ -337,9 +337,13 @@ namespace Gem2Go.views
                             PinIcon = mapItem.MapIcon,
                             PinIconDesc = mapItem.MapIconDesc,
                             ClickInfo = mapItem.Text,
+                            // A pin opens what tapping its row opens (see DoSwitchContent).
                             ClickActionData = new LoadContentEventArgs()
                             {
-                                TargetFunktion = Gem2GoHttpConnection.Gem2GoFunktion.WebDetail,
+                                TargetFunktion = mapItem.IsGmdbetrieb ? Gem2GoHttpConnection.Gem2GoFunktion.Betrieb_Detail
+                                    : (mapItem.BranchenId != Int32.MinValue && mapItem.BranchenId != 0) || (Int32.TryParse(mapItem.TypId, out int typId) && typId > 2) ? Gem2GoHttpConnection.Gem2GoFunktion.GelbeseitenList
+                                    : ItemTappedFunction(),
+                                KachelId = this._loaderData.KachelId,
                                 SourceItemData = mapItem,
                                 Target = LoadContentEventArgs.SwitchTarget.GenericView
                             }
