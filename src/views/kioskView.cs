@@ -35,6 +35,9 @@ namespace Gem2Go.views
 
         public bool initialize = false;
 
+        // Set while LoadDetailData's background load runs, so IdleTimer starts no second one.
+        bool loading = false;
+
         jsonKiosk kiosk;
 
         public kioskView(Gem2GoHttpConnection instanceHttpConnection, jsonKioskPlaylist CurrentPlayList, jsonKiosk kiosk)
@@ -182,7 +185,10 @@ namespace Gem2Go.views
         {
             this.kioskTimelines = CurrentPlayList.timeline;
             currentPlayList = CurrentPlayList;
-            this.kiosk = kiosk;
+            // The overlay is built with the view: a kiosk that asks for one the view was built
+            // without leaves the view on the kiosk it was built for.
+            if (overlayImage != null || kiosk == null || kiosk.overlayTimeout <= 0)
+                this.kiosk = kiosk;
             if (!string.IsNullOrEmpty(this.currentPlayList.hintergrundfoto))
             {
                 this.alImgView.BackgroundColor = Color.Transparent;
@@ -237,7 +243,7 @@ namespace Gem2Go.views
                                 item.loadNextItem = true;
                     }
 
-                    if (lines.Any(a => a.loadNextItem))
+                    if (lines.Any(a => a.loadNextItem) && !loading)
                         LoadDetailData();
                 }
         }
@@ -380,6 +386,7 @@ namespace Gem2Go.views
         /// </summary>
         public void LoadDetailData(bool initial = false)
         {
+            loading = true;
             Task.Factory.StartNew(() =>
             {
                 if (currentTimeline == null)
@@ -439,6 +446,15 @@ namespace Gem2Go.views
 
                 if (!this.initialize)
                     this.initialize = true;
+            }).ContinueWith(t =>
+            {
+                loading = false;
+                // A failed load restarts the timeline, as its end does.
+                if (t.Exception != null)
+                {
+                    this.initialize = false;
+                    MainPage.idleTimeout = 1;
+                }
             });
         }
 
@@ -493,14 +509,15 @@ namespace Gem2Go.views
         /// <summary>
         /// A null list turns the line off completely: Stopped, no reload, nextTimer -1, which never
         /// fires. A non-null list starts the line running on its first item and asks for it to be
-        /// loaded and shown.
+        /// loaded and shown; an empty one leaves the line Stopped, so the other line decides when
+        /// the timeline ends.
         /// </summary>
         public void SetTimeLineItem(List<jsonKioskTimelineItem> timelineitem, KioskLine line)
         {
             line.currentTimelineItemList = timelineitem;
             line.currentTimelineItem = line.currentTimelineItemList != null ? line.currentTimelineItemList.FirstOrDefault() : null;
             line.nextTimer = line.currentTimelineItem != null ? line.currentTimelineItem.duration : -1;
-            line.eStatus = (timelineitem != null ? KioskLine.Status.Running : KioskLine.Status.Stopped);
+            line.eStatus = (line.currentTimelineItem != null ? KioskLine.Status.Running : KioskLine.Status.Stopped);
             line.eLoadTimelineItem = timelineitem != null ? KioskLine.LoadTimelineItem.Yes : KioskLine.LoadTimelineItem.No;
             line.loadNextItem = timelineitem != null;
         }
@@ -520,7 +537,7 @@ namespace Gem2Go.views
                         {
                             // The first pane shows MEDIUM items, plus items whose positiontypid is
                             // int.MinValue. The second pane takes only LARGE_RIGHT items. An empty
-                            // list here still marks its line Run.
+                            // list here leaves its line Stopped.
                             SetTimeLineItem(currentTimeline.timelineitem.Where(w => w.positiontypid == (int)gem2go.data.json.kachelgruppen_position.MEDIUM || w.positiontypid == int.MinValue).ToList(), lines[i]);
                         }
                         else if (i == 1)
