@@ -174,7 +174,22 @@ namespace Gem2Go.views
                     }
                 }
                 // The second argument is true only for ReloadGemeinde.
-                instanceConfig = await gmdData.GetGmdKonfig(gnr, mode == FavoritenView.GemeindeSwitchMode.ReloadGemeinde);
+                var konfig = await gmdData.GetGmdKonfig(gnr, mode == FavoritenView.GemeindeSwitchMode.ReloadGemeinde);
+                // Without a configuration (none stored and none loaded) the municipality can't be
+                // shown: as when its tiles could not be loaded, the busy indicator goes and the
+                // error shows; the previous configuration stays for the tasks that read it, and
+                // with no connection left a later switch prepares the municipality anew.
+                if (konfig == null)
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        instanceHttpConnection = null;
+                        busyIndicator.setLoading(false);
+                        App.GetMessageBoxDialog(AppResourceTexts.dlgTitleError, AppResourceTexts.dlgErrCouldNotLoadData, App.MessageBoxButtons.Ok, null);
+                    });
+                    return;
+                }
+                instanceConfig = konfig;
 
 
                 if(Params != null && instanceHttpConnection != null)
@@ -385,7 +400,7 @@ namespace Gem2Go.views
                 if (gnr == 0)
                 {
                     // Without gnr nothing is loaded, so the spinner is only cleared here.
-                    busyIndicator.setLoading(false);
+                    Device.BeginInvokeOnMainThread(() => busyIndicator.setLoading(false));
                 }
             }
 
