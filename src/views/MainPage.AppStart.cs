@@ -24,11 +24,10 @@ namespace Gem2Go.views
                 url = url.Substring(url.IndexOf(m.Value));
 
                 // gnr is required: when it is absent the group value is empty, TryParse fails and
-                // the link is rejected. Only gnr is anchored to ? or &, so the others can also
-                // match inside longer names, e.g. "onr=" matches within "redirectonr=" or
-                // "senderonr=".
+                // the link is rejected. gnr and onr are anchored to ? or &, so "onr=" is not found
+                // within "redirectonr=" or "senderonr="; the others can match inside longer names.
                 Match arg0 = Regex.Match(url, "[\\?&]gnr=(\\d+)");
-                Match arg1 = Regex.Match(url, "onr=(\\d+)");
+                Match arg1 = Regex.Match(url, "[\\?&]onr=(\\d+)");
                 Match arg8 = Regex.Match(url, "typ=(\\d+)");
                 Match arg10 = Regex.Match(url, "menukachelid=(\\d+)");
                 Match arg2 = Regex.Match(url, "onrgnr=(\\d+)");
@@ -503,10 +502,9 @@ namespace Gem2Go.views
                 }
                 else
                 {
-                    // KachelGid and Schnitzeljagd always give non-empty strings, so this side is
-                    // always true; only the push entry check decides the result.
+                    // A link that asks for all pushes keeps its request.
                     if (Params != null)
-                        Params.PushSwitchStatus = ((!string.IsNullOrEmpty(Params.Header) || !string.IsNullOrEmpty(Params.KachelGid.ToString()) || !string.IsNullOrEmpty(Params.Schnitzeljagd.ToString()) || Params.Typ > 0 || !string.IsNullOrEmpty(Params.InstanceId)) && !gem2goPush.hasPushEntryForGnr(gnr)) ? itemBase.SwitchStatus.RequestOn : itemBase.SwitchStatus.Ok;
+                        Params.PushSwitchStatus = (Params.PushSwitchStatus == itemBase.SwitchStatus.RequestOn || (!string.IsNullOrEmpty(Params.Header) || Params.KachelGid != Guid.Empty || Params.Schnitzeljagd || Params.Typ > 0 || !string.IsNullOrEmpty(Params.InstanceId)) && !gem2goPush.hasPushEntryForGnr(gnr)) ? itemBase.SwitchStatus.RequestOn : itemBase.SwitchStatus.Ok;
 
                     if (Params != null && Params.PushSwitchStatus == itemBase.SwitchStatus.RequestOn)
                     {

@@ -49,6 +49,25 @@ namespace Gem2Go.Tests
             Screen.Execute("open gem2go://home?gnr=99002");
 
             ShownAfterTheStartQuestions("Beispielstadt");
+            // a link without content asks for no push
+            Assert.Empty(SqlDatabase.gemeindePushList(99002));
+        }
+
+        [Fact]
+        public void OpenedLinkSwitchesToAMunicipalityWhoseSettingsCannotBeLoaded()
+        {
+            Start(Home);
+            ShownAfterTheStartQuestions("Entdecken");
+            using var server = new ServerLog();
+            server.Fail("getGmdKonfig");
+
+            Screen.Execute("open gem2go://home?gnr=99002");
+
+            Shows("dialog: Fehler\n  Die Daten konnten nicht geladen werden.");
+            Screen.Answer("Ok");
+            server.Heal("getGmdKonfig");
+            Screen.Execute("open gem2go://home?gnr=99002");
+            ShownAfterTheStartQuestions("Beispielstadt");
         }
 
         [Fact]
@@ -246,6 +265,7 @@ namespace Gem2Go.Tests
             Assert.Equal("L7", p.Lk);
             Assert.Equal(5, p.ProviderId);
             Assert.Equal(9, p.SenderOnr);
+            Assert.Equal(0, p.Onr);
             Assert.True(p.Schnitzeljagd);
         }
 
